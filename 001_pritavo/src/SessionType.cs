@@ -1,0 +1,12 @@
+namespace pritavo
+{
+    /// <summary>
+    /// None is 0, which makes it the value of an unset field.
+    /// </summary>
+    public enum SessionType
+    {
+        None,
+        Home,
+        DeepLink
+    }
+}
