@@ -1,4 +1,4 @@
-namespace pritavo
+namespace pritavo.View.Camera
 {
     /// <summary>
     /// None is 0, which makes it the value of an unset field.

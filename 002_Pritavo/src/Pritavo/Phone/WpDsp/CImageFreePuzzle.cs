@@ -9,7 +9,6 @@ using System.Windows.Shapes;
 using System.IO;
 using ExifLib;
 using System.IO.IsolatedStorage;
-using Pritavo.Phone.WpCommCtrl;
 
 
 namespace Pritavo.Phone.WpDsp
@@ -200,6 +199,8 @@ namespace Pritavo.Phone.WpDsp
             BitmapImage ResultImage = new BitmapImage();
             if (ResultImage != null)
             {
+                // The EXIF reader leaves the stream part-way through the file, so it is rewound again.
+                FileStream.Position = 0;
                 ResultImage.SetSource(FileStream);
                 WriteableBitmap BackBackImage = ResultImage.ToWriteableBimtapEx();
                 // Skipping the rotation at 0 avoids an extra bitmap copy for upright photos.

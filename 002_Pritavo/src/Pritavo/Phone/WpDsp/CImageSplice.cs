@@ -8,10 +8,6 @@ using System.Windows.Media.Imaging;
 using Microsoft.Phone;
 using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework;
-using Pritavo.Phone.CoreAPI.SysLib;
-using Pritavo.Phone.CoreAPI.Utility;
-using Pritavo.Phone.CoreAPI.DirAndFile;
-using Pritavo.Phone.CoreAPI.ImageEx;
 namespace Pritavo.Phone.WpDsp
 {
     public class CImageSplice
@@ -221,7 +217,7 @@ namespace Pritavo.Phone.WpDsp
                 //纯色背景
                 if (_pTextureImage != null)
                 {
-                    ImageCreator.CreateRepeatImage(new Size(nCanvasWidth, nCanvasHeight), _pTextureImage);
+                    _vecBitmap = new List<WriteableBitmap> { ImageCreator.CreateRepeatImage(new Size(nCanvasWidth, nCanvasHeight), _pTextureImage) };
                 }
                 else
                 {
@@ -316,9 +312,9 @@ namespace Pritavo.Phone.WpDsp
                     imageResult = ImageCreator.CreateSolidBgImage(new Size(nCanvasWidth, nCanvasHeight), _nRed, _nGreen, _nBlue);
                 }
 
-                // The photos start at half the margin. In the no-frame case the margin is left as
-                // it was when a frame was last measured, which may be 0.
-                ImageCreator.PasteImages(arrImage, (int)(_nSpliceAddWidth * 0.5), (int)(_nSpliceAddHeight * 0.5), _nDistance, _nSpliceWidth, ref imageResult);
+                // The photos start one gap in from the edge, where GetSpliceDrawRectWithIndex
+                // places them.
+                ImageCreator.PasteImages(arrImage, _nDistance, _nDistance, _nDistance, _nSpliceWidth, ref imageResult);
 
                 return imageResult;
             }

@@ -14,7 +14,7 @@ namespace Pritavo.Phone.WpDsp
     /// <summary>
     /// Isolated文件操作
     /// </summary>
-    public class DirAndFile
+    public static class DirAndFile
     {
         /// <summary>
         /// FileExists_Isolated - 从Isolated里判断文件是否存在
@@ -102,7 +102,7 @@ namespace Pritavo.Phone.WpDsp
         /// <param name="mode">打开的模式</param>
         /// <param name="access">打开的方式</param>
         /// <returns>IsolatedStorageFileStream - 真：返回文件句柄; 假：返回null</returns>
-        public static IsolatedStorageFileStream OpenFile_Isolated(string path, FileMode mode, FileAccess access)
+        public static IsolatedStorageFileStream OpenFile_Isolated(this string path, FileMode mode, FileAccess access)
         {
             try
             {
@@ -215,14 +215,14 @@ namespace Pritavo.Phone.WpDsp
                     // folder itself.
                     if ((!string.IsNullOrEmpty(dir)) && isoFile.DirectoryExists(dir))
                     {
-                        // Paths are joined with a backslash, and the wildcard pattern lists the
-                        // direct children only.
-                        string[] files = isoFile.GetFileNames(dir + "\\*");
+                        // Paths are joined with '/', a separator on the phone and here; the wildcard
+                        // lists the direct children only.
+                        string[] files = isoFile.GetFileNames(dir + "/*");
                         for (int i = 0, iCount = files.Length; i < iCount; ++i)
-                            isoFile.DeleteFile(dir + "\\" + files[i]);
-                        string[] dirs = isoFile.GetDirectoryNames(dir + "\\*");
+                            isoFile.DeleteFile(dir + "/" + files[i]);
+                        string[] dirs = isoFile.GetDirectoryNames(dir + "/*");
                         for (int n = 0, nCount = dirs.Length; n < nCount; ++n)
-                            deleteDirectories(isoFile, dir + "\\" + dirs[n]);
+                            deleteDirectories(isoFile, dir + "/" + dirs[n]);
                     }
                     else
                         return false;
@@ -283,12 +283,12 @@ namespace Pritavo.Phone.WpDsp
         {
             // Files and subfolders are removed first because DeleteDirectory only accepts an empty
             // folder. The order files, then subfolders, then the folder itself must be kept.
-            string[] files = isoFile.GetFileNames(dir + "\\*");         //文件名
+            string[] files = isoFile.GetFileNames(dir + "/*");         //文件名
             for (int i = 0, iCount = files.Length; i < iCount; ++i)
-                isoFile.DeleteFile(dir + "\\" + files[i]);              //删除文件夹内文件
-            string[] dirs = isoFile.GetDirectoryNames(dir + "\\*");     //子文件夹
+                isoFile.DeleteFile(dir + "/" + files[i]);              //删除文件夹内文件
+            string[] dirs = isoFile.GetDirectoryNames(dir + "/*");     //子文件夹
             for (int n = 0, nCount = dirs.Length; n < nCount; ++n)
-                deleteDirectories(isoFile, dir + "\\" + dirs[n]);       //递归删除子文件夹
+                deleteDirectories(isoFile, dir + "/" + dirs[n]);       //递归删除子文件夹
             isoFile.DeleteDirectory(dir);                               //删除文件夹
         }
     }

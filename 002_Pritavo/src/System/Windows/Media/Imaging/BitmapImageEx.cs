@@ -1,4 +1,3 @@
-using ImageTools.IO.Png;
 using System;
 using System.IO;
 using System.Windows;

@@ -1,6 +1,3 @@
-using ImageTools.IO.Png;
-using ICSharpCode.SharpZLib.Checksums;
-
 namespace System.Windows.Media.Imaging
 {
     internal sealed class PngHeader

@@ -1,0 +1,83 @@
+using System;
+using System.IO.IsolatedStorage;
+using System.Windows;
+
+namespace pritavo
+{
+    /// <summary>
+    /// 全局状态与公用方法
+    /// </summary>
+    public static class PritavoDefine
+    {
+        /// <summary>
+        /// 当前图片已保存
+        /// </summary>
+        public static bool IsSaved { get; set; }
+        /// <summary>
+        /// 当前图片最近有改动
+        /// </summary>
+        public static bool IsRecentlyChanged { get; set; }
+        /// <summary>
+        /// 打开的原图已在相册中
+        /// </summary>
+        public static bool IsOriginalImageSaved { get; set; }
+        /// <summary>
+        /// 保存文件名
+        /// </summary>
+        public static string SaveFileName { get; set; }
+
+        /// <summary>
+        /// 图片最大边长（画质设置：640、1248、1536），保存在设置中
+        /// </summary>
+        public static int ImageSize
+        {
+            get
+            {
+                int size;
+                return IsolatedStorageSettings.ApplicationSettings.TryGetValue("ImageSize", out size) ? size : 1248;
+            }
+            set
+            {
+                IsolatedStorageSettings.ApplicationSettings["ImageSize"] = value;
+                IsolatedStorageSettings.ApplicationSettings.Save();
+            }
+        }
+
+        /// <summary>
+        /// 屏幕分辨率（按缩放比例）
+        /// </summary>
+        public static Resolutions CurrentResolution
+        {
+            get
+            {
+                switch (Application.Current.Host.Content.ScaleFactor)
+                {
+                    case 160: return Resolutions.WXGA;
+                    case 150: return Resolutions.HD720p;
+                    default: return Resolutions.WVGA;
+                }
+            }
+        }
+
+        public static int CurrentResolutionWidth
+        {
+            get { return CurrentResolution == Resolutions.WVGA ? 480 : CurrentResolution == Resolutions.WXGA ? 768 : 720; }
+        }
+
+        public static int CurrentResolutionHeight
+        {
+            get { return CurrentResolution == Resolutions.WVGA ? 800 : 1280; }
+        }
+
+        public static double ScreenWidth { get { return Application.Current.Host.Content.ActualWidth; } }
+        public static double ScreenHeight { get { return Application.Current.Host.Content.ActualHeight; } }
+
+        /// <summary>
+        /// 由选择器返回的路径取文件名
+        /// </summary>
+        public static string GetFileNameFromPath(string path)
+        {
+            return path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+        }
+    }
+}

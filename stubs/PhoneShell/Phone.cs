@@ -1,0 +1,133 @@
+// The phone's part for the app (stand-in for the phone's shell): starts the app as the phone does
+// and passes on the user's input. Program.cs reads the commands; the tests drive this class.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace PhoneShell
+{
+    public class Phone
+    {
+        public Application App { get; private set; }
+        public PhoneApplicationFrame Frame { get; private set; }
+        public bool Closed { get; private set; }
+        public TextWriter Out { get; set; } = Console.Out;
+        /// <summary>Answers for message boxes; when empty, AskUser is asked.</summary>
+        public Queue<MessageBoxResult> Answers { get; } = new Queue<MessageBoxResult>();
+        public Func<string, MessageBoxResult> AskUser { get; set; }
+
+        public PhoneApplicationPage Page { get { return Frame?.Content as PhoneApplicationPage; } }
+
+        /// <summary>Loads the app, raises Launching and navigates to the manifest's start page.</summary>
+        public void Start()
+        {
+            Dispatcher.AttachUIThread();
+            MessageBox.Asker = Ask;
+            Assembly asm = Assembly.Load("pritavo");
+            string manifest = Path.Combine(PhoneStandIn.AppContent.Root, "Properties", "WMAppManifest.xml");
+            string start = XDocument.Load(manifest).Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
+            Type appType = asm.GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
+            Run(() => App = (Application)Activator.CreateInstance(appType));
+            Frame = PhoneApplicationFrame.Current;
+            Frame.Navigated += (s, e) => Out.WriteLine("navigated: " + e.Uri + " (" + e.NavigationMode + ")");
+            Run(() => PhoneApplicationService.Current.RaiseLaunching());
+            Run(() => Frame.Navigate(new Uri("/" + start, UriKind.Relative)));
+        }
+
+        /// <summary>Runs an action on the UI thread, then the queued work; an unhandled exception goes
+        /// to Application.UnhandledException, and ends the app when no handler takes it.</summary>
+        public void Run(Action action)
+        {
+            Dispatcher.Current.BeginInvoke(action);
+            while (true)
+            {
+                try { Dispatcher.DoEvents(); break; }
+                catch (Exception x)
+                {
+                    if (x is TargetInvocationException t) x = t.InnerException;
+                    Out.WriteLine("unhandled exception: " + x.GetType().Name + ": " + x.Message);
+                    if (App == null || !App.RaiseUnhandledException(x)) { Closed = true; throw; }
+                }
+            }
+            if (App != null && App.IsTerminated) Closed = true;
+        }
+
+        MessageBoxResult Ask(string text, string caption, MessageBoxButton buttons)
+        {
+            Out.WriteLine("message box: " + (string.IsNullOrEmpty(caption) ? "" : "[" + caption + "] ") + text + " (" + buttons + ")");
+            MessageBoxResult r = Answers.Count > 0 ? Answers.Dequeue() : AskUser != null ? AskUser(text) : MessageBoxResult.OK;
+            Out.WriteLine("answered: " + r);
+            return r;
+        }
+
+        public FrameworkElement Find(string name)
+        {
+            return Page?.FindName(name) as FrameworkElement ?? throw new ArgumentException("no element named " + name + " on this page");
+        }
+
+        /// <summary>Taps a named element, or an app-bar button or menu item by its text.</summary>
+        public void Tap(string name)
+        {
+            var bar = Page?.ApplicationBar;
+            object item = Page?.FindName(name);
+            if (item == null && bar != null)
+                item = bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).OfType<ApplicationBarMenuItem>().FirstOrDefault(b => b.Text == name);
+            if (item is ApplicationBarMenuItem bi) { Run(() => bi.RaiseClick()); return; }
+            FrameworkElement fe = item as FrameworkElement ?? throw new ArgumentException("no element named " + name + " on this page");
+            Run(() => fe.RaiseTap(new Point(fe.ActualWidth / 2, fe.ActualHeight / 2)));
+        }
+
+        /// <summary>The hardware Back key; on the first page it closes the app.</summary>
+        public void Back()
+        {
+            bool close = false;
+            Run(() => close = Frame.PressBackKey());
+            if (close)
+            {
+                Run(() => PhoneApplicationService.Current.RaiseClosing());
+                Closed = true;
+                Out.WriteLine("closed");
+            }
+        }
+
+        /// <summary>Prints the page's named elements and writes a PNG of the page.</summary>
+        public void Show(string png)
+        {
+            Out.WriteLine("page: " + Page?.GetType().FullName + " " + Frame.CurrentSource);
+            if (Page?.NameScope != null)
+                foreach (var kv in Page.NameScope)
+                    Out.WriteLine("  " + kv.Key + ": " + Describe(kv.Value));
+            if (Page?.ApplicationBar is IApplicationBar bar && bar.IsVisible)
+                foreach (var b in bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).OfType<ApplicationBarMenuItem>())
+                    Out.WriteLine("  app bar: " + b.Text + (b.IsEnabled ? "" : " (disabled)"));
+            Rendering.PageRenderer.SavePng(Frame, 480, 800, png);
+            Out.WriteLine("wrote " + png);
+        }
+
+        static string Describe(object o)
+        {
+            string s = o.GetType().Name;
+            if (o is UIElement u && u.Visibility != Visibility.Visible) s += " collapsed";
+            switch (o)
+            {
+                case TextBlock t: s += " \"" + t.Text + "\""; break;
+                case TextBox t: s += " \"" + t.Text + "\""; break;
+                case RangeBase r: s += " value=" + r.Value; break;
+                case ToggleButton t: s += " checked=" + t.IsChecked; break;
+                case ContentControl c when c.Content is string text: s += " \"" + text + "\""; break;
+                case Image i: s += i.Source == null ? " no source" : " source"; break;
+            }
+            if (o is Control ctl && !ctl.IsEnabled) s += " disabled";
+            return s;
+        }
+    }
+}

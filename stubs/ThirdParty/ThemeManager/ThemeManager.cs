@@ -1,0 +1,12 @@
+// Stand-in for Jeff Wilcox's PhoneThemeManager (Microsoft.Phone.Controls.ThemeManager). Its enums Theme,
+// AccentColor and ThemeManagerOverrideOptions are in the app's own tree; ToDarkTheme needs none of them.
+namespace Microsoft.Phone.Controls
+{
+    public static partial class ThemeManager
+    {
+        /// <summary>True once the app asked for the dark theme (the stand-in's Phone* theme resources are the dark set).</summary>
+        internal static bool IsDarkThemeForced { get; private set; }
+
+        public static void ToDarkTheme() { IsDarkThemeForced = true; }
+    }
+}

@@ -1,0 +1,64 @@
+using System.IO;
+using System.Linq;
+using Microsoft.Phone.Controls;
+using ShellPhone = PhoneShell.Phone;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PritavoTests
+{
+    public class AppStartTests
+    {
+        internal static ShellPhone StartApp()
+        {
+            var phone = new ShellPhone { Out = new StringWriter() };
+            phone.Start();
+            return phone;
+        }
+
+        [Fact]
+        public void StartsOnTheHomePageAndATapNavigates()
+        {
+            ShellPhone phone = StartApp();
+            Assert.IsType<pritavo.MainPage>(phone.Page);
+
+            phone.Tap("BtnHelp");
+            Assert.IsType<pritavo.HelpPage>(phone.Page);
+            Assert.True(phone.Frame.CanGoBack);
+
+            phone.Back();
+            Assert.IsType<pritavo.MainPage>(phone.Page);
+            phone.Back();
+            Assert.True(phone.Closed);
+        }
+
+        [Fact]
+        public void APageThatFailsToNavigateBringsTheUserHome()
+        {
+            ShellPhone phone = StartApp();
+            phone.Run(() => phone.Frame.Navigate(new System.Uri("/NoSuchPage.xaml", System.UriKind.Relative)));
+            Assert.IsType<pritavo.MainPage>(phone.Page);
+            Assert.Contains("navigated: /MainPage.xaml (New)", phone.Out.ToString().Split('\n').Skip(1).Select(l => l.Trim()));
+        }
+
+        [Fact]
+        public void TheHomePageRoutesTheLockScreenSettingsEntry()
+        {
+            ShellPhone phone = StartApp();
+            phone.Run(() => phone.Frame.Navigate(new System.Uri("/MainPage.xaml?WallpaperSettings=1", System.UriKind.Relative)));
+            Assert.IsType<pritavo.LockScreenSettingPage>(phone.Page);
+        }
+
+        [Fact]
+        public void ShowWritesThePageAsAPng()
+        {
+            ShellPhone phone = StartApp();
+            string png = Path.Combine(Path.GetTempPath(), "pritavo-home-test.png");
+            phone.Show(png);
+            byte[] head = File.ReadAllBytes(png).Take(4).ToArray();
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, head);
+            Assert.Contains("BtnBeautify: Button", phone.Out.ToString());
+        }
+    }
+}
