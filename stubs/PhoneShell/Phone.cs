@@ -2,6 +2,7 @@
 // and passes on the user's input. Program.cs reads the commands; the tests drive this class.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -43,6 +44,8 @@ namespace PhoneShell
             Run(() => Frame.Navigate(new Uri("/" + start, UriKind.Relative)));
         }
 
+        bool suspendedForChooser;
+
         /// <summary>Runs an action on the UI thread, then the queued work; an unhandled exception goes
         /// to Application.UnhandledException, and ends the app when no handler takes it.</summary>
         public void Run(Action action)
@@ -59,6 +62,14 @@ namespace PhoneShell
                 }
             }
             if (App != null && App.IsTerminated) Closed = true;
+            if (PhoneStandIn.Tasks.Pending != null && !suspendedForChooser)
+            {
+                // A chooser covers the app: the page is left and the app deactivated, as on the phone.
+                suspendedForChooser = true;
+                Out.WriteLine("chooser open: " + PhoneStandIn.Tasks.Pending.Name + " (pick <file> or cancel)");
+                Deactivate();
+            }
+            else if (PhoneStandIn.Tasks.Pending == null) suspendedForChooser = false;
         }
 
         MessageBoxResult Ask(string text, string caption, MessageBoxButton buttons)
@@ -84,6 +95,102 @@ namespace PhoneShell
             if (item is ApplicationBarMenuItem bi) { Run(() => bi.RaiseClick()); return; }
             FrameworkElement fe = item as FrameworkElement ?? throw new ArgumentException("no element named " + name + " on this page");
             Run(() => fe.RaiseTap(new Point(fe.ActualWidth / 2, fe.ActualHeight / 2)));
+        }
+
+        static Point? ParsePoint(string s)
+        {
+            if (string.IsNullOrEmpty(s)) return null;
+            string[] xy = s.Split(',');
+            return new Point(double.Parse(xy[0], CultureInfo.InvariantCulture), double.Parse(xy[1], CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>Taps a named element at a point of its own (default: its centre).</summary>
+        public void TapAt(string name, string point)
+        {
+            FrameworkElement fe = Find(name);
+            Point? p = ParsePoint(point);
+            Run(() => { fe.RaiseTap(p); GestureService.Tap(fe, p ?? Centre(fe)); });
+        }
+
+        static Point Centre(FrameworkElement fe) { return new Point(fe.ActualWidth / 2, fe.ActualHeight / 2); }
+
+        /// <summary>A one-finger drag over a named element through points of its own (manipulation and toolkit drag events).</summary>
+        public void Drag(string name, params string[] points)
+        {
+            FrameworkElement fe = Find(name);
+            Point[] path = points.Select(p => ParsePoint(p).Value).ToArray();
+            Run(() => { fe.RaiseDrag(path); GestureService.Drag(fe, path[0], path[path.Length - 1]); });
+        }
+
+        /// <summary>A quick horizontal or vertical flick across a named element.</summary>
+        public void Flick(string name, string direction)
+        {
+            FrameworkElement fe = Find(name);
+            Point c = Centre(fe);
+            double dx = direction == "left" ? -150 : direction == "right" ? 150 : 0, dy = direction == "up" ? -150 : direction == "down" ? 150 : 0;
+            Run(() => GestureService.Flick(fe, c, new Point(c.X + dx, c.Y + dy)));
+        }
+
+        /// <summary>A two-finger pinch about a named element's centre to the given scale.</summary>
+        public void Pinch(string name, double scale)
+        {
+            FrameworkElement fe = Find(name);
+            Point c = Centre(fe);
+            Run(() =>
+            {
+                fe.RaisePinch(c, 1 + (scale - 1) / 2, scale);
+                GestureService.Pinch(fe, new Point(c.X - 50, c.Y), new Point(c.X + 50, c.Y), new Point(c.X - 50 * scale, c.Y), new Point(c.X + 50 * scale, c.Y));
+            });
+        }
+
+        /// <summary>Holds a finger on a named element (down) or lifts it off (up: mouse up and leave).</summary>
+        public void Press(string name, bool down)
+        {
+            FrameworkElement fe = Find(name);
+            Run(() =>
+            {
+                if (down) fe.RaiseMouse(UIElement.MouseLeftButtonDownEvent);
+                else { fe.RaiseMouse(UIElement.MouseLeftButtonUpEvent); fe.RaiseMouse(UIElement.MouseLeaveEvent); }
+            });
+        }
+
+        public void Type(string name, string text)
+        {
+            FrameworkElement fe = Find(name);
+            if (fe is TextBox tb) Run(() => tb.TypeText(text));
+            else if (fe is PasswordBox pb) Run(() => pb.TypeText(text));
+            else throw new ArgumentException(name + " is not a text box");
+        }
+
+        public void Slide(string name, double value)
+        {
+            RangeBase r = Find(name) as RangeBase ?? throw new ArgumentException(name + " is not a slider");
+            Run(() => r.SetValueFromInput(value));
+        }
+
+        /// <summary>Answers the pending chooser with a picture file (null: the user cancels); the app
+        /// comes back as from a chooser: Activated, Completed, then the page's OnNavigatedTo(Back).</summary>
+        public void Pick(string file)
+        {
+            var chooser = PhoneStandIn.Tasks.Pending ?? throw new ArgumentException("no chooser is open");
+            if (file != null && !File.Exists(file)) throw new ArgumentException("no file " + file);
+            Run(() => PhoneApplicationService.Current.RaiseActivated(true));
+            Run(() => { if (file == null) chooser.Cancel(); else chooser.Answer(Path.GetFullPath(file)); });
+            Run(() => Frame.Resume());
+        }
+
+        /// <summary>The user leaves the app (Start key): the page is left, Deactivated is raised.</summary>
+        public void Deactivate()
+        {
+            Run(() => Frame.Suspend());
+            Run(() => PhoneApplicationService.Current.RaiseDeactivated());
+        }
+
+        /// <summary>The user comes back; tombstoned: the instance was not kept in memory.</summary>
+        public void Activate(bool tombstoned)
+        {
+            Run(() => PhoneApplicationService.Current.RaiseActivated(!tombstoned));
+            Run(() => Frame.Resume());
         }
 
         /// <summary>The hardware Back key; on the first page it closes the app.</summary>

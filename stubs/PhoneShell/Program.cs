@@ -1,6 +1,8 @@
 // The start (stand-in for the phone's shell): `dotnet run --project stubs/PhoneShell`, then one
 // command a line (see `help`).
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Windows;
 
 namespace PhoneShell
@@ -8,7 +10,16 @@ namespace PhoneShell
     public static class Program
     {
         const string Help = @"commands:
-  tap <name|app-bar text>   tap a named element, or an app-bar button or menu item
+  tap <name|app-bar text> [x,y]  tap a named element (at a point of its own), or an app-bar button or menu item
+  drag <name> x,y x,y ...   drag a finger over a named element through points of its own
+  flick <name> left|right|up|down
+  pinch <name> <scale>      pinch a named element to a scale (e.g. 1.5, or 0.7 to zoom out)
+  press <name> / release <name>   hold a finger on an element, lift it
+  type <name> <text>        type into a text box (replacing its text)
+  slide <name> <value>      move a slider
+  pick <file>               answer the open photo chooser or camera with a picture file
+  cancel                    cancel the open chooser
+  deactivate / activate [tombstoned]   leave the app and come back
   back                      the hardware Back key
   show [file.png]           list the page's named elements and write a PNG of the page
   quit                      end
@@ -35,7 +46,21 @@ a message box waits for: ok | cancel | yes | no";
                 {
                     switch (w[0])
                     {
-                        case "tap": phone.Tap(arg); break;
+                        case "tap":
+                            string[] t = arg.Split(' ');
+                            if (t.Length > 1) phone.TapAt(t[0], t[1]); else phone.Tap(arg);
+                            break;
+                        case "drag": string[] d = arg.Split(' '); phone.Drag(d[0], d.Skip(1).ToArray()); break;
+                        case "flick": string[] f = arg.Split(' '); phone.Flick(f[0], f[1]); break;
+                        case "pinch": string[] p = arg.Split(' '); phone.Pinch(p[0], double.Parse(p[1], CultureInfo.InvariantCulture)); break;
+                        case "press": phone.Press(arg, true); break;
+                        case "release": phone.Press(arg, false); break;
+                        case "type": string[] y = arg.Split(' ', 2); phone.Type(y[0], y.Length > 1 ? y[1] : ""); break;
+                        case "slide": string[] v = arg.Split(' '); phone.Slide(v[0], double.Parse(v[1], CultureInfo.InvariantCulture)); break;
+                        case "pick": phone.Pick(arg); break;
+                        case "cancel": phone.Pick(null); break;
+                        case "deactivate": phone.Deactivate(); break;
+                        case "activate": phone.Activate(arg == "tombstoned"); break;
                         case "back": phone.Back(); break;
                         case "show": phone.Show(arg ?? "screen" + (++shots) + ".png"); break;
                         case "quit": return 0;
@@ -43,7 +68,7 @@ a message box waits for: ok | cancel | yes | no";
                         default: Console.WriteLine("unknown command; type help"); break;
                     }
                 }
-                catch (ArgumentException x) { Console.WriteLine(x.Message); }
+                catch (Exception x) when (x is ArgumentException || x is FormatException || x is IndexOutOfRangeException || x is NullReferenceException) { Console.WriteLine(x.Message); }
             }
             return 0;
         }

@@ -103,6 +103,18 @@ namespace System.Windows.Controls
             page.RaiseLoaded();
         }
 
+        /// <summary>The app is covered (a chooser, the Start key): the page is left for outside the app.</summary>
+        internal void Suspend()
+        {
+            (Content as Page)?.RaiseNavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")) { NavigationMode = NavigationMode.New });
+        }
+
+        /// <summary>The app comes back: its page is navigated to again.</summary>
+        internal void Resume()
+        {
+            if (Content is Page p) p.RaiseNavigatedTo(new NavigationEventArgs(p, CurrentSource) { NavigationMode = NavigationMode.Back });
+        }
+
         /// <summary>The hardware Back key: the page may cancel it, else the frame goes back, else the app closes (true).</summary>
         internal bool PressBackKey()
         {
