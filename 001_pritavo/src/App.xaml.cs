@@ -47,6 +47,7 @@ namespace pritavo
             InitializeComponent();
             // Phone-specific initialization
             InitializePhoneApplication();
+            ReadSource();
             // Show graphics profiling information while debugging.
             Microsoft.Phone.Controls.ThemeManager.ToDarkTheme();
             if (Debugger.IsAttached)
@@ -132,6 +133,11 @@ namespace pritavo
         #region 初始化框架定义，读取进度条方法
         private void ReadSource()
         {
+            // 已下载素材列表存放在程序设置里，程序退出或切到后台时随设置保存
+            if (IsolatedStorageSettings.ApplicationSettings.Contains("materialList"))
+                materialList = (List<Material>)IsolatedStorageSettings.ApplicationSettings["materialList"];
+            else
+                IsolatedStorageSettings.ApplicationSettings["materialList"] = materialList;
         }
         // Do not add any additional code to this method
         private void InitializePhoneApplication()

@@ -12,39 +12,39 @@ namespace pritavo
     {
         /// <summary>
         /// Maps a category ID to its isolated storage folder. Paths are relative and use
-        /// backslashes.
+        /// slashes.
         /// </summary>
         private static List<ImageDirectory> ImageDirectoryList = new List<ImageDirectory>()
         {
             new ImageDirectory(){
                 ID="1001",
                 CategoryName="简单边框",
-                Path="SuCai\\Borders\\ColorBorder",
-                SearchPattern="SuCai\\Borders\\ColorBorder\\*"
+                Path="SuCai/Borders/ColorBorder",
+                SearchPattern="SuCai/Borders/ColorBorder/*"
             },
              new ImageDirectory(){
                 ID="1002",
                 CategoryName="炫彩边框",
-                Path="SuCai\\Borders\\SimpleBorder",
-                SearchPattern="SuCai\\Borders\\SimpleBorder\\*"
+                Path="SuCai/Borders/SimpleBorder",
+                SearchPattern="SuCai/Borders/SimpleBorder/*"
             },
              new ImageDirectory(){
                 ID="1003",
                 CategoryName="会话气泡",
-                Path="SuCai\\Words",
-                SearchPattern="SuCai\\Words\\*"
+                Path="SuCai/Words",
+                SearchPattern="SuCai/Words/*"
             },
              new ImageDirectory(){
                 ID="1004",
                 CategoryName="拼图边框",
-                Path="SuCai\\Puzzle\\ModelPuzzle",
-                SearchPattern="SuCai\\Puzzle\\ModelPuzzle\\*"
+                Path="SuCai/Puzzle/ModelPuzzle",
+                SearchPattern="SuCai/Puzzle/ModelPuzzle/*"
             },
              new ImageDirectory(){
                 ID="1005",
                 CategoryName="自由拼图背景",
-                Path="SuCai\\Puzzle\\FreePuzzle",
-                SearchPattern="SuCai\\Puzzle\\FreePuzzle\\*"
+                Path="SuCai/Puzzle/FreePuzzle",
+                SearchPattern="SuCai/Puzzle/FreePuzzle/*"
             }
         };
 
@@ -63,9 +63,9 @@ namespace pritavo
             if (!Directory.Exists(path))
                 storage.CreateDirectory(path);
 
-            // A trailing backslash is added so callers can append a file name. For example, 1003
-            // gives SuCai\Words\.
-            return path + "\\";
+            // A trailing slash is added so callers can append a file name. For example, 1003
+            // gives SuCai/Words/.
+            return path + "/";
         }
 
         public static void GetImageStoragePath(string id, out string categoryName, out string searchPattern, out string path)
@@ -78,7 +78,7 @@ namespace pritavo
                 storage.CreateDirectory(img.Path);
             categoryName = img.CategoryName;
             searchPattern = img.SearchPattern;
-            path = img.Path + "\\";
+            path = img.Path + "/";
         }
     }
 

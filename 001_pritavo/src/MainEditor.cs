@@ -735,7 +735,7 @@ namespace pritavo
                         // uses up that number.
                         Add_Settings("SavedImageIndex", lImgIndex);
                         //完整的文件名
-                        string strimageName = string.Format("{0}\\{1}.jpg", "Shared/ShellContent/SavedImages", lImgIndex);
+                        string strimageName = string.Format("{0}/{1}.jpg", "Shared/ShellContent/SavedImages", lImgIndex);
                         if (isoStore.FileExists(strimageName))
                             isoStore.DeleteFile(strimageName);
                         IsolatedStorageFileStream fs = isoStore.CreateFile(strimageName); 

@@ -1,6 +1,8 @@
 using System;
 using System.IO.IsolatedStorage;
 using System.Windows;
+using System.Xml.Linq;
+using Microsoft.Phone.Info;
 
 namespace pritavo
 {
@@ -78,6 +80,73 @@ namespace pritavo
         public static string GetFileNameFromPath(string path)
         {
             return path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+        }
+
+        /// <summary>
+        /// 文字宽度超过 maxWidth（像素）时截成首尾两段，由调用者以"..."连接；不超过时 tail 为空
+        /// </summary>
+        public static void CutWord(string text, out string head, out string tail, int maxWidth)
+        {
+            head = text ?? "";
+            tail = "";
+            if (TextWidth(head) <= maxWidth) return;
+            string all = head;
+            for (int n = all.Length - 1; n >= 0; n--)
+            {
+                head = all.Substring(0, (n + 1) / 2);
+                tail = all.Substring(all.Length - n / 2);
+                if (TextWidth(head + "..." + tail) <= maxWidth) return;
+            }
+        }
+
+        private static double TextWidth(string text)
+        {
+            var tb = new System.Windows.Controls.TextBlock { Text = text };
+            tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            return tb.DesiredSize.Width;
+        }
+
+        /// <summary>
+        /// 应用版本号（清单 WMAppManifest.xml 中的 Version）
+        /// </summary>
+        public static string GetVesion()
+        {
+            var info = Application.GetResourceStream(new Uri("WMAppManifest.xml", UriKind.Relative));
+            return XDocument.Load(info.Stream).Root.Element("App").Attribute("Version").Value;
+        }
+
+        /// <summary>
+        /// 系统版本
+        /// </summary>
+        public static string GetSystemVersion()
+        {
+            return Environment.OSVersion.ToString();
+        }
+
+        /// <summary>
+        /// 应用可用内存上限（字节）
+        /// </summary>
+        public static long ApplicationMemoryUsageLimit()
+        {
+            return DeviceStatus.ApplicationMemoryUsageLimit;
+        }
+
+        public static string DeviceName()
+        {
+            return DeviceStatus.DeviceName;
+        }
+
+        public static string DeviceManufacturer()
+        {
+            return DeviceStatus.DeviceManufacturer;
+        }
+
+        /// <summary>
+        /// 设备信息：厂商 机型
+        /// </summary>
+        public static string GetDeviceInfo()
+        {
+            return DeviceManufacturer() + " " + DeviceName();
         }
     }
 }

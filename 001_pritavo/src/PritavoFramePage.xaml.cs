@@ -71,9 +71,8 @@ namespace pritavo
                     selectedIndex = base.NavigationContext.QueryString["Param1"];
                 }
                 // A Param1 value of "OK" means a sub-page finished, so the edited bitmap is shown
-                // again. This happens in OnNavigatedTo, which can run before Loaded has created
-                // _scaleManager.
-                if (selectedIndex == "OK" && App.mainEditor.ShowBitmap != null)
+                // again. On a new page _scaleManager does not exist yet, and Loaded shows it.
+                if (selectedIndex == "OK" && App.mainEditor.ShowBitmap != null && this._scaleManager != null)
                 {
                     this._scaleManager.SetShowImage(App.mainEditor.ShowBitmap);
                 }

@@ -19,7 +19,6 @@ using pritavo.CommonCs;
 using AlgorithmLabClassLibrary;
 using ApplicationBarControl;
 using Pritavo.Phone.WpDsp;
-using pritavo.StickCs;
 
 namespace pritavo
 {
@@ -527,6 +526,62 @@ namespace pritavo
             }
         }
 
+        //切换拼图类型时只显示该类型的编辑区
+        private void ResetLayOut(int type)
+        {
+            GridFreePuzzle.Visibility = type == 0 ? Visibility.Visible : Visibility.Collapsed;
+            GridModelPuzzle.Visibility = type == 1 ? Visibility.Visible : Visibility.Collapsed;
+            GridPhotoSplice.Visibility = type == 2 ? Visibility.Visible : Visibility.Collapsed;
+            SingPicBottomLayout(false);
+            selectgrid = null;
+        }
+
+        //单张图片设置栏与菜单栏互换
+        private void SingPicBottomLayout(bool isShow)
+        {
+            GridBottomPicSet.Visibility = isShow ? Visibility.Visible : Visibility.Collapsed;
+            MyApplicationBar.Visibility = isShow ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        private T FindFirstVisualChild<T>(DependencyObject obj, string name) where T : FrameworkElement
+        {
+            List<T> list = new List<T>();
+            FindVisualChild<T>(obj, list);
+            return list.FirstOrDefault(c => c.Name == name);
+        }
+
+        //保存：当前拼图类型生成结果图，交给保存分享页
+        private void Item_Save_Click(object sender, EventArgs e)
+        {
+            WriteableBitmap result;
+            if (curOperateType == 0)
+            {
+                var borders = freeCanvas.Children.Cast<Border>().OrderBy(b => Canvas.GetZIndex(b)).ToList();
+                result = FreeTemplate.GetResultImage(freebackgroundimage.Source as BitmapSource,
+                    borders.Select(b => imagelist[freeCanvas.Children.IndexOf(b)]).ToArray(),
+                    borders.Select(b => new Rect(Canvas.GetLeft(b) / rate, Canvas.GetTop(b) / rate, b.Width / rate, b.Height / rate)).ToArray(),
+                    borders.Select(b => ((System.Windows.Media.CompositeTransform)b.RenderTransform).Rotation).ToArray());
+            }
+            else if (curOperateType == 1)
+            {
+                // 每格取屏幕上看到的部分（按滚动位置裁剪）
+                var cells = modelcanvas.Children.Cast<Grid>().OrderBy(g => (int)g.Tag).Select(g => (ScrollViewer)g.Children[0]).ToList();
+                result = modelimgTemplate.GetResultImage(cells.Select(sv => (WriteableBitmap)((Image)sv.Content).Source).ToArray(), cells.Select(sv =>
+                {
+                    Image image = (Image)sv.Content;
+                    double k = ((WriteableBitmap)image.Source).PixelWidth / image.Width;
+                    return new Rect(sv.HorizontalOffset * k, sv.VerticalOffset * k, ((Grid)sv.Parent).Width * k, ((Grid)sv.Parent).Height * k);
+                }).ToArray());
+            }
+            else
+            {
+                result = imgSplice.GetResultImage(splicecanvas.Children.Cast<Image>().OrderBy(i => (int)i.Tag).Select(i => (BitmapSource)i.Source).ToArray());
+            }
+            App.mainEditor.SetMainBitmapToSave(result);
+            App.mainEditor.SavePuzzleShareImage();
+            NavigationService.Navigate(new Uri("/View/SaveSharePage.xaml", UriKind.Relative));
+        }
+
         /// <summary>
         /// 清理内存
         /// </summary>
@@ -687,19 +742,19 @@ namespace pritavo
 
             if (viewers.Count >= 1)
             {
-                ScrollViewer scrollViewer = viewers.First();
+                scrollViewer = viewers.First();
                 List<ScrollBar> scrollBars = new List<ScrollBar>();
                 FindVisualChild<ScrollBar>(scrollViewer, scrollBars);
 
                 foreach (var item in scrollBars)
                 {
-                    if (item.Orientation == Orientation.Vertical)
+                    if (item.Orientation == System.Windows.Controls.Orientation.Vertical)
                     {
                         // This removal does nothing, because a new lambda is a different delegate
                         // from the one that was added. Each Loaded event adds one more handler
                         // that sets the interval to 400 ms.
-                        item.ValueChanged -= (s, ev) => { timer.Interval = TimeSpan.FromMilliseconds(800); };
-                        item.ValueChanged += (s, ev) => { timer.Interval = TimeSpan.FromMilliseconds(400); };
+                        item.ValueChanged -= (s, ev) => { tmr.Interval = TimeSpan.FromMilliseconds(800); };
+                        item.ValueChanged += (s, ev) => { tmr.Interval = TimeSpan.FromMilliseconds(400); };
                     }
                 }
             }

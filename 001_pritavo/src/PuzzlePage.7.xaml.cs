@@ -5,13 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using pritavo.Common.Base;
+using Pritavo.Phone.WpDsp;
 using Microsoft.Phone.Controls;
-using Pritavo_Phone_Core.Common.Network;
-using Pritavo_Phone_Core.Common.Performance;
 using ImageTools;
 using System.Xml.Linq;
-using Pritavo_Phone_Core.Common.Utils;
 using System.IO.IsolatedStorage;
 using Wp8CameraFilterComp;
 using Microsoft.Xna.Framework.Media;
@@ -20,15 +17,12 @@ using Microsoft.Xna.Framework.Media.PhoneExtensions;
 using System.Windows.Resources;
 using Microsoft.Phone.Shell;
 using System.Windows.Media.Imaging;
-using pritavo.AutoComplete;
 using UmengSDK;
 using System.Windows.Threading;
 using System.Security.Cryptography;
 using Microsoft.Phone.Storage;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using pritavo.Common;
-using pritavo.Controls;
 
 namespace pritavo
 {
@@ -345,6 +339,131 @@ namespace pritavo
             needResumeImage = false;
         }
         
+        //切换到模板拼图
+        private void Item_ModelPuzzle_Click(object sender, EventArgs e)
+        {
+            ClearMemoryData();
+            if (curOperateType == 1)
+            {
+                return;
+            }
+            curOperateType = 1;
+            ClearOtherPuzzleResource();
+            ResetLayOut(1);
+            ModelPuzzleReset(false);
+            if (imagelist.Count == 0)
+            {
+                return;
+            }
+            StartModelPuzzle();
+            ResetApplicationBarStatus(0);
+            PritavoDefine.IsRecentlyChanged = true;
+            PritavoDefine.IsSaved = false;
+        }
+
+        private void ModelPuzzleReset(bool reLoadListFlag)
+        {
+            if (reLoadListFlag)
+            {
+                imagelist = new List<WriteableBitmap>();
+            }
+            modelcanvas.Children.Clear();
+            modelimgTemplate = new CImageTemplatePuzzle();
+        }
+
+        //开始模板拼图：按张数读取模板，相框和底纹用第一个边框
+        private void StartModelPuzzle()
+        {
+            modelimgTemplate.ReadTemplatePuzzleFrameFile("SuCai/Puzzle/ModelPuzzle/BianKuang/10040000.ptbj", "SuCai/Puzzle/ModelPuzzle/00" + imagelist.Count + "-00" + modelbptnum + ".mtpt");
+            modelimgTemplate.SetTextureImage(new BitmapImage(new Uri("/SuCai/Puzzle/ModelPuzzle/BianKuang/dw0000.jpg", UriKind.Relative)));
+            Modelbackgroundimage.Source = modelimgTemplate.GetResultFrameImage(MODELPUZZLEWIDTH);
+            if (verticalScrollViewerInertiaTimer == null)
+            {
+                verticalScrollViewerInertiaTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(INERTIATIMERINTERVAL) };
+                verticalScrollViewerInertiaTimer.Tick += (a, b) =>
+                {
+                    if (verticalVelocityPerScrollTime <= 0) { verticalScrollViewerInertiaTimer.Stop(); return; }
+                    perModelScrollViewer.ScrollToVerticalOffset(perModelScrollViewer.VerticalOffset + (isScrollUp ? -verticalVelocityPerScrollTime : verticalVelocityPerScrollTime));
+                    verticalVelocityPerScrollTime -= 5;
+                };
+                horizontalScrollViewerInertiaTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(INERTIATIMERINTERVAL) };
+                horizontalScrollViewerInertiaTimer.Tick += (a, b) =>
+                {
+                    if (horizontalVelocityPerScrollTime <= 0) { horizontalScrollViewerInertiaTimer.Stop(); return; }
+                    perModelScrollViewer.ScrollToHorizontalOffset(perModelScrollViewer.HorizontalOffset + (isScrollLeft ? -horizontalVelocityPerScrollTime : horizontalVelocityPerScrollTime));
+                    horizontalVelocityPerScrollTime -= 5;
+                };
+            }
+            for (int i = 0; i < imagelist.Count; i++)
+            {
+                ModelAddPerPicture(i);
+            }
+        }
+
+        //每个格子：ScrollViewer里放图片，点选后可旋转/翻转/替换，按住后拖到别的格子交换
+        private void ModelAddPerPicture(int i)
+        {
+            Rect r = modelimgTemplate.GetTemplatePuzzleRectWithIndex(i);
+            Grid grid = new Grid() { Width = r.Width, Height = r.Height, Tag = i };
+            Canvas.SetLeft(grid, r.X);
+            Canvas.SetTop(grid, r.Y);
+            WriteableBitmap bmp = imagelist[i];
+            Image image = new Image() { Source = bmp, Stretch = System.Windows.Media.Stretch.Fill };
+            if ((double)bmp.PixelHeight / Math.Max(1, bmp.PixelWidth) > r.Height / Math.Max(1.0, r.Width))
+            {
+                image.Width = r.Width + 10;
+                image.Height = bmp.PixelHeight * ((r.Width + 10) / Math.Max(1, bmp.PixelWidth));
+            }
+            else
+            {
+                image.Height = r.Height + 10;
+                image.Width = bmp.PixelWidth * ((r.Height + 10) / Math.Max(1, bmp.PixelHeight));
+            }
+            ScrollViewer sv = new ScrollViewer() { Content = image, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            grid.Children.Add(sv);
+            modelcanvas.Children.Add(grid);
+
+            grid.Tap += (a, e) =>
+            {
+                if (selectgrid != null)
+                {
+                    selectgrid.Children.Remove(selectrect);
+                }
+                selectgrid = grid;
+                grid.Children.Add(selectrect);
+                SingPicBottomLayout(true);
+            };
+            grid.Hold += (a, e) =>
+            {
+                move = true;
+                needResumeImage = true;
+                modelPuzzleGrid = grid;
+                perModelScrollViewer = sv;
+                pictureimage = image;
+                changeoriginleft = Canvas.GetLeft(grid);
+                changeorigintop = Canvas.GetTop(grid);
+                changeoriginHorizontal = sv.HorizontalOffset;
+                changeoriginVertical = sv.VerticalOffset;
+                changeimage = new Border() { Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0x66, 0xFF, 0xFF, 0xFF)) };
+                grid.Children.Add(changeimage);
+                Canvas.SetZIndex(grid, 2);
+            };
+            GestureListener listener = GestureService.GetGestureListener(grid);
+            listener.DragDelta += (a, e) =>
+            {
+                if (move)
+                {
+                    Canvas.SetLeft(grid, Canvas.GetLeft(grid) + e.HorizontalChange);
+                    Canvas.SetTop(grid, Canvas.GetTop(grid) + e.VerticalChange);
+                    return;
+                }
+                perModelScrollViewer = sv;
+                sv.ScrollToHorizontalOffset(sv.HorizontalOffset - e.HorizontalChange);
+                sv.ScrollToVerticalOffset(sv.VerticalOffset - e.VerticalChange);
+            };
+            listener.DragCompleted += OnDragCompleted;
+        }
+
         public void ScrollViewer_OnScrollingVHOperation(object s, RoutedPropertyChangedEventArgs<double> args)
         {
             // Loads more photos once the offset is within 250 px of the end. Example:

@@ -17,7 +17,6 @@ using Phone.Controls;
 using System.IO.IsolatedStorage;
 using System.IO;
 using pritavo.CommonCs;
-using pritavo.DspIo;
 using Pritavo.Phone.WpDsp;
 using Microsoft.Xna.Framework.Graphics;
 using System.Windows.Threading;
@@ -66,9 +65,7 @@ namespace pritavo
             InitializeComponent();
 
 
-            // ActualWidth is usually still zero in the constructor before layout, so this scale
-            // can end up zero here.
-            rate = this.freeCanvas.ActualWidth / 640;
+            rate = this.freeCanvas.Width / 640;
 
             tmr.Interval = TimeSpan.FromMilliseconds(INERTIATIMERINTERVAL);
             tmr.Tick += new EventHandler(OnTimerTick);
@@ -81,7 +78,7 @@ namespace pritavo
             //替换图片
             backgroundworkerReplace = new BackgroundWorker();
             backgroundworkerReplace.DoWork += new DoWorkEventHandler(backgroundworkerReplace_DoWork);
-            backgroundworkerReplace.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundworkerReplace_RunWorkerCompleted);
+            backgroundworkerReplace.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackgroundWorkerCompleted);
 
             //读取照片
             InitMemory();
@@ -424,6 +421,20 @@ namespace pritavo
         #region model puzzle
         private bool isEndDeal = false;
         private bool ismodelfirst = false;
+        //拖动交换格子
+        private bool move = false;
+        private bool needResumeImage = false;
+        private Grid modelPuzzleGrid;
+        private Image pictureimage;
+        private UIElement changeimage;
+        private ScrollViewer perModelScrollViewer;
+        private ScrollViewer scrollViewer;
+        private double changeoriginleft, changeorigintop, changeoriginHorizontal, changeoriginVertical;
+        private double rat1, rat2;
+        //格子内图片的惯性滑动
+        private bool isScrollUp, isScrollLeft;
+        private double verticalVelocityPerScrollTime, horizontalVelocityPerScrollTime;
+        private DispatcherTimer verticalScrollViewerInertiaTimer, horizontalScrollViewerInertiaTimer;
 
 
         CompositeTransform spliceCompositeTransform = new CompositeTransform()

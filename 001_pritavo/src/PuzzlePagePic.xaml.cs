@@ -125,6 +125,14 @@ namespace pritavo
             });
         }
         #endregion
+        //替换选中的格子图片
+        private void btnReplacePic_Click(object sender, RoutedEventArgs e)
+        {
+            PhotoChooserTask photochooser = new PhotoChooserTask();
+            photochooser.Completed += photochooser_Completed;
+            photochooser.Show();
+        }
+
         #region photochooser_Completed
         private void photochooser_Completed(object sender, PhotoResult e)
         {

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using pritavo.images;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Runtime.Serialization.Json;

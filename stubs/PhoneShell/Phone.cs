@@ -13,6 +13,8 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 
 namespace PhoneShell
 {
@@ -28,11 +30,19 @@ namespace PhoneShell
 
         public PhoneApplicationPage Page { get { return Frame?.Content as PhoneApplicationPage; } }
 
-        /// <summary>Loads the app, raises Launching and navigates to the manifest's start page.</summary>
-        public void Start()
+        /// <summary>Loads the app, raises Launching and navigates to the manifest's start page, or to a deep
+        /// link the phone opens the app with (e.g. the lock-screen settings' /MainPage.xaml?WallpaperSettings=1).</summary>
+        public void Start(string deepLink = null)
         {
             Dispatcher.AttachUIThread();
             MessageBox.Asker = Ask;
+            // The outside servers the app calls are the local stand-in server: the app's HTTP goes to it as a proxy.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(LocalServer.Server.Start());
+            // The platform trusts the stand-in server's certificate (https goes to it through the proxy); the Sina SDK talks to it directly.
+#pragma warning disable SYSLIB0014
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => c != null && c.GetCertHashString() == LocalServer.Server.Certificate.GetCertHashString();
+#pragma warning restore SYSLIB0014
+            WeiboSdk.SdkData.Server = LocalServer.Server.Start();
             Assembly asm = Assembly.Load("pritavo");
             string manifest = Path.Combine(PhoneStandIn.AppContent.Root, "Properties", "WMAppManifest.xml");
             string start = XDocument.Load(manifest).Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
@@ -41,10 +51,11 @@ namespace PhoneShell
             Frame = PhoneApplicationFrame.Current;
             Frame.Navigated += (s, e) => Out.WriteLine("navigated: " + e.Uri + " (" + e.NavigationMode + ")");
             Run(() => PhoneApplicationService.Current.RaiseLaunching());
-            Run(() => Frame.Navigate(new Uri("/" + start, UriKind.Relative)));
+            Run(() => Frame.Navigate(new Uri(deepLink ?? "/" + start, UriKind.Relative)));
         }
 
         bool suspendedForChooser;
+        int launchedShown = PhoneStandIn.Tasks.Launched.Count;
 
         /// <summary>Runs an action on the UI thread, then the queued work; an unhandled exception goes
         /// to Application.UnhandledException, and ends the app when no handler takes it.</summary>
@@ -61,6 +72,8 @@ namespace PhoneShell
                     if (App == null || !App.RaiseUnhandledException(x)) { Closed = true; throw; }
                 }
             }
+            lock (PhoneStandIn.Tasks.Launched)
+                for (; launchedShown < PhoneStandIn.Tasks.Launched.Count; launchedShown++) Out.WriteLine("launched: " + PhoneStandIn.Tasks.Launched[launchedShown]);
             if (App != null && App.IsTerminated) Closed = true;
             if (PhoneStandIn.Tasks.Pending != null && !suspendedForChooser)
             {
@@ -93,8 +106,17 @@ namespace PhoneShell
             if (item == null && bar != null)
                 item = bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).OfType<ApplicationBarMenuItem>().FirstOrDefault(b => b.Text == name);
             if (item is ApplicationBarMenuItem bi) { Run(() => bi.RaiseClick()); return; }
-            FrameworkElement fe = item as FrameworkElement ?? throw new ArgumentException("no element named " + name + " on this page");
+            FrameworkElement fe = item as FrameworkElement ?? ShowingText(Page, name) ?? throw new ArgumentException("no element named " + name + " on this page");
             Run(() => fe.RaiseTap(new Point(fe.ActualWidth / 2, fe.ActualHeight / 2)));
+        }
+
+        /// <summary>The shown text of that name (an app's own app-bar button or menu item), as a finger finds it.</summary>
+        static TextBlock ShowingText(UIElement e, string text)
+        {
+            if (e == null || e.Visibility != Visibility.Visible) return null;
+            if (e is TextBlock t && t.Text == text) return t;
+            foreach (var c in e.LogicalChildren) { var f = ShowingText(c, text); if (f != null) return f; }
+            return null;
         }
 
         static Point? ParsePoint(string s)
@@ -109,7 +131,17 @@ namespace PhoneShell
         {
             FrameworkElement fe = Find(name);
             Point? p = ParsePoint(point);
-            Run(() => { fe.RaiseTap(p); GestureService.Tap(fe, p ?? Centre(fe)); });
+            // The finger lands on the topmost element there inside the named one (e.g. a list row's button).
+            UIElement at = fe;
+            Point? atP = p;
+            if (p != null)
+            {
+                Point root = fe.LocalToRoot().Transform(p.Value);
+                UIElement hit = UIElement.HitTest(Frame, root);
+                for (UIElement e = hit; e != null; e = e.parent as UIElement)
+                    if (e == fe) { at = hit; atP = hit.RootToLocal(root); break; }
+            }
+            Run(() => { at.RaiseTap(atP); GestureService.Tap(fe, p ?? Centre(fe)); });
         }
 
         static Point Centre(FrameworkElement fe) { return new Point(fe.ActualWidth / 2, fe.ActualHeight / 2); }
@@ -119,7 +151,42 @@ namespace PhoneShell
         {
             FrameworkElement fe = Find(name);
             Point[] path = points.Select(p => ParsePoint(p).Value).ToArray();
-            Run(() => { fe.RaiseDrag(path); GestureService.Drag(fe, path[0], path[path.Length - 1]); });
+            Run(() =>
+            {
+                // The touch panel's gestures come with the same touch, ahead of the manipulation events.
+                Point[] root = path.Select(p => fe.LocalToRoot().Transform(p)).ToArray();
+                for (int i = 1; i < root.Length; i++)
+                    TouchPanel.AddGesture(GestureType.FreeDrag, Vec(root[i]), Vec(new Point(root[i].X - root[i - 1].X, root[i].Y - root[i - 1].Y)));
+                TouchPanel.AddGesture(GestureType.DragComplete, Vec(root[root.Length - 1]), default);
+                fe.RaiseDrag(path);
+                GestureService.Drag(fe, path[0], path[path.Length - 1]);
+            });
+        }
+
+        static Vector2 Vec(Point p) { return new Vector2((float)p.X, (float)p.Y); }
+
+        /// <summary>Holds a finger on a point of a named element (Hold, on the topmost element there), then drags it
+        /// on through further points of the named element's own, taken where they are on the screen when the
+        /// finger goes down (toolkit drag events; their positions follow the screen, not a moved element).</summary>
+        public void Hold(string name, params string[] points)
+        {
+            FrameworkElement fe = Find(name);
+            Point[] r = points.Select(s => fe.LocalToRoot().Transform(ParsePoint(s).Value)).ToArray();
+            UIElement hit = UIElement.HitTest(Frame, r[0]), at = fe;
+            for (UIElement e = hit; e != null; e = e.parent as UIElement)
+                if (e == fe) { at = hit; break; }
+            Run(() =>
+            {
+                at.RaiseHold(at.RootToLocal(r[0]));
+                GestureService.Raise(at, l => l.HoldHandler, new Microsoft.Phone.Controls.GestureEventArgs(Frame, r[0]));
+                if (r.Length < 2) return;
+                GestureService.Raise(at, l => l.DragStartedHandler, new DragStartedGestureEventArgs(Frame, r[0]));
+                for (int i = 1; i < r.Length; i++)
+                    GestureService.Raise(at, l => l.DragDeltaHandler, new DragDeltaGestureEventArgs(Frame, r[i]) { HorizontalChange = r[i].X - r[i - 1].X, VerticalChange = r[i].Y - r[i - 1].Y });
+                Point last = r[r.Length - 1];
+                GestureService.Raise(at, l => l.DragCompletedHandler, new DragCompletedGestureEventArgs(Frame, last) { HorizontalVelocity = (last.X - r[0].X) / 0.5, VerticalVelocity = (last.Y - r[0].Y) / 0.5 });
+                GestureService.Raise(at, l => l.GestureCompletedHandler, new Microsoft.Phone.Controls.GestureEventArgs(Frame, last));
+            });
         }
 
         /// <summary>A quick horizontal or vertical flick across a named element.</summary>
@@ -138,6 +205,14 @@ namespace PhoneShell
             Point c = Centre(fe);
             Run(() =>
             {
+                Point r = fe.LocalToRoot().Transform(c);
+                foreach (double k in new[] { 1 + (scale - 1) / 2, scale })
+                {
+                    double prev = k == scale ? 1 + (scale - 1) / 2 : 1;
+                    TouchPanel.AddGesture(new GestureSample(GestureType.Pinch, TimeSpan.Zero, Vec(new Point(r.X - 50 * k, r.Y)), Vec(new Point(r.X + 50 * k, r.Y)),
+                        Vec(new Point(-50 * (k - prev), 0)), Vec(new Point(50 * (k - prev), 0))));
+                }
+                TouchPanel.AddGesture(GestureType.PinchComplete, Vec(r), default);
                 fe.RaisePinch(c, 1 + (scale - 1) / 2, scale);
                 GestureService.Pinch(fe, new Point(c.X - 50, c.Y), new Point(c.X + 50, c.Y), new Point(c.X - 50 * scale, c.Y), new Point(c.X + 50 * scale, c.Y));
             });
@@ -159,6 +234,7 @@ namespace PhoneShell
             FrameworkElement fe = Find(name);
             if (fe is TextBox tb) Run(() => tb.TypeText(text));
             else if (fe is PasswordBox pb) Run(() => pb.TypeText(text));
+            else if (fe is WebBrowser wb) { wb.FillForm(text.Split(' ')); Run(() => { }); }
             else throw new ArgumentException(name + " is not a text box");
         }
 
@@ -169,11 +245,18 @@ namespace PhoneShell
         }
 
         /// <summary>Answers the pending chooser with a picture file (null: the user cancels); the app
-        /// comes back as from a chooser: Activated, Completed, then the page's OnNavigatedTo(Back).</summary>
+        /// comes back as from a chooser: Activated, Completed, then the page's OnNavigatedTo(Back).
+        /// With no chooser open, the file is what the camera sees from now on.</summary>
         public void Pick(string file)
         {
-            var chooser = PhoneStandIn.Tasks.Pending ?? throw new ArgumentException("no chooser is open");
             if (file != null && !File.Exists(file)) throw new ArgumentException("no file " + file);
+            if (PhoneStandIn.Tasks.Pending == null && file != null)
+            {
+                Run(() => PhoneStandIn.Camera.Scene = Path.GetFullPath(file));
+                Out.WriteLine("camera sees: " + file);
+                return;
+            }
+            var chooser = PhoneStandIn.Tasks.Pending ?? throw new ArgumentException("no chooser is open");
             Run(() => PhoneApplicationService.Current.RaiseActivated(true));
             Run(() => { if (file == null) chooser.Cancel(); else chooser.Answer(Path.GetFullPath(file)); });
             Run(() => Frame.Resume());
@@ -209,6 +292,8 @@ namespace PhoneShell
         /// <summary>Prints the page's named elements and writes a PNG of the page.</summary>
         public void Show(string png)
         {
+            // what the app draws every frame (the camera's preview, ten a second) lands first
+            Dispatcher.DoEvents(150, 300);
             Out.WriteLine("page: " + Page?.GetType().FullName + " " + Frame.CurrentSource);
             if (Page?.NameScope != null)
                 foreach (var kv in Page.NameScope)

@@ -33,7 +33,7 @@ namespace pritavo.CommonCs
             {
                 foreach (string fname in fnames)//read every iamge from the iso file
                 {
-                    string fPath = IMAGESAVEDDIR +"\\"+ fname;//get the file path
+                    string fPath = IMAGESAVEDDIR +"/"+ fname;//get the file path
                     if (isoFile.FileExists(fPath))
                     {
                         var bmp = new BitmapImage();
@@ -41,7 +41,7 @@ namespace pritavo.CommonCs
                         {
                             bmp.SetSource(fs);
                         }
-                        imgs.Add(new LockScreenImage { ImgSource = bmp, FilePath = IMAGESAVEDDIR+"\\"+ fname });
+                        imgs.Add(new LockScreenImage { ImgSource = bmp, FilePath = IMAGESAVEDDIR+"/"+ fname });
                     }
                 }
             }
@@ -71,7 +71,7 @@ namespace pritavo.CommonCs
                 {
                     //note that here theest files is not the same as recently saved img,these files limit the count to two,header
                     //and the recent saved file
-                    tiles.Add(new Uri(ISODIR + IMAGESAVEDDIR +"\\"+ files[i]));
+                    tiles.Add(new Uri(ISODIR + IMAGESAVEDDIR +"/"+ files[i]));
                 }
             }
             return tiles;
@@ -86,7 +86,7 @@ namespace pritavo.CommonCs
                 {
                     // GetFileNames returns bare file names, so callers prepend the directory
                     // before opening a file.
-                    string[] files = isoFile.GetFileNames(IMAGESAVEDDIR+"\\*");//get all the file names in this dir
+                    string[] files = isoFile.GetFileNames(IMAGESAVEDDIR+"/*");//get all the file names in this dir
                     // The names come in the order GetFileNames returns them, with no sort, so they
                     // are not necessarily the newest files.
                     maxCount = Math.Min(maxCount, files.Count());
@@ -135,7 +135,7 @@ namespace pritavo.CommonCs
                     return;
                 }
 
-                string[] files = isoFile.GetFileNames(dir + "\\*");
+                string[] files = isoFile.GetFileNames(dir + "/*");
 
                 //if the file count doesn't exceed the limit,return
                 if (files.Count() <= maxExistingFileConut)
@@ -161,7 +161,7 @@ namespace pritavo.CommonCs
                     var df = files.Count() - maxExistingFileConut;
                     for (int i = 0; i < df; i++)//delete the exculude files
                     {
-                        string spath = dir +"\\"+ files[i];
+                        string spath = dir +"/"+ files[i];
                         if (isoFile.FileExists(spath))
                         {
                             isoFile.DeleteFile(spath);

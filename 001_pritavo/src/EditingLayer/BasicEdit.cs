@@ -3,7 +3,6 @@ using System.Windows.Media.Imaging;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Pritavo_Phone_Core;
-using Pritavo.Phone.WpDsp;
 
 namespace pritavo.EditingLayer
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
-using Pritavo_Phone_Core;
 using Pritavo.Phone.WpDsp;
 
 namespace pritavo.EditingLayer

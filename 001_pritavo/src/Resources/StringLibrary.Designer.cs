@@ -443,6 +443,12 @@ namespace pritavo.Resources {
             }
         }
         
+        public static string ProgressIndicatorIsLoading {
+            get {
+                return ResourceManager.GetString("ProgressIndicatorIsLoading", resourceCulture);
+            }
+        }
+        
         public static string PivotCamera {
             get {
                 return ResourceManager.GetString("PivotCamera", resourceCulture);

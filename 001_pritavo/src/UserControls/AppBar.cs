@@ -22,6 +22,7 @@ namespace pritavo.UserControls
     [TemplatePart(Name = EXPANDER, Type = typeof(StackPanel))]
     [TemplatePart(Name = ROUNDBUTTONS, Type = typeof(ItemsControl))]
     [TemplatePart(Name = MENUITEMS, Type = typeof(ScrollViewer))]
+    [ContentProperty("ApplicationBarIconButtons")]
     public class AppBar : Control
     {
         private const string ROOT = "AppBarLayout";

@@ -49,6 +49,8 @@ namespace PhoneStandIn
             int c = s.IndexOf(";component/", StringComparison.OrdinalIgnoreCase);
             if (c >= 0) s = s.Substring(c + ";component/".Length);
             s = Uri.UnescapeDataString(s);
+            // The XAP holds Properties/WMAppManifest.xml at its root.
+            if (s.TrimStart('/').Equals("WMAppManifest.xml", StringComparison.OrdinalIgnoreCase)) s = "Properties/WMAppManifest.xml";
             string dir = Root;
             if (dir != null)
             {

@@ -1,5 +1,5 @@
 // Stand-in for the phone's controls in Microsoft.Phone.Controls (phone platform stand-in): PageOrientation,
-// DrawingSurface, Pivot/PivotItem, WebBrowser (no network: a navigation completes empty), the jump-list converters.
+// DrawingSurface, Pivot/PivotItem, WebBrowser (page loading: Added/WebBrowserPages.cs), the jump-list converters.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -35,7 +35,7 @@ namespace Microsoft.Phone.Controls
         public PivotItem Item { get; private set; }
     }
 
-    /// <summary>Pages of items, one shown at a time (the selected one); selecting raises LoadedPivotItem.</summary>
+    /// <summary>Pages of items, one shown at a time (the selected one); selecting raises LoadedPivotItem, once the pivot is loaded.</summary>
     public partial class Pivot : Selector
     {
         public static readonly DependencyProperty TitleProperty = Reg("Title", typeof(object), typeof(Pivot));
@@ -46,8 +46,9 @@ namespace Microsoft.Phone.Controls
         {
             SelectionChanged += (s, e) =>
             {
-                foreach (var o in e.AddedItems) if (Container(o) is PivotItem p) LoadedPivotItem?.Invoke(this, new PivotItemEventArgs(p));
+                if (IsLoaded) foreach (var o in e.AddedItems) if (Container(o) is PivotItem p) LoadedPivotItem?.Invoke(this, new PivotItemEventArgs(p));
             };
+            Loaded += (s, e) => { if (Container(SelectedItem) is PivotItem p) LoadedPivotItem?.Invoke(this, new PivotItemEventArgs(p)); };
         }
 
         object Container(object item) { return ItemContainerGenerator.ContainerFromItem(item); }
@@ -77,16 +78,7 @@ namespace Microsoft.Phone.Controls
         public event LoadCompletedEventHandler LoadCompleted;
         public event EventHandler<NavigationEventArgs> Navigated;
 
-        public void Navigate(Uri uri)
-        {
-            SetValue(SourceProperty, uri);
-            Dispatcher.BeginInvoke(() =>
-            {
-                var e = new NavigationEventArgs(null, uri);
-                Navigated?.Invoke(this, e);
-                LoadCompleted?.Invoke(this, e);
-            });
-        }
+        public void Navigate(Uri uri) { Load(uri, null); }
     }
 
     public partial class JumpListItemBackgroundConverter : IValueConverter

@@ -105,7 +105,7 @@ namespace Rendering
                     }
                 }
                 double w = e.actualWidth, h = e.actualHeight;
-                c.Save();
+                int saved = c.Save();
                 var m = ToSk(placement ?? e.LocalToParent());
                 c.Concat(m);
                 if (e.Opacity < 1) c.SaveLayer(new SKPaint { Color = SKColors.White.WithAlpha((byte)Math.Round(255 * e.Opacity)) });
@@ -113,7 +113,7 @@ namespace Rendering
                 if (e is ScrollViewer) c.ClipRect(new SKRect(0, 0, (float)w, (float)h));
                 DrawSelf(e, w, h);
                 foreach (var child in e.LogicalChildren.Where(x => x != null).OrderBy(x => Canvas.GetZIndex(x)).ToList()) Draw(child, null);
-                c.Restore();
+                c.RestoreToCount(saved);
             }
 
             void DrawSelf(UIElement e, double w, double h)
@@ -124,6 +124,7 @@ namespace Rendering
                     case Panel p: Fill(p.Background, box, null); break;
                     case Border b: DrawBox(b.Background, b.BorderBrush, b.BorderThickness, b.CornerRadius, box); break;
                     case Image img: DrawImage(img.Source as BitmapSource, img.Stretch, box, null, true); break;
+                    case Microsoft.Phone.Controls.DrawingSurface ds when ds.ContentProvider is Windows.Phone.Graphics.Interop.IDrawingSurfaceContentProvider p: DrawImage(p.Frame, Stretch.UniformToFill, box, null, true); break;
                     case TextBlock tb: DrawText(tb.Lines, tb.FontSize, tb.FontWeight, tb.Foreground, tb.TextAlignment, tb.Padding, w, null); break;
                     case Shape s: DrawShape(s, box); break;
                     case Control ctl:

@@ -66,7 +66,9 @@ namespace System.Windows.Controls
             if (templateApplied) return false;
             templateApplied = true;
             if (Template == null && ThemeStyle != null && DefaultStyleKey != null) ThemeStyle(DefaultStyleKey)?.Apply(this);
-            templateRoot = Template?.Build() as UIElement;
+            var outer = FrameworkTemplate.BuildingFor;
+            FrameworkTemplate.BuildingFor = this;   // for {TemplateBinding}
+            try { templateRoot = Template?.Build() as UIElement; } finally { FrameworkTemplate.BuildingFor = outer; }
             if (templateRoot != null) AddLogicalChild(templateRoot);
             OnApplyTemplate();
             return templateRoot != null;
@@ -348,7 +350,7 @@ namespace System.Windows.Controls
     public partial class Slider : RangeBase
     {
         public static readonly DependencyProperty OrientationProperty = Reg("Orientation", typeof(Orientation), typeof(Slider), Orientation.Horizontal);
-        public Slider() { Maximum = 10; }
+        public Slider() { Maximum = 10; DefaultStyleKey = typeof(Slider); }
         public Orientation Orientation { get { return (Orientation)GetValue(OrientationProperty); } set { SetValue(OrientationProperty, value); } }
 
         protected override Size MeasureOverride(Size availableSize)

@@ -55,13 +55,15 @@ namespace System.Windows.Data
             source = Source();
             object v = source;
             var steps = Steps;
-            for (int i = 0; i < steps.Length && v != null; i++)
+            int i = 0;
+            for (; i < steps.Length && v != null; i++)
             {
                 if (i == 0) Attach(v, steps[0]);
                 v = v.GetType().GetProperty(steps[i].Trim(), BindingFlags.Public | BindingFlags.Instance)?.GetValue(v);
             }
             var b = ParentBinding;
-            if (b.Converter != null) v = b.Converter.Convert(v, Property.PropertyType, b.ConverterParameter, b.ConverterCulture ?? CultureInfo.CurrentCulture);
+            // A path that does not reach its end (no DataContext yet) gives the default without the converter.
+            if (b.Converter != null && source != null && i == steps.Length) v = b.Converter.Convert(v, Property.PropertyType, b.ConverterParameter, b.ConverterCulture ?? CultureInfo.CurrentCulture);
             writing = true;
             try { target.SetValue(Property, v == null ? Property.DefaultValue : Style.ConvertTo(v, Property.PropertyType)); }
             finally { writing = false; }

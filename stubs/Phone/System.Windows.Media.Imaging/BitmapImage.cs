@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's System.Windows.Media.Imaging.BitmapImage and BitmapCreateOptions
 // (phone platform stand-in): a relative or "/pritavo;component/..." URI is read from the app's
-// content (PhoneStandIn.AppContent), an "isostore:/..." one from isolated storage; the picture is
+// content (PhoneStandIn.AppContent), an "isostore:/..." one from isolated storage, an http one from the
+// network (the shell points it at the local stand-in server); the picture is
 // decoded when the URI is set; ImageOpened / ImageFailed are raised through the dispatcher.
 using System.IO;
 using System.IO.IsolatedStorage;
@@ -66,6 +67,8 @@ namespace System.Windows.Media.Imaging
                 var store = IsolatedStorageFile.GetUserStoreForApplication();
                 return store.FileExists(path) ? store.OpenFile(path, FileMode.Open, FileAccess.Read) : null;
             }
+            if (uri.IsAbsoluteUri && (uri.Scheme == "http" || uri.Scheme == "https"))
+                using (var client = new System.Net.WebClient()) return new MemoryStream(client.DownloadData(uri));
             return AppContent.Open(s);
         }
     }

@@ -13,7 +13,7 @@ namespace System.Windows.Threading
         Thread uiThread;
 
         /// <summary>Makes the calling thread the UI thread.</summary>
-        public static void AttachUIThread() { Current.uiThread = Thread.CurrentThread; }
+        public static void AttachUIThread() { Current.uiThread = Thread.CurrentThread; SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext()); }
 
         public bool CheckAccess() { return uiThread == null || uiThread == Thread.CurrentThread; }
 
@@ -22,15 +22,19 @@ namespace System.Windows.Threading
         public void BeginInvoke(Delegate d, params object[] args) { BeginInvoke(() => d.DynamicInvoke(args)); }
 
         /// <summary>Runs queued work and due timers on the UI thread until nothing is left for the
-        /// given time (background work that posts back is waited for).</summary>
+        /// given time (background work that posts back is waited for; async operations under way, up to 30 s).</summary>
         public static void DoEvents(int quietMilliseconds = 50, int maxMilliseconds = 3000)
         {
             var watch = Diagnostics.Stopwatch.StartNew();
             long lastWork = 0;
-            while (watch.ElapsedMilliseconds - lastWork < quietMilliseconds && watch.ElapsedMilliseconds < maxMilliseconds)
+            while (watch.ElapsedMilliseconds < (DispatcherSynchronizationContext.Pending ? 30000 : maxMilliseconds))
             {
-                if (Current.RunOne() || Current.RunTimers()) lastWork = watch.ElapsedMilliseconds;
-                else Thread.Sleep(1);
+                // Read first: an operation that ends after this has already posted its completion.
+                bool pending = DispatcherSynchronizationContext.Pending;
+                bool ran = Current.RunOne() || Current.RunTimers();
+                if (ran || pending) lastWork = watch.ElapsedMilliseconds;
+                else if (watch.ElapsedMilliseconds - lastWork >= quietMilliseconds) break;
+                if (!ran) Thread.Sleep(1);
             }
         }
 

@@ -259,7 +259,7 @@ namespace System.Windows
         internal static object ConvertTo(object v, Type t)
         {
             if (v == null || t.IsInstanceOfType(v)) return v;
-            if (ValueConverter != null) return ValueConverter(v, t);
+            if (ValueConverter != null && v is string) return ValueConverter(v, t);
             if (t.IsEnum && v is string s) return Enum.Parse(t, s, true);
             if (v is IConvertible && typeof(IConvertible).IsAssignableFrom(t)) return System.Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
             if (t == typeof(string)) return v.ToString();

@@ -131,6 +131,7 @@ namespace System.Windows
 
         internal override Size MeasureCore(Size available)
         {
+            ApplyTemplate();                       // as Silverlight: the template is in place before the first measure
             var m = Margin;
             Limits(out var minW, out var maxW, out var minH, out var maxH);
             double aw = Clamp(Math.Max(0, available.Width - m.Left - m.Right), minW, maxW);

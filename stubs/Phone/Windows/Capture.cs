@@ -1,9 +1,12 @@
 // Stand-in for WinRT's Windows.Phone.Media.Capture camera API (PhotoCaptureDevice, capture sequences,
 // properties) (phone platform stand-in). The camera is a device: this one has a back and a front sensor
-// whose preview and captures are plain grey frames of the chosen size.
+// that see PhoneStandIn.Camera.Scene, a picture file given through the shell (none: a grey scene).
+// The sensor lies landscape: its preview frames are the scene turned 270 degrees clockwise, ten a
+// second; a capture is turned back by EncodeWithOrientation (90: the scene upright, at its own size).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using SkiaSharp;
 using Windows.Foundation;
 using Windows.Storage.Streams;
@@ -49,25 +52,28 @@ namespace Windows.Phone.Media.Capture
 
         public IReadOnlyList<CameraCaptureFrame> Frames { get; private set; }
 
-        /// <summary>Writes each frame's capture (capture resolution) and thumbnail (preview resolution) as grey JPEGs.</summary>
+        /// <summary>Writes each frame's capture (the scene at its own size; no scene: capture resolution)
+        /// and thumbnail (preview resolution) as JPEGs, turned as EncodeWithOrientation asks.</summary>
         public IAsyncAction StartCaptureAsync()
         {
+            int turn = 270 + device.EncodeOrientation;
             foreach (var f in Frames)
             {
-                WriteGreyJpeg(f.CaptureStream, device.CaptureResolution);
-                WriteGreyJpeg(f.ThumbnailStream, device.PreviewResolution);
+                WriteJpeg(f.CaptureStream, PhoneStandIn.Camera.View(turn, PhoneStandIn.Camera.Scene == null ? Turned(device.CaptureResolution, device.EncodeOrientation) : (Size?)null));
+                WriteJpeg(f.ThumbnailStream, PhoneStandIn.Camera.View(turn, Turned(device.PreviewResolution, device.EncodeOrientation)));
             }
             return AsyncTask<bool>.Done(true);
         }
 
-        static void WriteGreyJpeg(IOutputStream target, Size size)
+        static Size Turned(Size s, int degrees) { return degrees % 180 == 90 ? new Size(s.Height, s.Width) : s; }
+
+        static void WriteJpeg(IOutputStream target, SKBitmap bmp)
         {
             var stream = (target as NetOutputStream)?.Stream;
-            if (stream == null) return;
-            using (var bmp = new SKBitmap(Math.Max(1, (int)size.Width), Math.Max(1, (int)size.Height)))
+            using (bmp)
             {
-                bmp.Erase(new SKColor(128, 128, 128));
-                using (var data = bmp.Encode(SKEncodedImageFormat.Jpeg, 90)) data.SaveTo(stream);
+                if (stream == null) return;
+                using (var data = bmp.Encode(SKEncodedImageFormat.Jpeg, 95)) data.SaveTo(stream);
             }
             if (stream.CanSeek) stream.Seek(0, SeekOrigin.Begin);
         }
@@ -114,19 +120,73 @@ namespace Windows.Phone.Media.Capture
 
         public void SetProperty(Guid propertyId, object value) { properties[propertyId] = value; }
 
+        internal int EncodeOrientation
+        {
+            get { return properties.TryGetValue(KnownCameraGeneralProperties.EncodeWithOrientation, out object o) ? (Convert.ToInt32(o) % 360 + 360) % 360 : 0; }
+        }
+
         public CameraCaptureSequence CreateCaptureSequence(uint numberOfFrames) { return new CameraCaptureSequence(this, (int)numberOfFrames); }
 
         public IAsyncAction PrepareCaptureSequenceAsync(CameraCaptureSequence sequence) { return AsyncTask<bool>.Done(true); }
 
         public IAsyncOperation<CameraFocusStatus> FocusAsync() { return AsyncTask<CameraFocusStatus>.Done(CameraFocusStatus.Locked); }
 
-        /// <summary>Fills the buffer with the preview frame (opaque grey ARGB).</summary>
+        int[] preview;
+        string previewScene;
+
+        /// <summary>Waits for the next frame (a tenth of a second; at once when the scene changes) and fills
+        /// the buffer with it (opaque ARGB).</summary>
         public void GetPreviewBufferArgb(int[] pixels)
         {
-            int n = Math.Min(pixels.Length, (int)(PreviewResolution.Width * PreviewResolution.Height));
-            for (int i = 0; i < n; i++) pixels[i] = unchecked((int)0xFF808080);
+            for (int i = 0; i < 10 && preview != null && previewScene == PhoneStandIn.Camera.Scene; i++) Thread.Sleep(10);
+            if (preview == null || previewScene != PhoneStandIn.Camera.Scene)
+            {
+                previewScene = PhoneStandIn.Camera.Scene;
+                using (var bmp = PhoneStandIn.Camera.View(270, PreviewResolution))
+                    preview = Array.ConvertAll(bmp.Pixels, c => (int)(uint)c);
+            }
+            Array.Copy(preview, pixels, Math.Min(pixels.Length, preview.Length));
         }
 
         public void Dispose() { }
+    }
+}
+
+namespace PhoneStandIn
+{
+    /// <summary>What the stand-in camera sees: a picture file given through the shell; none: grey.</summary>
+    public static partial class Camera
+    {
+        static readonly object gate = new object();
+        static string decoded;
+        static SKBitmap scene;
+
+        public static string Scene { get; set; }
+
+        /// <summary>The scene turned clockwise by degrees (a multiple of 90), filling size and centred; no size: its own.</summary>
+        internal static SKBitmap View(int degrees, Size? size)
+        {
+            lock (gate) return Draw(degrees, size);
+        }
+
+        static SKBitmap Draw(int degrees, Size? size)
+        {
+            if (decoded != Scene) { scene?.Dispose(); scene = Scene == null ? null : SKBitmap.Decode(Scene); decoded = Scene; }
+            bool turn = (degrees % 180 + 180) % 180 == 90;
+            int sw = scene?.Width ?? 640, sh = scene?.Height ?? 480, tw = turn ? sh : sw, th = turn ? sw : sh;
+            int w = size.HasValue ? Math.Max(1, (int)size.Value.Width) : tw, h = size.HasValue ? Math.Max(1, (int)size.Value.Height) : th;
+            var bmp = new SKBitmap(w, h, SKColorType.Bgra8888, SKAlphaType.Premul);
+            using (var c = new SKCanvas(bmp))
+            {
+                c.Clear(new SKColor(128, 128, 128));
+                if (scene == null) return bmp;
+                c.Translate(w / 2f, h / 2f);
+                c.Scale(Math.Max((float)w / tw, (float)h / th));
+                c.RotateDegrees(degrees);
+                using (var img = SKImage.FromBitmap(scene))
+                    c.DrawImage(img, new SKRect(-sw / 2f, -sh / 2f, sw / 2f, sh / 2f), new SKSamplingOptions(SKFilterMode.Linear), null);
+            }
+            return bmp;
+        }
     }
 }

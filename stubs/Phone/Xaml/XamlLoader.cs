@@ -28,7 +28,7 @@ namespace System.Windows.Markup
 
 namespace PhoneStandIn.Xaml
 {
-    internal class XamlLoader
+    internal partial class XamlLoader
     {
         const string XNs = "http://schemas.microsoft.com/winfx/2006/xaml";
         const string PresentationNs = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
@@ -105,6 +105,7 @@ namespace PhoneStandIn.Xaml
             stack.Add(obj);
             try
             {
+                current = e;
                 foreach (XAttribute a in e.Attributes())
                     ApplyAttribute(obj, type, e, a);
                 foreach (XNode n in e.Nodes())
@@ -247,13 +248,18 @@ namespace PhoneStandIn.Xaml
                     if (r == null) throw new System.Windows.Markup.XamlParseException("Cannot find a Resource with the Name/Key " + arg);
                     return r is string s && propType != typeof(string) && propType != typeof(object) ? ConvertValue(s, propType) : r;
                 case "Binding":
-                    string path = arg.StartsWith("Path=") ? arg.Substring(5) : arg;
+                    // {Binding Path[, Converter={StaticResource Key}]}
+                    string[] parts = arg.Split(',');
+                    string path = parts[0].Trim().StartsWith("Path=") ? parts[0].Trim().Substring(5) : parts[0].Trim();
                     DependencyProperty dp = DependencyProperty.Find(type, prop);
+                    string converter = parts.Skip(1).Select(a => a.Trim()).FirstOrDefault(a => a.StartsWith("Converter="));
                     if (dp != null && obj is FrameworkElement fe)
-                        fe.SetBinding(dp, new System.Windows.Data.Binding(path));
+                        fe.SetBinding(dp, new System.Windows.Data.Binding(path) { Converter = converter == null ? null : (System.Windows.Data.IValueConverter)FindResource(converter.Substring(converter.LastIndexOf(' ') + 1)) });
                     return null;
                 case "x:Null":
                     return null;
+                case "TemplateBinding":
+                    return TemplateBinding(obj, type, prop, arg);
                 default:
                     throw new System.Windows.Markup.XamlParseException("Unknown markup extension " + kind);
             }
@@ -426,7 +432,7 @@ namespace PhoneStandIn.Xaml
             if (t.IsPrimitive || t == typeof(decimal)) return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
             if (t == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
             if (t == typeof(TimeSpan)) return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
-            if (t == typeof(Type)) return ResolveType(XName.Get(s.Contains(':') ? s.Substring(s.IndexOf(':') + 1) : s, PresentationNs));
+            if (t == typeof(Type)) return ResolveType(XName.Get(s.Contains(':') ? s.Substring(s.IndexOf(':') + 1) : s, (s.Contains(':') ? current?.GetNamespaceOfPrefix(s.Substring(0, s.IndexOf(':')))?.NamespaceName : null) ?? PresentationNs));
             if (t == typeof(DependencyProperty))
             {
                 Type target = stack.OfType<Style>().LastOrDefault()?.TargetType;

@@ -1,7 +1,8 @@
 // Stand-in for the Sina Weibo SDK for Windows Phone (WeiboSdk: SdkData, ClientOAuth, SdkNetEngine, cmdUserInfo,
 // TokenIso, AccessToken ...). No network: with no stand-in server configured (SdkData.Server, or the
 // WEIBO_SDK_SERVER environment variable) sign-in and requests fail cleanly with NET_UNUSUAL. With one, they
-// speak Weibo's OAuth2 password grant (POST oauth2/access_token) and users/show (GET 2/users/show.json) to it.
+// speak Weibo's OAuth2 password grant (POST oauth2/access_token), users/show (GET 2/users/show.json) and
+// statuses/upload (POST 2/statuses/upload.json, Upload.cs) to it.
 // Callbacks run off the UI thread, as the SDK's did.
 using System;
 using System.Collections.Generic;
@@ -15,7 +16,7 @@ namespace WeiboSdk
 {
     public enum SdkErrCode { SUCCESS, OK, PARAM_ERR, NET_ERR, NET_UNUSUAL, SERVER_ERR, SRV_ERR, TIMEOUT, CANCEL }
 
-    public enum SdkRequestType { request_user_show }
+    public enum SdkRequestType { request_user_show, UPLOAD_MESSAGE_PIC }
 
     public static partial class SdkData
     {
@@ -27,6 +28,14 @@ namespace WeiboSdk
         internal static Uri Server { get; set; } = Environment.GetEnvironmentVariable("WEIBO_SDK_SERVER") is string s && s.Length > 0 ? new Uri(s) : null;
 
         internal static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+
+        /// <summary>Runs a request off the UI thread, telling the UI thread's context it is under way (as WebClient does).</summary>
+        internal static void Run(Func<Task> request)
+        {
+            var context = System.Threading.SynchronizationContext.Current;
+            context?.OperationStarted();
+            Task.Run(async () => { try { await request(); } finally { context?.OperationCompleted(); } });
+        }
     }
 
     public partial class SdkAuthError
@@ -57,7 +66,7 @@ namespace WeiboSdk
     {
         public static void GetAccessToken(string userName, string password, Action<bool, SdkAuthError, SdkAuth2Res> completed)
         {
-            Task.Run(async () =>
+            SdkData.Run(async () =>
             {
                 var err = new SdkAuthError { errCode = SdkErrCode.NET_UNUSUAL };
                 try
@@ -88,7 +97,7 @@ namespace WeiboSdk
     {
         public void RequestCmd(SdkRequestType type, cmdUserInfo cmd, Action<SdkRequestType, SdkResponse> callback)
         {
-            Task.Run(async () =>
+            SdkData.Run(async () =>
             {
                 var res = new SdkResponse { errCode = SdkErrCode.NET_UNUSUAL };
                 try

@@ -279,7 +279,7 @@ namespace pritavo.EditingLayer.EffectCamera
             _pumpFrameFlag = false;
             if (_processEffectThread != null)
             {
-                _processEffectThread.Abort();
+                _processEffectThread.Interrupt();
                 _processEffectThread = null;
             }
             if (_photoCaptureDevice != null)
@@ -321,7 +321,7 @@ namespace pritavo.EditingLayer.EffectCamera
                             action = () =>
                             {
                                 // If pumping has stopped, the event is never set again, and the
-                                // worker stays blocked in WaitOne until it is aborted.
+                                // worker stays blocked in WaitOne until it is interrupted.
                                 if (_pumpFrameFlag && _photoCaptureDevice != null)
                                 {
                                     m_d3dInterop.SetData(ARGBPx, (int)_photoCaptureDevice.PreviewResolution.Width, (int)_photoCaptureDevice.PreviewResolution.Height, _flipType, _rotateType, Scale);

@@ -35,61 +35,61 @@ namespace pritavo.Models.EffectCamera
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "亮红",
-                Effect = EffectType.Lianghong,
+                Effect = EffectType.EffectColorLiangHong,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "lianghong.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "暖洋洋",
-                Effect = EffectType.Nuangnuangnang,
+                Effect = EffectType.EffectColorNuanYangYang,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "nuanyangyang.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "云端",
-                Effect = EffectType.YunDuan,
+                Effect = EffectType.EffectColorYunDuan,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "yunduan.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "墨染",
-                Effect = EffectType.MoRan,
+                Effect = EffectType.EffectColorMoRan,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "moran.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "阿宝色",
-                Effect = EffectType.AbaoSe,
+                Effect = EffectType.EffectColorABaoSe,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "abaose.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "日系",
-                Effect = EffectType.RiXi,
+                Effect = EffectType.EffectColorRiXi,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "rixi.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "流年",
-                Effect = EffectType.LiuNian,
+                Effect = EffectType.EffectColorLiuNian,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "liunian.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "优格",
-                Effect = EffectType.YouGe,
+                Effect = EffectType.EffectColorYouGe,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "youge.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "宁夏",
-                Effect = EffectType.NingXia,
+                Effect = EffectType.EffectColorNingXia,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "ningxia.jpg",
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "回忆",
-                Effect = EffectType.HuiYi,
+                Effect = EffectType.EffectColorHuiYi,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "huiyi.jpg",
             });
 

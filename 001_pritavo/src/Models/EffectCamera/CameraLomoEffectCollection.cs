@@ -35,55 +35,55 @@ namespace pritavo.Models.EffectCamera
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "经典LOMO",
-                Effect = EffectType.JingDianLomo,
+                Effect = EffectType.EffectColorLomo,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "jingdianlomo.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "复古风",
-                Effect = EffectType.FuGuFeng,
+                Effect = EffectType.EffectColorFuGu,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "fugu.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "粉红佳人",
-                Effect = EffectType.BPink,
+                Effect = EffectType.EffectColorFenHongJiaRen,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "fenhongjiaren.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "摇滚",
-                Effect = EffectType.YaoGun,
+                Effect = EffectType.EffectColorYaoGun,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "yaogun.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "胶片",
-                Effect = EffectType.JiaoPian,
+                Effect = EffectType.EffectColorJiaoPian,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "jiaopian.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "漏光",
-                Effect = EffectType.LouGuang,
+                Effect = EffectType.EffectColorLouGuang,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "louguang.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "80's",
-                Effect = EffectType.Sake80S,
+                Effect = EffectType.EffectColor80S,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "80s.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "反转色",
-                Effect = EffectType.FanZhuanSe,
+                Effect = EffectType.EffectColorFanZhuanSe,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "fanzhuangse.jpg"
             });
             this.Add(new CameraEffectTypeItem()
             {
                 Name = "苦艾",
-                Effect = EffectType.KuAi,
+                Effect = EffectType.EffectColorKuAi,
                 ExampleImagePath = EXAMPLEIMAGEDIR + "kuai.jpg"
             });
 

@@ -1,0 +1,151 @@
+// Collage jobs (PuzzlePage): pick album pictures, then the template, free and long-splice collages and their save.
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using pritavo;
+using ShellPhone = PhoneShell.Phone;
+using Xunit;
+
+namespace PritavoTests
+{
+    public class CollageTests : IDisposable
+    {
+        readonly string pictures = Path.Combine(Path.GetTempPath(), "pritavo-collage-tests-" + Guid.NewGuid().ToString("N"));
+        ShellPhone phone;
+        WriteableBitmap saved;
+        string savedUri;
+
+        /// <summary>Started on the test's own thread, so that the page's background workers report to its dispatcher.</summary>
+        void Start()
+        {
+            PhoneStandIn.Pictures.Folder = pictures;
+            phone = AppStartTests.StartApp();
+            phone.Frame.Navigating += (s, e) => { if (e.Uri.OriginalString.Contains("SaveSharePage")) { savedUri = e.Uri.OriginalString; saved = App.mainEditor.MainBitmap; } };
+        }
+
+        public void Dispose() { if (Directory.Exists(pictures)) Directory.Delete(pictures, true); }
+
+        string Picture(string album, string name, int w, int h, int color)
+        {
+            string dir = album == null ? pictures : Path.Combine(pictures, album);
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, name);
+            phone.Run(() =>
+            {
+                var bmp = new WriteableBitmap(w, h);
+                for (int i = 0; i < bmp.Pixels.Length; i++) bmp.Pixels[i] = color;
+                using (var fs = File.Create(file)) bmp.SaveJpeg(fs, w, h, 0, 95);
+            });
+            File.SetLastWriteTime(file, DateTime.Now.AddMinutes(Directory.GetFiles(dir).Length));
+            return file;
+        }
+
+        /// <summary>Home → collage, taps the first <paramref name="count"/> pictures of the first album tab and starts.</summary>
+        void PickAndStart(int count)
+        {
+            Start();
+            Picture("Sample Pictures", "a.jpg", 400, 300, unchecked((int)0xFFFF0000));
+            Picture("Sample Pictures", "b.jpg", 300, 400, unchecked((int)0xFF00FF00));
+            Picture("Sample Pictures", "c.jpg", 500, 500, unchecked((int)0xFF0000FF));
+            phone.Tap("BtnPuzzle");
+            Assert.IsType<PuzzlePage>(phone.Page);
+            for (int i = 0; i < count; i++) phone.TapAt("SampleListBox", (60 + 118 * i) + ",60");
+            Assert.Equal(count, ((ListBox)phone.Find("PuzzleLsbEffect")).Items.Count);
+            phone.Tap("btnStartPuzzle");
+        }
+
+        Grid[] Cells() { return ((Canvas)phone.Find("modelcanvas")).Children.Cast<Grid>().ToArray(); }
+
+        static WriteableBitmap CellBitmap(Grid cell) { return (WriteableBitmap)((Image)((ScrollViewer)cell.Children[0]).Content).Source; }
+
+        void Save(int width, int height)
+        {
+            phone.Tap("保存");
+            Assert.Equal("/View/SaveSharePage.xaml", savedUri);
+            Assert.Equal(new[] { width, height }, new[] { saved.PixelWidth, saved.PixelHeight });
+            Assert.IsType<SaveSharePage>(phone.Page);
+        }
+
+        [Fact]
+        public void TemplateCollageSwapsRotatesAndSavesItsCells()
+        {
+            PickAndStart(3);
+            Grid[] cells = Cells();
+            Assert.Equal(3, cells.Length);
+            Assert.True(Canvas.GetTop(cells[1]) > Canvas.GetTop(cells[0]) + cells[0].Height);
+
+            phone.TapAt("modelcanvas", "200,100");                // cell 0 (400x300) is chosen, then turned
+            Assert.Equal(Visibility.Visible, phone.Find("GridBottomPicSet").Visibility);
+            phone.Tap("btnRotatePic");
+            Assert.Equal(new[] { 300, 400 }, new[] { CellBitmap(cells[0]).PixelWidth, CellBitmap(cells[0]).PixelHeight });
+            phone.Back();
+            Assert.Equal(Visibility.Collapsed, phone.Find("GridBottomPicSet").Visibility);
+
+            double top1 = Canvas.GetTop(cells[1]), top2 = Canvas.GetTop(cells[2]);
+            phone.Hold("modelcanvas", "200,300", "200,400", "200,500");   // cell 1 dropped onto cell 2
+            Assert.Equal(top2, Canvas.GetTop(cells[1]));
+            Assert.Equal(top1, Canvas.GetTop(cells[2]));
+            Assert.Equal(new[] { 0, 2, 1 }, cells.Select(c => (int)c.Tag));
+
+            Save(656, 912);
+            int middle = saved.Pixels[456 * 656 + 40];                    // the second slot now holds the blue picture
+            Assert.True((middle & 0xFF) > 200 && (middle >> 8 & 0xFF) < 60, middle.ToString("X8"));
+        }
+
+        [Fact]
+        public void ReplacingACellTakesTheChosenPicture()
+        {
+            PickAndStart(2);
+            string yellow = Picture(null, "y.jpg", 840, 630, unchecked((int)0xFFFFFF00));
+            phone.TapAt("modelcanvas", "200,100");
+            phone.Tap("btnReplacePic");
+            phone.Pick(yellow);
+            Assert.Equal(new[] { 420, 315 }, new[] { CellBitmap(Cells()[0]).PixelWidth, CellBitmap(Cells()[0]).PixelHeight });
+        }
+
+        [Fact]
+        public void FreeCollagePlacesThePhotosByItsLayoutAndSaves()
+        {
+            PickAndStart(2);
+            phone.Tap("自由拼图");
+            var pieces = ((Canvas)phone.Find("freeCanvas")).Children.Cast<Border>().ToArray();
+            Assert.Equal(2, pieces.Length);
+            Assert.All(pieces, p => Assert.True(p.Width > 100 && Canvas.GetLeft(p) < 480 && Canvas.GetTop(p) < 672));
+            phone.Tap("btnNext");
+            Save(640, 896);
+        }
+
+        [Fact]
+        public void LongSpliceStacksThePhotosAndSaves()
+        {
+            PickAndStart(3);
+            phone.Tap("图片拼接");
+            var photos = ((Canvas)phone.Find("splicecanvas")).Children.Cast<Image>().ToArray();
+            Assert.Equal(3, photos.Length);
+            Assert.True(Canvas.GetTop(photos[1]) >= Canvas.GetTop(photos[0]) + photos[0].Height);
+            // 480 wide: 360 + 640 + 480 high, 8 between, plus the frame's 16
+            Save(496, 360 + 640 + 480 + 16 + 16);
+        }
+
+        [Fact]
+        public void TooLongAPictureIsRefusedAndOnePictureDoesNotStart()
+        {
+            Start();
+            Picture("Sample Pictures", "strip.jpg", 100, 400, unchecked((int)0xFF808080));
+            phone.Tap("BtnPuzzle");
+            phone.TapAt("SampleListBox", "60,60");
+            Assert.Contains("message box: 该图片长宽比不符合拼图要求", phone.Out.ToString());
+            Assert.Empty(((ListBox)phone.Find("PuzzleLsbEffect")).Items);
+            Picture("Sample Pictures", "ok.jpg", 100, 100, unchecked((int)0xFF808080));
+            phone.Back();
+            phone.Tap("BtnPuzzle");
+            phone.TapAt("SampleListBox", "178,60");
+            phone.Tap("btnStartPuzzle");
+            Assert.True(((System.Windows.Controls.Primitives.Popup)phone.Find("popupSelectPic")).IsOpen);
+            Assert.Empty(Cells());
+        }
+    }
+}
