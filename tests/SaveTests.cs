@@ -18,9 +18,15 @@ namespace PritavoTests
     {
         const string SavedDir = "Shared/ShellContent/SavedImages";
         readonly string pictures = Path.Combine(Path.GetTempPath(), "pritavo-save-tests-" + Guid.NewGuid().ToString("N"));
-        readonly ShellPhone phone = AppStartTests.StartApp();
+        ShellPhone phone;
 
-        public SaveTests() { PhoneStandIn.Pictures.Folder = pictures; }
+        public SaveTests()
+        {
+            PhoneStandIn.Pictures.Folder = pictures;
+            // a phone with no earlier saves
+            using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
+                foreach (string f in SavedImages()) iso.DeleteFile(SavedDir + "/" + f);
+        }
 
         public void Dispose()
         {
@@ -40,6 +46,8 @@ namespace PritavoTests
         /// <summary>Sets the size and auto-save on QualitySetting, as the user does.</summary>
         void Quality(string sizeButton, bool autoSave)
         {
+            // started here, in the test, so that the app's async work runs on the phone's UI thread
+            phone = AppStartTests.StartApp();
             phone.Run(() => phone.Frame.Navigate(new Uri("/QualitySetting.xaml", UriKind.Relative)));
             phone.Tap(sizeButton);
             if (((ToggleSwitch)phone.Find("AutoSaveSwitch")).IsChecked != autoSave) phone.Tap("AutoSaveSwitch");

@@ -61,6 +61,9 @@ namespace PhoneShell
         /// to Application.UnhandledException, and ends the app when no handler takes it.</summary>
         public void Run(Action action)
         {
+            // The thread that passes the input on is the UI thread, with the dispatcher's context
+            // (a test host may have put its own in place since Start).
+            Dispatcher.AttachUIThread();
             Dispatcher.Current.BeginInvoke(action);
             while (true)
             {

@@ -45,8 +45,8 @@ namespace System.Windows
             set { SetValue(DataContextProperty, value); }
         }
 
-        public double ActualWidth { get { LayoutManager.Update(this); return actualWidth; } }
-        public double ActualHeight { get { LayoutManager.Update(this); return actualHeight; } }
+        public double ActualWidth { get { LayoutManager.Update(this); return (this as Controls.TextBlock)?.UnarrangedSize()?.Width ?? actualWidth; } }
+        public double ActualHeight { get { LayoutManager.Update(this); return (this as Controls.TextBlock)?.UnarrangedSize()?.Height ?? actualHeight; } }
         public DependencyObject Parent { get { return parent; } }
 
         ResourceDictionary resources;

@@ -42,6 +42,7 @@ namespace pritavo
 
 
         private bool boldFlag = false;                             //文字加粗标志
+        private bool shadowFlag = false;                           //文字阴影标志
         private bool isAddStatus = false;                          //是否是已经加了文字
         private bool isHasWords = false;                           //如果目前没有文字，只能注入addWords事件
 
@@ -281,6 +282,7 @@ namespace pritavo
                 boldFlag = true;
                 this.ShowWordsBlock.FontWeight = FontWeights.Bold;
             }
+            UpdateWordsShadow();
             // A bubble has its text baked into its bitmap, so it must be rebuilt for the weight
             // change to show.
             if (draggedBubble != null)
@@ -292,6 +294,44 @@ namespace pritavo
 
         private void BtnShadow_Click(object sender, RoutedEventArgs e)
         {
+            //有阴影则去掉，没有则加上
+            shadowFlag = !shadowFlag;
+            UpdateWordsShadow();
+            if (draggedBubble != null)
+            {
+                UpdateBubble();
+            }
+        }
+
+        //阴影：文字的半透明黑色副本，向右下偏移2个像素
+        private TextBlock WordsShadow(TextBlock text)
+        {
+            return new TextBlock()
+            {
+                Text = text.Text,
+                FontSize = text.FontSize,
+                FontFamily = text.FontFamily,
+                FontWeight = text.FontWeight,
+                TextAlignment = text.TextAlignment,
+                Foreground = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0))
+            };
+        }
+
+        //屏幕上的文字阴影跟随文字
+        private void UpdateWordsShadow()
+        {
+            this.ShadowWordsBlock.Text = this.ShowWordsBlock.Text;
+            this.ShadowWordsBlock.FontSize = this.ShowWordsBlock.FontSize;
+            this.ShadowWordsBlock.FontWeight = this.ShowWordsBlock.FontWeight;
+            this.ShadowWordsBlock.TextAlignment = this.ShowWordsBlock.TextAlignment;
+            this.ShadowCompositeTransform.CenterX = this.WordsCompositeTranform.CenterX;
+            this.ShadowCompositeTransform.CenterY = this.WordsCompositeTranform.CenterY;
+            this.ShadowCompositeTransform.ScaleX = this.WordsCompositeTranform.ScaleX;
+            this.ShadowCompositeTransform.ScaleY = this.WordsCompositeTranform.ScaleY;
+            this.ShadowCompositeTransform.Rotation = this.WordsCompositeTranform.Rotation;
+            this.ShadowCompositeTransform.TranslateX = this.WordsCompositeTranform.TranslateX + 2;
+            this.ShadowCompositeTransform.TranslateY = this.WordsCompositeTranform.TranslateY + 2;
+            this.ShadowWordsBlock.Visibility = shadowFlag ? this.ShowWordsBlock.Visibility : Visibility.Collapsed;
         }
         #endregion
 
@@ -435,6 +475,13 @@ namespace pritavo
                                         this.ColorShowBorder.Background = ShowWordsBlock.Foreground;
                                         Canvas.SetLeft(tempText, offsetX);
                                         Canvas.SetTop(tempText, offsetY);
+                                        if (shadowFlag)
+                                        {
+                                            TextBlock shadowText = WordsShadow(tempText);
+                                            Canvas.SetLeft(shadowText, offsetX + 2);
+                                            Canvas.SetTop(shadowText, offsetY + 2);
+                                            gridTemp.Children.Add(shadowText);
+                                        }
                                         gridTemp.Children.Add(tempText);
                                         // The background and text are rendered into one bitmap, so
                                         // any later change to the text, colour or weight needs
@@ -452,6 +499,7 @@ namespace pritavo
                                         // answers gestures.
                                         this.ShowWordsBlock.Visibility = System.Windows.Visibility.Collapsed;
                                         this.BubbleImage.Visibility = System.Windows.Visibility.Visible;
+                                        UpdateWordsShadow();
                                         // A bubble may not be scaled past the 480x800 page size. A
                                         // 240x180 bubble gives min(2, 4.44) = 2.
                                         double scaleM = 480.0 / Math.Max(1, this.BubbleImage.Width);
@@ -515,8 +563,16 @@ namespace pritavo
                 tempText.FontFamily = this.ShowWordsBlock.FontFamily;
                 tempText.TextAlignment = TextAlignment.Center;
                 tempText.Foreground = this.ShowWordsBlock.Foreground;
+                tempText.FontWeight = this.ShowWordsBlock.FontWeight;
                 Canvas.SetLeft(tempText, offsetX);
                 Canvas.SetTop(tempText, offsetY);
+                if (shadowFlag)
+                {
+                    TextBlock shadowText = WordsShadow(tempText);
+                    Canvas.SetLeft(shadowText, offsetX + 2 * scale);
+                    Canvas.SetTop(shadowText, offsetY + 2 * scale);
+                    gridTemp.Children.Add(shadowText);
+                }
                 gridTemp.Children.Add(tempText);
 
                 WriteableBitmap bubbleBitmap = new WriteableBitmap(gridTemp, null);
@@ -592,6 +648,7 @@ namespace pritavo
                                                                 tempText.FontFamily = this.ShowWordsBlock.FontFamily;
                                                                 tempText.TextAlignment = this.ShowWordsBlock.TextAlignment;
                                                                 tempText.Foreground = this.ShowWordsBlock.Foreground;
+                                                                tempText.FontWeight = this.ShowWordsBlock.FontWeight;
                                                                 CompositeTransform transf = new CompositeTransform();
 
                                                                 // The new transform still has scale 1 here, and the
@@ -617,6 +674,20 @@ namespace pritavo
                                                                 // The text is drawn straight onto MainBitmap, and
                                                                 // Invalidate is needed before its new pixels show.
                                                                 WriteableBitmap textBitmap = App.mainEditor.MainBitmap;
+                                                                if (shadowFlag)
+                                                                {
+                                                                    CompositeTransform shadowTransf = new CompositeTransform()
+                                                                    {
+                                                                        CenterX = transf.CenterX,
+                                                                        CenterY = transf.CenterY,
+                                                                        ScaleX = transf.ScaleX,
+                                                                        ScaleY = transf.ScaleY,
+                                                                        Rotation = transf.Rotation,
+                                                                        TranslateX = transf.TranslateX + 2 * scale,
+                                                                        TranslateY = transf.TranslateY + 2 * scale
+                                                                    };
+                                                                    textBitmap.Render(WordsShadow(tempText), shadowTransf);
+                                                                }
                                                                 textBitmap.Render(tempText, transf);
                                                                 textBitmap.Invalidate();
 
@@ -717,6 +788,7 @@ namespace pritavo
             // Leaving bubble mode; the shared transforms now belong to the text block.
             this.draggedBubble = null;
             this.BubbleImage.Visibility = Visibility.Collapsed;
+            UpdateWordsShadow();
         }
 
 
@@ -849,6 +921,7 @@ namespace pritavo
                     this.WordsCompositeTranform.Rotation = pRotate;
                     this.WordsCompositeTranform.ScaleX = scale;
                     this.WordsCompositeTranform.ScaleY = scale;
+                    UpdateWordsShadow();
                     return;
                 }
             }
@@ -884,6 +957,7 @@ namespace pritavo
                 draggedControlWords.TranslateY += resY;
                 WordTipCompositeTransform.TranslateX += resX;
                 WordTipCompositeTransform.TranslateY += resY;
+                UpdateWordsShadow();
             }
         }
         private void GestureListener_DragStarted(object sender, DragStartedGestureEventArgs e)//刚开始拖动的时候调用 
@@ -938,6 +1012,7 @@ namespace pritavo
                 }
 
                 WordsCompositeTranform.Rotation = initialAngle + e.TotalAngleDelta;
+                UpdateWordsShadow();
             }
         }
 

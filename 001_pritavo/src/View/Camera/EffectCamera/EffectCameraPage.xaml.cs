@@ -173,6 +173,8 @@ namespace pritavo.View.Camera.EffectCamera
         {
             if (_manager.SaveImage(_isFromAlbum, _capturingOrientation, DrawingSurface.ActualWidth, DrawingSurface.ActualHeight))
             {
+                // 交给主容器，供保存分享页的美容、分享、锁屏使用
+                App.mainEditor.SetMainBitmapToSave(_manager.GetResultImage(_isFromAlbum, _capturingOrientation, DrawingSurface.ActualWidth, DrawingSurface.ActualHeight));
                 // 已存入相册，保存分享页不再自动保存
                 PritavoDefine.IsRecentlyChanged = false;
                 PritavoDefine.IsSaved = true;
