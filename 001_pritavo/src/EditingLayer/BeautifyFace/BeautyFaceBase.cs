@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using pritavo.Models;
 using Pritavo.Phone.WpDsp;
 
@@ -29,6 +30,8 @@ namespace pritavo.EditingLayer.BeautifyFace
         //适应显示区域的比例
         private double _bestScale = 1;
         private int _sumUndo;
+        //圈圈慢慢消失（大眼、瘦脸）
+        private DispatcherTimer _dispearTimer;
 
         protected BeautyFaceBase()
         {
@@ -84,6 +87,44 @@ namespace pritavo.EditingLayer.BeautifyFace
 
         public virtual void ShowCurrentSize(Point position, int diameter)
         {
+        }
+
+        /// <summary>
+        /// 在 position 处显示直径为 diameter 的圈圈（CircleData）
+        /// </summary>
+        protected void ShowCircle(Point position, int diameter)
+        {
+            if (_dispearTimer != null)
+                _dispearTimer.Stop();
+            CircleData.Margin = new Thickness(position.X - diameter / 2.0, position.Y - diameter / 2.0, 0, 0);
+            CircleData.Opacity = 1;
+            CircleData.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// 圈圈慢慢消失
+        /// </summary>
+        public void SlowDispear()
+        {
+            if (_dispearTimer == null)
+            {
+                _dispearTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(50) };
+                _dispearTimer.Tick += (s, e) =>
+                {
+                    CircleData.Opacity = Math.Max(0, CircleData.Opacity - 0.2);
+                    if (CircleData.Opacity > 0)
+                        return;
+                    _dispearTimer.Stop();
+                    CircleData.Visibility = Visibility.Collapsed;
+                };
+            }
+            _dispearTimer.Start();
+        }
+
+        //将处理的图片赋值到主界面中
+        public virtual void ApplyMainImage()
+        {
+            App.faceMainManager.SetMainBitmap(MainBitmap);
         }
 
         /// <summary>
@@ -225,6 +266,8 @@ namespace pritavo.EditingLayer.BeautifyFace
 
         public virtual void Dispose()
         {
+            if (_dispearTimer != null)
+                _dispearTimer.Stop();
             DirAndFile.DeleteDirectory_Isolated(_folderName);
             _sumUndo = 0;
             _mainBitmap = _originalBitmap = _contrastBitmap = null;
@@ -266,6 +309,9 @@ namespace pritavo.EditingLayer.BeautifyFace
 
         //工具撤销文件夹
         protected abstract string _folderName { get; }
+
+        //慢慢消失的圈圈数据（大眼、瘦脸）
+        protected virtual BeautyFaceDataBase CircleData { get { return null; } }
 
         protected WriteableBitmap MainBitmap { get { return _mainBitmap; } }
 

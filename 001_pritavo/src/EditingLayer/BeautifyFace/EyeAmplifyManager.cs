@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Threading;
 using pritavo.EditingLayer.BeautifyFace;
 using pritavo.Models;
 
@@ -14,7 +13,6 @@ namespace pritavo.AppManager
         //圆心处缩小取样的比例（放大 1/(1-0.3) 倍）
         private const double Strength = 0.3;
         private EyeAmplifyData _eyeAmplifyData;
-        private DispatcherTimer _dispearTimer;
 
         public override void ShowImage()
         {
@@ -51,11 +49,7 @@ namespace pritavo.AppManager
         //显示圈圈
         public override void SetPosition(Point currentContact)
         {
-            if (_dispearTimer != null)
-                _dispearTimer.Stop();
-            _eyeAmplifyData.Margin = new Thickness(currentContact.X - _eyeAmplifyData.Diameter / 2.0, currentContact.Y - _eyeAmplifyData.Diameter / 2.0, 0, 0);
-            _eyeAmplifyData.Opacity = 1;
-            _eyeAmplifyData.Visibility = Visibility.Visible;
+            ShowCircle(currentContact, _eyeAmplifyData.Diameter);
         }
 
         //在指定位置显示当前大小的圈圈
@@ -65,40 +59,12 @@ namespace pritavo.AppManager
             SetPosition(position);
         }
 
-        /// <summary>
-        /// 圈圈慢慢消失
-        /// </summary>
-        public void SlowDispear()
-        {
-            if (_dispearTimer == null)
-            {
-                _dispearTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(50) };
-                _dispearTimer.Tick += (s, e) =>
-                {
-                    _eyeAmplifyData.Opacity = Math.Max(0, _eyeAmplifyData.Opacity - 0.2);
-                    if (_eyeAmplifyData.Opacity > 0)
-                        return;
-                    _dispearTimer.Stop();
-                    _eyeAmplifyData.Visibility = Visibility.Collapsed;
-                };
-            }
-            _dispearTimer.Start();
-        }
-
-        //将处理的图片赋值到主界面中
-        public void ApplyMainImage()
-        {
-            App.faceMainManager.SetMainBitmap(MainBitmap);
-        }
-
-        public override void Dispose()
-        {
-            if (_dispearTimer != null)
-                _dispearTimer.Stop();
-            base.Dispose();
-        }
-
         public EyeAmplifyData EyeAmplifyData
+        {
+            get { return _eyeAmplifyData; }
+        }
+
+        protected override BeautyFaceDataBase CircleData
         {
             get { return _eyeAmplifyData; }
         }

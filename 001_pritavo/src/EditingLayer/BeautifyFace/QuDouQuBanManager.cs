@@ -92,12 +92,6 @@ namespace pritavo.EditingLayer.BeautifyFace
             ShowCircle(position);
         }
 
-        //将处理的图片赋值到主界面中
-        public void ApplyMainImage()
-        {
-            App.faceMainManager.SetMainBitmap(MainBitmap);
-        }
-
         public QuDouQuBanData QuDouQuBanData
         {
             get { return _quDouQuBanData; }

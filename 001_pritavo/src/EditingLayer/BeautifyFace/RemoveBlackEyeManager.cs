@@ -197,12 +197,6 @@ namespace pritavo
             ShowOrbit(position);
         }
 
-        //将处理的图片赋值到主界面中
-        public void ApplyMainImage()
-        {
-            App.faceMainManager.SetMainBitmap(MainBitmap);
-        }
-
         public RemoveBlackEyeData RemoveBlackEyeData
         {
             get { return _removeBlackEyeData; }

@@ -39,7 +39,7 @@ namespace pritavo.EditingLayer.BeautifyFace
         }
 
         //将处理的图片赋值到主界面中（一步撤销）
-        public void ApplyMainImage()
+        public override void ApplyMainImage()
         {
             Process(MainBitmap.Pixels, MainBitmap.Pixels, MainWidth, MainHeight);
             MainBitmap.Invalidate();

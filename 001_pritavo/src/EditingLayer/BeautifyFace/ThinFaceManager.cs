@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Threading;
 using pritavo.EditingLayer.BeautifyFace;
 using pritavo.Models;
 
@@ -15,7 +14,6 @@ namespace pritavo.AppManager
         //推动的起点和终点（图像控件坐标）
         private Point _startPoint;
         private Point _endPoint;
-        private DispatcherTimer _dispearTimer;
 
         public override void ShowImage()
         {
@@ -74,12 +72,8 @@ namespace pritavo.AppManager
         //显示圈圈和箭头
         private void ShowCircle(Point position)
         {
-            if (_dispearTimer != null)
-                _dispearTimer.Stop();
-            _thinFaceData.Margin = new Thickness(position.X - _thinFaceData.Diameter / 2.0, position.Y - _thinFaceData.Diameter / 2.0, 0, 0);
             _thinFaceData.StartPoint = _thinFaceData.EndPoint = position;
-            _thinFaceData.Opacity = 1;
-            _thinFaceData.Visibility = Visibility.Visible;
+            ShowCircle(position, _thinFaceData.Diameter);
         }
 
         public override void ClearOrbit()
@@ -94,40 +88,12 @@ namespace pritavo.AppManager
             ShowCircle(position);
         }
 
-        /// <summary>
-        /// 圈圈和箭头慢慢消失
-        /// </summary>
-        public void SlowDispear()
-        {
-            if (_dispearTimer == null)
-            {
-                _dispearTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(50) };
-                _dispearTimer.Tick += (s, e) =>
-                {
-                    _thinFaceData.Opacity = Math.Max(0, _thinFaceData.Opacity - 0.2);
-                    if (_thinFaceData.Opacity > 0)
-                        return;
-                    _dispearTimer.Stop();
-                    _thinFaceData.Visibility = Visibility.Collapsed;
-                };
-            }
-            _dispearTimer.Start();
-        }
-
-        //将处理的图片赋值到主界面中
-        public void ApplyMainImage()
-        {
-            App.faceMainManager.SetMainBitmap(MainBitmap);
-        }
-
-        public override void Dispose()
-        {
-            if (_dispearTimer != null)
-                _dispearTimer.Stop();
-            base.Dispose();
-        }
-
         public ThinFaceData ThinFaceData
+        {
+            get { return _thinFaceData; }
+        }
+
+        protected override BeautyFaceDataBase CircleData
         {
             get { return _thinFaceData; }
         }

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Newtonsoft.Json.Linq;
-using Pritavo.Phone.WpDsp;
 using sharer;
 
 namespace pritavo.Zone.QQ
@@ -22,9 +18,7 @@ namespace pritavo.Zone.QQ
     {
         private const string _appId = "YOUR_QQ_APP_ID";
 
-        private const string RedirectUrl = @"http://callback.example/redirect.html";
-
-        private const string AuthorizeUrl = @"https://graph.qq.com/oauth2.0/authorize?response_type=token&client_id=" + _appId + "&redirect_uri=" + RedirectUrl + "&scope=get_user_info,upload_pic";
+        private const string AuthorizeUrl = @"https://graph.qq.com/oauth2.0/authorize?response_type=token&client_id=" + _appId + "&redirect_uri=" + ShareUpload.RedirectUrl + "&scope=get_user_info,upload_pic";
 
         private bool _isLoginOnly = false;
 
@@ -65,15 +59,13 @@ namespace pritavo.Zone.QQ
 
         private void LoginBrowser_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            // 授权后浏览器转到返回地址，access token 在地址的 # 之后
-            string uriString = e.Uri.ToString();
-            Match token = Regex.Match(uriString, "access_token=([^&]+)");
-            if (!uriString.StartsWith(RedirectUrl) || !token.Success)
+            string token = ShareUpload.GetToken(e.Uri);
+            if (token == null)
             {
                 return;
             }
             qqaccount account = qqaccount.GetDefaultsettings();
-            account.token = token.Groups[1].Value;
+            account.token = token;
             //获取openid，回复为 callback( {"client_id":"…","openid":"…"} );
             WebClient wc = new WebClient();
             wc.DownloadStringCompleted += (s, p) =>
@@ -98,14 +90,7 @@ namespace pritavo.Zone.QQ
                         account.name = "";
                     }
                     account.save();
-                    if (!_isLoginOnly)
-                    {
-                        ShowSharePanel();
-                    }
-                    else if (NavigationService.CanGoBack)
-                    {
-                        NavigationService.GoBack();
-                    }
+                    ShareUpload.LoggedIn(this, _isLoginOnly, ShowSharePanel);
                 };
                 info.DownloadStringAsync(new Uri("https://graph.qq.com/user/get_user_info?access_token=" + account.token + "&oauth_consumer_key=" + _appId + "&openid=" + account.id + "&format=json"));
             };
@@ -117,15 +102,7 @@ namespace pritavo.Zone.QQ
             LoginBrowser.Visibility = Visibility.Collapsed;
             SharePanel.Visibility = Visibility.Visible;
             ApplicationBar.IsVisible = true;
-
-            BitmapImage editedImage = new BitmapImage();
-            using (IsolatedStorageFileStream _stream = App.mainEditor.UndoListPic.OpenFile_Isolated(FileMode.Open, FileAccess.Read))
-            {
-                editedImage.SetSource(_stream);
-            }
-            SmallImage.Source = editedImage;
-            PageTitle.Text = qqaccount.GetUserName();
-            InputTextBox.Text = PritavoDefine.GetDeviceInfo();
+            ShareUpload.ShowPic(SmallImage, PageTitle, InputTextBox, qqaccount.GetUserName());
         }
 
         private void InputTextBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -135,16 +112,8 @@ namespace pritavo.Zone.QQ
 
         private void Send_Click(object sender, EventArgs e)
         {
-            if (InputTextBox.Text.Length > 140)
-            {
-                MessageBox.Show("描述文字过长");
+            if (!ShareUpload.CheckText(InputTextBox))
                 return;
-            }
-            else if (InputTextBox.Text.Trim().Length <= 0)
-            {
-                MessageBox.Show("描述文字不能为空");
-                return;
-            }
             Focus();
 
             qqaccount account = qqaccount.GetDefaultsettings();
@@ -154,33 +123,7 @@ namespace pritavo.Zone.QQ
             fields.Add("openid", account.id);
             fields.Add("photodesc", InputTextBox.Text);
             ShareUpload.UploadPic("https://graph.qq.com/photo/upload_pic", fields, "picture", (string result) =>
-            {
-                _progressBar.Hide();
-                if (!_isPageActived)
-                    return;
-
-                if (result == null)
-                {
-                    MessageBox.Show("网络异常", "发送失败", MessageBoxButton.OK);
-                }
-                else
-                {
-                    JObject jobj = JObject.Parse(result);
-                    if (jobj.Value<string>("ret") == "0")
-                    {
-                        MessageBox.Show("发送成功");
-                    }
-                    else
-                    {
-                        MessageBox.Show(jobj.Value<string>("msg"), "发送失败", MessageBoxButton.OK);
-                    }
-                }
-
-                if (NavigationService.CanGoBack)
-                {
-                    NavigationService.GoBack();
-                }
-            });
+                ShareUpload.ShowResult(this, _progressBar, _isPageActived, result, jobj => jobj.Value<string>("ret") == "0", jobj => jobj.Value<string>("msg")));
             _progressBar.Show();
         }
     }

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Net;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Newtonsoft.Json.Linq;
-using Pritavo.Phone.WpDsp;
 using sharer;
 
 namespace pritavo.Zone.RenRen
@@ -22,9 +17,7 @@ namespace pritavo.Zone.RenRen
     {
         private const string _appId = "YOUR_RENREN_APP_ID";
 
-        private const string RedirectUrl = @"http://callback.example/redirect.html";
-
-        private const string AuthorizeUrl = @"https://graph.renren.com/oauth/authorize?response_type=token&client_id=" + _appId + "&redirect_uri=" + RedirectUrl + "&scope=photo_upload";
+        private const string AuthorizeUrl = @"https://graph.renren.com/oauth/authorize?response_type=token&client_id=" + _appId + "&redirect_uri=" + ShareUpload.RedirectUrl + "&scope=photo_upload";
 
         private bool _isLoginOnly = false;
 
@@ -65,15 +58,13 @@ namespace pritavo.Zone.RenRen
 
         private void LoginBrowser_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            // 授权后浏览器转到返回地址，access token 在地址的 # 之后
-            string uriString = e.Uri.ToString();
-            Match token = Regex.Match(uriString, "access_token=([^&]+)");
-            if (!uriString.StartsWith(RedirectUrl) || !token.Success)
+            string token = ShareUpload.GetToken(e.Uri);
+            if (token == null)
             {
                 return;
             }
             renrenaccount account = renrenaccount.GetDefaultsettings();
-            account.token = token.Groups[1].Value;
+            account.token = token;
             //获取用户id和名字，回复为 {"response":{"id":…,"name":"…"}}
             WebClient wc = new WebClient();
             wc.DownloadStringCompleted += (s, p) =>
@@ -94,14 +85,7 @@ namespace pritavo.Zone.RenRen
                 account.id = user.Value<string>("id");
                 account.name = user.Value<string>("name") ?? "";
                 account.save();
-                if (!_isLoginOnly)
-                {
-                    ShowSharePanel();
-                }
-                else if (NavigationService.CanGoBack)
-                {
-                    NavigationService.GoBack();
-                }
+                ShareUpload.LoggedIn(this, _isLoginOnly, ShowSharePanel);
             };
             wc.DownloadStringAsync(new Uri("https://api.renren.com/v2/user/login/get?access_token=" + account.token));
         }
@@ -111,15 +95,7 @@ namespace pritavo.Zone.RenRen
             LoginBrowser.Visibility = Visibility.Collapsed;
             SharePanel.Visibility = Visibility.Visible;
             ApplicationBar.IsVisible = true;
-
-            BitmapImage editedImage = new BitmapImage();
-            using (IsolatedStorageFileStream _stream = App.mainEditor.UndoListPic.OpenFile_Isolated(FileMode.Open, FileAccess.Read))
-            {
-                editedImage.SetSource(_stream);
-            }
-            SmallImage.Source = editedImage;
-            PageTitle.Text = renrenaccount.GetUserName();
-            InputTextBox.Text = PritavoDefine.GetDeviceInfo();
+            ShareUpload.ShowPic(SmallImage, PageTitle, InputTextBox, renrenaccount.GetUserName());
         }
 
         private void InputTextBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -129,16 +105,8 @@ namespace pritavo.Zone.RenRen
 
         private void Send_Click(object sender, EventArgs e)
         {
-            if (InputTextBox.Text.Length > 140)
-            {
-                MessageBox.Show("描述文字过长");
+            if (!ShareUpload.CheckText(InputTextBox))
                 return;
-            }
-            else if (InputTextBox.Text.Trim().Length <= 0)
-            {
-                MessageBox.Show("描述文字不能为空");
-                return;
-            }
             Focus();
 
             renrenaccount account = renrenaccount.GetDefaultsettings();
@@ -146,33 +114,7 @@ namespace pritavo.Zone.RenRen
             fields.Add("access_token", account.token);
             fields.Add("description", InputTextBox.Text);
             ShareUpload.UploadPic("https://api.renren.com/v2/photo/upload", fields, "file", (string result) =>
-            {
-                _progressBar.Hide();
-                if (!_isPageActived)
-                    return;
-
-                if (result == null)
-                {
-                    MessageBox.Show("网络异常", "发送失败", MessageBoxButton.OK);
-                }
-                else
-                {
-                    JObject jobj = JObject.Parse(result);
-                    if (jobj["response"] != null)
-                    {
-                        MessageBox.Show("发送成功");
-                    }
-                    else
-                    {
-                        MessageBox.Show(jobj["error"].Value<string>("message"), "发送失败", MessageBoxButton.OK);
-                    }
-                }
-
-                if (NavigationService.CanGoBack)
-                {
-                    NavigationService.GoBack();
-                }
-            });
+                ShareUpload.ShowResult(this, _progressBar, _isPageActived, result, jobj => jobj["response"] != null, jobj => jobj["error"].Value<string>("message")));
             _progressBar.Show();
         }
     }

@@ -1,13 +1,9 @@
 using System;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Newtonsoft.Json.Linq;
-using Pritavo.Phone.WpDsp;
 using WeiboSdk;
 
 namespace pritavo.Zone.SinaWeibo
@@ -33,14 +29,7 @@ namespace pritavo.Zone.SinaWeibo
 
             if (e.NavigationMode == NavigationMode.New)
             {
-                BitmapImage editedImage = new BitmapImage();
-                using (IsolatedStorageFileStream _stream = App.mainEditor.UndoListPic.OpenFile_Isolated(FileMode.Open, FileAccess.Read))
-                {
-                    editedImage.SetSource(_stream);
-                }
-                SmallImage.Source = editedImage;
-                PageTitle.Text = Sina.GetScreenName();
-                InputTextBox.Text = PritavoDefine.GetDeviceInfo();
+                ShareUpload.ShowPic(SmallImage, PageTitle, InputTextBox, Sina.GetScreenName());
             }
         }
 
@@ -57,16 +46,8 @@ namespace pritavo.Zone.SinaWeibo
 
         private void Send_Click(object sender, EventArgs e)
         {
-            if (InputTextBox.Text.Length > 140)
-            {
-                MessageBox.Show("描述文字过长");
+            if (!ShareUpload.CheckText(InputTextBox))
                 return;
-            }
-            else if (InputTextBox.Text.Trim().Length <= 0)
-            {
-                MessageBox.Show("描述文字不能为空");
-                return;
-            }
             Focus();
 
             cmdUploadMessage message = new cmdUploadMessage();
