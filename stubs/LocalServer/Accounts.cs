@@ -63,9 +63,10 @@ namespace LocalServer
             lock (Shared) { Shared.Add(post); n = Shared.Count; }
             string dir = Path.Combine(DataRoot, "Shared");
             Directory.CreateDirectory(dir);
-            File.WriteAllBytes(Path.Combine(dir, n + "-" + service + ".jpg"), post.Picture);
-            File.WriteAllText(Path.Combine(dir, n + "-" + service + ".txt"), text ?? "");
-            Console.WriteLine("server: " + service + " received a picture of " + post.Picture.Length + " bytes with \"" + text + "\" (" + Path.Combine(dir, n + "-" + service + ".jpg") + ")");
+            string file = Path.Combine(dir, n + "-" + service);
+            File.WriteAllBytes(file + ".jpg", post.Picture);
+            File.WriteAllText(file + ".txt", text ?? "");
+            Console.WriteLine("server: " + service + " received a picture of " + post.Picture.Length + " bytes with \"" + text + "\" (" + file + ".jpg)");
         }
 
         /// <summary>The sign-in page: a form posted back to the same address; refused sign-ins get it again with a notice.</summary>
@@ -86,6 +87,11 @@ namespace LocalServer
             return go;
         }
 
+        static Response WeiboError(string error, int code)
+        {
+            return new Response { Status = 400, ContentType = "application/json", Body = Encoding.UTF8.GetBytes(Json(new { error, error_code = code })) };
+        }
+
         static void AddAccountRoutes()
         {
             // 新浪微博（SDK 直接访问本服务器）
@@ -93,10 +99,10 @@ namespace LocalServer
             {
                 var f = Fields(r);
                 if (f.GetValueOrDefault("username") != UserName || f.GetValueOrDefault("password") != Password)
-                    return new Response { Status = 400, ContentType = "application/json", Body = Encoding.UTF8.GetBytes(Json(new { error = "username or password error!", error_code = 21325 })) };
+                    return WeiboError("username or password error!", 21325);
                 return Response.Text(Json(new { access_token = Issue(TokenLifetime), expires_in = (int)TokenLifetime.TotalSeconds, uid = OpenId }));
             });
-            Func<Request, Response> weiboAuthFailed = r => new Response { Status = 400, ContentType = "application/json", Body = Encoding.UTF8.GetBytes(Json(new { error = "40302:Error: auth faild!", error_code = 40302 })) };
+            Func<Request, Response> weiboAuthFailed = r => WeiboError("40302:Error: auth faild!", 40302);
             Add("GET", @"^[^/]+/2/users/show\.json$", r => Valid(Fields(r).GetValueOrDefault("access_token")) ? Response.Text(Json(new { id = OpenId, screen_name = ScreenName })) : weiboAuthFailed(r));
             Add("POST", @"^[^/]+/2/statuses/upload\.json$", r =>
             {
@@ -104,7 +110,7 @@ namespace LocalServer
                 if (!Valid(f.GetValueOrDefault("access_token"))) return weiboAuthFailed(r);
                 string status = f.GetValueOrDefault("status") ?? "";
                 if (status.Length > 140)
-                    return new Response { Status = 400, ContentType = "application/json", Body = Encoding.UTF8.GetBytes(Json(new { error = "text too long, please input text less than 140 characters!", error_code = 20012 })) };
+                    return WeiboError("text too long, please input text less than 140 characters!", 20012);
                 Keep("weibo", status, f.GetValueOrDefault("pic"));
                 return Response.Text(Json(new { id = Shared.Count, text = status }));
             });

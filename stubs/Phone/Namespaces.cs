@@ -11,3 +11,7 @@ namespace Microsoft.Phone.Info { internal static class InfoNamespace { } }
 namespace Microsoft.Phone.UserData { internal static class UserDataNamespace { } }
 namespace Microsoft.Phone.Storage { internal static class StorageNamespace { } }
 namespace Microsoft.Phone.Net.NetworkInformation { internal static class NetworkInformationNamespace { } }
+namespace System.Device.Location { internal static class LocationNamespace { } }
+namespace Microsoft.Xna.Framework.Graphics { internal static class GraphicsNamespace { } }
+namespace Windows.UI { internal static class UINamespace { } }
+namespace Windows.Phone.UI.Input { internal static class InputNamespace { } }

@@ -37,12 +37,13 @@ namespace PhoneShell
             Dispatcher.AttachUIThread();
             MessageBox.Asker = Ask;
             // The outside servers the app calls are the local stand-in server: the app's HTTP goes to it as a proxy.
-            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(LocalServer.Server.Start());
+            Uri server = LocalServer.Server.Start();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server);
             // The platform trusts the stand-in server's certificate (https goes to it through the proxy); the Sina SDK talks to it directly.
 #pragma warning disable SYSLIB0014
             System.Net.ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => c != null && c.GetCertHashString() == LocalServer.Server.Certificate.GetCertHashString();
 #pragma warning restore SYSLIB0014
-            WeiboSdk.SdkData.Server = LocalServer.Server.Start();
+            WeiboSdk.SdkData.Server = server;
             Assembly asm = Assembly.Load("pritavo");
             string manifest = Path.Combine(PhoneStandIn.AppContent.Root, "Properties", "WMAppManifest.xml");
             string start = XDocument.Load(manifest).Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
@@ -110,7 +111,7 @@ namespace PhoneShell
                 item = bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).OfType<ApplicationBarMenuItem>().FirstOrDefault(b => b.Text == name);
             if (item is ApplicationBarMenuItem bi) { Run(() => bi.RaiseClick()); return; }
             FrameworkElement fe = item as FrameworkElement ?? ShowingText(Page, name) ?? throw new ArgumentException("no element named " + name + " on this page");
-            Run(() => fe.RaiseTap(new Point(fe.ActualWidth / 2, fe.ActualHeight / 2)));
+            Run(() => fe.RaiseTap(Centre(fe)));
         }
 
         /// <summary>The shown text of that name (an app's own app-bar button or menu item), as a finger finds it.</summary>
@@ -140,11 +141,19 @@ namespace PhoneShell
             if (p != null)
             {
                 Point root = fe.LocalToRoot().Transform(p.Value);
-                UIElement hit = UIElement.HitTest(Frame, root);
-                for (UIElement e = hit; e != null; e = e.parent as UIElement)
-                    if (e == fe) { at = hit; atP = hit.RootToLocal(root); break; }
+                UIElement hit = HitInside(fe, root);
+                if (hit != null) { at = hit; atP = hit.RootToLocal(root); }
             }
             Run(() => { at.RaiseTap(atP); GestureService.Tap(fe, p ?? Centre(fe)); });
+        }
+
+        /// <summary>The topmost element at a point of the screen when it lies inside the named one; else null.</summary>
+        UIElement HitInside(FrameworkElement fe, Point root)
+        {
+            UIElement hit = UIElement.HitTest(Frame, root);
+            for (UIElement e = hit; e != null; e = e.parent as UIElement)
+                if (e == fe) return hit;
+            return null;
         }
 
         static Point Centre(FrameworkElement fe) { return new Point(fe.ActualWidth / 2, fe.ActualHeight / 2); }
@@ -175,9 +184,7 @@ namespace PhoneShell
         {
             FrameworkElement fe = Find(name);
             Point[] r = points.Select(s => fe.LocalToRoot().Transform(ParsePoint(s).Value)).ToArray();
-            UIElement hit = UIElement.HitTest(Frame, r[0]), at = fe;
-            for (UIElement e = hit; e != null; e = e.parent as UIElement)
-                if (e == fe) { at = hit; break; }
+            UIElement at = HitInside(fe, r[0]) ?? fe;
             Run(() =>
             {
                 at.RaiseHold(at.RootToLocal(r[0]));

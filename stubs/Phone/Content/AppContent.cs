@@ -37,8 +37,6 @@ namespace PhoneStandIn
             return file == null ? null : new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
-        public static bool Exists(string uriOrPath) { return Resolve(uriOrPath) != null; }
-
         /// <summary>The full path of a content file, or null.</summary>
         public static string Resolve(string uriOrPath)
         {

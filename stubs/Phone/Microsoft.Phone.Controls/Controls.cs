@@ -70,7 +70,7 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    /// <summary>A web view; with no network here, Navigate completes (LoadCompleted) without content.</summary>
+    /// <summary>A web view; Navigate loads the page (Added/WebBrowserPages.cs).</summary>
     public partial class WebBrowser : Control
     {
         public static readonly DependencyProperty SourceProperty = Reg("Source", typeof(Uri), typeof(WebBrowser));

@@ -31,11 +31,9 @@ namespace Microsoft.Phone.Shell
         /// <summary>The app's tiles; the first is the primary tile.</summary>
         public static IEnumerable<ShellTile> ActiveTiles { get { return tiles.AsReadOnly(); } }
         public Uri NavigationUri { get; private set; }
-        internal ShellTileData Data { get; private set; }
 
         public void Update(ShellTileData data)
         {
-            Data = data;
             PhoneStandIn.Tasks.Record("ShellTile.Update " + NavigationUri + " " + data.Describe());
         }
     }

@@ -25,9 +25,3 @@ namespace Microsoft.Xna.Framework
         public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
     }
 }
-
-namespace Microsoft.Xna.Framework.Graphics
-{
-    /// <summary>Keeps the namespace (imported by the app, nothing used) in existence.</summary>
-    internal static class NamespacePlaceholder { }
-}

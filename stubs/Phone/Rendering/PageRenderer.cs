@@ -138,8 +138,7 @@ namespace Rendering
                         DrawBox(back, border, thick, new CornerRadius(0), box);
                         if (ctl is TextBox t)
                         {
-                            var pad = t.Padding; var bt = t.BorderThickness;
-                            var inner = new Thickness(pad.Left + bt.Left, pad.Top + bt.Top, pad.Right + bt.Right, pad.Bottom + bt.Bottom);
+                            var inner = t.Inset;
                             var lines = TextLayout.Lines(t.Text, t.FontSize, t.FontWeight, Math.Max(0, w - inner.Left - inner.Right), t.TextWrapping == TextWrapping.Wrap);
                             DrawText(lines, t.FontSize, t.FontWeight, t.Foreground, t.TextAlignment, inner, w, Colors.Black);
                         }

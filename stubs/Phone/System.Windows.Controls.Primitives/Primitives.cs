@@ -105,12 +105,7 @@ namespace System.Windows.Controls.Primitives
     public sealed partial class Popup : FrameworkElement
     {
         static readonly Type T = typeof(Popup);
-        public static readonly DependencyProperty ChildProperty = Reg("Child", typeof(UIElement), T, null, (d, e) =>
-        {
-            var p = (Popup)d;
-            p.RemoveLogicalChild(e.OldValue as UIElement);
-            p.AddLogicalChild(e.NewValue as UIElement);
-        });
+        public static readonly DependencyProperty ChildProperty = Reg("Child", typeof(UIElement), T, null, ChildChanged);
         public static readonly DependencyProperty IsOpenProperty = Reg("IsOpen", typeof(bool), T, false, (d, e) => ((Popup)d).OpenChanged((bool)e.NewValue));
         public static readonly DependencyProperty HorizontalOffsetProperty = Reg("HorizontalOffset", typeof(double), T, 0.0);
         public static readonly DependencyProperty VerticalOffsetProperty = Reg("VerticalOffset", typeof(double), T, 0.0);

@@ -167,12 +167,7 @@ namespace System.Windows.Controls
 
     public partial class UserControl : Control
     {
-        public static readonly DependencyProperty ContentProperty = Reg("Content", typeof(UIElement), typeof(UserControl), null, (d, e) =>
-        {
-            var u = (UserControl)d;
-            u.RemoveLogicalChild(e.OldValue as UIElement);
-            u.AddLogicalChild(e.NewValue as UIElement);
-        });
+        public static readonly DependencyProperty ContentProperty = Reg("Content", typeof(UIElement), typeof(UserControl), null, ChildChanged);
         public UIElement Content { get { return (UIElement)GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
 
         internal override IEnumerable<UIElement> LogicalChildren
@@ -190,12 +185,7 @@ namespace System.Windows.Controls
     public partial class Border : FrameworkElement
     {
         static readonly Type T = typeof(Border);
-        public static readonly DependencyProperty ChildProperty = Reg("Child", typeof(UIElement), T, null, (d, e) =>
-        {
-            var b = (Border)d;
-            b.RemoveLogicalChild(e.OldValue as UIElement);
-            b.AddLogicalChild(e.NewValue as UIElement);
-        });
+        public static readonly DependencyProperty ChildProperty = Reg("Child", typeof(UIElement), T, null, ChildChanged);
         public static readonly DependencyProperty BackgroundProperty = Reg("Background", typeof(Brush), T);
         public static readonly DependencyProperty BorderBrushProperty = Reg("BorderBrush", typeof(Brush), T);
         public static readonly DependencyProperty BorderThicknessProperty = Reg("BorderThickness", typeof(Thickness), T);

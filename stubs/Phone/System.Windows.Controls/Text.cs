@@ -79,7 +79,7 @@ namespace System.Windows.Controls
             Select(s.Length, 0);
         }
 
-        Thickness Inset { get { var p = Padding; var b = BorderThickness; return new Thickness(p.Left + b.Left, p.Top + b.Top, p.Right + b.Right, p.Bottom + b.Bottom); } }
+        internal Thickness Inset { get { var p = Padding; var b = BorderThickness; return new Thickness(p.Left + b.Left, p.Top + b.Top, p.Right + b.Right, p.Bottom + b.Bottom); } }
 
         /// <summary>The caret rectangle before a character, from the text's laid-out lines.</summary>
         public Rect GetRectFromCharacterIndex(int charIndex)

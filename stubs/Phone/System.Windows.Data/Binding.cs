@@ -58,7 +58,7 @@ namespace System.Windows.Data
             int i = 0;
             for (; i < steps.Length && v != null; i++)
             {
-                if (i == 0) Attach(v, steps[0]);
+                if (i == 0) Attach(v);
                 v = v.GetType().GetProperty(steps[i].Trim(), BindingFlags.Public | BindingFlags.Instance)?.GetValue(v);
             }
             var b = ParentBinding;
@@ -70,7 +70,7 @@ namespace System.Windows.Data
         }
 
         object listened;
-        void Attach(object o, string name)
+        void Attach(object o)
         {
             listened = o;
             if (o is INotifyPropertyChanged n) n.PropertyChanged += OnSourceChanged;

@@ -62,10 +62,9 @@ namespace System.Windows.Media.Animation
         {
             foreach (Timeline t in board.Children)
             {
-                var tTarget = (DependencyObject)t.GetValue(TargetProperty) ?? target;
+                var tTarget = (DependencyObject)t.GetValue(TargetProperty) ?? (GetTargetName(t) != null ? null : target);
                 var tName = GetTargetName(t) ?? name;
                 var tPath = GetTargetProperty(t) ?? path;
-                if (t.GetValue(TargetProperty) == null && GetTargetName(t) != null) tTarget = null;
                 if (t is Storyboard sb) { Collect(sb, tTarget, tName, tPath, work); continue; }
                 object obj = tTarget;
                 if (obj == null && tName != null)

@@ -21,8 +21,6 @@ namespace System.Windows.Media.Imaging
         public int[] Pixels { get { return PixelBuffer; } }
 
         /// <summary>Marks the pixels changed; the renderer always reads the current buffer.</summary>
-        public virtual void Invalidate() { Version++; }
-
-        internal int Version;
+        public virtual void Invalidate() { }
     }
 }

@@ -189,14 +189,13 @@ namespace System.Windows
     /// <summary>A property path: a string ("(Canvas.Top)", "(UIElement.RenderTransform).(CompositeTransform.TranslateX)") or one property.</summary>
     public sealed partial class PropertyPath : DependencyObject
     {
-        public PropertyPath(string path, params object[] pathParameters) { Path = path; PathParameters = pathParameters; }
+        public PropertyPath(string path, params object[] pathParameters) { Path = path; }
         public PropertyPath(object parameter)
         {
             Property = parameter as DependencyProperty;
             Path = Property != null ? "(" + Property.OwnerType.Name + "." + Property.Name + ")" : Convert.ToString(parameter, CultureInfo.InvariantCulture);
         }
         public string Path { get; private set; }
-        internal object[] PathParameters { get; private set; }
         /// <summary>Set when made from a DependencyProperty.</summary>
         internal DependencyProperty Property { get; private set; }
         public override string ToString() { return Path; }
@@ -225,8 +224,6 @@ namespace System.Windows
         public Setter() { }
         public Setter(DependencyProperty property, object value) { Property = property; Value = value; }
         public DependencyProperty Property { get; set; }
-        /// <summary>The property's name as XAML gives it, resolved on the target when Property is not set.</summary>
-        internal string PropertyName { get; set; }
         public object Value { get; set; }
     }
 
@@ -250,7 +247,7 @@ namespace System.Windows
             foreach (var sb in Setters)
             {
                 if (!(sb is Setter s)) continue;
-                var dp = s.Property ?? DependencyProperty.Find(e.GetType(), s.PropertyName ?? "");
+                var dp = s.Property;
                 if (dp == null || e.ReadLocalValue(dp) != DependencyProperty.UnsetValue) continue;
                 e.SetValue(dp, ConvertTo(s.Value, dp.PropertyType));
             }

@@ -51,6 +51,14 @@ namespace System.Windows
                 Dispatcher.BeginInvoke(() => { if (IsLoaded && child.parent == this) child.RaiseLoaded(); });
         }
 
+        /// <summary>Change callback of a property that holds one child element (Child, Content): swaps the logical child.</summary>
+        internal static void ChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var u = (UIElement)d;
+            u.RemoveLogicalChild(e.OldValue as UIElement);
+            u.AddLogicalChild(e.NewValue as UIElement);
+        }
+
         internal void RemoveLogicalChild(UIElement child)
         {
             if (child == null || child.parent != this) return;

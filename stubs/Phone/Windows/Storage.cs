@@ -25,15 +25,3 @@ namespace System.IO
         }
     }
 }
-
-namespace Windows.UI
-{
-    /// <summary>Keeps the namespace (imported by the app, nothing used) in existence.</summary>
-    internal static class NamespacePlaceholder { }
-}
-
-namespace Windows.Phone.UI.Input
-{
-    /// <summary>Keeps the namespace (imported by the app, nothing used) in existence.</summary>
-    internal static class NamespacePlaceholder { }
-}

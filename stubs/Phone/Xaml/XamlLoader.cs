@@ -91,7 +91,7 @@ namespace PhoneStandIn.Xaml
                         ignorable.Add(e.GetNamespaceOfPrefix(p)?.NamespaceName ?? p);
 
             Type type = existing != null ? existing.GetType() : ResolveType(e.Name);
-            if (existing == null && IsTemplate(type))
+            if (existing == null && typeof(FrameworkTemplate).IsAssignableFrom(type))
                 return BuildTemplate(e, type);
 
             object obj = existing;
@@ -126,16 +126,9 @@ namespace PhoneStandIn.Xaml
             return obj;
         }
 
-        static bool IsTemplate(Type t)
-        {
-            for (; t != null; t = t.BaseType)
-                if (t.Name == "FrameworkTemplate") return true;
-            return false;
-        }
-
         object BuildTemplate(XElement e, Type type)
         {
-            object template = Activator.CreateInstance(type);
+            var template = (FrameworkTemplate)Activator.CreateInstance(type);
             XElement content = e.Elements().FirstOrDefault();
             if (content != null)
             {
@@ -150,7 +143,7 @@ namespace PhoneStandIn.Xaml
                     SetNameScope(o, scope);
                     return o;
                 };
-                SetMember(template, "Factory", factory);
+                template.Factory = factory;
             }
             return template;
         }
@@ -214,7 +207,6 @@ namespace PhoneStandIn.Xaml
             {
                 object ext = Extension(obj, type, name, p.PropertyType, value);
                 if (ext == null) return;
-                value = null;
                 p.SetValue(obj, ext);
                 return;
             }
@@ -332,8 +324,8 @@ namespace PhoneStandIn.Xaml
                 object k = key ?? (object)(item as Style)?.TargetType;
                 if (k == null) throw new System.Windows.Markup.XamlParseException("A resource needs an x:Key: " + source.Name.LocalName);
                 d[k] = item;
-                if (stack.Count > 0 && stack[stack.Count - 1] is FrameworkElement owner && HasMember(item, "NameScopeOwner"))
-                    SetMember(item, "NameScopeOwner", owner);
+                if (stack.Count > 0 && stack[stack.Count - 1] is FrameworkElement owner && item is System.Windows.Media.Animation.Storyboard sb)
+                    sb.NameScopeOwner = owner;
             }
             else ((IList)collection).Add(item);
         }
@@ -361,25 +353,11 @@ namespace PhoneStandIn.Xaml
         {
             for (Type t = type; t != null; t = t.BaseType)
             {
-                var attr = t.GetCustomAttributes(false).FirstOrDefault(a => a.GetType().Name == "ContentPropertyAttribute");
-                if (attr != null) return (string)attr.GetType().GetProperty("Name").GetValue(attr);
+                var attr = t.GetCustomAttribute<System.Windows.Markup.ContentPropertyAttribute>(false);
+                if (attr != null) return attr.Name;
                 if (ContentProperties.TryGetValue(t.Name, out string n)) return n;
             }
             return null;
-        }
-
-        static bool HasMember(object o, string name)
-        {
-            const BindingFlags f = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            return o.GetType().GetProperty(name, f) != null || o.GetType().GetField(name, f) != null;
-        }
-
-        static void SetMember(object o, string name, object value)
-        {
-            const BindingFlags f = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            PropertyInfo p = o.GetType().GetProperty(name, f);
-            if (p != null) { p.SetValue(o, value); return; }
-            o.GetType().GetField(name, f)?.SetValue(o, value);
         }
 
         // ---- types ----
@@ -395,7 +373,7 @@ namespace PhoneStandIn.Xaml
             {
                 foreach (string clr in PresentationClrNamespaces)
                     if ((t = FindType(clr + "." + name.LocalName)) != null) break;
-                if (t == null && name.LocalName == "PhoneApplicationPage") t = FindType("Microsoft.Phone.Controls.PhoneApplicationPage");
+                if (t == null && name.LocalName == "PhoneApplicationPage") t = typeof(Microsoft.Phone.Controls.PhoneApplicationPage);
             }
             else if (ns.StartsWith("clr-namespace:"))
             {
@@ -454,12 +432,12 @@ namespace PhoneStandIn.Xaml
                 case "Rect":
                     return Activator.CreateInstance(t, nums.Cast<object>().ToArray());
                 case "GridLength":
-                    return ParseGridLength(t, s);
+                    return ParseGridLength(s);
                 case "Color":
                     return ParseColor(s);
                 case "Brush":
                 case "SolidColorBrush":
-                    return Activator.CreateInstance(FindType("System.Windows.Media.SolidColorBrush"), ParseColor(s));
+                    return new System.Windows.Media.SolidColorBrush(ParseColor(s));
                 case "ImageSource":
                 case "BitmapSource":
                 case "BitmapImage":
@@ -470,13 +448,13 @@ namespace PhoneStandIn.Xaml
                 case "KeyTime":
                     return t.GetMethod("FromTimeSpan").Invoke(null, new object[] { TimeSpan.Parse(s, CultureInfo.InvariantCulture) });
                 case "FontWeight":
-                    return FindType("System.Windows.FontWeights").GetProperty(s).GetValue(null);
+                    return typeof(FontWeights).GetProperty(s).GetValue(null);
                 case "PointCollection":
                 case "DoubleCollection":
                     object coll = Activator.CreateInstance(t);
                     var list = (IList)coll;
                     if (t.Name == "DoubleCollection") foreach (double d in nums) list.Add(d);
-                    else for (int i = 0; i + 1 < nums.Length; i += 2) list.Add(Activator.CreateInstance(FindType("System.Windows.Point"), nums[i], nums[i + 1]));
+                    else for (int i = 0; i + 1 < nums.Length; i += 2) list.Add(new Point(nums[i], nums[i + 1]));
                     return coll;
             }
             MethodInfo parse = t.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null);
@@ -488,22 +466,19 @@ namespace PhoneStandIn.Xaml
             throw new System.Windows.Markup.XamlParseException("Cannot convert '" + s + "' to " + t.Name);
         }
 
-        static object ParseGridLength(Type t, string s)
+        static GridLength ParseGridLength(string s)
         {
-            Type unitType = FindType("System.Windows.GridUnitType");
-            if (s == "Auto") return Activator.CreateInstance(t, 1.0, Enum.Parse(unitType, "Auto"));
+            if (s == "Auto") return new GridLength(1.0, GridUnitType.Auto);
             if (s.EndsWith("*"))
             {
                 string n = s.TrimEnd('*');
-                return Activator.CreateInstance(t, n.Length == 0 ? 1.0 : double.Parse(n, CultureInfo.InvariantCulture), Enum.Parse(unitType, "Star"));
+                return new GridLength(n.Length == 0 ? 1.0 : double.Parse(n, CultureInfo.InvariantCulture), GridUnitType.Star);
             }
-            return Activator.CreateInstance(t, double.Parse(s, CultureInfo.InvariantCulture), Enum.Parse(unitType, "Pixel"));
+            return new GridLength(double.Parse(s, CultureInfo.InvariantCulture), GridUnitType.Pixel);
         }
 
-        internal static object ParseColor(string s)
+        internal static System.Windows.Media.Color ParseColor(string s)
         {
-            Type colorType = FindType("System.Windows.Media.Color");
-            MethodInfo fromArgb = colorType.GetMethod("FromArgb");
             s = s.Trim();
             if (s.StartsWith("#"))
             {
@@ -511,10 +486,10 @@ namespace PhoneStandIn.Xaml
                 if (h.Length == 3 || h.Length == 4) h = string.Concat(h.Select(c => new string(c, 2)));
                 if (h.Length == 6) h = "FF" + h;
                 uint v = uint.Parse(h, NumberStyles.HexNumber);
-                return fromArgb.Invoke(null, new object[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+                return System.Windows.Media.Color.FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             }
-            PropertyInfo named = FindType("System.Windows.Media.Colors").GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-            if (named != null) return named.GetValue(null);
+            PropertyInfo named = typeof(System.Windows.Media.Colors).GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (named != null) return (System.Windows.Media.Color)named.GetValue(null);
             throw new System.Windows.Markup.XamlParseException("Unknown colour " + s);
         }
     }

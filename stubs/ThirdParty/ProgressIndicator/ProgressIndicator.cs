@@ -18,9 +18,6 @@ namespace Phone.Controls
         public ProgressTypes ProgressType { get; set; }
         public string Text { get { return text.Text; } set { text.Text = value ?? ""; } }
 
-        /// <summary>True while the popup is open (for the shell and tests).</summary>
-        internal bool IsShown { get { return popup != null && popup.IsOpen; } }
-
         public void Show()
         {
             if (popup == null)

@@ -4,9 +4,7 @@ namespace Microsoft.Phone.Controls
 {
     public static partial class ThemeManager
     {
-        /// <summary>True once the app asked for the dark theme (the stand-in's Phone* theme resources are the dark set).</summary>
-        internal static bool IsDarkThemeForced { get; private set; }
-
-        public static void ToDarkTheme() { IsDarkThemeForced = true; }
+        /// <summary>Nothing to do: the stand-in's Phone* theme resources are the dark set.</summary>
+        public static void ToDarkTheme() { }
     }
 }

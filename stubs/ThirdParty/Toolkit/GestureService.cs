@@ -1,7 +1,7 @@
 // Stand-in for the Windows Phone Toolkit's gesture support (Microsoft.Phone.Controls.GestureService,
 // GestureListener and the gesture event args). Touches come from the shell through the internal
-// GestureService.Tap/Hold/DoubleTap/Drag/Flick/Pinch methods; events bubble from the touched element up
-// through its ancestors' listeners until one marks them Handled, as in the toolkit.
+// GestureService.Tap/Drag/Flick/Pinch methods (and Raise, for its Hold); events bubble from the touched
+// element up through its ancestors' listeners until one marks them Handled, as in the toolkit.
 using System;
 using System.Windows;
 using System.Windows.Media;
@@ -32,13 +32,9 @@ namespace Microsoft.Phone.Controls
         }
 
         // Positions are in the touched element's coordinates.
-        internal static void Tap(UIElement source, Point p) { Single(source, p, l => l.TapHandler); }
-        internal static void DoubleTap(UIElement source, Point p) { Single(source, p, l => l.DoubleTapHandler); }
-        internal static void Hold(UIElement source, Point p) { Single(source, p, l => l.HoldHandler); }
-
-        static void Single(UIElement source, Point p, Func<GestureListener, EventHandler<GestureEventArgs>> which)
+        internal static void Tap(UIElement source, Point p)
         {
-            Raise(source, which, new GestureEventArgs(source, p));
+            Raise(source, l => l.TapHandler, new GestureEventArgs(source, p));
             Raise(source, l => l.GestureCompletedHandler, new GestureEventArgs(source, p));
         }
 

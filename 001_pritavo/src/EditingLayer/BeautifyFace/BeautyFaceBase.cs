@@ -294,6 +294,31 @@ namespace pritavo.EditingLayer.BeautifyFace
             return result;
         }
 
+        /// <summary>
+        /// 均值模糊（先横后竖，滑动求和，边缘按实际个数平均）
+        /// </summary>
+        protected static float[] BoxBlur(float[] src, int width, int height, int radius)
+        {
+            float[] tmp = new float[src.Length], dst = new float[src.Length];
+            for (int y = 0; y < height; y++)
+                BoxLine(src, tmp, y * width, 1, width, radius);
+            for (int x = 0; x < width; x++)
+                BoxLine(tmp, dst, x, width, height, radius);
+            return dst;
+        }
+
+        private static void BoxLine(float[] src, float[] dst, int start, int step, int length, int radius)
+        {
+            double sum = 0;
+            int from = 0, to = -1;
+            for (int i = 0; i < length; i++)
+            {
+                for (; to < Math.Min(length - 1, i + radius); to++) sum += src[start + (to + 1) * step];
+                for (; from < i - radius; from++) sum -= src[start + from * step];
+                dst[start + i * step] = (float)(sum / (to - from + 1));
+            }
+        }
+
         private void SetImageArea(double scale, Thickness margin)
         {
             _imageControlData.Width = _previewControlData.Width = MainWidth * scale;

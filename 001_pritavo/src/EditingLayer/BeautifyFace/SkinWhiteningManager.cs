@@ -139,32 +139,6 @@ namespace pritavo.EditingLayer.BeautifyFace
             return meanA;
         }
 
-        /// <summary>
-        /// 均值模糊（先横后竖，滑动求和，边缘按实际个数平均）
-        /// </summary>
-        private static float[] BoxBlur(float[] src, int width, int height, int radius)
-        {
-            float[] tmp = new float[src.Length], dst = new float[src.Length];
-            for (int y = 0; y < height; y++)
-                BoxLine(src, tmp, y * width, 1, width, radius);
-            for (int x = 0; x < width; x++)
-                BoxLine(tmp, dst, x, width, height, radius);
-            return dst;
-        }
-
-        private static void BoxLine(float[] src, float[] dst, int start, int step, int length, int radius)
-        {
-            double sum = 0;
-            int n = 0;
-            for (int i = 0; i < Math.Min(radius, length); i++) { sum += src[start + i * step]; n++; }
-            for (int i = 0; i < length; i++)
-            {
-                if (i + radius < length) { sum += src[start + (i + radius) * step]; n++; }
-                if (i - radius - 1 >= 0) { sum -= src[start + (i - radius - 1) * step]; n--; }
-                dst[start + i * step] = (float)(sum / n);
-            }
-        }
-
         private static int Clamp(float v)
         {
             return v < 0 ? 0 : v > 255 ? 255 : (int)(v + 0.5f);

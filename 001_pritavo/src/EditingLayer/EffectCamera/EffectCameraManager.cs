@@ -721,8 +721,9 @@ namespace pritavo.EditingLayer.EffectCamera
         /// Refuses to save when the application's isolated storage has less than 6291456 bytes
         /// free.
         /// </summary>
-        public bool SaveImage(bool isFromAlbum,PageOrientation capturingPageOrientation, double actualDrawingWidth, double actualDrawingHeight)
+        public bool SaveImage(bool isFromAlbum,PageOrientation capturingPageOrientation, double actualDrawingWidth, double actualDrawingHeight, out WriteableBitmap result)
         {
+            result = null;
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 if (store.AvailableFreeSpace < 6291456L)
@@ -730,7 +731,7 @@ namespace pritavo.EditingLayer.EffectCamera
                     return false;
                 }
             }
-            var result = GetResultImage(isFromAlbum, capturingPageOrientation, actualDrawingWidth ,actualDrawingHeight);
+            result = GetResultImage(isFromAlbum, capturingPageOrientation, actualDrawingWidth ,actualDrawingHeight);
             return SaveImageToAlbum(result);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks;
@@ -171,10 +172,11 @@ namespace pritavo.View.Camera.EffectCamera
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
-            if (_manager.SaveImage(_isFromAlbum, _capturingOrientation, DrawingSurface.ActualWidth, DrawingSurface.ActualHeight))
+            WriteableBitmap result;
+            if (_manager.SaveImage(_isFromAlbum, _capturingOrientation, DrawingSurface.ActualWidth, DrawingSurface.ActualHeight, out result))
             {
                 // 交给主容器，供保存分享页的美容、分享、锁屏使用
-                App.mainEditor.SetMainBitmapToSave(_manager.GetResultImage(_isFromAlbum, _capturingOrientation, DrawingSurface.ActualWidth, DrawingSurface.ActualHeight));
+                App.mainEditor.SetMainBitmapToSave(result);
                 // 已存入相册，保存分享页不再自动保存
                 PritavoDefine.IsRecentlyChanged = false;
                 PritavoDefine.IsSaved = true;

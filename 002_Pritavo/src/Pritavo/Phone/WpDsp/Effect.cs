@@ -103,8 +103,7 @@ namespace Pritavo.Phone.WpDsp
         // 读素材图并拉伸到 w×h; 图片不存在时返回 null
         static int[] Texture(string path, bool isLocal, int w, int h)
         {
-            WriteableBitmap bmp = isLocal ? new WriteableBitmap(new BitmapImage(new Uri(path, UriKind.RelativeOrAbsolute)) { CreateOptions = BitmapCreateOptions.IgnoreImageCache })
-                : DirAndFile.OpenImage_Isolated(path);
+            WriteableBitmap bmp = isLocal ? CDSP.BlendBitmap(path) : DirAndFile.OpenImage_Isolated(path);
             int[] tex = new int[w * h];
             if (bmp == null || !CDSPUtils.Resize(bmp.Pixels, bmp.PixelWidth, bmp.PixelHeight, tex, w, h)) return null;
             return tex;
@@ -162,11 +161,10 @@ namespace Pritavo.Phone.WpDsp
             return Camera.Effect_Wp8_FenHongJiaRen(pixels, width, height, dir);
         }
 
-        //反转色: 遮罩 pritavo_fzs.png 拉伸到照片大小, 越亮处效果越强
+        //反转色
         public static bool Effect_FanZhuanSe(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
-            return CameraEffect.Effect_Wp8_FanZhuanSe(pixels, Texture(dir + "pritavo_fzs.png", true, width, height));
+            return Camera.Effect_Wp8_FanZhuanSe(pixels, width, height, dir);
         }
 
         //日系
