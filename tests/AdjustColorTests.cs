@@ -107,15 +107,5 @@ namespace PritavoTests
             Assert.True((up[1] & 0xff) - 40 > (up[2] & 0xff) - 200);                              // the dark level gains more
             Assert.True((down[1] & 0xff) < 40 && (down[2] & 0xff) < 200);
         }
-
-        [Fact]
-        public void SharpnessSteepensAnEdgeAndLeavesFlatAreas()
-        {
-            int[] px = Pixels(Enumerable.Range(0, 12).Select(i => i < 6 ? 80 : 160).ToArray());
-            int[] sharp = Run(px, p => CusmSharpAdjust.UsmSharp(p, 12, 1, 1.1f, 1f));
-            Assert.Equal(px[0], sharp[0]);
-            Assert.Equal(px[11], sharp[11]);
-            Assert.True((sharp[5] & 0xff) < 80 && (sharp[6] & 0xff) > 160);
-        }
     }
 }

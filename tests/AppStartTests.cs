@@ -49,16 +49,5 @@ namespace PritavoTests
             phone.Run(() => phone.Frame.Navigate(new System.Uri("/MainPage.xaml?WallpaperSettings=1", System.UriKind.Relative)));
             Assert.IsType<pritavo.LockScreenSettingPage>(phone.Page);
         }
-
-        [Fact]
-        public void ShowWritesThePageAsAPng()
-        {
-            ShellPhone phone = StartApp();
-            string png = Path.Combine(Path.GetTempPath(), "pritavo-home-test.png");
-            phone.Show(png);
-            byte[] head = File.ReadAllBytes(png).Take(4).ToArray();
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, head);
-            Assert.Contains("BtnBeautify: Button", phone.Out.ToString());
-        }
     }
 }

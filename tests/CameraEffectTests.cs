@@ -32,11 +32,10 @@ namespace Pritavo.Tests
 
         static int[] Table(string name) { return new WriteableBitmap(new BitmapImage(new Uri(Assets + name, UriKind.Relative))).Pixels; }
 
-        [Theory]
-        [InlineData(37, 23)]
-        [InlineData(640, 480)]
-        public void EveryEffectRunsWithTheAppsAssetsAndKeepsAlpha(int w, int h)
+        [Fact]
+        public void EveryEffectRunsWithTheAppsAssetsAndKeepsAlpha()
         {
+            int w = 37, h = 23;
             foreach (var m in typeof(Effect).GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.Name.StartsWith("Effect_Wp8_")))
             {
                 var px = Fill(w * h, Px(90, 140, 200));

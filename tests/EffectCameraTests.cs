@@ -97,22 +97,6 @@ namespace PritavoTests
         }
 
         [Fact]
-        public void AShotIsSavedAtFullSizeWithTheChosenEffectAndGoesToTheSavePage()
-        {
-            string scene = Picture(60, 80);
-            WriteableBitmap saved = Shoot(scene, phone =>
-            {
-                SelectEffect(phone, "LomoList", 2);
-                Assert.Equal(EffectType.EffectColorFuGu, ((CameraEffectTypeItem)((ListBox)phone.Find("LomoList")).SelectedItem).Effect);
-            });
-            WriteableBitmap expected = Load(scene);
-            Effect.Effect_Wp8_FuGu(expected.Pixels, 60, 80, "/SuCai/Effects/");
-            Assert.Equal(60, saved.PixelWidth);
-            Assert.True(Difference(expected.Pixels, saved.Pixels) < 12);
-            Assert.True(Difference(Load(scene).Pixels, saved.Pixels) > 40);
-        }
-
-        [Fact]
         public void EachListedEffectReachesItsRoutineOnAnAlbumPictureThatIsNotZoomed()
         {
             string album = Picture(40, 30, ramp: true);

@@ -55,6 +55,9 @@ namespace PritavoTests
             Assert.Equal("/PritavoFramePage.xaml?isFrom=Beautify", phone.Frame.CurrentSource.OriginalString);
             Assert.Equal(Filtered(main, Effect.Effect_XieShengSuMiao), App.mainEditor.MainBitmap.Pixels);
             Assert.Equal("UndoList/MainUndo/Pritavo_Phon_2.jpg", App.mainEditor.UndoListPic);
+            phone.Answers.Enqueue(System.Windows.MessageBoxResult.Cancel);         // the edited photo is unsaved: Back asks
+            phone.Back();
+            Assert.IsType<PritavoFramePage>(phone.Page);
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace PritavoTests
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.ElapsedMilliseconds < 10000) { Thread.Sleep(50); phone.Run(() => { }); }
+            Assert.True(done(), "no answer in 10 s");
         }
 
         [Fact]

@@ -457,6 +457,8 @@ namespace pritavo
             {
                 this.progressBar.Show();
                 this.backgroundworkerSingle.RunWorkerAsync();
+                PritavoDefine.IsRecentlyChanged = true;
+                PritavoDefine.IsSaved = false;
             }
         }
 

@@ -271,6 +271,9 @@ namespace pritavo
                 progressBar.Show();
 
                 backgroundworkerSingle.RunWorkerAsync();
+
+                PritavoDefine.IsRecentlyChanged = true;
+                PritavoDefine.IsSaved = false;
             }
         }
 
