@@ -23,7 +23,7 @@ namespace PritavoTests
             ShellPhone phone = AppStartTests.StartApp();
             phone.Tap("BtnBeautify");
             phone.Pick(file);
-            phone.Tap("Colour");
+            phone.Tap("调色");
             Assert.IsType<AdjustColor>(phone.Page);
             return phone;
         }
@@ -46,7 +46,7 @@ namespace PritavoTests
             phone.Slide("SliderBrightness", 60);
             Assert.True(Mean(Preview(phone)) > Mean(App.mainEditor.ShowBitmap.Pixels) + 100);
 
-            phone.Tap("OK");
+            phone.Tap("确定");
             Assert.IsType<PritavoFramePage>(phone.Page);
             Assert.Equal(Run(main.Pixels, px => CDSP.Light(px, main.PixelWidth, main.PixelHeight, 60, 3)), App.mainEditor.MainBitmap.Pixels);
             Assert.Equal("UndoList/MainUndo/Pritavo_Phon_2.jpg", App.mainEditor.UndoListPic);

@@ -22,7 +22,7 @@ namespace PritavoTests
             ShellPhone phone = AppStartTests.StartApp();
             phone.Tap("BtnBeautify");
             phone.Pick(file);
-            phone.Tap("Edit");
+            phone.Tap("编辑");
             Assert.IsType<EditPage>(phone.Page);
             return phone;
         }
@@ -79,7 +79,7 @@ namespace PritavoTests
             Assert.Equal(main.Pixels, App.mainEditor.MainBitmap.Pixels);
             Assert.Equal("UndoList/MainUndo/Pritavo_Phon_1.jpg", App.mainEditor.UndoListPic);
 
-            phone.Tap("Edit");
+            phone.Tap("编辑");
             phone.Tap("薰衣草");
             phone.Slide("SliderSharp", 50);
             phone.Press("SliderSharp", false);

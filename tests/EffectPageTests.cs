@@ -23,7 +23,7 @@ namespace PritavoTests
             ShellPhone phone = AppStartTests.StartApp();
             phone.Tap("BtnBeautify");
             phone.Pick(file);
-            phone.Tap("Effect");
+            phone.Tap("特效");
             Assert.IsType<EffectPage>(phone.Page);
             return phone;
         }

@@ -66,7 +66,7 @@ namespace PritavoTests
             Assert.False(((Button)phone.Find("BtnFacePageUndo")).IsEnabled);
             double before = Mean(App.faceMainManager.MainBitmap.Pixels, 400, true, 8);
 
-            phone.Tap("Skin");
+            phone.Tap("美白");
             Assert.IsType<SkinWhiteningPage>(phone.Page);
             phone.Tap("应用");
             Assert.IsType<FaceMainPage>(phone.Page);

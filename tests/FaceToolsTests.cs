@@ -85,7 +85,7 @@ namespace PritavoTests
             ShellPhone phone = OpenHub();
             int[] before = HubPixels();
             int spot = 320 * W + 260, ring = 320 * W + 272, far = 100 * W + 100;
-            phone.Tap("Blemish");
+            phone.Tap("去斑去痘");
             Assert.IsType<QuDouQuBanPage>(phone.Page);
             phone.Drag("ShowImage", At(260, 320));           // a tap: the finger goes down and up at one point
             Assert.True(Distance(Shown(phone)[spot], Skin) < 25);
@@ -109,7 +109,7 @@ namespace PritavoTests
         {
             ShellPhone phone = OpenHub();
             int[] before = HubPixels();
-            phone.Tap("Thin face");
+            phone.Tap("瘦脸");
             Assert.IsType<pritavo.Views.ThinFacePage>(phone.Page);
             // from the left edge of the face (x 70) 30 pixels inward at the height of the cheek
             phone.Drag("ShowImage", Enumerable.Range(0, 7).Select(i => At(70 + i * 5, 300)).ToArray());
@@ -125,7 +125,7 @@ namespace PritavoTests
         {
             ShellPhone phone = OpenHub();
             int[] before = HubPixels();
-            phone.Tap("Dark circles");
+            phone.Tap("去黑眼圈");
             Assert.IsType<pritavo.Views.RemoveBlackEyePage>(phone.Page);
             phone.Drag("ShowImage", Enumerable.Range(0, 9).Select(i => At(130 + i * 5, 226)).ToArray());
             int[] shown = Shown(phone);
@@ -140,7 +140,7 @@ namespace PritavoTests
         {
             ShellPhone phone = OpenHub();
             int[] before = HubPixels();
-            phone.Tap("Eye bags");
+            phone.Tap("亮眼");
             Assert.IsType<EyeLightenPage>(phone.Page);
             string[] stroke = Enumerable.Range(0, 9).Select(i => At(130 + i * 5, 200)).ToArray();
             phone.Drag("ShowImage", stroke);
@@ -157,7 +157,7 @@ namespace PritavoTests
         {
             ShellPhone phone = OpenHub();
             int[] before = HubPixels();
-            phone.Tap("Enlarge eyes");
+            phone.Tap("大眼");
             Assert.IsType<pritavo.Views.EyeAmplifyPage>(phone.Page);
             phone.Drag("ShowImage", At(150, 200));
             int[] shown = Shown(phone);

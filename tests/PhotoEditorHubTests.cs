@@ -109,7 +109,7 @@ namespace PritavoTests
         public void TheAppBarMenuReachesTheToolPages()
         {
             ShellPhone phone = OpenPhoto("BtnBeautify", MakeJpeg(800, 600));
-            phone.Tap("Colour");                                   // a menu item of the hub's AppBar
+            phone.Tap("调色");                                   // a menu item of the hub's AppBar
             Assert.IsType<AdjustColor>(phone.Page);
         }
 

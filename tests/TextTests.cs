@@ -24,7 +24,7 @@ namespace PritavoTests
             App.materialList.Clear();
             phone.Tap("BtnBeautify");
             phone.Pick(file);
-            phone.Tap("Text");
+            phone.Tap("文字");
             Assert.IsType<TextPage>(phone.Page);
             return phone;
         }
@@ -84,7 +84,7 @@ namespace PritavoTests
 
             // the same words without style, for comparison
             phone.Tap("BtnMainPageUndo");
-            phone.Tap("Text");
+            phone.Tap("文字");
             AddWords(phone, "hello");
             phone.Tap("应用");
             WriteableBitmap plain = App.mainEditor.MainBitmap;
