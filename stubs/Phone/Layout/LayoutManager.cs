@@ -62,7 +62,8 @@ namespace Layout
         }
     }
 
-    /// <summary>Text measurement with SkiaSharp (a DejaVu/Liberation font if one is installed), shared with the renderer.</summary>
+    /// <summary>Text measurement and drawing with SkiaSharp (a DejaVu/Liberation font if one is installed, and for characters it lacks,
+    /// e.g. Chinese, an installed font that holds them), shared with the renderer.</summary>
     public static partial class TextLayout
     {
         static SKTypeface regular, bold;
@@ -101,8 +102,54 @@ namespace Layout
         static double Width(SKFont f, string s, double size)
         {
             if (s.Length == 0) return 0;
-            double w = f.MeasureText(s);
+            double w = Draw(null, f, s, 0, 0, null);
             return w > 0 ? w : s.Sum(c => c > 0x2E80 ? size : size * 0.55);
+        }
+
+        static readonly Dictionary<(SKTypeface, int), SKTypeface> holders = new Dictionary<(SKTypeface, int), SKTypeface>();
+
+        /// <summary>The typeface, or else an installed one that holds the character (the font manager's match, else the first family with it).</summary>
+        static SKTypeface Holding(SKTypeface t, int c)
+        {
+            if (t.ContainsGlyph(c)) return t;
+            if (!holders.TryGetValue((t, c), out var h))
+            {
+                var fm = SKFontManager.Default;
+                h = fm.MatchCharacter(null, t.FontStyle, null, c) ?? fm.GetFontFamilies().Select(n => fm.MatchFamily(n, t.FontStyle)).FirstOrDefault(x => x != null && x.ContainsGlyph(c)) ?? t;
+                holders[(t, c)] = h;
+            }
+            return h;
+        }
+
+        /// <summary>Draws one line at x, y (with no canvas only measures it), each run of characters in a typeface that holds them; its width.</summary>
+        internal static float Draw(SKCanvas c, SKFont f, string s, float x, float y, SKPaint p)
+        {
+            var main = f.Typeface;
+            float w = 0;
+            int start = 0;
+            SKTypeface run = null;
+            for (int i = 0; i <= s.Length;)
+            {
+                SKTypeface t = null;
+                int n = 1;
+                if (i < s.Length)
+                {
+                    System.Text.Rune.DecodeFromUtf16(s.AsSpan(i), out var r, out n);
+                    t = Holding(main, r.Value);
+                }
+                if (t != run && i > start)
+                {
+                    string part = s.Substring(start, i - start);
+                    f.Typeface = run;
+                    c?.DrawText(part, x + w, y, SKTextAlign.Left, f, p);
+                    w += f.MeasureText(part);
+                    start = i;
+                }
+                run = t;
+                i += n;
+            }
+            f.Typeface = main;
+            return w;
         }
 
         /// <summary>Splits text into lines (at line breaks, and by wrapping at maxWidth when wrap is on).</summary>

@@ -259,12 +259,12 @@ namespace Rendering
                 using var def = new SKPaint { IsAntialias = true, Color = fallback is Color f ? new SKColor(f.R, f.G, f.B, f.A) : SKColors.White };
                 for (int i = 0; i < lines.Count; i++)
                 {
-                    float lw = font.MeasureText(lines[i]);
+                    float lw = TextLayout.Draw(null, font, lines[i], 0, 0, null);
                     float x = box.Left;
                     if (align == TextAlignment.Center) x = box.Left + (box.Width - lw) / 2;
                     else if (align == TextAlignment.Right) x = box.Right - lw;
                     float y = (float)(pad.Top + i * lh + (lh - (metrics.Descent - metrics.Ascent)) / 2 - metrics.Ascent);
-                    c.DrawText(lines[i], x, y, SKTextAlign.Left, font, paint ?? def);
+                    TextLayout.Draw(c, font, lines[i], x, y, paint ?? def);
                 }
             }
 
