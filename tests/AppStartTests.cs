@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Windows.Media.Imaging;
 using Microsoft.Phone.Controls;
 using ShellPhone = PhoneShell.Phone;
 using Xunit;
@@ -10,10 +11,10 @@ namespace PritavoTests
 {
     public class AppStartTests
     {
-        internal static ShellPhone StartApp()
+        internal static ShellPhone StartApp(string deepLink = null)
         {
             var phone = new ShellPhone { Out = new StringWriter() };
-            phone.Start();
+            phone.Start(deepLink);
             return phone;
         }
 
@@ -48,6 +49,19 @@ namespace PritavoTests
             ShellPhone phone = StartApp();
             phone.Run(() => phone.Frame.Navigate(new System.Uri("/MainPage.xaml?WallpaperSettings=1", System.UriKind.Relative)));
             Assert.IsType<pritavo.LockScreenSettingPage>(phone.Page);
+        }
+
+        [Fact]
+        public void ThePhotoViewersEditLinkOpensItsPictureInTheEditor()
+        {
+            Directory.CreateDirectory(PhoneStandIn.Pictures.Folder);
+            using (var f = File.Create(Path.Combine(PhoneStandIn.Pictures.Folder, "viewer.jpg")))
+                new WriteableBitmap(300, 200).SaveJpeg(f, 300, 200, 0, 90);
+            ShellPhone phone = StartApp("/MainPage.xaml?Action=EditPhotoContent&FileId=viewer.jpg");
+            Assert.IsType<pritavo.PritavoFramePage>(phone.Page);
+            Assert.Equal(300, pritavo.App.mainEditor.MainBitmap.PixelWidth);
+            Assert.Equal("viewer.jpg", pritavo.PritavoDefine.SaveFileName);
+            Assert.True(pritavo.PritavoDefine.IsSaved);
         }
     }
 }

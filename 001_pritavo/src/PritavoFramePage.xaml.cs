@@ -10,6 +10,7 @@ using Pritavo.Phone.WpDsp;
 using System.Windows.Navigation;
 using System.Windows.Input;
 using Microsoft.Xna.Framework.Input.Touch;
+using Microsoft.Xna.Framework.Media;
 using pritavo.Models;
 using System.Threading;
 using pritavo.UserControls;
@@ -79,6 +80,7 @@ namespace pritavo
                 IDictionary<string, string> param = base.NavigationContext.QueryString;
 
                 string isFrom;
+                string token;
 
                 if (param.TryGetValue("isFrom", out isFrom))
                 {
@@ -122,6 +124,14 @@ namespace pritavo
                         }
                         App.mainEditor.SetMainBitmap(App.mainEditor.MainBitmap, true);
                     }
+                }
+                else if (param.TryGetValue("token", out token))
+                {
+                    // 从第三方获取的照片：图片库中该 id 的图片，如同相册选取的一样已保存
+                    Picture picture = new MediaLibrary().GetPictureFromToken(token);
+                    PritavoDefine.SaveFileName = picture.Name;
+                    App.mainEditor.SetMainBitmap(PictureDecoder.DecodeJpeg(picture.GetImage()), true);
+                    PritavoDefine.IsSaved = true;
                 }
 
 

@@ -34,6 +34,13 @@ namespace Microsoft.Xna.Framework.Media
 
         public Picture SavePicture(string name, byte[] imageBuffer) { return SavePicture(name, new MemoryStream(imageBuffer)); }
 
+        /// <summary>The picture a token names (the id another app hands over): here its path in the pictures
+        /// folder, e.g. "a.jpg" (Camera Roll) or "Saved Pictures/b.jpg".</summary>
+        public Picture GetPictureFromToken(string token)
+        {
+            return Pictures.First(p => Path.GetRelativePath(PhoneStandIn.Pictures.Folder, p.FilePath) == token);
+        }
+
         public void Dispose() { }
 
         static IEnumerable<PictureAlbum> Albums()
