@@ -68,6 +68,7 @@ namespace PritavoTests
 
         static void SelectEffect(ShellPhone phone, string list, int index)
         {
+            if (index > 4) phone.Drag(list, "300,40", "212,40");                   // the list scrolled on by an item, as a finger does
             phone.TapAt(list, (88 * index + 44) + ",40");
             Assert.Equal(index, ((ListBox)phone.Find(list)).SelectedIndex);
         }

@@ -87,7 +87,8 @@ namespace PritavoTests
             int spot = 320 * W + 260, ring = 320 * W + 272, far = 100 * W + 100;
             phone.Tap("Blemish");
             Assert.IsType<QuDouQuBanPage>(phone.Page);
-            phone.Drag("ShowImage", At(260, 320));           // a tap: the finger goes down and up at one point
+            phone.Tap("ShowImage");                          // the first visit's help overlay takes the first touch
+            phone.TapAt("ShowImage", At(260, 320));
             Assert.True(Distance(Shown(phone)[spot], Skin) < 25);
             Assert.Equal(before[ring], Shown(phone)[ring]);  // 12 pixels off: outside the 20-point brush
             Assert.Equal(before[far], Shown(phone)[far]);

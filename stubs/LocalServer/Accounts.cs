@@ -1,7 +1,9 @@
 // Stand-in for the sign-in and sharing services the app calls (Sina Weibo through its SDK, Tencent Weibo,
 // QZone, RenRen): sign-in pages and token grants that accept the one configured account and refuse others,
 // user info, and picture uploads, each kept with its text (Server.Shared, and files under Shared/ beside
-// the server). Tokens run out after TokenLifetime; then each service answers with its own expiry error.
+// the server, numbered on from those there). Tokens run out after TokenLifetime; then each service answers
+// with its own expiry error. The tokens issued are kept in tokens.txt beside the server, so a sign-in holds
+// from one run to the next.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,12 +25,19 @@ namespace LocalServer
         /// <summary>What the services received, in order.</summary>
         public static readonly List<Post> Shared = new List<Post>();
 
-        static readonly Dictionary<string, DateTime> tokens = new Dictionary<string, DateTime>();
+        static readonly string TokensFile = Path.Combine(DataRoot, "tokens.txt");
+        static readonly Dictionary<string, DateTime> tokens = File.Exists(TokensFile)
+            ? File.ReadAllLines(TokensFile).Select(l => l.Split(' ')).ToDictionary(t => t[0], t => new DateTime(long.Parse(t[1])))
+            : new Dictionary<string, DateTime>();
         const string OpenId = "1001";
 
-        static string Issue(TimeSpan life) { string t = Guid.NewGuid().ToString("N"); lock (tokens) tokens[t] = DateTime.Now + life; return t; }
+        static string Issue(TimeSpan life) { string t = Guid.NewGuid().ToString("N"); lock (tokens) { tokens[t] = DateTime.Now + life; SaveTokens(); } return t; }
         static bool Valid(string token) { lock (tokens) return token != null && tokens.TryGetValue(token, out DateTime until) && DateTime.Now < until; }
-        static bool Redeem(string code) { lock (tokens) return Valid(code) && tokens.Remove(code); }
+        static bool Redeem(string code) { lock (tokens) { bool ok = Valid(code) && tokens.Remove(code); SaveTokens(); return ok; } }
+
+        /// <summary>Writes the tokens still valid to tokens.txt (a line each: the token and the ticks it holds until).</summary>
+        static void SaveTokens() { File.WriteAllLines(TokensFile, tokens.Where(t => DateTime.Now < t.Value).Select(t => t.Key + " " + t.Value.Ticks)); }
+
         static string Json(object o) { return JsonSerializer.Serialize(o, new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }); }
 
         /// <summary>Query and url-encoded form fields; for a multipart body, its parts (a file part as Latin-1 text of its bytes).</summary>
@@ -59,12 +68,17 @@ namespace LocalServer
         static void Keep(string service, string text, string picture)
         {
             var post = new Post { Service = service, Text = text, Picture = Encoding.Latin1.GetBytes(picture ?? "") };
-            int n;
-            lock (Shared) { Shared.Add(post); n = Shared.Count; }
             string dir = Path.Combine(DataRoot, "Shared");
             Directory.CreateDirectory(dir);
-            string file = Path.Combine(dir, n + "-" + service);
-            File.WriteAllBytes(file + ".jpg", post.Picture);
+            string file;
+            lock (Shared)
+            {
+                Shared.Add(post);
+                // numbered on from the files kept there (e.g. by an earlier run)
+                int n = Directory.GetFiles(dir).Select(f => int.TryParse(Path.GetFileName(f).Split('-')[0], out int k) ? k : 0).DefaultIfEmpty().Max() + 1;
+                file = Path.Combine(dir, n + "-" + service);
+                File.WriteAllBytes(file + ".jpg", post.Picture);
+            }
             File.WriteAllText(file + ".txt", text ?? "");
             Console.WriteLine("server: " + service + " received a picture of " + post.Picture.Length + " bytes with \"" + text + "\" (" + file + ".jpg)");
         }

@@ -36,6 +36,8 @@ namespace PhoneShell
         {
             Dispatcher.AttachUIThread();
             MessageBox.Asker = Ask;
+            // a new process: nothing an earlier start opened is on the screen
+            foreach (Popup p in Popup.OpenPopups.ToArray()) p.IsOpen = false;
             // The outside servers the app calls are the local stand-in server: the app's HTTP goes to it as a proxy.
             Uri server = LocalServer.Server.Start();
             System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server);
@@ -111,7 +113,9 @@ namespace PhoneShell
                 item = bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).OfType<ApplicationBarMenuItem>().FirstOrDefault(b => b.Text == name);
             if (item is ApplicationBarMenuItem bi) { Run(() => bi.RaiseClick()); return; }
             FrameworkElement fe = item as FrameworkElement ?? ShowingText(Page, name) ?? throw new ArgumentException("no element named " + name + " on this page");
-            Run(() => fe.RaiseTap(Centre(fe)));
+            Point root = fe.LocalToRoot().Transform(Centre(fe));
+            UIElement at = Covering(fe, root) ?? fe;
+            Run(() => at.RaiseTap(at.RootToLocal(root)));
         }
 
         /// <summary>The shown text of that name (an app's own app-bar button or menu item), as a finger finds it.</summary>
@@ -135,25 +139,35 @@ namespace PhoneShell
         {
             FrameworkElement fe = Find(name);
             Point? p = ParsePoint(point);
-            // The finger lands on the topmost element there inside the named one (e.g. a list row's button).
-            UIElement at = fe;
-            Point? atP = p;
-            if (p != null)
-            {
-                Point root = fe.LocalToRoot().Transform(p.Value);
-                UIElement hit = HitInside(fe, root);
-                if (hit != null) { at = hit; atP = hit.RootToLocal(root); }
-            }
-            Run(() => { at.RaiseTap(atP); GestureService.Tap(fe, p ?? Centre(fe)); });
+            // The finger lands on the topmost element there inside the named one (e.g. a list row's button),
+            // or on an open popup that covers it.
+            Point root = fe.LocalToRoot().Transform(p ?? Centre(fe));
+            UIElement at = (p != null ? HitInside(fe, root) : null) ?? Covering(fe, root) ?? fe;
+            Run(() => { at.RaiseTap(at.RootToLocal(root)); GestureService.Tap(at, at.RootToLocal(root)); });
         }
 
         /// <summary>The topmost element at a point of the screen when it lies inside the named one; else null.</summary>
         UIElement HitInside(FrameworkElement fe, Point root)
         {
             UIElement hit = UIElement.HitTest(Frame, root);
+            return Within(hit, fe) ? hit : null;
+        }
+
+        /// <summary>The topmost element at a point of the screen when it lies in an open popup over the page (one in
+        /// no tree, e.g. a full-screen progress popup) that covers the named element (a finger reaches that instead); else null.</summary>
+        UIElement Covering(FrameworkElement fe, Point root)
+        {
+            UIElement hit = UIElement.HitTest(Frame, root);
             for (UIElement e = hit; e != null; e = e.parent as UIElement)
-                if (e == fe) return hit;
+                if (e is Popup && e.parent == null && !Within(fe, e)) return hit;
             return null;
+        }
+
+        static bool Within(UIElement e, UIElement of)
+        {
+            for (; e != null; e = e.parent as UIElement)
+                if (e == of) return true;
+            return false;
         }
 
         static Point Centre(FrameworkElement fe) { return new Point(fe.ActualWidth / 2, fe.ActualHeight / 2); }
@@ -205,17 +219,20 @@ namespace PhoneShell
             FrameworkElement fe = Find(name);
             Point c = Centre(fe);
             double dx = direction == "left" ? -150 : direction == "right" ? 150 : 0, dy = direction == "up" ? -150 : direction == "down" ? 150 : 0;
-            Run(() => GestureService.Flick(fe, c, new Point(c.X + dx, c.Y + dy)));
+            // the touch's manipulation (a pivot turns its page), then the toolkit's flick
+            Run(() => { fe.RaiseDrag(c, new Point(c.X + dx, c.Y + dy)); GestureService.Flick(fe, c, new Point(c.X + dx, c.Y + dy)); });
         }
 
-        /// <summary>A two-finger pinch about a named element's centre to the given scale.</summary>
-        public void Pinch(string name, double scale)
+        /// <summary>A two-finger pinch to the given scale about a point of a named element (default: its centre),
+        /// on the topmost element there.</summary>
+        public void Pinch(string name, double scale, string point = null)
         {
             FrameworkElement fe = Find(name);
-            Point c = Centre(fe);
+            Point r = fe.LocalToRoot().Transform(ParsePoint(point) ?? Centre(fe));
+            UIElement at = (point != null ? HitInside(fe, r) : null) ?? fe;
+            Point c = at.RootToLocal(r);
             Run(() =>
             {
-                Point r = fe.LocalToRoot().Transform(c);
                 foreach (double k in new[] { 1 + (scale - 1) / 2, scale })
                 {
                     double prev = k == scale ? 1 + (scale - 1) / 2 : 1;
@@ -223,8 +240,8 @@ namespace PhoneShell
                         Vec(new Point(-50 * (k - prev), 0)), Vec(new Point(50 * (k - prev), 0))));
                 }
                 TouchPanel.AddGesture(GestureType.PinchComplete, Vec(r), default);
-                fe.RaisePinch(c, 1 + (scale - 1) / 2, scale);
-                GestureService.Pinch(fe, new Point(c.X - 50, c.Y), new Point(c.X + 50, c.Y), new Point(c.X - 50 * scale, c.Y), new Point(c.X + 50 * scale, c.Y));
+                at.RaisePinch(c, 1 + (scale - 1) / 2, scale);
+                GestureService.Pinch(at, new Point(c.X - 50, c.Y), new Point(c.X + 50, c.Y), new Point(c.X - 50 * scale, c.Y), new Point(c.X + 50 * scale, c.Y));
             });
         }
 
@@ -267,14 +284,18 @@ namespace PhoneShell
                 return;
             }
             var chooser = PhoneStandIn.Tasks.Pending ?? throw new ArgumentException("no chooser is open");
+            left = false;
             Run(() => PhoneApplicationService.Current.RaiseActivated(true));
             Run(() => { if (file == null) chooser.Cancel(); else chooser.Answer(Path.GetFullPath(file)); });
             Run(() => Frame.Resume());
         }
 
+        bool left;
+
         /// <summary>The user leaves the app (Start key): the page is left, Deactivated is raised.</summary>
         public void Deactivate()
         {
+            left = true;
             Run(() => Frame.Suspend());
             Run(() => PhoneApplicationService.Current.RaiseDeactivated());
         }
@@ -282,8 +303,15 @@ namespace PhoneShell
         /// <summary>The user comes back; tombstoned: the instance was not kept in memory.</summary>
         public void Activate(bool tombstoned)
         {
+            left = false;
             Run(() => PhoneApplicationService.Current.RaiseActivated(!tombstoned));
             Run(() => Frame.Resume());
+        }
+
+        /// <summary>The user leaves with the Start key (unless the app is left already); the phone then ends the app.</summary>
+        public void Quit()
+        {
+            if (!left) Deactivate();
         }
 
         /// <summary>The hardware Back key; on the first page it closes the app.</summary>

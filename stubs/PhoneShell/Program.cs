@@ -13,7 +13,8 @@ namespace PhoneShell
   tap <name|app-bar text> [x,y]  tap a named element (at a point of its own), or an app-bar button or menu item
   drag <name> x,y x,y ...   drag a finger over a named element through points of its own
   flick <name> left|right|up|down
-  pinch <name> <scale>      pinch a named element to a scale (e.g. 1.5, or 0.7 to zoom out)
+  pinch <name> <scale> [x,y]  pinch a named element to a scale (e.g. 1.5, or 0.7 to zoom out), about a point of
+                            its own (on the topmost element there; default: its centre)
   press <name> / release <name>   hold a finger on an element, lift it
   hold <name> x,y [x,y ...]  the Hold gesture at a point of an element, then a drag on through points
   type <name> <text>        type into a text box (replacing its text); into a web browser: its page's form
@@ -24,7 +25,7 @@ namespace PhoneShell
   deactivate / activate [tombstoned]   leave the app and come back
   back                      the hardware Back key
   show [file.png]           list the page's named elements and write a PNG of the page
-  quit                      end
+  quit                      leave the app (Start key: Deactivated, settings saved), then end
 a message box waits for: ok | cancel | yes | no";
 
         public static int Main(string[] args)
@@ -54,7 +55,7 @@ a message box waits for: ok | cancel | yes | no";
                             break;
                         case "drag": string[] d = arg.Split(' '); phone.Drag(d[0], d.Skip(1).ToArray()); break;
                         case "flick": string[] f = arg.Split(' '); phone.Flick(f[0], f[1]); break;
-                        case "pinch": string[] p = arg.Split(' '); phone.Pinch(p[0], double.Parse(p[1], CultureInfo.InvariantCulture)); break;
+                        case "pinch": string[] p = arg.Split(' '); phone.Pinch(p[0], double.Parse(p[1], CultureInfo.InvariantCulture), p.Length > 2 ? p[2] : null); break;
                         case "press": phone.Press(arg, true); break;
                         case "hold": string[] h = arg.Split(' '); phone.Hold(h[0], h.Skip(1).ToArray()); break;
                         case "release": phone.Press(arg, false); break;
@@ -66,7 +67,7 @@ a message box waits for: ok | cancel | yes | no";
                         case "activate": phone.Activate(arg == "tombstoned"); break;
                         case "back": phone.Back(); break;
                         case "show": phone.Show(arg ?? "screen" + (++shots) + ".png"); break;
-                        case "quit": Environment.Exit(0); break;
+                        case "quit": phone.Quit(); Environment.Exit(0); break;
                         case "help": Console.WriteLine(Help); break;
                         default: Console.WriteLine("unknown command; type help"); break;
                     }

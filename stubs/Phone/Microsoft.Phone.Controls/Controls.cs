@@ -35,7 +35,8 @@ namespace Microsoft.Phone.Controls
         public PivotItem Item { get; private set; }
     }
 
-    /// <summary>Pages of items, one shown at a time (the selected one); selecting raises LoadedPivotItem, once the pivot is loaded.</summary>
+    /// <summary>Pages of items, one shown at a time (the selected one); selecting raises LoadedPivotItem, once the pivot is loaded.
+    /// A horizontal swipe over a quarter of its width turns to the next or previous item, round.</summary>
     public partial class Pivot : Selector
     {
         public static readonly DependencyProperty TitleProperty = Reg("Title", typeof(object), typeof(Pivot));
@@ -61,11 +62,19 @@ namespace Microsoft.Phone.Controls
             if (SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0;
         }
 
+        internal override void OnRoutedEvent(RoutedEvent ev, RoutedEventArgs e)
+        {
+            if (ev != ManipulationCompletedEvent || e.handled || Items.Count == 0) return;
+            Point t = ((System.Windows.Input.ManipulationCompletedEventArgs)e).TotalManipulation.Translation;
+            if (Math.Abs(t.X) > Math.Abs(t.Y) && Math.Abs(t.X) > ActualWidth / 4) SelectedIndex = (SelectedIndex + (t.X < 0 ? 1 : Items.Count - 1)) % Items.Count;
+        }
+
         protected override Size ArrangeOverride(Size finalSize)
         {
             base.ArrangeOverride(finalSize);
             var sel = ItemContainerGenerator.ContainerFromIndex(SelectedIndex);
-            foreach (var c in Containers) if (c != sel) c.Arrange(new Rect(0, 0, 0, 0));
+            // the selected item fills the pivot (not stacked under the others)
+            foreach (var c in Containers) c.Arrange(c == sel ? new Rect(0, 0, finalSize.Width, finalSize.Height) : new Rect(0, 0, 0, 0));
             return finalSize;
         }
     }

@@ -13,7 +13,7 @@ namespace System.Windows.Threading
         Thread uiThread;
 
         /// <summary>Makes the calling thread the UI thread.</summary>
-        public static void AttachUIThread() { Current.uiThread = Thread.CurrentThread; SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext()); }
+        public static void AttachUIThread() { Current.uiThread = Thread.CurrentThread; SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext()); DispatcherSynchronizationContext.MarkUIThread(); }
 
         public bool CheckAccess() { return uiThread == null || uiThread == Thread.CurrentThread; }
 
@@ -21,19 +21,22 @@ namespace System.Windows.Threading
 
         public void BeginInvoke(Delegate d, params object[] args) { BeginInvoke(() => d.DynamicInvoke(args)); }
 
-        /// <summary>Runs queued work and due timers on the UI thread until nothing is left for the
-        /// given time (background work that posts back is waited for; async operations under way, up to 30 s).</summary>
+        /// <summary>Runs queued work and due timers on the UI thread until nothing is left for the given time:
+        /// queued work, background work that posts back and async operations under way are waited for until
+        /// done; timers (those due within it, e.g. a notice that closes after a second), up to the longest time given.</summary>
         public static void DoEvents(int quietMilliseconds = 50, int maxMilliseconds = 3000)
         {
             var watch = Diagnostics.Stopwatch.StartNew();
+            DateTime until = DateTime.Now.AddMilliseconds(maxMilliseconds);
             long lastWork = 0;
-            while (watch.ElapsedMilliseconds < (DispatcherSynchronizationContext.Pending ? 30000 : maxMilliseconds))
+            while (true)
             {
+                bool late = watch.ElapsedMilliseconds >= maxMilliseconds;
                 // Read first: an operation that ends after this has already posted its completion.
-                bool pending = DispatcherSynchronizationContext.Pending;
-                bool ran = Current.RunOne() || Current.RunTimers();
+                bool pending = DispatcherSynchronizationContext.Pending || !late && Current.timers.Exists(t => t.IsEnabled && t.due <= until);
+                bool ran = Current.RunOne() || (!late && Current.RunTimers());
                 if (ran || pending) lastWork = watch.ElapsedMilliseconds;
-                else if (watch.ElapsedMilliseconds - lastWork >= quietMilliseconds) break;
+                else if (late || watch.ElapsedMilliseconds - lastWork >= quietMilliseconds) break;
                 if (!ran) Thread.Sleep(1);
             }
         }

@@ -164,7 +164,14 @@ namespace System.Windows
         {
             LayoutManager.Update(root);
             foreach (var pop in System.Windows.Controls.Primitives.Popup.OpenPopups.AsEnumerable().Reverse())
-                if (pop.parent == null) { var h = pop.Hit(p); if (h != null) return h; }
+                if (pop.parent == null)
+                {
+                    // laid out on the screen, as the renderer does
+                    pop.layoutRootSize = pop.layoutRootSize ?? root.layoutRootSize;
+                    LayoutManager.Update(pop);
+                    var h = pop.Hit(p);
+                    if (h != null) return h;
+                }
             return root.Hit(p);
         }
 
@@ -173,6 +180,8 @@ namespace System.Windows
             if (Visibility != Visibility.Visible || !IsHitTestVisible) return null;
             if (this is System.Windows.Controls.Primitives.Popup pp && !pp.IsOpen) return null;
             var local = Inverse(LocalToParent()).Transform(inParent);
+            // nothing is hit outside a clip or a scroll viewer's bounds (children are cut there)
+            if (Clip != null && !Clip.Bounds.Contains(local) || this is System.Windows.Controls.ScrollViewer && !new Rect(0, 0, actualWidth, actualHeight).Contains(local)) return null;
             foreach (var c in LogicalChildren.Reverse()) { var h = c.Hit(local); if (h != null) return h; }
             return HitsSelf && local.X >= 0 && local.Y >= 0 && local.X <= actualWidth && local.Y <= actualHeight ? this : null;
         }
@@ -262,11 +271,11 @@ namespace System.Windows
 
         internal void RaiseGesture(RoutedEvent ev, Point? p = null) { RaiseEvent(ev, new GestureEventArgs { rootPoint = Root(p) }); }
 
-        /// <summary>A tap: MouseLeftButtonDown, MouseLeftButtonUp (buttons click, toggles toggle, list items select), Tap.</summary>
+        /// <summary>A tap: the touch as a one-point drag (its MouseLeftButtonUp: buttons click, toggles toggle, list items
+        /// select; ManipulationStarted and ManipulationCompleted), then Tap.</summary>
         internal void RaiseTap(Point? p = null)
         {
-            RaiseMouse(MouseLeftButtonDownEvent, p);
-            RaiseMouse(MouseLeftButtonUpEvent, p);
+            RaiseDrag(p == null ? null : new[] { p.Value });
             RaiseGesture(TapEvent, p);
         }
 
@@ -274,11 +283,13 @@ namespace System.Windows
 
         internal void RaiseHold(Point? p = null) { RaiseMouse(MouseLeftButtonDownEvent, p); RaiseGesture(HoldEvent, p); RaiseMouse(MouseLeftButtonUpEvent, p); }
 
-        /// <summary>A one-finger drag through points: mouse down/move/up with ManipulationStarted/Delta/Completed (deltas in root units).</summary>
+        /// <summary>A one-finger drag through points: mouse enter/down/move/up/leave with ManipulationStarted/Delta/Completed
+        /// (deltas in root units).</summary>
         internal void RaiseDrag(params Point[] path)
         {
             var pts = (path == null || path.Length == 0 ? new Point?[] { null } : path.Select(x => (Point?)x)).Select(Root).ToArray();
             Point first = pts[0], last = first;
+            RaiseEntered(MouseEnterEvent, first);
             RaiseMouse(MouseLeftButtonDownEvent, RootToLocal(first));
             RaiseEvent(ManipulationStartedEvent, new ManipulationStartedEventArgs { ManipulationContainer = this, ManipulationOrigin = RootToLocal(first) });
             foreach (var p in pts.Skip(1))
@@ -293,6 +304,7 @@ namespace System.Windows
                 last = p;
             }
             RaiseMouse(MouseLeftButtonUpEvent, RootToLocal(last));
+            RaiseEntered(MouseLeaveEvent, last);
             RaiseEvent(ManipulationCompletedEvent, new ManipulationCompletedEventArgs
             {
                 ManipulationContainer = this, ManipulationOrigin = RootToLocal(last),
@@ -300,10 +312,18 @@ namespace System.Windows
             });
         }
 
-        /// <summary>A two-finger pinch about a point through the given cumulative scales (e.g. 1.2, 1.5).</summary>
+        /// <summary>The finger touching down enters this element and those it lies in (MouseEnter on each); lifted, it leaves them (MouseLeave).</summary>
+        void RaiseEntered(RoutedEvent ev, Point root)
+        {
+            for (UIElement el = this; el != null; el = el.parent as UIElement) el.RaiseEvent(ev, new MouseEventArgs { rootPoint = root });
+        }
+
+        /// <summary>A two-finger pinch about a point through the given cumulative scales (e.g. 1.2, 1.5); the first
+        /// finger's touch also raises MouseLeftButtonDown and, lifted, MouseLeftButtonUp.</summary>
         internal void RaisePinch(Point? center, params double[] scales)
         {
             var origin = center ?? new Point(actualWidth / 2, actualHeight / 2);
+            RaiseMouse(MouseLeftButtonDownEvent, origin);
             RaiseEvent(ManipulationStartedEvent, new ManipulationStartedEventArgs { ManipulationContainer = this, ManipulationOrigin = origin });
             double prev = 1;
             foreach (var s in scales)
@@ -318,6 +338,7 @@ namespace System.Windows
                 });
                 prev = s;
             }
+            RaiseMouse(MouseLeftButtonUpEvent, origin);
             RaiseEvent(ManipulationCompletedEvent, new ManipulationCompletedEventArgs
             {
                 ManipulationContainer = this, ManipulationOrigin = origin, TotalManipulation = new ManipulationDelta { Scale = new Point(prev, prev) },
