@@ -46,7 +46,7 @@ namespace PritavoTests
         /// <summary>Home → collage, taps the first <paramref name="count"/> pictures of the first album tab and starts.</summary>
         void PickAndStart(int count)
         {
-            Start();
+            if (phone == null) Start();
             Picture("Sample Pictures", "a.jpg", 400, 300, unchecked((int)0xFFFF0000));
             Picture("Sample Pictures", "b.jpg", 300, 400, unchecked((int)0xFF00FF00));
             Picture("Sample Pictures", "c.jpg", 500, 500, unchecked((int)0xFF0000FF));
@@ -55,6 +55,34 @@ namespace PritavoTests
             for (int i = 0; i < count; i++) phone.TapAt("SampleListBox", (60 + 118 * i) + ",60");
             Assert.Equal(count, ((ListBox)phone.Find("PuzzleLsbEffect")).Items.Count);
             phone.Tap("btnStartPuzzle");
+        }
+
+        /// <summary>Downloads the 拼图边框 and 自由拼图 materials in the material centre and comes home.</summary>
+        void DownloadPuzzleMaterials()
+        {
+            Start();
+            App.materialList.Clear();
+            phone.Tap("BtnSucai");
+            phone.Tap("btnPTBK");
+            phone.Tap("下载");
+            phone.Back();
+            phone.Tap("btnZYPT");
+            phone.Tap("下载");
+            phone.Back();
+            phone.Back();
+            Assert.IsType<MainPage>(phone.Page);
+        }
+
+        /// <summary>Opens a background or frame list with its button and taps the item at that index (scrolled into view).</summary>
+        void Choose(string button, string list, int index)
+        {
+            phone.Tap(button);
+            var box = (ListBox)phone.Find(list);
+            if (index < 0) index += box.Items.Count;
+            phone.Run(() => box.ScrollIntoView(box.Items[index]));
+            var item = (FrameworkElement)box.ItemContainerGenerator.ContainerFromIndex(index);
+            Point p = item.TransformToVisual(box).Transform(new Point(item.ActualWidth / 2, item.ActualHeight / 2));
+            phone.TapAt(list, FormattableString.Invariant($"{p.X},{p.Y}"));
         }
 
         Grid[] Cells() { return ((Canvas)phone.Find("modelcanvas")).Children.Cast<Grid>().ToArray(); }
@@ -94,6 +122,66 @@ namespace PritavoTests
             int middle = saved.Pixels[456 * 656 + 40];                    // the second slot now holds the blue picture
             Assert.True((middle & 0xFF) > 200 && (middle >> 8 & 0xFF) < 60, middle.ToString("X8"));
         }
+
+        [Fact]
+        public void FramesLayoutsAndBackgroundsAreChosenFromTheirListsIncludingDownloadedOnes()
+        {
+            DownloadPuzzleMaterials();
+            PickAndStart(3);
+            Choose("btnModelSelectBg", "modelbackplistbox", 3);           // built-in frame 3: its yellow texture shows between the cells
+            Assert.Equal(Visibility.Visible, phone.Find("GridModelPuzzle").Visibility);
+            var frame = (WriteableBitmap)((Image)phone.Find("Modelbackgroundimage")).Source;
+            int gap = frame.Pixels[((int)Canvas.GetTop(Cells()[1]) - 3) * frame.PixelWidth + 200];
+            Assert.True((gap & 0xFF) < 0xD0 && (gap >> 8 & 0xFF) > 0xE0, gap.ToString("X8"));
+            phone.Tap("btnModelSwitch");                                  // the second layout for three: one across, two below
+            Assert.Equal(Canvas.GetTop(Cells()[1]), Canvas.GetTop(Cells()[2]));
+            Choose("btnModelSelectBg", "modelbackplistbox", -1);          // the downloaded 拼图边框, 16 px wide
+            Save(672, 928);
+
+            phone.Back();
+            phone.Tap("自由拼图");
+            Choose("btnSelectBg", "freebackplistbox", 7);                 // built-in background 1.jpg, pink
+            Save(640, 896);
+            Assert.True(Near(saved.Pixels[5 * 640 + 5], 0xF4C2C2), saved.Pixels[5 * 640 + 5].ToString("X8"));
+            phone.Back();
+            Choose("btnSelectBg", "freebackplistbox", -1);                // the downloaded 自由拼图背景, lavender
+            Save(640, 896);
+            Assert.True(Near(saved.Pixels[5 * 640 + 5], 0xE6E6F0), saved.Pixels[5 * 640 + 5].ToString("X8"));
+        }
+
+        [Fact]
+        public void AddOrRemovePhotoReopensThePickerAndRebuildsEitherCollage()
+        {
+            PickAndStart(2);
+            phone.Tap("btnmodleAddOrDelPic");
+            Assert.True(((System.Windows.Controls.Primitives.Popup)phone.Find("popupSelectPic")).IsOpen);
+            phone.TapAt("SampleListBox", "296,60");                      // a third picture
+            phone.Tap("btnStartPuzzle");
+            Assert.Equal(3, Cells().Length);
+
+            phone.Tap("自由拼图");
+            phone.Tap("btnAddOrDelPic");
+            phone.TapAt("PuzzleLsbEffect", "76,16");                      // the first one's ×
+            phone.Tap("btnStartPuzzle");
+            var pieces = ((Canvas)phone.Find("freeCanvas")).Children.Cast<Border>().Select(b => (WriteableBitmap)((Image)b.Child).Source).ToArray();
+            Assert.Equal(2, pieces.Length);
+            Assert.True(Near(pieces[0].Pixels[pieces[0].PixelHeight / 2 * pieces[0].PixelWidth + pieces[0].PixelWidth / 2], 0x00FF00));   // the green one comes first now
+        }
+
+        [Fact]
+        public void TheLongSpliceOpensWithADownloadedFrameAfterAModeSwitch()
+        {
+            DownloadPuzzleMaterials();
+            PickAndStart(3);
+            phone.Tap("图片拼接");
+            Choose("btnSpliceSelectBg", "splicebackplistbox", -1);
+            phone.Tap("自由拼图");
+            phone.Tap("图片拼接");
+            Assert.Equal(3, ((Canvas)phone.Find("splicecanvas")).Children.Count);
+            Save(512, 1520);
+        }
+
+        static bool Near(int argb, int rgb) { return new[] { 0, 8, 16 }.All(s => Math.Abs((argb >> s & 0xFF) - (rgb >> s & 0xFF)) < 8); }
 
         [Fact]
         public void ReplacingACellTakesTheChosenPicture()

@@ -192,13 +192,7 @@ namespace pritavo
         private void btnSpliceSelectBg_Click(object sender, RoutedEventArgs e)
         {
             // The background list is only filled the first time the panel opens.
-            if (!isfirstsplicepuzzle)
-            {
-                isfirstsplicepuzzle = true;
-                InitSplicePuzzleLsb();
-            }
-            GridPhotoSplice.Visibility = Visibility.Collapsed;
-            GridSpliceListBox.Visibility = Visibility.Visible;
+            ShowBackList(ref isfirstsplicepuzzle, InitSplicePuzzleLsb, GridPhotoSplice, GridSpliceListBox);
             MyApplicationBar.Visibility = Visibility.Collapsed;
             // With nothing selected, the first item gets its check mark. This is queued on the
             // dispatcher so the list has time to create its item containers; before that
@@ -333,11 +327,14 @@ namespace pritavo
         //打开右边的菜单替换图片后回到主界面
         private void btnSpliceAddOrDelPic_Click(object sender, RoutedEventArgs e)
         {
-            // Status 3 tells RebackMainPuzzle and the Back handler to return to the splice view.
-            addDelStatus = 3;
+            // 自由拼图、模板拼图的选图按钮也到这里。状态按当前模式记下（模板 1、自由 2、拼接 3），
+            // RebackMainPuzzle 和返回键据此回到原来的界面。
+            addDelStatus = new[] { 2, 1, 3 }[curOperateType];
             popupSelectPic.IsOpen = true;
             RefreshLibraryImages();
             GridPhotoSplice.Visibility = Visibility.Collapsed;
+            GridFreePuzzle.Visibility = Visibility.Collapsed;
+            GridModelPuzzle.Visibility = Visibility.Collapsed;
             PuzzleLsbEffect.Items.Clear();
             foreach (var item in m_SaveList)
             {
@@ -346,6 +343,62 @@ namespace pritavo
             // Shows how many pictures are selected, with the limit of 9.
             textBlock1.Text = String.Format("当前选中{0}张（最多9张）", PuzzleLsbEffect.Items.Count);   //选中图片的数量
             MyApplicationBar.Visibility = Visibility.Collapsed;
+        }
+
+        //列表第一次打开时填充，然后用列表换下拼图区
+        private void ShowBackList(ref bool filled, Action fill, UIElement puzzle, UIElement list)
+        {
+            if (!filled)
+            {
+                filled = true;
+                fill();
+            }
+            puzzle.Visibility = Visibility.Collapsed;
+            list.Visibility = Visibility.Visible;
+        }
+
+        //自由拼图背景列表
+        private void btnSelectBg_Click(object sender, RoutedEventArgs e)
+        {
+            ShowBackList(ref isfristfreepuzzle, InitFreePuzzleLsb, GridFreePuzzle, GridFreeListBox);
+        }
+
+        //选择自由拼图背景
+        private void freebackplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            Item item = (Item)freebackplistbox.SelectedItem;
+            freebackgroundimage.Source = MaterialImage(item.OriginalData, item.IsIsolatedStorageFile);
+            PritavoDefine.IsRecentlyChanged = true;
+            PritavoDefine.IsSaved = false;
+        }
+
+        //模板拼图边框列表
+        private void btnModelSelectBg_Click(object sender, RoutedEventArgs e)
+        {
+            ShowBackList(ref ismodelfirst, InitModelPuzzleLsb, GridModelPuzzle, GridModelListBox);
+            MyApplicationBar.Visibility = Visibility.Collapsed;
+        }
+
+        //选择边框：按选中的边框重建模板拼图
+        private void modelbackplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ModelPuzzleReset(false);
+            StartModelPuzzle();
+            PritavoDefine.IsRecentlyChanged = true;
+            PritavoDefine.IsSaved = false;
+        }
+
+        //切换模板样式（每种张数有两种），再重建
+        private void btnModelSwitch_Click(object sender, RoutedEventArgs e)
+        {
+            modelbptnum = modelbptnum % 2 + 1;
+            modelbackplistbox_SelectionChanged(sender, null);
+        }
+
+        //素材图片：Item.IsIsolatedStorageFile 为 true 的是程序自带的，按相对路径读；否则是下载的，从独立存储读
+        private BitmapImage MaterialImage(string path, bool packaged)
+        {
+            return packaged ? new BitmapImage(new Uri(path, UriKind.Relative)) : IsoManager.GetImageFromIso(path);
         }
         #endregion 拼图模式
 

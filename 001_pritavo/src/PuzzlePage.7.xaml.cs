@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Pritavo.Phone.WpDsp;
+using pritavo.CommonCs;
 using Microsoft.Phone.Controls;
 using ImageTools;
 using System.Xml.Linq;
@@ -371,11 +372,12 @@ namespace pritavo
             modelimgTemplate = new CImageTemplatePuzzle();
         }
 
-        //开始模板拼图：按张数读取模板，相框和底纹用第一个边框
+        //开始模板拼图：按张数和样式读取模板，相框和底纹用选中的边框（未选时用第一个）
         private void StartModelPuzzle()
         {
-            modelimgTemplate.ReadTemplatePuzzleFrameFile("SuCai/Puzzle/ModelPuzzle/BianKuang/10040000.ptbj", "SuCai/Puzzle/ModelPuzzle/00" + imagelist.Count + "-00" + modelbptnum + ".mtpt");
-            modelimgTemplate.SetTextureImage(new BitmapImage(new Uri("/SuCai/Puzzle/ModelPuzzle/BianKuang/dw0000.jpg", UriKind.Relative)));
+            Item frame = modelbackplistbox.SelectedItem as Item ?? new Item(null, "SuCai/Puzzle/ModelPuzzle/BianKuang/10040000.ptbj", "/SuCai/Puzzle/ModelPuzzle/BianKuang/dw0000.jpg", null, 0, true);
+            modelimgTemplate.ReadTemplatePuzzleFrameFile(frame.OriginalData, "SuCai/Puzzle/ModelPuzzle/00" + imagelist.Count + "-00" + modelbptnum + ".mtpt", frame.IsIsolatedStorageFile);
+            modelimgTemplate.SetTextureImage(MaterialImage(frame.BackData, frame.IsIsolatedStorageFile));
             Modelbackgroundimage.Source = modelimgTemplate.GetResultFrameImage(MODELPUZZLEWIDTH);
             if (verticalScrollViewerInertiaTimer == null)
             {
@@ -461,7 +463,16 @@ namespace pritavo
                 sv.ScrollToHorizontalOffset(sv.HorizontalOffset - e.HorizontalChange);
                 sv.ScrollToVerticalOffset(sv.VerticalOffset - e.VerticalChange);
             };
-            listener.DragCompleted += OnDragCompleted;
+            //抬起的格子落下时用完整的交换（bd），否则格子里的图片惯性滚动
+            listener.DragCompleted += (a, e) =>
+            {
+                if (move)
+                {
+                    new bd() { ns = this }.ModelPuzzleGrid_Tap(a, e);
+                    return;
+                }
+                OnDragCompleted(a, e);
+            };
         }
 
         public void ScrollViewer_OnScrollingVHOperation(object s, RoutedPropertyChangedEventArgs<double> args)

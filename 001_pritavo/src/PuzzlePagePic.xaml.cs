@@ -2,6 +2,7 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
 using Pritavo.Phone.WpDsp;
+using pritavo.CommonCs;
 using pritavo.UserControls;
 using System;
 using System.Collections.Generic;
@@ -360,10 +361,10 @@ namespace pritavo
             }
             else
             {
-                // The index is added as one digit to the file name, so only indices 0 to 9 give
-                // names in this pattern.
-                this.imgSplice.ReadPuzzleFrameFile("Sucai/Puzzle/ModelPuzzle/BianKuang/1004000" + splicebackplistbox.SelectedIndex + ".ptbj", true);
-                BitmapImage bmp = new BitmapImage(new Uri("/Sucai/Puzzle/ModelPuzzle/BianKuang/dw000" + splicebackplistbox.SelectedIndex + ".jpg", UriKind.Relative));
+                //选中边框自己的相框和底纹文件（下载的在独立存储里）
+                Item frame = (Item)splicebackplistbox.SelectedItem;
+                this.imgSplice.ReadPuzzleFrameFile(frame.OriginalData, frame.IsIsolatedStorageFile);
+                BitmapImage bmp = MaterialImage(frame.BackData, frame.IsIsolatedStorageFile);
                 bmp.CreateOptions = BitmapCreateOptions.BackgroundCreation;//异步加载图片
                 this.imgSplice.SetTextureImage(bmp);
             }

@@ -28,10 +28,10 @@ namespace Pritavo.Phone.WpDsp
         const int _MTTEMPLATEPUZZLE_WIDTH = 640;
         const int _MTTEMPLATEPUZZLE_HEIGHT = 896;
         //拼图拼接
-        public bool ReadTemplatePuzzleFrameFile(string framePath, string templatePath)
+        public bool ReadTemplatePuzzleFrameFile(string framePath, string templatePath, bool blocal = true)
         {
             //读取相框数据
-            if (!ReadPuzzleFrameFile(framePath, true))
+            if (!ReadPuzzleFrameFile(framePath, blocal))
             {
                 return false;
             }
