@@ -7,86 +7,195 @@
 //  - curves: pictures 256 wide, pixel v of the first row = the output for input v, per channel;
 //  - vignetteMap: 256×256, row = distance from the centre (0 centre .. 255 corner), column = value.
 // A table or curve smaller than that leaves the values as they are.
+// The colour helpers are internal: Pritavo.Phone.WpDsp's Effect filters use them too.
 using System;
+using System.ComponentModel;
 
 namespace Wp8CameraFilterCore
 {
     public static class CameraEffect
     {
-        enum Mode { Screen, Multiply }
-        delegate void PixelOp(int i, ref int r, ref int g, ref int b);
-
-        static bool Each(int[] px, PixelOp op)
+        enum Mode
         {
-            if (px == null || px.Length == 0) return false;
-            for (int i = 0; i < px.Length; i++)
+            Screen,
+            Multiply
+        }
+
+        /// <summary>Changes the channels of pixel i (column x, row y).</summary>
+        internal delegate void PixelOp(int i, int x, int y, ref int r, ref int g, ref int b);
+
+        delegate void IndexedPixelOp(int i, ref int r, ref int g, ref int b);
+
+        #region colour helpers
+        internal static int Clamp(double value)
+        {
+            return value <= 0 ? 0 : value >= 255 ? 255 : (int)(value + 0.5);
+        }
+
+        internal static int Channel(int pixel, int shift)
+        {
+            return (pixel >> shift) & 255;
+        }
+
+        internal static int Luma(int r, int g, int b)
+        {
+            return (r * 299 + g * 587 + b * 114) / 1000;
+        }
+
+        internal static int Luma(int pixel)
+        {
+            return Luma(Channel(pixel, 16), Channel(pixel, 8), Channel(pixel, 0));
+        }
+
+        internal static int Mix(int from, int to, double amount)
+        {
+            return Clamp(from + (to - from) * amount);
+        }
+
+        internal static int Screen(int value, int blend)
+        {
+            return 255 - (255 - value) * (255 - blend) / 255;
+        }
+
+        internal static int Contrast(int value, double factor)
+        {
+            return Clamp(128 + (value - 128) * factor);
+        }
+
+        internal static void Contrast(ref int r, ref int g, ref int b, double factor)
+        {
+            r = Contrast(r, factor);
+            g = Contrast(g, factor);
+            b = Contrast(b, factor);
+        }
+
+        internal static int Gamma(int value, double gamma)
+        {
+            return Clamp(255 * Math.Pow(value / 255.0, gamma));
+        }
+
+        internal static void Saturate(ref int r, ref int g, ref int b, double factor)
+        {
+            int luma = Luma(r, g, b);
+            r = Clamp(luma + (r - luma) * factor);
+            g = Clamp(luma + (g - luma) * factor);
+            b = Clamp(luma + (b - luma) * factor);
+        }
+
+        /// <summary>Distance of (x, y) from the centre of a width×height photo: 0 at the centre, 1 at the corners.</summary>
+        internal static double Distance(int x, int y, int width, int height)
+        {
+            double dx = (x - (width - 1) / 2.0) / Math.Max(1, (width - 1) / 2.0);
+            double dy = (y - (height - 1) / 2.0) / Math.Max(1, (height - 1) / 2.0);
+            return Math.Sqrt((dx * dx + dy * dy) / 2);
+        }
+
+        /// <summary>Distance of pixel i from the centre of a width×height photo: 0 at the centre, 255 at the corners.</summary>
+        static int Distance(int i, int width, int height)
+        {
+            if (width <= 0 || height <= 0)
+                return 0;
+            return Math.Min(255, (int)(Distance(i % width, i / width, width, height) * 255));
+        }
+
+        /// <summary>Whether pixels hold a width×height photo.</summary>
+        internal static bool IsImage(int[] pixels, int width, int height)
+        {
+            return pixels != null && width > 0 && height > 0 && pixels.Length >= width * height;
+        }
+
+        /// <summary>Runs op on each pixel row by row, alpha kept and each channel clamped to at most alpha;
+        /// worker, if it reports progress, hears of every 64th row.</summary>
+        internal static bool Each(int[] pixels, int width, int height, BackgroundWorker worker, PixelOp op)
+        {
+            if (!IsImage(pixels, width, height))
+                return false;
+            int i = 0;
+            for (int y = 0; y < height; y++)
             {
-                int p = px[i], a = (p >> 24) & 255, r = (p >> 16) & 255, g = (p >> 8) & 255, b = p & 255;
-                op(i, ref r, ref g, ref b);
-                px[i] = (a << 24) | (Math.Min(C(r), a) << 16) | (Math.Min(C(g), a) << 8) | Math.Min(C(b), a);
+                for (int x = 0; x < width; x++)
+                {
+                    int alpha = Channel(pixels[i], 24);
+                    int r = Channel(pixels[i], 16);
+                    int g = Channel(pixels[i], 8);
+                    int b = Channel(pixels[i], 0);
+                    op(i, x, y, ref r, ref g, ref b);
+                    pixels[i] = (alpha << 24) | (Math.Min(Clamp(r), alpha) << 16) | (Math.Min(Clamp(g), alpha) << 8) | Math.Min(Clamp(b), alpha);
+                    i++;
+                }
+                if (worker != null && worker.WorkerReportsProgress && y % 64 == 0)
+                    worker.ReportProgress(y * 100 / height);
             }
             return true;
         }
+        #endregion
 
-        static int C(double v) { return v <= 0 ? 0 : v >= 255 ? 255 : (int)(v + 0.5); }
-        static int Luma(int r, int g, int b) { return (r * 299 + g * 587 + b * 114) / 1000; }
-        static int Mix(int a, int b, double t) { return C(a + (b - a) * t); }
-        static int Contrast(int v, double k) { return C(128 + (v - 128) * k); }
-        static int Gamma(int v, double g) { return C(255 * Math.Pow(v / 255.0, g)); }
-
-        static void Saturate(ref int r, ref int g, ref int b, double k)
+        static bool Each(int[] pixels, IndexedPixelOp op)
         {
-            int l = Luma(r, g, b);
-            r = C(l + (r - l) * k); g = C(l + (g - l) * k); b = C(l + (b - l) * k);
+            return Each(pixels, pixels == null ? 0 : pixels.Length, 1, null, (int i, int x, int y, ref int r, ref int g, ref int b) => op(i, ref r, ref g, ref b));
         }
 
-        static void Contrast(ref int r, ref int g, ref int b, double k) { r = Contrast(r, k); g = Contrast(g, k); b = Contrast(b, k); }
-
-        /// <summary>Distance of pixel i from the centre of a w×h photo: 0 at the centre, 255 at the corners.</summary>
-        static int Dist(int i, int w, int h)
+        static int Layer(int value, int[] texture, int i, int shift, Mode mode)
         {
-            if (w <= 0 || h <= 0) return 0;
-            double dx = (i % w - (w - 1) / 2.0) / Math.Max(1, (w - 1) / 2.0), dy = (i / w - (h - 1) / 2.0) / Math.Max(1, (h - 1) / 2.0);
-            return Math.Min(255, (int)(Math.Sqrt((dx * dx + dy * dy) / 2) * 255));
+            if (texture == null || i >= texture.Length)
+                return value;
+            int alpha = Channel(texture[i], 24);
+            if (alpha == 0)
+                return value;
+            int layerValue = Math.Min(255, Channel(texture[i], shift) * 255 / alpha);
+            int result = mode == Mode.Screen ? Screen(value, layerValue) : value * layerValue / 255;
+            return alpha == 255 ? result : Mix(value, result, alpha / 255.0);
         }
 
-        static int Layer(int v, int[] tex, int i, int s, Mode m)
+        static void Layer(ref int r, ref int g, ref int b, int[] texture, int i, Mode mode)
         {
-            if (tex == null || i >= tex.Length) return v;
-            int p = tex[i], a = (p >> 24) & 255;
-            if (a == 0) return v;
-            int l = Math.Min(255, ((p >> s) & 255) * 255 / a);
-            int res = m == Mode.Screen ? 255 - (255 - v) * (255 - l) / 255 : v * l / 255;
-            return a == 255 ? res : Mix(v, res, a / 255.0);
+            r = Layer(r, texture, i, 16, mode);
+            g = Layer(g, texture, i, 8, mode);
+            b = Layer(b, texture, i, 0, mode);
         }
 
-        static void Layer(ref int r, ref int g, ref int b, int[] tex, int i, Mode m)
+        static int Table(int value, int[] table, int row, int shift)
         {
-            r = Layer(r, tex, i, 16, m); g = Layer(g, tex, i, 8, m); b = Layer(b, tex, i, 0, m);
+            return table != null && table.Length >= 65536 ? Channel(table[row * 256 + value], shift) : value;
         }
 
-        static int Table(int v, int[] table, int row, int s) { return table != null && table.Length >= 65536 ? (table[row * 256 + v] >> s) & 255 : v; }
-
-        static int LayerTable(int v, int[] tex, int i, int[] table, int s)
+        static int LayerTable(int value, int[] texture, int i, int[] table, int shift)
         {
-            if (tex == null || i >= tex.Length) return v;
-            int p = tex[i], a = (p >> 24) & 255;
-            if (a == 0) return v;
-            int res = Table(v, table, Math.Min(255, ((p >> s) & 255) * 255 / a), s);
-            return a == 255 ? res : Mix(v, res, a / 255.0);
+            if (texture == null || i >= texture.Length)
+                return value;
+            int alpha = Channel(texture[i], 24);
+            if (alpha == 0)
+                return value;
+            int result = Table(value, table, Math.Min(255, Channel(texture[i], shift) * 255 / alpha), shift);
+            return alpha == 255 ? result : Mix(value, result, alpha / 255.0);
         }
 
         /// <summary>Blends layer pixel i onto the photo's through a blend table.</summary>
-        static void LayerTable(ref int r, ref int g, ref int b, int[] tex, int i, int[] table)
+        static void LayerTable(ref int r, ref int g, ref int b, int[] texture, int i, int[] table)
         {
-            r = LayerTable(r, tex, i, table, 16); g = LayerTable(g, tex, i, table, 8); b = LayerTable(b, tex, i, table, 0);
+            r = LayerTable(r, texture, i, table, 16);
+            g = LayerTable(g, texture, i, table, 8);
+            b = LayerTable(b, texture, i, table, 0);
         }
 
-        static int Map(int v, int[] curve, int s) { return curve != null && curve.Length >= 256 ? (curve[v] >> s) & 255 : v; }
+        static int Map(int value, int[] curve, int shift)
+        {
+            return curve != null && curve.Length >= 256 ? Channel(curve[value], shift) : value;
+        }
 
-        static void Map(ref int r, ref int g, ref int b, int[] curve) { r = Map(r, curve, 16); g = Map(g, curve, 8); b = Map(b, curve, 0); }
+        static void Map(ref int r, ref int g, ref int b, int[] curve)
+        {
+            r = Map(r, curve, 16);
+            g = Map(g, curve, 8);
+            b = Map(b, curve, 0);
+        }
 
-        static void Vignette(ref int r, ref int g, ref int b, int[] map, int d) { r = Table(r, map, d, 16); g = Table(g, map, d, 8); b = Table(b, map, d, 0); }
+        static void Vignette(ref int r, ref int g, ref int b, int[] map, int distance)
+        {
+            r = Table(r, map, distance, 16);
+            g = Table(g, map, distance, 8);
+            b = Table(b, map, distance, 0);
+        }
 
         // ---- colour only ----
 
@@ -96,7 +205,9 @@ namespace Wp8CameraFilterCore
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 Saturate(ref r, ref g, ref b, 0.7);
-                r = C(30 + r * 0.86); g = C(22 + g * 0.82); b = C(14 + b * 0.72);
+                r = Clamp(30 + r * 0.86);
+                g = Clamp(22 + g * 0.82);
+                b = Clamp(14 + b * 0.72);
             });
         }
 
@@ -106,7 +217,9 @@ namespace Wp8CameraFilterCore
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 Saturate(ref r, ref g, ref b, 0.8);
-                r = C(24 + 0.9 * Gamma(r, 0.8)); g = C(26 + 0.9 * Gamma(g, 0.8)); b = C(34 + 0.88 * Gamma(b, 0.8));
+                r = Clamp(24 + 0.9 * Gamma(r, 0.8));
+                g = Clamp(26 + 0.9 * Gamma(g, 0.8));
+                b = Clamp(34 + 0.88 * Gamma(b, 0.8));
             });
         }
 
@@ -116,7 +229,9 @@ namespace Wp8CameraFilterCore
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
-                r = Contrast(r, 1.25); g = C(Contrast(g, 1.15) + 6); b = C(40 + b * 0.7);
+                r = Contrast(r, 1.25);
+                g = Clamp(Contrast(g, 1.15) + 6);
+                b = Clamp(40 + b * 0.7);
             });
         }
 
@@ -126,32 +241,38 @@ namespace Wp8CameraFilterCore
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 Saturate(ref r, ref g, ref b, 0.9);
-                r = C(40 + r * 0.9); g = C(8 + g * 0.92); b = C(30 + b * 0.9);
+                r = Clamp(40 + r * 0.9);
+                g = Clamp(8 + g * 0.92);
+                b = Clamp(30 + b * 0.9);
             });
         }
 
-        /// <summary>酷爱: cool blue tone, a little more contrast, edges slightly darkened.</summary>
+        /// <summary>苦艾: cool blue tone, a little more contrast, edges slightly darkened.</summary>
         public static bool Effect_Wp8_KuAi(int[] pixels, int nWidth, int nHeight)
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 Contrast(ref r, ref g, ref b, 1.1);
-                double k = 1 - 0.25 * Math.Pow(Dist(i, nWidth, nHeight) / 255.0, 2);
-                r = C(r * 0.88 * k); g = C((g * 0.98 + 4) * k); b = C((b * 0.9 + 36) * k);
+                double shade = 1 - 0.25 * Math.Pow(Distance(i, nWidth, nHeight) / 255.0, 2);
+                r = Clamp(r * 0.88 * shade);
+                g = Clamp((g * 0.98 + 4) * shade);
+                b = Clamp((b * 0.9 + 36) * shade);
             });
         }
 
-        /// <summary>80S: faded eighties print: less saturation, purple lifted blacks, magenta-warm cast.</summary>
+        /// <summary>80's: faded eighties print: less saturation, purple lifted blacks, magenta-warm cast.</summary>
         public static bool Effect_Wp8_80S(int[] pixels)
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 Saturate(ref r, ref g, ref b, 0.7);
-                r = C(36 + r * 0.82); g = C(20 + g * 0.78); b = C(40 + b * 0.74);
+                r = Clamp(36 + r * 0.82);
+                g = Clamp(20 + g * 0.78);
+                b = Clamp(40 + b * 0.74);
             });
         }
 
-        /// <summary>A饱色: strongly saturated colours with a touch more contrast.</summary>
+        /// <summary>阿宝色: strongly saturated colours with a touch more contrast.</summary>
         public static bool Effect_Wp8_ABaoSe(int[] pixels)
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
@@ -164,7 +285,10 @@ namespace Wp8CameraFilterCore
         /// <summary>墨染: ink wash: contrasty black and white.</summary>
         public static bool Effect_Wp8_MoRan(int[] pixels)
         {
-            return Each(pixels, (int i, ref int r, ref int g, ref int b) => { r = g = b = Contrast(Luma(r, g, b), 1.35); });
+            return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
+            {
+                r = g = b = Contrast(Luma(r, g, b), 1.35);
+            });
         }
 
         /// <summary>反转色: reversal (slide) film: contrast, saturation, cool shadows and warm highlights,
@@ -173,14 +297,20 @@ namespace Wp8CameraFilterCore
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
-                int r0 = r, g0 = g, b0 = b;
+                int r0 = r;
+                int g0 = g;
+                int b0 = b;
                 Contrast(ref r, ref g, ref b, 1.3);
                 Saturate(ref r, ref g, ref b, 1.35);
-                double l = Luma(r, g, b) / 255.0;
-                r = C(r + 12 * (l - 0.5)); b = C(b - 16 * (l - 0.5));
-                double k = 1;
-                if (mask != null && i < mask.Length) { int m = mask[i]; k = Luma((m >> 16) & 255, (m >> 8) & 255, m & 255) / 255.0; }
-                r = Mix(r0, r, k); g = Mix(g0, g, k); b = Mix(b0, b, k);
+                double brightness = Luma(r, g, b) / 255.0;
+                r = Clamp(r + 12 * (brightness - 0.5));
+                b = Clamp(b - 16 * (brightness - 0.5));
+                double strength = 1;
+                if (mask != null && i < mask.Length)
+                    strength = Luma(mask[i]) / 255.0;
+                r = Mix(r0, r, strength);
+                g = Mix(g0, g, strength);
+                b = Mix(b0, b, strength);
             });
         }
 
@@ -192,14 +322,16 @@ namespace Wp8CameraFilterCore
             return Each(pixels, (int i, ref int r, ref int g, ref int b) => LayerTable(ref r, ref g, ref b, texture, i, screenTable));
         }
 
-        /// <summary>靓红: the texture (scaled) screened on, then vivid reds.</summary>
+        /// <summary>亮红: the texture (scaled) screened on, then vivid reds.</summary>
         public static bool Effect_Wp8_LiangHong(int[] pixels, int[] texture, int[] screenTable)
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 LayerTable(ref r, ref g, ref b, texture, i, screenTable);
                 Saturate(ref r, ref g, ref b, 1.15);
-                r = C(r * 1.08 + 4); g = C(g * 0.97); b = C(b * 0.97);
+                r = Clamp(r * 1.08 + 4);
+                g = Clamp(g * 0.97);
+                b = Clamp(b * 0.97);
             });
         }
 
@@ -208,7 +340,9 @@ namespace Wp8CameraFilterCore
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
-                r = C(r * 1.05 + 10); g = C(g + 4); b = C(b * 0.88);
+                r = Clamp(r * 1.05 + 10);
+                g = Clamp(g + 4);
+                b = Clamp(b * 0.88);
                 LayerTable(ref r, ref g, ref b, vignette, i, overlay25Table);
             });
         }
@@ -220,11 +354,13 @@ namespace Wp8CameraFilterCore
             {
                 LayerTable(ref r, ref g, ref b, board, i, overlayTable);
                 Map(ref r, ref g, ref b, curve);
-                r = C(r + (255 - r) * 0.1); g = C(g + (255 - g) * 0.1); b = C(b + (255 - b) * 0.1);
+                r = Clamp(r + (255 - r) * 0.1);
+                g = Clamp(g + (255 - g) * 0.1);
+                b = Clamp(b + (255 - b) * 0.1);
             });
         }
 
-        /// <summary>留念: the board texture (scaled) overlaid, the cyan curve, faded and less saturated.</summary>
+        /// <summary>流年: the board texture (scaled) overlaid, the cyan curve, faded and less saturated.</summary>
         public static bool Effect_Wp8_LiuNian(int[] pixels, int[] board, int[] overlayTable, int[] curve)
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
@@ -232,19 +368,22 @@ namespace Wp8CameraFilterCore
                 LayerTable(ref r, ref g, ref b, board, i, overlayTable);
                 Map(ref r, ref g, ref b, curve);
                 Saturate(ref r, ref g, ref b, 0.8);
-                r = C(16 + r * 0.9); g = C(16 + g * 0.9); b = C(16 + b * 0.9);
+                r = Clamp(16 + r * 0.9);
+                g = Clamp(16 + g * 0.9);
+                b = Clamp(16 + b * 0.9);
             });
         }
 
-        /// <summary>凝夏: the summer curve, warmer and more saturated, then the vignette map by distance.</summary>
+        /// <summary>宁夏: the summer curve, warmer and more saturated, then the vignette map by distance.</summary>
         public static bool Effect_Wp8_NingXia(int[] pixels, int nWidth, int nHeight, int[] curve, int[] vignetteMap)
         {
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
                 Map(ref r, ref g, ref b, curve);
                 Saturate(ref r, ref g, ref b, 1.1);
-                r = C(r * 1.04 + 4); b = C(b * 0.95);
-                Vignette(ref r, ref g, ref b, vignetteMap, Dist(i, nWidth, nHeight));
+                r = Clamp(r * 1.04 + 4);
+                b = Clamp(b * 0.95);
+                Vignette(ref r, ref g, ref b, vignetteMap, Distance(i, nWidth, nHeight));
             });
         }
 
@@ -257,8 +396,10 @@ namespace Wp8CameraFilterCore
                 Map(ref r, ref g, ref b, curve);
                 LayerTable(ref r, ref g, ref b, texture, i, blendTable);
                 Saturate(ref r, ref g, ref b, 0.6);
-                r = C(24 + r * 0.92); g = C(16 + g * 0.9); b = C(10 + b * 0.8);
-                Vignette(ref r, ref g, ref b, vignetteMap, Dist(i, nWidth, nHeight));
+                r = Clamp(24 + r * 0.92);
+                g = Clamp(16 + g * 0.9);
+                b = Clamp(10 + b * 0.8);
+                Vignette(ref r, ref g, ref b, vignetteMap, Distance(i, nWidth, nHeight));
                 Map(ref r, ref g, ref b, lastCurve);
             });
         }
@@ -297,11 +438,11 @@ namespace Wp8CameraFilterCore
             {
                 Contrast(ref r, ref g, ref b, 1.3);
                 Saturate(ref r, ref g, ref b, 0.8);
-                Vignette(ref r, ref g, ref b, vignetteMap, Dist(i, nWidth, nHeight));
+                Vignette(ref r, ref g, ref b, vignetteMap, Distance(i, nWidth, nHeight));
             });
         }
 
-        /// <summary>经典lomo: per channel through the colour table (row = texture one's value), then the
+        /// <summary>经典LOMO: per channel through the colour table (row = texture one's value), then the
         /// luminance table (row = the pixel's luminance), then the mask table (row = texture two's
         /// luminance: the dark-cornered lomo mask). Tables of 65536 bytes, column = the pixel's value.</summary>
         public static bool Deal_Effect_Lomo(int[] pixels, int[] pOneData, int[] pTwoData, byte[] pRGBData, byte[] pLumData, byte[] pMaskData)
@@ -311,12 +452,18 @@ namespace Wp8CameraFilterCore
                 return false;
             return Each(pixels, (int i, ref int r, ref int g, ref int b) =>
             {
-                int t = pOneData[i];
-                r = pRGBData[((t >> 16) & 255) * 256 + r]; g = pRGBData[((t >> 8) & 255) * 256 + g]; b = pRGBData[(t & 255) * 256 + b];
-                int l = Luma(r, g, b) * 256;
-                r = pLumData[l + r]; g = pLumData[l + g]; b = pLumData[l + b];
-                int m = pTwoData[i], row = Luma((m >> 16) & 255, (m >> 8) & 255, m & 255) * 256;
-                r = pMaskData[row + r]; g = pMaskData[row + g]; b = pMaskData[row + b];
+                int colourRow = pOneData[i];
+                r = pRGBData[Channel(colourRow, 16) * 256 + r];
+                g = pRGBData[Channel(colourRow, 8) * 256 + g];
+                b = pRGBData[Channel(colourRow, 0) * 256 + b];
+                int lumaRow = Luma(r, g, b) * 256;
+                r = pLumData[lumaRow + r];
+                g = pLumData[lumaRow + g];
+                b = pLumData[lumaRow + b];
+                int maskRow = Luma(pTwoData[i]) * 256;
+                r = pMaskData[maskRow + r];
+                g = pMaskData[maskRow + g];
+                b = pMaskData[maskRow + b];
             });
         }
     }

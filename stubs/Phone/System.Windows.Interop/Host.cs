@@ -13,14 +13,10 @@ namespace System.Windows.Interop
         public double ActualHeight { get { return 800; } }
         /// <summary>Percent of the 480x800 layout: 100 on a WVGA phone.</summary>
         public int ScaleFactor { get { return 100; } }
-        public bool IsFullScreen { get; set; }
-        public event EventHandler Resized { add { } remove { } }
     }
 
     public sealed partial class Settings
     {
         public bool EnableFrameRateCounter { get; set; }
-        public bool EnableRedrawRegions { get; set; }
-        public bool EnableCacheVisualization { get; set; }
     }
 }

@@ -23,13 +23,9 @@ namespace System.Windows.Media
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
         public static Color Brown { get { return Color.FromArgb(255, 165, 42, 42); } }
-        public static Color Cyan { get { return Color.FromArgb(255, 0, 255, 255); } }
-        public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
         public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
         public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
-        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
         public static Color Magenta { get { return Color.FromArgb(255, 255, 0, 255); } }
-        public static Color Orange { get { return Color.FromArgb(255, 255, 165, 0); } }
         public static Color Purple { get { return Color.FromArgb(255, 128, 0, 128); } }
         public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }

@@ -7,7 +7,6 @@ namespace System.Windows.Media
     {
         internal abstract Matrix Value { get; }
         public Point Transform(Point point) { return Value.Transform(point); }
-        public bool TryTransform(Point inPoint, out Point outPoint) { outPoint = Value.Transform(inPoint); return true; }
         public Rect TransformBounds(Rect rect) { return Value.TransformBounds(rect); }
     }
 

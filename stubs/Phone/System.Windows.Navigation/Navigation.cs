@@ -21,7 +21,6 @@ namespace System.Windows.Navigation
         internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsCancelable { get; internal set; } = true;
         public bool IsNavigationInitiator { get; internal set; } = true;
     }
 

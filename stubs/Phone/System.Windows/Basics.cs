@@ -83,7 +83,6 @@ namespace System.Windows
         Duration(int k) { span = TimeSpan.Zero; kind = k; }
         public static Duration Automatic { get { return new Duration(1); } }
         public static Duration Forever { get { return new Duration(2); } }
-        public bool HasTimeSpan { get { return kind == 0; } }
         public TimeSpan TimeSpan { get { if (kind != 0) throw new InvalidOperationException("Duration has no TimeSpan."); return span; } }
         public static implicit operator Duration(TimeSpan timeSpan) { return new Duration(timeSpan); }
         public static bool operator ==(Duration a, Duration b) { return a.kind == b.kind && a.span == b.span; }

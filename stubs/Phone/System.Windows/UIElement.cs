@@ -270,8 +270,6 @@ namespace System.Windows
             RaiseGesture(TapEvent, p);
         }
 
-        internal void RaiseDoubleTap(Point? p = null) { RaiseTap(p); RaiseMouse(MouseLeftButtonDownEvent, p); RaiseMouse(MouseLeftButtonUpEvent, p); RaiseGesture(DoubleTapEvent, p); }
-
         internal void RaiseHold(Point? p = null) { RaiseMouse(MouseLeftButtonDownEvent, p); RaiseGesture(HoldEvent, p); RaiseMouse(MouseLeftButtonUpEvent, p); }
 
         /// <summary>A one-finger drag through points: mouse down/move/up with ManipulationStarted/Delta/Completed (deltas in root units).</summary>

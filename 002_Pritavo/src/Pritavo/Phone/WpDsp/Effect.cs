@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media.Imaging;
 using Wp8CameraFilterCore;
+using static Wp8CameraFilterCore.CameraEffect;
 using Camera = Wp8CameraEffectCore.Effect;
 
 namespace Pritavo.Phone.WpDsp
@@ -9,119 +10,91 @@ namespace Pritavo.Phone.WpDsp
     /// <summary>
     /// 美化特效滤镜: 每个滤镜原地处理 pixels (预乘 ARGB, 行优先, width*height 个), alpha 不变。
     /// 与特效相机相同的滤镜交给 Wp8CameraEffectCore; dir 为素材目录, worker 可报告进度。
+    /// 颜色运算 (Clamp, Luma, Mix, Contrast, Gamma, Saturate, Distance, Each) 与特效相机共用, 见 CameraEffect。
     /// </summary>
     public static class Effect
     {
-        delegate void PixelOp(int i, int x, int y, ref int r, ref int g, ref int b);
-
         #region 基本运算
-        static int C(double v) { return v <= 0 ? 0 : v >= 255 ? 255 : (int)(v + 0.5); }
-        static int Luma(int r, int g, int b) { return (r * 299 + g * 587 + b * 114) / 1000; }
-        static int Mix(int a, int b, double t) { return C(a + (b - a) * t); }
-        static int Con(int v, double k) { return C(128 + (v - 128) * k); }
-        static int Gam(int v, double g) { return C(255 * Math.Pow(v / 255.0, g)); }
-        static int Screen(int a, int b) { return 255 - (255 - a) * (255 - b) / 255; }
-        static int Ch(int p, int s) { return (p >> s) & 255; }
-        static bool Ok(int[] px, int w, int h) { return px != null && w > 0 && h > 0 && px.Length >= w * h; }
-
-        static void Sat(ref int r, ref int g, ref int b, double k)
-        {
-            int l = Luma(r, g, b);
-            r = C(l + (r - l) * k); g = C(l + (g - l) * k); b = C(l + (b - l) * k);
-        }
-
-        static void Con(ref int r, ref int g, ref int b, double k) { r = Con(r, k); g = Con(g, k); b = Con(b, k); }
-
-        // 到中心的距离: 中心 0, 四角 1
-        static double Dist(int x, int y, int w, int h)
-        {
-            double dx = (x - (w - 1) / 2.0) / Math.Max(1, (w - 1) / 2.0), dy = (y - (h - 1) / 2.0) / Math.Max(1, (h - 1) / 2.0);
-            return Math.Sqrt((dx * dx + dy * dy) / 2);
-        }
-
         // 色相 (度) 的纯色
-        static int Hue(double h)
+        static int Hue(double hue)
         {
-            int v = 0;
-            for (int n = 5, s = 16; s >= 0; n -= 2, s -= 8)
+            int color = 0;
+            for (int n = 5, shift = 16; shift >= 0; n -= 2, shift -= 8)
             {
-                double k = (n + h / 60) % 6;
-                v |= C(255 * (1 - Math.Max(0, Math.Min(Math.Min(k, 4 - k), 1)))) << s;
+                double k = (n + hue / 60) % 6;
+                color |= Clamp(255 * (1 - Math.Max(0, Math.Min(Math.Min(k, 4 - k), 1)))) << shift;
             }
-            return v;
-        }
-
-        static bool Each(int[] px, int w, int h, BackgroundWorker worker, PixelOp op)
-        {
-            if (!Ok(px, w, h)) return false;
-            for (int y = 0, i = 0; y < h; y++)
-            {
-                for (int x = 0; x < w; x++, i++)
-                {
-                    int p = px[i], a = Ch(p, 24), r = Ch(p, 16), g = Ch(p, 8), b = p & 255;
-                    op(i, x, y, ref r, ref g, ref b);
-                    px[i] = (a << 24) | (Math.Min(C(r), a) << 16) | (Math.Min(C(g), a) << 8) | Math.Min(C(b), a);
-                }
-                if (worker != null && worker.WorkerReportsProgress && y % 64 == 0) worker.ReportProgress(y * 100 / h);
-            }
-            return true;
+            return color;
         }
 
         // 盒式模糊两遍 (近似高斯), 返回新数组
-        static int[] Blur(int[] src, int w, int h, int radius)
+        static int[] Blur(int[] src, int width, int height, int radius)
         {
-            int[] a = src;
-            for (int k = 0; k < 2; k++)
+            int[] result = src;
+            for (int pass = 0; pass < 2; pass++)
             {
-                int[] t = new int[w * h], d = new int[w * h];
-                BoxPass(a, t, w, h, radius, 1, w);
-                BoxPass(t, d, h, w, radius, w, 1);
-                a = d;
+                int[] rows = new int[width * height];
+                int[] columns = new int[width * height];
+                BoxPass(result, rows, width, height, radius, 1, width);
+                BoxPass(rows, columns, height, width, radius, width, 1);
+                result = columns;
             }
-            return a;
+            return result;
         }
 
         // 沿 lines 条长 n 的线求窗口均值: step 为线内相邻下标差, stride 为相邻线起点差, 边缘重复
-        static void BoxPass(int[] src, int[] dst, int n, int lines, int r, int step, int stride)
+        static void BoxPass(int[] src, int[] dst, int n, int lines, int radius, int step, int stride)
         {
-            for (int l = 0; l < lines; l++)
+            for (int line = 0; line < lines; line++)
             {
-                int o = l * stride;
-                for (int s = 0; s < 32; s += 8)
+                int start = line * stride;
+                for (int shift = 0; shift < 32; shift += 8)
                 {
                     int sum = 0;
-                    for (int k = -r; k <= r; k++) sum += Ch(src[o + Math.Min(Math.Max(k, 0), n - 1) * step], s);
+                    for (int k = -radius; k <= radius; k++)
+                    {
+                        sum += Channel(src[start + Math.Min(Math.Max(k, 0), n - 1) * step], shift);
+                    }
                     for (int k = 0; k < n; k++)
                     {
-                        dst[o + k * step] |= ((sum + r) / (2 * r + 1)) << s;
-                        sum += Ch(src[o + Math.Min(k + r + 1, n - 1) * step], s) - Ch(src[o + Math.Max(k - r, 0) * step], s);
+                        dst[start + k * step] |= ((sum + radius) / (2 * radius + 1)) << shift;
+                        sum += Channel(src[start + Math.Min(k + radius + 1, n - 1) * step], shift) - Channel(src[start + Math.Max(k - radius, 0) * step], shift);
                     }
                 }
             }
         }
 
-        // 读素材图并拉伸到 w×h; 图片不存在时返回 null
-        static int[] Texture(string path, bool isLocal, int w, int h)
+        // 读素材图并拉伸到 width×height; 图片不存在时返回 null
+        static int[] Texture(string path, bool isLocal, int width, int height)
         {
             WriteableBitmap bmp = isLocal ? CDSP.BlendBitmap(path) : DirAndFile.OpenImage_Isolated(path);
-            int[] tex = new int[w * h];
-            if (bmp == null || !CDSPUtils.Resize(bmp.Pixels, bmp.PixelWidth, bmp.PixelHeight, tex, w, h)) return null;
-            return tex;
+            int[] texture = new int[width * height];
+            if (bmp == null || !CDSPUtils.Resize(bmp.Pixels, bmp.PixelWidth, bmp.PixelHeight, texture, width, height))
+                return null;
+            return texture;
         }
 
         // 素描: 与反相模糊图做颜色减淡, 平坦处变白, 只留边缘线条
-        static bool Sketch(int[] px, int w, int h, int radius, BackgroundWorker worker)
+        static bool Sketch(int[] pixels, int width, int height, int radius, BackgroundWorker worker)
         {
-            int[] inv = new int[w * h];
-            for (int i = 0; i < inv.Length; i++) inv[i] = px[i] ^ 0x00FFFFFF;
-            int[] bl = Blur(inv, w, h, radius);
-            return Each(px, w, h, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
+            int[] inverted = new int[width * height];
+            for (int i = 0; i < inverted.Length; i++)
             {
-                r = Dodge(r, Ch(bl[i], 16)); g = Dodge(g, Ch(bl[i], 8)); b = Dodge(b, Ch(bl[i], 0));
+                inverted[i] = pixels[i] ^ 0x00FFFFFF;
+            }
+            int[] blurred = Blur(inverted, width, height, radius);
+            return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
+            {
+                r = Dodge(r, Channel(blurred[i], 16));
+                g = Dodge(g, Channel(blurred[i], 8));
+                b = Dodge(b, Channel(blurred[i], 0));
             });
         }
 
-        static int Dodge(int v, int blend) { return blend >= 255 ? 255 : Math.Min(255, v * 255 / (255 - blend)); }
+        static int Dodge(int value, int blend)
+        {
+            return blend >= 255 ? 255 : Math.Min(255, value * 255 / (255 - blend));
+        }
         #endregion
 
         #region 与特效相机相同的滤镜
@@ -143,7 +116,7 @@ namespace Pritavo.Phone.WpDsp
             return Camera.Effect_Wp8_FuGu(pixels, width, height, dir);
         }
 
-        //酷爱
+        //苦艾
         public static bool Effect_KuAi(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
             return Camera.Effect_Wp8_KuAi(pixels, width, height, dir);
@@ -210,8 +183,10 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                Sat(ref r, ref g, ref b, 0.55);
-                r = C(26 + r * 0.88); g = C(28 + g * 0.88); b = C(30 + b * 0.88);
+                Saturate(ref r, ref g, ref b, 0.55);
+                r = Clamp(26 + r * 0.88);
+                g = Clamp(28 + g * 0.88);
+                b = Clamp(30 + b * 0.88);
             });
         }
 
@@ -220,9 +195,11 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                int l = Luma(r, g, b);
-                double k = 1 - 0.45 * Math.Pow(Dist(x, y, width, height), 2);
-                r = C((30 + l * 0.85) * k); g = C((20 + l * 0.72) * k); b = C((10 + l * 0.52) * k);
+                int luma = Luma(r, g, b);
+                double shade = 1 - 0.45 * Math.Pow(Distance(x, y, width, height), 2);
+                r = Clamp((30 + luma * 0.85) * shade);
+                g = Clamp((20 + luma * 0.72) * shade);
+                b = Clamp((10 + luma * 0.52) * shade);
             });
         }
 
@@ -231,8 +208,10 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                int l = Con(Luma(r, g, b), 1.15);
-                r = C(l * 1.1 + 18); g = C(l * 0.8 + 6); b = C(l * 0.5);
+                int luma = Contrast(Luma(r, g, b), 1.15);
+                r = Clamp(luma * 1.1 + 18);
+                g = Clamp(luma * 0.8 + 6);
+                b = Clamp(luma * 0.5);
             });
         }
 
@@ -241,10 +220,12 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                Sat(ref r, ref g, ref b, 0.35);
-                Con(ref r, ref g, ref b, 1.4);
-                double k = 1 - 0.7 * Math.Pow(Dist(x, y, width, height), 2);
-                r = C((r - 8) * k); g = C(g * k); b = C((b + 12) * k);
+                Saturate(ref r, ref g, ref b, 0.35);
+                Contrast(ref r, ref g, ref b, 1.4);
+                double shade = 1 - 0.7 * Math.Pow(Distance(x, y, width, height), 2);
+                r = Clamp((r - 8) * shade);
+                g = Clamp(g * shade);
+                b = Clamp((b + 12) * shade);
             });
         }
 
@@ -253,8 +234,10 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                Sat(ref r, ref g, ref b, 0.85);
-                r = C(34 + Gam(r, 0.85) * 0.9); g = C(16 + Gam(g, 0.85) * 0.9); b = C(28 + Gam(b, 0.85) * 0.9);
+                Saturate(ref r, ref g, ref b, 0.85);
+                r = Clamp(34 + Gamma(r, 0.85) * 0.9);
+                g = Clamp(16 + Gamma(g, 0.85) * 0.9);
+                b = Clamp(28 + Gamma(b, 0.85) * 0.9);
             });
         }
 
@@ -263,9 +246,11 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                Sat(ref r, ref g, ref b, 1.15);
-                Con(ref r, ref g, ref b, 1.05);
-                r = Gam(r, 0.95); g = Gam(g, 0.95); b = Gam(b, 0.95);
+                Saturate(ref r, ref g, ref b, 1.15);
+                Contrast(ref r, ref g, ref b, 1.05);
+                r = Gamma(r, 0.95);
+                g = Gamma(g, 0.95);
+                b = Gamma(b, 0.95);
             });
         }
 
@@ -274,8 +259,10 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                Con(ref r, ref g, ref b, 0.92);
-                r = C(Gam(r, 0.8) + 12); g = C(Gam(g, 0.8) + 2); b = C(Gam(b, 0.8) + 6);
+                Contrast(ref r, ref g, ref b, 0.92);
+                r = Clamp(Gamma(r, 0.8) + 12);
+                g = Clamp(Gamma(g, 0.8) + 2);
+                b = Clamp(Gamma(b, 0.8) + 6);
             });
         }
 
@@ -284,14 +271,19 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                r = C(Gam(r, 0.92) * 0.86); g = C(Gam(g, 0.92) * 0.96 + 10); b = C(Gam(b, 0.92) * 0.9 + 34);
+                r = Clamp(Gamma(r, 0.92) * 0.86);
+                g = Clamp(Gamma(g, 0.92) * 0.96 + 10);
+                b = Clamp(Gamma(b, 0.92) * 0.9 + 34);
             });
         }
 
         //黑白
         public static bool Effect_HeiBai(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) => { r = g = b = Luma(r, g, b); });
+            return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
+            {
+                r = g = b = Luma(r, g, b);
+            });
         }
 
         //日光: 暖金色调, 阳光从左上方照入
@@ -299,9 +291,11 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                double d = Math.Sqrt((double)x * x + (double)y * y) / Math.Sqrt((double)width * width + (double)height * height);
-                double sun = 90 * Math.Pow(1 - d, 2);
-                r = Screen(C(r * 1.06 + 12), C(sun)); g = Screen(C(g * 1.02 + 6), C(sun * 0.85)); b = Screen(C(b * 0.86), C(sun * 0.45));
+                double distance = Math.Sqrt((double)x * x + (double)y * y) / Math.Sqrt((double)width * width + (double)height * height);
+                double sun = 90 * Math.Pow(1 - distance, 2);
+                r = Screen(Clamp(r * 1.06 + 12), Clamp(sun));
+                g = Screen(Clamp(g * 1.02 + 6), Clamp(sun * 0.85));
+                b = Screen(Clamp(b * 0.86), Clamp(sun * 0.45));
             });
         }
 
@@ -310,9 +304,20 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                int l = Luma(r, g, b), r0 = r, g0 = g, b0 = b;
-                r = C(Gam(r, 1.5) * 0.75); g = C(Gam(g, 1.5) * 0.85); b = C(Gam(b, 1.4) * 1.05 + 10);
-                if (l > 190) { double t = (l - 190) / 65.0; r = Mix(r, r0, t); g = Mix(g, g0, t); b = Mix(b, b0, t); }
+                int luma = Luma(r, g, b);
+                int r0 = r;
+                int g0 = g;
+                int b0 = b;
+                r = Clamp(Gamma(r, 1.5) * 0.75);
+                g = Clamp(Gamma(g, 1.5) * 0.85);
+                b = Clamp(Gamma(b, 1.4) * 1.05 + 10);
+                if (luma > 190)
+                {
+                    double light = (luma - 190) / 65.0;
+                    r = Mix(r, r0, light);
+                    g = Mix(g, g0, light);
+                    b = Mix(b, b0, light);
+                }
             });
         }
         #endregion
@@ -321,108 +326,146 @@ namespace Pritavo.Phone.WpDsp
         //柔光: 模糊图以滤色叠回原图一半, 只会提亮
         public static bool Effect_RouGuang(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
-            int[] bl = Blur(pixels, width, height, Math.Max(1, Math.Min(width, height) / 50));
+            if (!IsImage(pixels, width, height))
+                return false;
+            int[] blurred = Blur(pixels, width, height, Math.Max(1, Math.Min(width, height) / 50));
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                r = Mix(r, Screen(r, Ch(bl[i], 16)), 0.5); g = Mix(g, Screen(g, Ch(bl[i], 8)), 0.5); b = Mix(b, Screen(b, Ch(bl[i], 0)), 0.5);
+                r = Mix(r, Screen(r, Channel(blurred[i], 16)), 0.5);
+                g = Mix(g, Screen(g, Channel(blurred[i], 8)), 0.5);
+                b = Mix(b, Screen(b, Channel(blurred[i], 0)), 0.5);
             });
         }
 
         //印象: 朦胧柔化, 色彩浓郁偏暖
         public static bool Effect_YinXiang(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
-            int[] bl = Blur(pixels, width, height, Math.Max(1, Math.Min(width, height) / 150));
+            if (!IsImage(pixels, width, height))
+                return false;
+            int[] blurred = Blur(pixels, width, height, Math.Max(1, Math.Min(width, height) / 150));
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                r = Mix(r, Ch(bl[i], 16), 0.6); g = Mix(g, Ch(bl[i], 8), 0.6); b = Mix(b, Ch(bl[i], 0), 0.6);
-                Sat(ref r, ref g, ref b, 1.35);
-                r = C(r * 1.04 + 6); b = C(b * 0.94);
+                r = Mix(r, Channel(blurred[i], 16), 0.6);
+                g = Mix(g, Channel(blurred[i], 8), 0.6);
+                b = Mix(b, Channel(blurred[i], 0), 0.6);
+                Saturate(ref r, ref g, ref b, 1.35);
+                r = Clamp(r * 1.04 + 6);
+                b = Clamp(b * 0.94);
             });
         }
 
         //HDR: 放大与周围平均的差 (局部对比), 提亮暗部
         public static bool Effect_Hdr(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
-            int[] bl = Blur(pixels, width, height, Math.Max(2, Math.Min(width, height) / 30));
+            if (!IsImage(pixels, width, height))
+                return false;
+            int[] blurred = Blur(pixels, width, height, Math.Max(2, Math.Min(width, height) / 30));
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                r = Gam(C(r + (r - Ch(bl[i], 16)) * 1.2), 0.9); g = Gam(C(g + (g - Ch(bl[i], 8)) * 1.2), 0.9); b = Gam(C(b + (b - Ch(bl[i], 0)) * 1.2), 0.9);
-                Sat(ref r, ref g, ref b, 1.15);
+                r = Gamma(Clamp(r + (r - Channel(blurred[i], 16)) * 1.2), 0.9);
+                g = Gamma(Clamp(g + (g - Channel(blurred[i], 8)) * 1.2), 0.9);
+                b = Gamma(Clamp(b + (b - Channel(blurred[i], 0)) * 1.2), 0.9);
+                Saturate(ref r, ref g, ref b, 1.15);
             });
         }
 
         //移轴: 中间横带清晰, 上下渐渐模糊, 色彩稍浓
         public static bool Effect_YiZhou(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
-            int[] bl = Blur(pixels, width, height, Math.Max(2, height / 60));
+            if (!IsImage(pixels, width, height))
+                return false;
+            int[] blurred = Blur(pixels, width, height, Math.Max(2, height / 60));
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                double t = Math.Min(1, Math.Max(0, (Math.Abs(y - (height - 1) / 2.0) / Math.Max(1, (height - 1) / 2.0) - 0.25) / 0.4));
-                r = Mix(r, Ch(bl[i], 16), t); g = Mix(g, Ch(bl[i], 8), t); b = Mix(b, Ch(bl[i], 0), t);
-                Sat(ref r, ref g, ref b, 1.2);
+                double blur = Math.Min(1, Math.Max(0, (Math.Abs(y - (height - 1) / 2.0) / Math.Max(1, (height - 1) / 2.0) - 0.25) / 0.4));
+                r = Mix(r, Channel(blurred[i], 16), blur);
+                g = Mix(g, Channel(blurred[i], 8), blur);
+                b = Mix(b, Channel(blurred[i], 0), blur);
+                Saturate(ref r, ref g, ref b, 1.2);
             });
         }
 
         //时光隧道: 向中心的径向模糊, 四角压暗
         public static bool Effect_ShiGuangSuiDao(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
+            if (!IsImage(pixels, width, height))
+                return false;
             int[] src = (int[])pixels.Clone();
-            double cx = (width - 1) / 2.0, cy = (height - 1) / 2.0;
+            double cx = (width - 1) / 2.0;
+            double cy = (height - 1) / 2.0;
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                int sr = 0, sg = 0, sb = 0;
+                int sumR = 0;
+                int sumG = 0;
+                int sumB = 0;
                 for (int j = 0; j < 10; j++)
                 {
-                    double s = 1 - 0.25 * j / 9;
-                    int p = src[(int)(cy + (y - cy) * s + 0.5) * width + (int)(cx + (x - cx) * s + 0.5)];
-                    sr += Ch(p, 16); sg += Ch(p, 8); sb += Ch(p, 0);
+                    double scale = 1 - 0.25 * j / 9;
+                    int pixel = src[(int)(cy + (y - cy) * scale + 0.5) * width + (int)(cx + (x - cx) * scale + 0.5)];
+                    sumR += Channel(pixel, 16);
+                    sumG += Channel(pixel, 8);
+                    sumB += Channel(pixel, 0);
                 }
-                double k = 1 - 0.5 * Math.Pow(Dist(x, y, width, height), 2);
-                r = C(sr / 10.0 * k); g = C(sg / 10.0 * k); b = C(sb / 10.0 * k);
+                double shade = 1 - 0.5 * Math.Pow(Distance(x, y, width, height), 2);
+                r = Clamp(sumR / 10.0 * shade);
+                g = Clamp(sumG / 10.0 * shade);
+                b = Clamp(sumB / 10.0 * shade);
             });
         }
 
         //七彩光晕: 围绕中心的彩虹光环 (内紫外红) 以滤色叠加
         public static bool Effect_QiCaiGuangYun(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            double m = Math.Min(width, height), radius = 0.32 * m, ring = 0.1 * m;
+            double size = Math.Min(width, height);
+            double radius = 0.32 * size;
+            double ring = 0.1 * size;
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                double dx = x - (width - 1) / 2.0, dy = y - (height - 1) / 2.0, t = (Math.Sqrt(dx * dx + dy * dy) - radius) / ring;
-                if (Math.Abs(t) >= 1) return;
-                int c = Hue(270 * (1 - t) / 2);
-                double k = 0.55 * (1 - t * t);
-                r = Mix(r, Screen(r, Ch(c, 16)), k); g = Mix(g, Screen(g, Ch(c, 8)), k); b = Mix(b, Screen(b, Ch(c, 0)), k);
+                double dx = x - (width - 1) / 2.0;
+                double dy = y - (height - 1) / 2.0;
+                double t = (Math.Sqrt(dx * dx + dy * dy) - radius) / ring;
+                if (Math.Abs(t) >= 1)
+                    return;
+                int color = Hue(270 * (1 - t) / 2);
+                double strength = 0.55 * (1 - t * t);
+                r = Mix(r, Screen(r, Channel(color, 16)), strength);
+                g = Mix(g, Screen(g, Channel(color, 8)), strength);
+                b = Mix(b, Screen(b, Channel(color, 0)), strength);
             });
         }
 
         //飞雪: 偏冷色调, 撒上大小不一的雪花 (位置按比例固定, 预览与原图一致)
         public static bool Effect_FeiXue(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
+            if (!IsImage(pixels, width, height))
+                return false;
             float[] snow = new float[width * height];
-            Random rnd = new Random(1225);
-            double m = Math.Min(width, height);
+            Random random = new Random(1225);
+            double size = Math.Min(width, height);
             for (int n = 0; n < 400; n++)
             {
-                double fx = rnd.NextDouble() * width, fy = rnd.NextDouble() * height, rad = Math.Max(1, m * (0.002 + 0.006 * rnd.NextDouble()));
-                float op = (float)(0.6 + 0.4 * rnd.NextDouble());
-                for (int y = Math.Max(0, (int)(fy - rad)); y <= Math.Min(height - 1, (int)(fy + rad)); y++)
-                    for (int x = Math.Max(0, (int)(fx - rad)); x <= Math.Min(width - 1, (int)(fx + rad)); x++)
+                double fx = random.NextDouble() * width;
+                double fy = random.NextDouble() * height;
+                double radius = Math.Max(1, size * (0.002 + 0.006 * random.NextDouble()));
+                float opacity = (float)(0.6 + 0.4 * random.NextDouble());
+                for (int y = Math.Max(0, (int)(fy - radius)); y <= Math.Min(height - 1, (int)(fy + radius)); y++)
+                {
+                    for (int x = Math.Max(0, (int)(fx - radius)); x <= Math.Min(width - 1, (int)(fx + radius)); x++)
                     {
-                        double d = Math.Sqrt((x - fx) * (x - fx) + (y - fy) * (y - fy)) / rad;
-                        if (d < 1) snow[y * width + x] = Math.Max(snow[y * width + x], op * (float)Math.Min(1, 2 * (1 - d)));
+                        double distance = Math.Sqrt((x - fx) * (x - fx) + (y - fy) * (y - fy)) / radius;
+                        if (distance < 1)
+                            snow[y * width + x] = Math.Max(snow[y * width + x], opacity * (float)Math.Min(1, 2 * (1 - distance)));
                     }
+                }
             }
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                r = C(r * 0.94 + 6); g = C(g * 0.97 + 6); b = C(b * 0.98 + 14);
-                r = Mix(r, 255, snow[i]); g = Mix(g, 255, snow[i]); b = Mix(b, 255, snow[i]);
+                r = Clamp(r * 0.94 + 6);
+                g = Clamp(g * 0.97 + 6);
+                b = Clamp(b * 0.98 + 14);
+                r = Mix(r, 255, snow[i]);
+                g = Mix(g, 255, snow[i]);
+                b = Mix(b, 255, snow[i]);
             });
         }
         #endregion
@@ -442,8 +485,10 @@ namespace Pritavo.Phone.WpDsp
                 && Sketch(pixels, width, height, Math.Max(2, Math.Min(width, height) / 60), worker)
                 && Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
                 {
-                    int l = Gam(r, 1.6);
-                    r = l * 238 / 255; g = l * 224 / 255; b = l * 196 / 255;
+                    int line = Gamma(r, 1.6);
+                    r = line * 238 / 255;
+                    g = line * 224 / 255;
+                    b = line * 196 / 255;
                 });
         }
 
@@ -453,33 +498,57 @@ namespace Pritavo.Phone.WpDsp
             return Sketch(pixels, width, height, Math.Max(1, Math.Min(width, height) / 120), worker)
                 && Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
                 {
-                    r = Gam(r, 1.3); g = Gam(g, 1.3); b = Gam(b, 1.3);
-                    Sat(ref r, ref g, ref b, 1.3);
+                    r = Gamma(r, 1.3);
+                    g = Gamma(g, 1.3);
+                    b = Gamma(b, 1.3);
+                    Saturate(ref r, ref g, ref b, 1.3);
                 });
         }
 
         //油画: 邻域内出现最多的亮度层, 取该层的平均颜色
         public static bool Effect_YouHua(int[] pixels, int width, int height, string dir, BackgroundWorker worker)
         {
-            if (!Ok(pixels, width, height)) return false;
+            if (!IsImage(pixels, width, height))
+                return false;
             const int levels = 20;
-            int rad = Math.Max(1, Math.Min(4, Math.Min(width, height) / 150));
+            int radius = Math.Max(1, Math.Min(4, Math.Min(width, height) / 150));
             int[] src = (int[])pixels.Clone();
-            byte[] lev = new byte[width * height];
-            for (int i = 0; i < lev.Length; i++) lev[i] = (byte)(Luma(Ch(src[i], 16), Ch(src[i], 8), Ch(src[i], 0)) * (levels - 1) / 255);
-            int[] cnt = new int[levels], sr = new int[levels], sg = new int[levels], sb = new int[levels];
+            byte[] level = new byte[width * height];
+            for (int i = 0; i < level.Length; i++)
+            {
+                level[i] = (byte)(Luma(src[i]) * (levels - 1) / 255);
+            }
+            int[] count = new int[levels];
+            int[] sumR = new int[levels];
+            int[] sumG = new int[levels];
+            int[] sumB = new int[levels];
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                Array.Clear(cnt, 0, levels); Array.Clear(sr, 0, levels); Array.Clear(sg, 0, levels); Array.Clear(sb, 0, levels);
-                for (int yy = Math.Max(0, y - rad); yy <= Math.Min(height - 1, y + rad); yy++)
-                    for (int xx = Math.Max(0, x - rad); xx <= Math.Min(width - 1, x + rad); xx++)
+                Array.Clear(count, 0, levels);
+                Array.Clear(sumR, 0, levels);
+                Array.Clear(sumG, 0, levels);
+                Array.Clear(sumB, 0, levels);
+                for (int yy = Math.Max(0, y - radius); yy <= Math.Min(height - 1, y + radius); yy++)
+                {
+                    for (int xx = Math.Max(0, x - radius); xx <= Math.Min(width - 1, x + radius); xx++)
                     {
-                        int j = yy * width + xx, l = lev[j];
-                        cnt[l]++; sr[l] += Ch(src[j], 16); sg[l] += Ch(src[j], 8); sb[l] += Ch(src[j], 0);
+                        int j = yy * width + xx;
+                        int l = level[j];
+                        count[l]++;
+                        sumR[l] += Channel(src[j], 16);
+                        sumG[l] += Channel(src[j], 8);
+                        sumB[l] += Channel(src[j], 0);
                     }
+                }
                 int best = 0;
-                for (int l = 1; l < levels; l++) if (cnt[l] > cnt[best]) best = l;
-                r = sr[best] / cnt[best]; g = sg[best] / cnt[best]; b = sb[best] / cnt[best];
+                for (int l = 1; l < levels; l++)
+                {
+                    if (count[l] > count[best])
+                        best = l;
+                }
+                r = sumR[best] / count[best];
+                g = sumG[best] / count[best];
+                b = sumB[best] / count[best];
             });
         }
 
@@ -488,11 +557,13 @@ namespace Pritavo.Phone.WpDsp
         {
             return Each(pixels, width, height, worker, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
-                uint hsh = (uint)(x * 73856093 ^ (y / 2) * 19349663);
-                hsh = (hsh ^ (hsh >> 13)) * 1274126177;
-                double grain = (hsh >> 24) / 255.0 * 16 - 8;
-                double k = 0.3 + 0.7 * Con(Luma(r, g, b), 1.1) / 255.0;
-                r = C(200 * k + grain); g = C(160 * k + grain * 0.8); b = C(112 * k + grain * 0.6);
+                uint hash = (uint)(x * 73856093 ^ (y / 2) * 19349663);
+                hash = (hash ^ (hash >> 13)) * 1274126177;
+                double grain = (hash >> 24) / 255.0 * 16 - 8;
+                double ink = 0.3 + 0.7 * Contrast(Luma(r, g, b), 1.1) / 255.0;
+                r = Clamp(200 * ink + grain);
+                g = Clamp(160 * ink + grain * 0.8);
+                b = Clamp(112 * ink + grain * 0.6);
             });
         }
         #endregion
@@ -503,14 +574,26 @@ namespace Pritavo.Phone.WpDsp
         /// </summary>
         public static bool Effect_Xcbk(int[] pixels, int w, int h, int effectType, string configPath, bool isLocal)
         {
-            if (!Ok(pixels, w, h) || string.IsNullOrEmpty(configPath)) return false;
+            if (!IsImage(pixels, w, h) || string.IsNullOrEmpty(configPath))
+                return false;
             int[] frame = Texture(configPath, isLocal, w, h);
-            if (frame == null) return false;
+            if (frame == null)
+                return false;
             return Each(pixels, w, h, null, (int i, int x, int y, ref int r, ref int g, ref int b) =>
             {
                 int f = frame[i];
-                if (effectType == 2) { r = r * Ch(f, 16) / 255; g = g * Ch(f, 8) / 255; b = b * Ch(f, 0) / 255; }
-                else { r = Screen(r, Ch(f, 16)); g = Screen(g, Ch(f, 8)); b = Screen(b, Ch(f, 0)); }
+                if (effectType == 2)
+                {
+                    r = r * Channel(f, 16) / 255;
+                    g = g * Channel(f, 8) / 255;
+                    b = b * Channel(f, 0) / 255;
+                }
+                else
+                {
+                    r = Screen(r, Channel(f, 16));
+                    g = Screen(g, Channel(f, 8));
+                    b = Screen(b, Channel(f, 0));
+                }
             });
         }
     }
