@@ -16,8 +16,6 @@ namespace System.Windows
         {
             Current = this;
             Resources = new ResourceDictionary();
-            // A new app starts with no popup open (the tests start several in one process).
-            Controls.Primitives.Popup.OpenPopups.Clear();
         }
 
         public static Application Current { get; private set; }
