@@ -15,7 +15,7 @@ namespace PritavoTests
         const int W = 400, H = 500;
         const int Background = 0x303840, Skin = 0xD7A07C, Shade = 0xA8785E, White = 0xF0F0F0, Iris = 0x4A3020, Spot = 0x7A2A20;
 
-        /// <summary>A 400×500 face: skin oval, two eyes (white, dark iris) with dark circles below, a red spot on the right cheek, slight noise.</summary>
+        /// <summary>A 400×500 face: skin oval, two eyes (the left white with a dark iris, the right all dark) with dark circles right below, a red spot on the right cheek, slight noise.</summary>
         internal static string MakeFacePicture()
         {
             var wb = new WriteableBitmap(W, H);
@@ -29,7 +29,7 @@ namespace PritavoTests
                     foreach (int ex in new[] { 150, 250 })
                     {
                         if (inside(x, y, ex, 225, 26, 8)) c = Shade;
-                        if (inside(x, y, ex, 200, 24, 12)) c = White;
+                        if (inside(x, y, ex, 200, 24, 12)) c = ex == 150 ? White : Iris;
                         if (inside(x, y, ex, 200, 9, 9)) c = Iris;
                     }
                     if (inside(x, y, 260, 320, 5, 5)) c = Spot;
@@ -132,6 +132,14 @@ namespace PritavoTests
             double dark = MeanLuma(before, 140, 222, 160, 229), skin = MeanLuma(before, 140, 260, 160, 270);
             Assert.True(MeanLuma(shown, 140, 222, 160, 229) > dark + 0.6 * (skin - dark));
             Assert.Equal(before.Where((c, i) => i % W > 220), shown.Where((c, i) => i % W > 220));
+
+            // under the dark right eye: the eye beside the stroke does not pull the level down, and stays as it was
+            phone.Drag("ShowImage", Enumerable.Range(0, 9).Select(i => At(230 + i * 5, 226)).ToArray());
+            shown = Shown(phone);
+            dark = MeanLuma(before, 240, 222, 260, 229);
+            Assert.True(MeanLuma(shown, 240, 222, 260, 229) > dark + 0.6 * (skin - dark));
+            Func<int, bool> eye = i => i % W > 220 && i / W < 213 && Luma(before[i]) < 100;
+            Assert.Equal(before.Where((c, i) => eye(i)), shown.Where((c, i) => eye(i)));
             ApplyToHub(phone, shown);
         }
 

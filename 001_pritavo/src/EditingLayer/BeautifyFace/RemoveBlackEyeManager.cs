@@ -90,15 +90,24 @@ namespace pritavo
         }
 
         /// <summary>
-        /// 低频 L = 小半径均值；周围 S = 大半径内未涂抹像素的均值。S 比 L 亮时，c += m·k·(S - L)
+        /// 低频 L = 小半径均值；周围 S = 大半径内未涂抹皮肤的均值。S 比 L 亮时，c += m·k·(S - L)
         /// </summary>
         private static void RemoveShade(int[] pixels, int width, int height, float[] mask, int lowRadius, int surroundRadius)
         {
             int count = width * height;
-            float[] outside = new float[count];
+            float[] outside = new float[count], luma = new float[count];
             float[][] low = new float[3][], surround = new float[3][];
+            float paintedSum = 0, paintedWeight = 0;
             for (int i = 0; i < count; i++)
-                outside[i] = 1 - mask[i];
+            {
+                luma[i] = 0.299f * ((pixels[i] >> 16) & 0xFF) + 0.587f * ((pixels[i] >> 8) & 0xFF) + 0.114f * (pixels[i] & 0xFF);
+                paintedSum += mask[i] * luma[i];
+                paintedWeight += mask[i];
+            }
+            //比涂抹处平均暗一半以上的是眼睛：不算进周围皮肤，也不提亮
+            float eyeLevel = paintedSum / paintedWeight / 2;
+            for (int i = 0; i < count; i++)
+                outside[i] = luma[i] < eyeLevel ? 0 : 1 - mask[i];
             float[] outsideMean = BoxBlur(outside, width, height, surroundRadius);
             for (int ch = 0; ch < 3; ch++)
             {
@@ -114,7 +123,7 @@ namespace pritavo
             float[] shift = new float[3];
             for (int i = 0; i < count; i++)
             {
-                if (mask[i] <= 0 || outsideMean[i] < 0.01f)
+                if (mask[i] <= 0 || outsideMean[i] < 0.01f || luma[i] < eyeLevel)
                     continue;
                 for (int ch = 0; ch < 3; ch++)
                     shift[ch] = surround[ch][i] / outsideMean[i] - low[ch][i];
