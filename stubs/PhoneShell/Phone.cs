@@ -184,7 +184,9 @@ namespace PhoneShell
                 for (int i = 1; i < root.Length; i++)
                     TouchPanel.AddGesture(GestureType.FreeDrag, Vec(root[i]), Vec(new Point(root[i].X - root[i - 1].X, root[i].Y - root[i - 1].Y)));
                 TouchPanel.AddGesture(GestureType.DragComplete, Vec(root[root.Length - 1]), default);
-                fe.RaiseDrag(path);
+                // The touch goes to the topmost element under the finger (e.g. a list's scroller), and bubbles up.
+                UIElement at = HitInside(fe, root[0]) ?? fe;
+                at.RaiseDrag(root.Select(at.RootToLocal).ToArray());
                 GestureService.Drag(fe, path[0], path[path.Length - 1]);
             });
         }
