@@ -111,6 +111,10 @@ namespace PritavoTests
             Assert.Equal(new[] { 300, 400 }, new[] { CellBitmap(cells[0]).PixelWidth, CellBitmap(cells[0]).PixelHeight });
             phone.Back();
             Assert.Equal(Visibility.Collapsed, phone.Find("GridBottomPicSet").Visibility);
+            var scroller = (ScrollViewer)cells[0].Children[0];
+            double offset = scroller.VerticalOffset;
+            phone.Drag("modelcanvas", "200,100", "200,60");                // the turned picture follows the finger once (and a little inertia)
+            Assert.InRange(scroller.VerticalOffset - offset, 40, 45);
 
             double top1 = Canvas.GetTop(cells[1]), top2 = Canvas.GetTop(cells[2]);
             phone.Hold("modelcanvas", "200,300", "200,400", "200,500");   // cell 1 dropped onto cell 2
@@ -203,7 +207,27 @@ namespace PritavoTests
             Assert.Equal(2, pieces.Length);
             Assert.All(pieces, p => Assert.True(p.Width > 100 && Canvas.GetLeft(p) < 480 && Canvas.GetTop(p) < 672));
             phone.Tap("btnNext");
+
+            // the top photo (green) is dragged 80 points towards the middle, then double-tapped: it doubles about its centre
+            pieces = ((Canvas)phone.Find("freeCanvas")).Children.Cast<Border>().ToArray();
+            Border moved = pieces[1];
+            double w = moved.Width, h = moved.Height, left0 = Canvas.GetLeft(pieces[0]), top0 = Canvas.GetTop(pieces[0]);
+            Point c = new Point(Canvas.GetLeft(moved) + w / 2, Canvas.GetTop(moved) + h / 2);
+            double d = Math.Max(1, Math.Sqrt((240 - c.X) * (240 - c.X) + (336 - c.Y) * (336 - c.Y)));
+            Point to = new Point(c.X + (240 - c.X) / d * 80, c.Y + (336 - c.Y) / d * 80);
+            Func<double, double, string> at = (x, y) => FormattableString.Invariant($"{x},{y}");
+            Func<double[], double[]> round = values => values.Select(v => Math.Round(v, 3)).ToArray();
+            phone.Drag("freeCanvas", at(c.X, c.Y), at((c.X + to.X) / 2, (c.Y + to.Y) / 2), at(to.X, to.Y));
+            Assert.Equal(round(new[] { to.X - w / 2, to.Y - h / 2, left0, top0 }), round(new[] { Canvas.GetLeft(moved), Canvas.GetTop(moved), Canvas.GetLeft(pieces[0]), Canvas.GetTop(pieces[0]) }));
+            phone.DoubleTap("freeCanvas", at(to.X, to.Y));
+            Assert.Equal(round(new[] { 2 * w, 2 * h, to.X - w, to.Y - h }), round(new[] { moved.Width, moved.Height, Canvas.GetLeft(moved), Canvas.GetTop(moved) }));
             Save(640, 896);
+            // near its corner towards the middle: inside the moved, doubled photo, outside where it was before either
+            double turn = ((System.Windows.Media.CompositeTransform)moved.RenderTransform).Rotation * Math.PI / 180;
+            double along = Math.Sign((to.X - c.X) * Math.Cos(turn) + (to.Y - c.Y) * Math.Sin(turn)) * 0.85 * w;
+            double across = Math.Sign((c.X - to.X) * Math.Sin(turn) + (to.Y - c.Y) * Math.Cos(turn)) * 0.85 * h;
+            Point corner = new Point(to.X + along * Math.Cos(turn) - across * Math.Sin(turn), to.Y + along * Math.Sin(turn) + across * Math.Cos(turn));
+            Assert.True(Near(saved.Pixels[(int)(corner.Y / 0.75) * 640 + (int)(corner.X / 0.75)], 0x00FF00));
         }
 
         [Fact]

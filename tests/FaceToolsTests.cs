@@ -112,6 +112,7 @@ namespace PritavoTests
             int[] before = HubPixels();
             phone.Tap("瘦脸");
             Assert.IsType<pritavo.Views.ThinFacePage>(phone.Page);
+            phone.Tap("ShowImage");                          // the first visit's help overlay takes the first touch
             // from the left edge of the face (x 70) 30 pixels inward at the height of the cheek
             phone.Drag("ShowImage", Enumerable.Range(0, 7).Select(i => At(70 + i * 5, 300)).ToArray());
             int[] shown = Shown(phone);
@@ -128,6 +129,7 @@ namespace PritavoTests
             int[] before = HubPixels();
             phone.Tap("去黑眼圈");
             Assert.IsType<pritavo.Views.RemoveBlackEyePage>(phone.Page);
+            phone.Tap("ShowImage");                          // the first visit's help overlay takes the first touch
             phone.Drag("ShowImage", Enumerable.Range(0, 9).Select(i => At(130 + i * 5, 226)).ToArray());
             int[] shown = Shown(phone);
             double dark = MeanLuma(before, 140, 222, 160, 229), skin = MeanLuma(before, 140, 260, 160, 270);
@@ -151,6 +153,7 @@ namespace PritavoTests
             int[] before = HubPixels();
             phone.Tap("亮眼");
             Assert.IsType<EyeLightenPage>(phone.Page);
+            phone.Tap("ShowImage");                          // the first visit's help overlay takes the first touch
             string[] stroke = Enumerable.Range(0, 9).Select(i => At(130 + i * 5, 200)).ToArray();
             phone.Drag("ShowImage", stroke);
             int[] once = (int[])Shown(phone).Clone();
@@ -168,6 +171,7 @@ namespace PritavoTests
             int[] before = HubPixels();
             phone.Tap("大眼");
             Assert.IsType<pritavo.Views.EyeAmplifyPage>(phone.Page);
+            phone.Tap("ShowImage");                          // the first visit's help overlay takes the first touch
             phone.Drag("ShowImage", At(150, 200));
             int[] shown = Shown(phone);
             Func<int[], int> iris = px => Enumerable.Range(180, 40).Sum(y => Enumerable.Range(130, 40).Count(x => Luma(px[y * W + x]) < 90));

@@ -113,9 +113,7 @@ namespace PhoneShell
                 item = bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).OfType<ApplicationBarMenuItem>().FirstOrDefault(b => b.Text == name);
             if (item is ApplicationBarMenuItem bi) { Run(() => bi.RaiseClick()); return; }
             FrameworkElement fe = item as FrameworkElement ?? ShowingText(Page, name) ?? throw new ArgumentException("no element named " + name + " on this page");
-            Point root = fe.LocalToRoot().Transform(Centre(fe));
-            UIElement at = Covering(fe, root) ?? fe;
-            Run(() => at.RaiseTap(at.RootToLocal(root)));
+            TapOn(fe, null);
         }
 
         /// <summary>The shown text of that name (an app's own app-bar button or menu item), as a finger finds it.</summary>
@@ -137,30 +135,42 @@ namespace PhoneShell
         /// <summary>Taps a named element at a point of its own (default: its centre).</summary>
         public void TapAt(string name, string point)
         {
-            FrameworkElement fe = Find(name);
-            Point? p = ParsePoint(point);
-            // The finger lands on the topmost element there inside the named one (e.g. a list row's button),
-            // or on an open popup that covers it.
-            Point root = fe.LocalToRoot().Transform(p ?? Centre(fe));
-            UIElement at = (p != null ? HitInside(fe, root) : null) ?? Covering(fe, root) ?? fe;
+            TapOn(Find(name), ParsePoint(point));
+        }
+
+        void TapOn(FrameworkElement fe, Point? p)
+        {
+            UIElement at = Touched(fe, p, out Point root);
             Run(() => { at.RaiseTap(at.RootToLocal(root)); GestureService.Tap(at, at.RootToLocal(root)); });
         }
 
-        /// <summary>The topmost element at a point of the screen when it lies inside the named one; else null.</summary>
-        UIElement HitInside(FrameworkElement fe, Point root)
+        /// <summary>A double tap on a named element at a point of its own (default: its centre): the first touch taps,
+        /// the second raises DoubleTap.</summary>
+        public void DoubleTap(string name, string point = null)
         {
-            UIElement hit = UIElement.HitTest(Frame, root);
-            return Within(hit, fe) ? hit : null;
+            FrameworkElement fe = Find(name);
+            UIElement at = Touched(fe, ParsePoint(point), out Point root);
+            Run(() =>
+            {
+                at.RaiseTap(at.RootToLocal(root));
+                GestureService.Tap(at, at.RootToLocal(root));
+                at.RaiseDrag(new[] { at.RootToLocal(root) });
+                at.RaiseGesture(UIElement.DoubleTapEvent, at.RootToLocal(root));
+                GestureService.DoubleTap(at, at.RootToLocal(root));
+            });
         }
 
-        /// <summary>The topmost element at a point of the screen when it lies in an open popup over the page (one in
-        /// no tree, e.g. a full-screen progress popup) that covers the named element (a finger reaches that instead); else null.</summary>
-        UIElement Covering(FrameworkElement fe, Point root)
+        /// <summary>The element a finger lands on at a point of a named element (default: its centre): the topmost one
+        /// there in an open popup over the page (one in no tree, e.g. a full-screen progress popup) that covers the named
+        /// element, else the topmost one there inside the named element (e.g. a list row's button), else the named one.</summary>
+        UIElement Touched(FrameworkElement fe, Point? p, out Point root)
         {
+            root = fe.LocalToRoot().Transform(p ?? Centre(fe));
             UIElement hit = UIElement.HitTest(Frame, root);
+            if (Within(hit, fe)) return hit;
             for (UIElement e = hit; e != null; e = e.parent as UIElement)
                 if (e is Popup && e.parent == null && !Within(fe, e)) return hit;
-            return null;
+            return fe;
         }
 
         static bool Within(UIElement e, UIElement of)
@@ -177,6 +187,8 @@ namespace PhoneShell
         {
             FrameworkElement fe = Find(name);
             Point[] path = points.Select(p => ParsePoint(p).Value).ToArray();
+            // The touch goes to the element under the finger (e.g. a list's scroller), and bubbles up.
+            UIElement at = Touched(fe, path[0], out _);
             Run(() =>
             {
                 // The touch panel's gestures come with the same touch, ahead of the manipulation events.
@@ -184,10 +196,7 @@ namespace PhoneShell
                 for (int i = 1; i < root.Length; i++)
                     TouchPanel.AddGesture(GestureType.FreeDrag, Vec(root[i]), Vec(new Point(root[i].X - root[i - 1].X, root[i].Y - root[i - 1].Y)));
                 TouchPanel.AddGesture(GestureType.DragComplete, Vec(root[root.Length - 1]), default);
-                // The touch goes to the topmost element under the finger (e.g. a list's scroller), and bubbles up.
-                UIElement at = HitInside(fe, root[0]) ?? fe;
-                at.RaiseDrag(root.Select(at.RootToLocal).ToArray());
-                GestureService.Drag(fe, path[0], path[path.Length - 1]);
+                at.RaiseDrag(root.Select(at.RootToLocal).ToArray(), i => GestureService.DragStep(at, Frame, root, i, 0.5));
             });
         }
 
@@ -200,18 +209,14 @@ namespace PhoneShell
         {
             FrameworkElement fe = Find(name);
             Point[] r = points.Select(s => fe.LocalToRoot().Transform(ParsePoint(s).Value)).ToArray();
-            UIElement at = HitInside(fe, r[0]) ?? fe;
+            UIElement at = Touched(fe, ParsePoint(points[0]), out _);
             Run(() =>
             {
                 at.RaiseHold(at.RootToLocal(r[0]));
                 GestureService.Raise(at, l => l.HoldHandler, new Microsoft.Phone.Controls.GestureEventArgs(Frame, r[0]));
                 if (r.Length < 2) return;
-                GestureService.Raise(at, l => l.DragStartedHandler, new DragStartedGestureEventArgs(Frame, r[0]));
-                for (int i = 1; i < r.Length; i++)
-                    GestureService.Raise(at, l => l.DragDeltaHandler, new DragDeltaGestureEventArgs(Frame, r[i]) { HorizontalChange = r[i].X - r[i - 1].X, VerticalChange = r[i].Y - r[i - 1].Y });
-                Point last = r[r.Length - 1];
-                GestureService.Raise(at, l => l.DragCompletedHandler, new DragCompletedGestureEventArgs(Frame, last) { HorizontalVelocity = (last.X - r[0].X) / 0.5, VerticalVelocity = (last.Y - r[0].Y) / 0.5 });
-                GestureService.Raise(at, l => l.GestureCompletedHandler, new Microsoft.Phone.Controls.GestureEventArgs(Frame, last));
+                for (int i = 0; i <= r.Length; i++)
+                    GestureService.DragStep(at, Frame, r, i, 0.5);
             });
         }
 
@@ -219,10 +224,11 @@ namespace PhoneShell
         public void Flick(string name, string direction)
         {
             FrameworkElement fe = Find(name);
-            Point c = Centre(fe);
+            UIElement at = Touched(fe, null, out Point c);
             double dx = direction == "left" ? -150 : direction == "right" ? 150 : 0, dy = direction == "up" ? -150 : direction == "down" ? 150 : 0;
-            // the touch's manipulation (a pivot turns its page), then the toolkit's flick
-            Run(() => { fe.RaiseDrag(c, new Point(c.X + dx, c.Y + dy)); GestureService.Flick(fe, c, new Point(c.X + dx, c.Y + dy)); });
+            // the touch's manipulation (a pivot turns its page) with the toolkit's drag and flick (over 0.1 s)
+            Point[] root = { c, new Point(c.X + dx, c.Y + dy) };
+            Run(() => at.RaiseDrag(root.Select(at.RootToLocal).ToArray(), i => GestureService.DragStep(at, Frame, root, i, 0.1)));
         }
 
         /// <summary>A two-finger pinch to the given scale about a point of a named element (default: its centre),
@@ -230,8 +236,7 @@ namespace PhoneShell
         public void Pinch(string name, double scale, string point = null)
         {
             FrameworkElement fe = Find(name);
-            Point r = fe.LocalToRoot().Transform(ParsePoint(point) ?? Centre(fe));
-            UIElement at = (point != null ? HitInside(fe, r) : null) ?? fe;
+            UIElement at = Touched(fe, ParsePoint(point), out Point r);
             Point c = at.RootToLocal(r);
             Run(() =>
             {

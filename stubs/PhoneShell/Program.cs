@@ -11,6 +11,7 @@ namespace PhoneShell
     {
         const string Help = @"commands:
   tap <name|app-bar text> [x,y]  tap a named element (at a point of its own), or an app-bar button or menu item
+  doubletap <name> [x,y]    double-tap a named element (at a point of its own)
   drag <name> x,y x,y ...   drag a finger over a named element through points of its own
   flick <name> left|right|up|down
   pinch <name> <scale> [x,y]  pinch a named element to a scale (e.g. 1.5, or 0.7 to zoom out), about a point of
@@ -53,6 +54,7 @@ a message box waits for: ok | cancel | yes | no";
                             string[] t = arg.Split(' ');
                             if (t.Length == 2 && t[1].Contains(",")) phone.TapAt(t[0], t[1]); else phone.Tap(arg);   // a name may hold spaces ("Thin face")
                             break;
+                        case "doubletap": string[] dt = arg.Split(' '); phone.DoubleTap(dt[0], dt.Length > 1 ? dt[1] : null); break;
                         case "drag": string[] d = arg.Split(' '); phone.Drag(d[0], d.Skip(1).ToArray()); break;
                         case "flick": string[] f = arg.Split(' '); phone.Flick(f[0], f[1]); break;
                         case "pinch": string[] p = arg.Split(' '); phone.Pinch(p[0], double.Parse(p[1], CultureInfo.InvariantCulture), p.Length > 2 ? p[2] : null); break;

@@ -271,8 +271,8 @@ namespace System.Windows.Controls
         public double ScrollableWidth { get { return Math.Max(0, ExtentWidth - ViewportWidth); } }
         public double ScrollableHeight { get { return Math.Max(0, ExtentHeight - ViewportHeight); } }
 
-        public void ScrollToHorizontalOffset(double offset) { h = Math.Max(0, Math.Min(offset, ScrollableWidth)); Layout.LayoutManager.Invalidate(); }
-        public void ScrollToVerticalOffset(double offset) { v = Math.Max(0, Math.Min(offset, ScrollableHeight)); Layout.LayoutManager.Invalidate(); }
+        public void ScrollToHorizontalOffset(double offset) { h = Math.Max(0, Math.Min(offset, ScrollableWidth)); scrolledElsewhere = true; Layout.LayoutManager.Invalidate(); }
+        public void ScrollToVerticalOffset(double offset) { v = Math.Max(0, Math.Min(offset, ScrollableHeight)); scrolledElsewhere = true; Layout.LayoutManager.Invalidate(); }
 
         /// <summary>Brings a descendant into view (used by ListBox.ScrollIntoView).</summary>
         internal void ScrollIntoView(UIElement e)
@@ -286,12 +286,17 @@ namespace System.Windows.Controls
 
         internal override bool HitsSelf { get { return true; } }
 
+        /// <summary>Whether something else scrolled it during the current touch (e.g. the app's own drag handler): then the touch no longer pans it.</summary>
+        bool scrolledElsewhere;
+
         internal override void OnRoutedEvent(RoutedEvent ev, RoutedEventArgs e)
         {
-            if (ev == ManipulationDeltaEvent && !e.handled && e is Input.ManipulationDeltaEventArgs d && d.DeltaManipulation != null)
+            if (ev == ManipulationStartedEvent) scrolledElsewhere = false;
+            if (ev == ManipulationDeltaEvent && !e.handled && !scrolledElsewhere && e is Input.ManipulationDeltaEventArgs d && d.DeltaManipulation != null)
             {
                 if (HorizontalScrollBarVisibility != ScrollBarVisibility.Disabled) ScrollToHorizontalOffset(h - d.DeltaManipulation.Translation.X);
                 if (VerticalScrollBarVisibility != ScrollBarVisibility.Disabled) ScrollToVerticalOffset(v - d.DeltaManipulation.Translation.Y);
+                scrolledElsewhere = false;
             }
         }
 

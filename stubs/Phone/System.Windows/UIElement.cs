@@ -282,17 +282,21 @@ namespace System.Windows
         internal void RaiseHold(Point? p = null) { RaiseMouse(MouseLeftButtonDownEvent, p); RaiseGesture(HoldEvent, p); RaiseMouse(MouseLeftButtonUpEvent, p); }
 
         /// <summary>A one-finger drag through points: mouse enter/down/move/up/leave with ManipulationStarted/Delta/Completed
-        /// (deltas in root units).</summary>
-        internal void RaiseDrag(params Point[] path)
+        /// (deltas in root units); <paramref name="step"/> is told of each point as the finger reaches it (0: down; the
+        /// point count: lifted), for the gestures that come with the same touch.</summary>
+        internal void RaiseDrag(Point[] path, Action<int> step = null)
         {
             var pts = (path == null || path.Length == 0 ? new Point?[] { null } : path.Select(x => (Point?)x)).Select(Root).ToArray();
             Point first = pts[0], last = first;
             RaiseEntered(MouseEnterEvent, first);
             RaiseMouse(MouseLeftButtonDownEvent, RootToLocal(first));
             RaiseEvent(ManipulationStartedEvent, new ManipulationStartedEventArgs { ManipulationContainer = this, ManipulationOrigin = RootToLocal(first) });
-            foreach (var p in pts.Skip(1))
+            step?.Invoke(0);
+            for (int i = 1; i < pts.Length; i++)
             {
+                Point p = pts[i];
                 RaiseMouse(MouseMoveEvent, RootToLocal(p));
+                step?.Invoke(i);
                 RaiseEvent(ManipulationDeltaEvent, new ManipulationDeltaEventArgs
                 {
                     ManipulationContainer = this, ManipulationOrigin = RootToLocal(p),
@@ -303,6 +307,7 @@ namespace System.Windows
             }
             RaiseMouse(MouseLeftButtonUpEvent, RootToLocal(last));
             RaiseEntered(MouseLeaveEvent, last);
+            step?.Invoke(pts.Length);
             RaiseEvent(ManipulationCompletedEvent, new ManipulationCompletedEventArgs
             {
                 ManipulationContainer = this, ManipulationOrigin = RootToLocal(last),

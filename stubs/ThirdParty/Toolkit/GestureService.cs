@@ -1,6 +1,6 @@
 // Stand-in for the Windows Phone Toolkit's gesture support (Microsoft.Phone.Controls.GestureService,
 // GestureListener and the gesture event args). Touches come from the shell through the internal
-// GestureService.Tap/Drag/Flick/Pinch methods (and Raise, for its Hold); events bubble from the touched
+// GestureService.Tap/DoubleTap/DragStep/Pinch methods (and Raise, for its Hold); events bubble from the touched
 // element up through its ancestors' listeners until one marks them Handled, as in the toolkit.
 using System;
 using System.Windows;
@@ -38,28 +38,34 @@ namespace Microsoft.Phone.Controls
             Raise(source, l => l.GestureCompletedHandler, new GestureEventArgs(source, p));
         }
 
-        /// <summary>A one-finger drag from <paramref name="from"/> to <paramref name="to"/> in <paramref name="steps"/> moves over
-        /// <paramref name="seconds"/>; a flick (velocity over 1000 px/s, as the toolkit's threshold) also raises Flick.</summary>
-        internal static void Drag(UIElement source, Point from, Point to, int steps = 5, double seconds = 0.5)
+        internal static void DoubleTap(UIElement source, Point p)
         {
-            steps = Math.Max(1, steps);
-            Raise(source, l => l.DragStartedHandler, new DragStartedGestureEventArgs(source, from));
-            Point last = from;
-            for (int i = 1; i <= steps; i++)
+            Raise(source, l => l.DoubleTapHandler, new GestureEventArgs(source, p));
+            Raise(source, l => l.GestureCompletedHandler, new GestureEventArgs(source, p));
+        }
+
+        /// <summary>The drag for point <paramref name="i"/> of a finger's path over <paramref name="seconds"/> (0: the finger goes
+        /// down, the point count: it lifts), raised on the touched element with positions taken on <paramref name="screen"/>
+        /// (they follow the screen, not a moved element); a flick (velocity over 1000 px/s, as the toolkit's threshold) also raises Flick.</summary>
+        internal static void DragStep(UIElement source, UIElement screen, Point[] path, int i, double seconds)
+        {
+            Point from = path[0], to = path[path.Length - 1];
+            if (i == 0)
             {
-                var p = new Point(from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps);
-                Raise(source, l => l.DragDeltaHandler, new DragDeltaGestureEventArgs(source, p) { HorizontalChange = p.X - last.X, VerticalChange = p.Y - last.Y });
-                last = p;
+                Raise(source, l => l.DragStartedHandler, new DragStartedGestureEventArgs(screen, from));
+                return;
+            }
+            if (i < path.Length)
+            {
+                Raise(source, l => l.DragDeltaHandler, new DragDeltaGestureEventArgs(screen, path[i]) { HorizontalChange = path[i].X - path[i - 1].X, VerticalChange = path[i].Y - path[i - 1].Y });
+                return;
             }
             double vx = (to.X - from.X) / seconds, vy = (to.Y - from.Y) / seconds;
             if (Math.Sqrt(vx * vx + vy * vy) > 1000)
-                Raise(source, l => l.FlickHandler, new FlickGestureEventArgs(source, to) { HorizontalVelocity = vx, VerticalVelocity = vy });
-            Raise(source, l => l.DragCompletedHandler, new DragCompletedGestureEventArgs(source, to) { HorizontalVelocity = vx, VerticalVelocity = vy });
-            Raise(source, l => l.GestureCompletedHandler, new GestureEventArgs(source, to));
+                Raise(source, l => l.FlickHandler, new FlickGestureEventArgs(screen, to) { HorizontalVelocity = vx, VerticalVelocity = vy });
+            Raise(source, l => l.DragCompletedHandler, new DragCompletedGestureEventArgs(screen, to) { HorizontalVelocity = vx, VerticalVelocity = vy });
+            Raise(source, l => l.GestureCompletedHandler, new GestureEventArgs(screen, to));
         }
-
-        /// <summary>A quick horizontal or vertical swipe: a drag over 0.1 s, so Flick is raised.</summary>
-        internal static void Flick(UIElement source, Point from, Point to) { Drag(source, from, to, 3, 0.1); }
 
         /// <summary>Two fingers moving from (a0, b0) to (a1, b1) in <paramref name="steps"/> moves.</summary>
         internal static void Pinch(UIElement source, Point a0, Point b0, Point a1, Point b1, int steps = 5)
