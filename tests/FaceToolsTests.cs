@@ -141,6 +141,8 @@ namespace PritavoTests
             shown = Shown(phone);
             dark = MeanLuma(before, 240, 222, 260, 229);
             Assert.True(MeanLuma(shown, 240, 222, 260, 229) > dark + 0.6 * (skin - dark));
+            // the skin painted between that eye and its circle, and round the circle, comes no brighter than the skin around (no light rim)
+            Assert.InRange(Enumerable.Range(205, 40).SelectMany(y => Enumerable.Range(225, 50).Select(x => Luma(shown[y * W + x]) - Math.Max(skin, Luma(before[y * W + x])))).Max(), -255, 6);
             Func<int, bool> eye = i => i % W > 220 && i / W < 213 && Luma(before[i]) < 100;
             Assert.Equal(before.Where((c, i) => eye(i)), shown.Where((c, i) => eye(i)));
             ApplyToHub(phone, shown);

@@ -90,7 +90,7 @@ namespace pritavo
         }
 
         /// <summary>
-        /// 低频 L = 小半径均值；周围 S = 大半径内未涂抹皮肤的均值。S 比 L 亮时，c += m·k·(S - L)
+        /// 低频 L = 小半径均值；周围 S = 大半径内未涂抹皮肤的均值。S 比 L 亮时，c += m·k·(S - L)，但不超过 S
         /// </summary>
         private static void RemoveShade(int[] pixels, int width, int height, float[] mask, int lowRadius, int surroundRadius)
         {
@@ -132,7 +132,9 @@ namespace pritavo
                 int a = (pixels[i] >> 24) & 0xFF, result = pixels[i] & unchecked((int)0xFF000000);
                 for (int ch = 0; ch < 3; ch++)
                 {
-                    float c = ((pixels[i] >> (16 - ch * 8)) & 0xFF) + mask[i] * Strength * shift[ch];
+                    float c = (pixels[i] >> (16 - ch * 8)) & 0xFF;
+                    //提到周围皮肤的水平为止，不超过它
+                    c = Math.Min(c + mask[i] * Strength * shift[ch], Math.Max(c, surround[ch][i] / outsideMean[i]));
                     result |= (int)Math.Max(0, Math.Min(a, c + 0.5f)) << (16 - ch * 8);
                 }
                 pixels[i] = result;
