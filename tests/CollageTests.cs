@@ -144,6 +144,10 @@ namespace PritavoTests
 
             phone.Back();
             phone.Tap("自由拼图");
+            Choose("btnSelectBg", "freebackplistbox", 3);                 // built-in background s4: only its thumbnail, pale yellow
+            Save(640, 896);
+            Assert.True(Near(saved.Pixels[5 * 640 + 5], 0xF0ECC8), saved.Pixels[5 * 640 + 5].ToString("X8"));
+            phone.Back();
             Choose("btnSelectBg", "freebackplistbox", 7);                 // built-in background 1.jpg, pink
             Save(640, 896);
             Assert.True(Near(saved.Pixels[5 * 640 + 5], 0xF4C2C2), saved.Pixels[5 * 640 + 5].ToString("X8"));

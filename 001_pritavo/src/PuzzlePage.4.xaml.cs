@@ -367,7 +367,8 @@ namespace pritavo
         private void freebackplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Item item = (Item)freebackplistbox.SelectedItem;
-            freebackgroundimage.Source = MaterialImage(item.OriginalData, item.IsIsolatedStorageFile);
+            //前六个自带背景只记了序号，没有文件：铺列表里的那张图
+            freebackgroundimage.Source = System.IO.Path.HasExtension(item.OriginalData) ? MaterialImage(item.OriginalData, item.IsIsolatedStorageFile) : item.Thumbnail;
             PritavoDefine.IsRecentlyChanged = true;
             PritavoDefine.IsSaved = false;
         }
