@@ -152,11 +152,12 @@ namespace PhoneShell
             UIElement at = Touched(fe, ParsePoint(point), out Point root);
             Run(() =>
             {
-                at.RaiseTap(at.RootToLocal(root));
-                GestureService.Tap(at, at.RootToLocal(root));
-                at.RaiseDrag(new[] { at.RootToLocal(root) });
-                at.RaiseGesture(UIElement.DoubleTapEvent, at.RootToLocal(root));
-                GestureService.DoubleTap(at, at.RootToLocal(root));
+                Point p = at.RootToLocal(root);
+                at.RaiseTap(p);
+                GestureService.Tap(at, p);
+                at.RaiseDrag(new[] { p });
+                at.RaiseGesture(UIElement.DoubleTapEvent, p);
+                GestureService.DoubleTap(at, p);
             });
         }
 
