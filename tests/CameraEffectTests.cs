@@ -113,6 +113,8 @@ namespace Pritavo.Tests
             var same = Fill(4, Px(160, 160, 160));
             Assert.False(CameraEffect.Deal_Effect_Lomo(same, same, same, new byte[100], new byte[65536], new byte[65536]));
             Assert.Equal(Px(160, 160, 160), same[0]);
+            Assert.True(Effect.Effect_Wp8_JingdianLomo(same, 2, 2));                // no asset folder: left as it was
+            Assert.Equal(Px(160, 160, 160), same[0]);
         }
 
         [Fact]

@@ -116,7 +116,7 @@ namespace Pritavo.Tests
             Assert.Equal(new[] { Blue, Red }, new[] { At(turned, 10, 20), At(turned, 70, 20) });   // top turned to the right
             var stretched = CDSP.BlendResize("isostore:/" + Dir + "/p.png", 10, 10, 90);          // not landscape: no turn
             Assert.Equal(new[] { Red, Blue }, new[] { At(stretched, 5, 0), At(stretched, 5, 9) });
-            Assert.Equal(unchecked((int)0xFF010203), At(CDSP.ColorWriteableBitmap(3, 2, 1, 2, 3, 9), 2, 1));  // alpha not used
+            Assert.Equal(unchecked((int)0xFF010203), At(CDSP.ColorWriteableBitmap(3, 2, 1, 2, 3), 2, 1));
         }
 
         [Fact]
@@ -125,6 +125,8 @@ namespace Pritavo.Tests
             var pt = new Point(20, 10);
             CDSP.PtChangeByRotate(ref pt, 10, 10, 90);
             Assert.Equal(new Point(10, 20), pt);
+            var moveThenTurn = Pritavo.Phone.WpDsp.Utils.MathUtils.Mul(new System.Windows.Media.Matrix(1, 0, 0, 1, 10, 0), new System.Windows.Media.Matrix(0, 1, -1, 0, 0, 0));
+            Assert.Equal(new[] { 0.0, 10.0 }, new[] { moveThenTurn.OffsetX, moveThenTurn.OffsetY });   // the move is turned too
         }
 
         [Fact]
@@ -159,6 +161,9 @@ namespace Pritavo.Tests
             Assert.Equal(30, bubble.BubbleImage.PixelWidth);
             Assert.False(new CSBubble().ReadBubbleFile(Store("short.mtqp", new byte[0x180]), false));
             Assert.False(new CSBubble().ReadBubbleFile(Dir + "/missing.mtqp", false));
+            double zoom = 1;
+            Assert.Equal(2, CSBubble.Recycle(200, 1000, 600, 1, 2, 20, ref zoom));   // two lines of 300 fit 200 wide at 2/3
+            Assert.Equal(2 / 3.0, zoom, 6);
         }
 
         [Fact]

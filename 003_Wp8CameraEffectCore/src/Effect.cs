@@ -633,16 +633,15 @@ namespace Wp8CameraEffectCore
         private static bool Effect_Lomo(int[] pixels, int nWidth, int nHeight, int[] pOneData, int[] pTwoData, string path = null)
         {
             // Returns false, leaving the pixels unchanged, if the image, either resized texture or
-            // the asset path is null. With the default null path the filter cannot run at all, so
-            // callers must pass a path.
-            if (pixels == null || path == null || pOneData == null || pTwoData == null)
+            // the asset path is null or empty. With the default null path the filter cannot run at
+            // all, so callers must pass a path.
+            if (pixels == null || string.IsNullOrEmpty(path) || pOneData == null || pTwoData == null)
             {
                 return false;
             }
 
             // The image paths passed in carry one leading character that TitleContainer.OpenStream
-            // does not accept, so it is removed here. The path must therefore have at least one
-            // character, or Remove throws.
+            // does not accept, so it is removed here.
             path = path.Remove(0, 1);
 
             string path1 = path + "effect034.eb";
@@ -654,6 +653,7 @@ namespace Wp8CameraEffectCore
             // 196614 bytes. A shorter file makes the filter fail instead of reading short tables.
             if (length < 3 * 65536 + 10)
             {
+                stream.Close();
                 return false;
             }
 

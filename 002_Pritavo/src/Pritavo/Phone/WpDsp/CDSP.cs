@@ -200,8 +200,7 @@ namespace Pritavo.Phone.WpDsp
             Canvas c = new Canvas() { Width = nWidth, Height = nHeight };
             // Arrange is needed so the Canvas has a laid-out size before it is rendered.
             c.Arrange(new Rect(0, 0, nWidth, nHeight));
-            // The alpha parameter is not used here; the colour is always fully opaque.
-            c.Background = new SolidColorBrush(Color.FromArgb(255, red, green, blue));
+            c.Background = new SolidColorBrush(Color.FromArgb(alpha, red, green, blue));
             WriteableBitmap wb = new WriteableBitmap(c, null);
             c = null;
             GC.Collect();

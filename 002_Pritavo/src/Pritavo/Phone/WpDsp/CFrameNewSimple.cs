@@ -70,7 +70,10 @@ namespace Pritavo.Phone.WpDsp
             long nFileLength = stream.Length;
             // The fixed header alone is 84 bytes from offset 32, so shorter files are rejected.
             if (nFileLength <= 80)
+            {
+                stream.Close();
                 return false;
+            }
 
             byte[] data = new byte[4];
             // Layout from offset 32: width, height, 4 skipped bytes, four pairs of corner cut

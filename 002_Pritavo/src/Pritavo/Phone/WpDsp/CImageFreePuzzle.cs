@@ -47,6 +47,7 @@ namespace Pritavo.Phone.WpDsp
             // layout.
             if (dwLen<=56 )
             {
+                fs.Close();
                 return false;
             }
             // The template header begins at byte 12 with a 5-byte signature. Any other bytes there
@@ -56,6 +57,7 @@ namespace Pritavo.Phone.WpDsp
             fs.Read(nBuffer, 0, 5);
             if (nBuffer[0] != 0x4D || nBuffer[1] != 0x5A || nBuffer[2] != 0x59 || nBuffer[3] != 0x50 || nBuffer[4] != 0x54)
             {
+                fs.Close();
                 return false;
             }
 
@@ -161,6 +163,7 @@ namespace Pritavo.Phone.WpDsp
             {
                 _pArrSeq[i] = i;
             }
+            fs.Close();
             return true;
         }
         /// <summary>

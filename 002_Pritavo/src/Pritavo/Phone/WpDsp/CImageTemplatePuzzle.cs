@@ -326,6 +326,7 @@ namespace Pritavo.Phone.WpDsp
             //小于最小的数据长度，就返回
             if (len <= 68)
             {
+                m_pFile.Close();
                 return false;
             }
 
@@ -336,6 +337,7 @@ namespace Pritavo.Phone.WpDsp
             //基础判断
             if (flag[0] != 'P' || flag[1] != 'T' || flag[2] != 'B' || flag[3] != 'J' || flag[4] != ' ')
             {
+                m_pFile.Close();
                 return false;
             }
 
@@ -414,6 +416,7 @@ namespace Pritavo.Phone.WpDsp
             //小于最小的数据长度，就返回
             if (len <= 40)
             {
+                m_pFile.Close();
                 return false;
             }
 
@@ -424,6 +427,7 @@ namespace Pritavo.Phone.WpDsp
             //基础判断
             if (flag[0] != 'M' || flag[1] != 'T' || flag[2] != 'P' || flag[3] != 'T' || flag[4] != 'M')
             {
+                m_pFile.Close();
                 return false;
             }
 
@@ -455,6 +459,7 @@ namespace Pritavo.Phone.WpDsp
                 _vecTemplatePuzzle.Add(tMTTemplateStruct);
             }
 
+            m_pFile.Close();
             return true;
         }
 

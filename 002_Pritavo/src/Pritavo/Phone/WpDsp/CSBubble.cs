@@ -91,15 +91,23 @@ namespace Pritavo.Phone.WpDsp
             // The picture data starts at offset 0x17F. A length of more than 0x180 means at least
             // one byte remains after that offset for the image decoder.
             if (length <= 0x180)
+            {
+                stream.Close();
                 return false;                                                       //文件至少要超出气泡图数据的起始位置
+            }
 
             // Each reader seeks to its own absolute offset, so the three can run in any order on
             // the same stream.
-            _wordsRect = GetWordsRect(stream);
-            _wordsColor = GetWordsColor(stream);
-            _bubbleImage = GetBubbleImage(stream);
-
-            stream.Close();
+            try
+            {
+                _wordsRect = GetWordsRect(stream);
+                _wordsColor = GetWordsColor(stream);
+                _bubbleImage = GetBubbleImage(stream);
+            }
+            finally
+            {
+                stream.Close();
+            }
 
             return true;
         }
@@ -146,7 +154,7 @@ namespace Pritavo.Phone.WpDsp
                 // This branch sets width to exactly maxWidth, so the check below is never true
                 // after it. It can only lead to one more line. In the example above, 1, 2 and 3
                 // lines all pass through here before 4 lines return.
-                zoom = (maxWidth / sumWidth);
+                zoom = (maxWidth / width);
                 width = maxWidth;
                 height = height * zoom;
             }

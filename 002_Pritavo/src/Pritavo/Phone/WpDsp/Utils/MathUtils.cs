@@ -109,8 +109,8 @@ namespace Pritavo.Phone.WpDsp.Utils
             output.M12 = m1.M11 * m2.M12 + m1.M12 * m2.M22;
             output.M21 = m1.M21 * m2.M11 + m1.M22 * m2.M21;
             output.M22 = m1.M21 * m2.M12 + m1.M22 * m2.M22;
-            output.OffsetX = m1.OffsetX + m2.OffsetX;
-            output.OffsetY = m1.OffsetY + m2.OffsetY;
+            output.OffsetX = m1.OffsetX * m2.M11 + m1.OffsetY * m2.M21 + m2.OffsetX;
+            output.OffsetY = m1.OffsetX * m2.M12 + m1.OffsetY * m2.M22 + m2.OffsetY;
             return output;
         }
 
@@ -123,11 +123,11 @@ namespace Pritavo.Phone.WpDsp.Utils
         }
 
         /// <summary>
-        /// Adds 0.5 then truncates, so 2.5 gives 3.
+        /// Adds 0.5 then takes the floor, so 2.5 gives 3 and -2.7 gives -3.
         /// </summary>
         public static int Round(double value)
         {
-            return (int)(value + 0.5);
+            return (int)Math.Floor(value + 0.5);
         }
     }
 }
