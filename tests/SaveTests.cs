@@ -149,5 +149,14 @@ namespace PritavoTests
                 return b;
             }
         }
+
+        [Fact]
+        public void TheLockScreenSettingsEntryOpensBeforeTheAppProvidesTheLockScreen()
+        {
+            LockScreenManager.IsProvidedByCurrentApplication = false;                // first use: the lock screen is not the app's
+            phone = AppStartTests.StartApp("/MainPage.xaml?WallpaperSettings=1");
+            Assert.IsType<LockScreenSettingPage>(phone.Page);
+            Assert.Null(((Image)phone.Find("CurrentLockScreenImg")).Source);
+        }
     }
 }

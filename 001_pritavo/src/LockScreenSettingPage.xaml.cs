@@ -43,6 +43,12 @@ namespace pritavo
 
         private void InitCurrentLockScreenImage()
         {
+            // Only the lock-screen provider may read the current image; until this app is the
+            // provider, the preview stays blank.
+            if (!LockScreenManager.IsProvidedByCurrentApplication)
+            {
+                return;
+            }
             Uri ImageUri = LockScreen.GetImageUri();
 
             // A built-in image is loaded from the app package by its path; an image in local

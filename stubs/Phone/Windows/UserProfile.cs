@@ -1,5 +1,5 @@
 // Stand-in for WinRT's Windows.Phone.System.UserProfile lock screen API (LockScreen, LockScreenManager)
-// (phone platform stand-in): the user grants the request; the lock screen image is kept and recorded
+// (phone platform stand-in): the user grants the request; only the provider app reads or sets the image, which is kept and recorded
 // for the shell to print.
 using System;
 using Windows.Foundation;
@@ -23,7 +23,11 @@ namespace Windows.Phone.System.UserProfile
     {
         static Uri imageUri = new Uri("ms-appx:///DefaultLockScreen.jpg");
 
-        public static Uri GetImageUri() { return imageUri; }
+        public static Uri GetImageUri()
+        {
+            if (!LockScreenManager.IsProvidedByCurrentApplication) throw new UnauthorizedAccessException("The app is not the lock screen provider.");
+            return imageUri;
+        }
 
         public static void SetImageUri(Uri uri)
         {
