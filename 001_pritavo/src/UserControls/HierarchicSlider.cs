@@ -22,7 +22,8 @@ namespace pritavo.UserControls
         private const double DEFAULTMINHEIGHT = 50;
 
         /// <summary>
-        /// Holds the static XNA gesture setting, saved on Loaded and put back on Unloaded.
+        /// Holds the static XNA gesture setting, saved on Loaded and put back on Unloaded unless
+        /// another slider has put its own back already.
         /// </summary>
         private GestureType prevGestureType;
 
@@ -124,7 +125,10 @@ namespace pritavo.UserControls
 
         void HierarchicSlider_Unloaded(object sender, RoutedEventArgs e)
         {
-            TouchPanel.EnabledGestures = prevGestureType;
+            if (TouchPanel.EnabledGestures == GestureType.None)
+            {
+                TouchPanel.EnabledGestures = prevGestureType;
+            }
         }
 
         /// <summary>
