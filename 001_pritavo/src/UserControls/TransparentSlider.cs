@@ -32,8 +32,6 @@ namespace pritavo.UserControls
         public TransparentSlider()
         {
             DefaultStyleKey = typeof (TransparentSlider);
-            // Plain bindings under this control resolve against the control's own properties.
-            DataContext = this;
         }
 
         private UIElement HorizontalTemplate;
@@ -46,6 +44,10 @@ namespace pritavo.UserControls
             // other.
             HorizontalTemplate = GetTemplateChild("HorizontalTemplate") as UIElement;
             VerticalTemplate = GetTemplateChild("VerticalTemplate") as UIElement;
+            // Plain bindings inside the template resolve against the control's own properties,
+            // while the control itself keeps its parent's DataContext for the consumer's bindings.
+            ((FrameworkElement)HorizontalTemplate).DataContext = this;
+            ((FrameworkElement)VerticalTemplate).DataContext = this;
 
             var horizontalSlider = GetTemplateChild("HorizontalTransparentSliderInner") as Slider;
             var horizontalMinusBtn = GetTemplateChild("HorizontalMinusRepeatButton") as RepeatButton;
@@ -192,14 +194,14 @@ namespace pritavo.UserControls
         /// <summary>
         /// Keeps Value inside Minimum..Maximum. Assigning Value here re-enters this callback once
         /// with an in-range value, which ends the loop. If Minimum exceeds Maximum, Value ends at
-        /// Maximum because that check runs second.
+        /// Maximum, the lower of the two, so the re-entry changes nothing.
         /// </summary>
         private static void OnValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             var slider = sender as TransparentSlider;
             if (slider.Value < slider.Minimum)
             {
-                slider.Value = slider.Minimum;
+                slider.Value = Math.Min(slider.Minimum, slider.Maximum);
             }
             if(slider.Value > slider.Maximum)
             {
