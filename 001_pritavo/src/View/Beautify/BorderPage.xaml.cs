@@ -101,9 +101,9 @@ namespace pritavo
             InitSimpleEffectLsb();
             InitColorEffectLsb();
 
-            // The flick gesture works on the simple list first, because that list's ScrollViewer
-            // is the one shown by default.
-            _isCurrentListBoxSimpleBorder = true;
+            // The flick gesture works on the list whose ScrollViewer is shown; the simple list is
+            // the one shown by default.
+            _isCurrentListBoxSimpleBorder = ScrollSimpleBorder.Visibility == Visibility.Visible;
         }
 
         #region 单个边框BackgroundWork处理
@@ -119,12 +119,13 @@ namespace pritavo
             {
                 try
                 {
-                    // InvalidOperationException is swallowed, so a failed apply still hides the
-                    // progress bar and leaves the page.
+                    // A failed apply is reported; the progress bar is still hidden and the page
+                    // left.
                     borderEdit.ApplyBorder();
                 }
                 catch (System.InvalidOperationException ex)
                 {
+                    MessageBox.Show(ex.Message, "无法应用边框！", MessageBoxButton.OK);
                 }
             });
         }
