@@ -432,7 +432,7 @@ namespace pritavo
             }
             catch (Exception ex)
             {
-                string aa = ex.Message;
+                MessageBox.Show(ex.Message, "无法设置锁屏背景！", MessageBoxButton.OK);
             }
         }
 
