@@ -304,9 +304,9 @@ namespace pritavo.UserControls
 
                 CreateShownAnimation(menuItemsHeight);
 
-                // With no system bar the slide-in plays at once; with a visible one, the bar and
-                // buttons are placed directly.
-                if (_associatedPage.ApplicationBar == null)
+                // With no page or no system bar the slide-in plays at once; with a visible one,
+                // the bar and buttons are placed directly.
+                if (_associatedPage == null || _associatedPage.ApplicationBar == null)
                 {
                     ShowAppBar();
                 }
