@@ -189,6 +189,7 @@ namespace pritavo.Views
 			{
 				// _isAnimate is cleared only when the animation finishes. While it is set,
 				// ManipulationDelta does nothing.
+				this._isAnimate = true;
 				this._eyeAmplifyManager.Create_And_Run_Animation(this.ShowImage, e.ManipulationOrigin).GetAwaiter().OnCompleted(delegate
 				{
 					this._isAnimate = false;
@@ -222,6 +223,7 @@ namespace pritavo.Views
 					{
 						this.ProgressOverlayControl.Hide();
 						this.ShowClipGrid.IsHitTestVisible = true;
+						MessageBox.Show("图片处理失败");
 					}
 				});
 			}

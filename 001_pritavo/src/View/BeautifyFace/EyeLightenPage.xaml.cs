@@ -176,6 +176,7 @@ namespace pritavo
 				// A zoom throws away the partly drawn stroke, so zooming never brightens the
 				// image.
 				_eyeLightenManager.ClearOrbit();
+				_isAnimate = true;
 				_eyeLightenManager.Create_And_Run_Animation(ShowImage, e.ManipulationOrigin).GetAwaiter().OnCompleted(delegate
 				{
 					_isAnimate = false;
@@ -190,8 +191,8 @@ namespace pritavo
 				{
 					try
 					{
-						// The stroke is cleared only when ProcessImage succeeds. If it throws, the
-						// drawn path stays on screen.
+						// The stroke is cleared whether ProcessImage succeeds or throws, so a failed
+						// stroke is not processed again with the next one.
 						_eyeLightenManager.ProcessImage();
 						_eyeLightenManager.ClearOrbit();
 						base.Dispatcher.BeginInvoke(delegate
@@ -202,8 +203,10 @@ namespace pritavo
 					}
 					catch (Exception)
 					{
+						_eyeLightenManager.ClearOrbit();
 						ProgressOverlayControl.Hide();
 						ShowClipGrid.IsHitTestVisible = true;
+						MessageBox.Show("图片处理失败");
 					}
 				});
 				// Resetting _isDrawing here keeps a later tap-free gesture from processing the
@@ -314,7 +317,6 @@ namespace pritavo
 			Dispose();
 			// Dispose only drops the reference to the manager; it does not dispose the manager
 			// itself.
-			base.OnBackKeyPress(e);
 		}
 
 		private void Dispose()

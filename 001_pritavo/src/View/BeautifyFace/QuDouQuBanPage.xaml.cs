@@ -188,6 +188,7 @@ namespace pritavo
             if (this._isScale)
             {
                 //缩放恢复动画
+                this._isAnimate = true;
                 this._quDouQuBanManager.Create_And_Run_Animation(ShowImage, e.ManipulationOrigin).GetAwaiter().OnCompleted(() =>
                 {
                     this._isAnimate = false;
@@ -220,6 +221,7 @@ namespace pritavo
                     {
                         this.ProgressOverlayControl.Hide();
                        this.ShowClipGrid.IsHitTestVisible = true;
+                        MessageBox.Show("图片处理失败");
                     }
                 });
                 this._isDrawing = false;

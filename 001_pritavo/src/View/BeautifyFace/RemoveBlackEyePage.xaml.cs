@@ -145,6 +145,7 @@ namespace pritavo.Views
                 // bounds. _isAnimate is reset when the animation task finishes.
                 _removeBlackEyeManager.ClearOrbit();
 
+                _isAnimate = true;
                 _removeBlackEyeManager.Create_And_Run_Animation(ShowImage, e.ManipulationOrigin)
                     .GetAwaiter().OnCompleted(
                     () => _isAnimate = false);
@@ -170,8 +171,10 @@ namespace pritavo.Views
                             }
                             catch (Exception)
                             {
+                                _removeBlackEyeManager.ClearOrbit();
                                 ProgressOverlayControl.Hide();
                                 ShowClipGrid.IsHitTestVisible = true;
+                                MessageBox.Show("图片处理失败");
                             }
                         });
                 _isDrawing = false;

@@ -148,7 +148,8 @@ namespace pritavo.Views
 
             if (_isScale)
             {
-                _thinFaceManager.Create_And_Run_Animation(this.ShowImage, e.ManipulationOrigin);
+                _isAnimate = true;
+                _thinFaceManager.Create_And_Run_Animation(this.ShowImage, e.ManipulationOrigin).GetAwaiter().OnCompleted(() => _isAnimate = false);
                 _isScale = false;
             }
             else if (_isDrawing)
@@ -175,6 +176,7 @@ namespace pritavo.Views
                     {
                         ProgressOverlayControl.Hide();
                         ShowClipGrid.IsHitTestVisible = true;
+                        MessageBox.Show("图片处理失败");
                     }
                 });
                 // Cleared right away, not inside the deferred callback, so this completion is not
