@@ -154,11 +154,21 @@ namespace pritavo
                     else
                     {
                         _skinWhiteningManager.ApplyMainImage();
+                        // The main image is marked changed and unsaved only once it was applied.
+                        PritavoDefine.IsRecentlyChanged = true;
+                        PritavoDefine.IsSaved = false;
                     }
 
                 }
-                catch (InvalidOperationException) { }
-                catch (ArgumentNullException) { }
+                catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentNullException)
+                {
+                    // On failure the page stays open: threadType 0 makes the completion switch back
+                    // to apply mode as after the initial pass, and the timer closes the notice.
+                    threadType = 0;
+                    progressBar.Hide();
+                    timer.Start();
+                    MessageBox.Show("图片处理失败");
+                }
 
             });
         }
@@ -181,10 +191,10 @@ namespace pritavo
                         // run again on this page.
                         backgroundworkerProcess.DoWork -= backgroundworkerProcess_DoWork;
                         backgroundworkerProcess.RunWorkerCompleted -= backgroundworkerProcess_RunWorkerCompleted;
+                        TouchPanel.EnabledGestures = _preGestureType;
                         if (NavigationService.CanGoBack)
                         {
                             NavigationService.GoBack();
-                            TouchPanel.EnabledGestures = _preGestureType;
                         }
                         else
                             NavigationService.Navigate(new Uri("/View/BeautifyFace/FaceMainPage.xaml", UriKind.Relative));
@@ -281,19 +291,14 @@ namespace pritavo
         /// </summary>
         private void ItemApply_Click(object sender, EventArgs e)
         {       
-            // threadType is set before the busy check, so a press during the initial pass still
-            // leaves the page in apply mode, though the worker is not started.
-            threadType = 1;
+            // threadType is set only when the worker is free, so a press during the initial pass
+            // is ignored and leaves that pass to finish.
             if (!backgroundworkerProcess.IsBusy)
             {
+                threadType = 1;
                 progressBar.Show();
 
                 backgroundworkerProcess.RunWorkerAsync();
-
-                // Marks the main image as changed and unsaved only when an apply run was actually
-                // started.
-                PritavoDefine.IsRecentlyChanged = true;
-                PritavoDefine.IsSaved = false;
             }
             
         }
