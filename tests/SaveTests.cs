@@ -149,5 +149,22 @@ namespace PritavoTests
                 return b;
             }
         }
+
+        [Fact]
+        public void PruningSavedImagesDropsTheOldestSaveAndKeepsAFileNamedOtherwise()
+        {
+            Quality("radioButtonSmall", true);
+            using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                iso.CreateDirectory(SavedDir);
+                foreach (string f in new[] { "1.jpg", "2.jpg", "3.jpg", "4.jpg", "5.jpg", "header.jpg" })
+                    iso.CreateFile(SavedDir + "/" + f).Dispose();
+            }
+            EditAndSave(100, 80);
+            string[] kept = SavedImages();
+            Assert.Contains("header.jpg", kept);
+            Assert.DoesNotContain("1.jpg", kept);
+            Assert.Equal(6, kept.Length);
+        }
     }
 }

@@ -59,9 +59,11 @@ namespace pritavo.CommonCs
                 {
                     long l1, l2;
                     //because theret is some file that cann't get this atttribute,so there some illegal path here,
-                    //then return -1
-                    if (!ConvertToNum(s1, out l1) || !ConvertToNum(s2, out l2))
-                        return -1;
+                    //then the illegal one comes first
+                    bool b1 = ConvertToNum(s1, out l1);
+                    bool b2 = ConvertToNum(s2, out l2);
+                    if (!b1 || !b2)
+                        return b1.CompareTo(b2);
                     return l2.CompareTo(l1);
                 });
                 // maxCount is clamped so an empty or short list never indexes past its end; a
@@ -151,8 +153,10 @@ namespace pritavo.CommonCs
                         long l1, l2;//the photo filters header,browse photos,save new photo all save photos in this directory,
                         //it's irrational,but we can't change that
                         //thus there are some illegal path that cant convert to datetime type
-                        if (!ConvertToNum(s1, out l1) || !ConvertToNum(s2, out l2))
-                            return 1;//then return 1
+                        bool b1 = ConvertToNum(s1, out l1);
+                        bool b2 = ConvertToNum(s2, out l2);
+                        if (!b1 || !b2)
+                            return b2.CompareTo(b1);//then the illegal one comes last
                         return l1.CompareTo(l2);
                     });
 
