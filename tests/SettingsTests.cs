@@ -105,5 +105,24 @@ namespace PritavoTests
             Assert.Contains("message box: [没有新版本]", phone.Out.ToString());
             Assert.DoesNotContain("Marketplace", phone.Out.ToString());
         }
+
+        [Fact]
+        public void FeedbackThatCannotReachTheServerIsReportedAsNotSent()
+        {
+            ShellPhone phone = AppStartTests.StartApp();
+            phone.Tap("BtnFeedBack");
+            phone.Type("textBox2", "保存后图片变暗");
+            System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+            // 服务器连不上
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9/");
+            try
+            {
+                phone.Tap("发送");
+                WaitFor(phone, () => phone.Out.ToString().Contains("message box"));
+            }
+            finally { System.Net.WebRequest.DefaultWebProxy = proxy; }
+            Assert.Contains("message box: [发送失败] 网络异常", phone.Out.ToString());
+            Assert.DoesNotContain("发送成功", phone.Out.ToString());
+        }
     }
 }

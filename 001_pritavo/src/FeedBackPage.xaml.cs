@@ -23,14 +23,14 @@ namespace pritavo
             try
             {
                 HttpWebRequest request = res.AsyncState as HttpWebRequest;
-                // The response is only completed, never read. Any failure is swallowed, so the
-                // user is never told when sending failed.
+                // The response is only completed, never read. The outcome is told to the user on
+                // the UI thread.
                 request.EndGetResponse(res);
-
+                Dispatcher.BeginInvoke(() => MessageBox.Show("发送成功！"));
             }
             catch (Exception)
             {
-
+                Dispatcher.BeginInvoke(() => MessageBox.Show("网络异常", "发送失败", MessageBoxButton.OK));
             }
         }
 
@@ -66,11 +66,9 @@ namespace pritavo
 
                     HttpWebRequest request = WebRequest.Create(new Uri(srtUrl)) as HttpWebRequest;
                     request.Method = "POST";
-                    // The call is asynchronous. The success message below is shown before any
-                    // response arrives and does not depend on whether the request worked.
+                    // The call is asynchronous. Its callback shows whether sending worked, once the
+                    // response arrives.
                     request.BeginGetResponse(new AsyncCallback(HttpWebRequest_Callback), request);
-
-                    MessageBox.Show("发送成功！");
 
                     if (NavigationService.CanGoBack)
                     {
