@@ -84,10 +84,13 @@ namespace pritavo
             try
             {
                 var request = (HttpWebRequest)res.AsyncState;
-                var response = request.EndGetResponse(res);
-                Stream responseStream = response.GetResponseStream();
-                StreamReader sr = new StreamReader(responseStream);
-                string json = sr.ReadToEnd();
+                string json;
+                using (var response = request.EndGetResponse(res))
+                using (Stream responseStream = response.GetResponseStream())
+                using (StreamReader sr = new StreamReader(responseStream))
+                {
+                    json = sr.ReadToEnd();
+                }
                 var jsonObj = JObject.Parse(json);
                 // 获取需要的节点
                 var node = jsonObj["version"];
@@ -97,9 +100,9 @@ namespace pritavo
                     {
                         String versionLast = node.ToString();
                         String versionCurr = PritavoDefine.GetVesion();
-                        // Versions are compared as strings, not numbers, so "1.10" sorts before
+                        // Versions are compared part by part as numbers, so "1.10" sorts after
                         // "1.9".
-                        if (versionCurr.CompareTo(versionLast) < 0)
+                        if (new Version(versionCurr) < new Version(versionLast))
                         {
                             MarketplaceDetailTask marketplaceDetailTask = new MarketplaceDetailTask();
                             marketplaceDetailTask.ContentIdentifier = "YOUR_MARKETPLACE_APP_ID";
