@@ -116,5 +116,46 @@ namespace PritavoTests
 
             Assert.Equal("100101", Assert.Single(App.materialList).ID);
         }
+
+        [Fact]
+        public void AColourFrameWhoseBlendTypeIsNotANumberIsStillStored()
+        {
+            string shipped = System.IO.Path.Combine(LocalServer.Server.DataRoot, "Materials", "xuancaibiankuang", "100201");
+            string item = System.IO.Path.Combine(LocalServer.Server.DataRoot, "Materials", "xuancaibiankuang", "100200");
+            System.IO.Directory.CreateDirectory(item);
+            try
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(item, "100200.config"), "{\"text\":\"%E7%81%B0%E8%BE%B9\",\"type\":\"x\"}");
+                System.IO.File.Copy(System.IO.Path.Combine(shipped, "100201.jpg"), System.IO.Path.Combine(item, "100200.jpg"));
+                System.IO.File.Copy(System.IO.Path.Combine(shipped, "100201.png"), System.IO.Path.Combine(item, "100200.png"));
+                ShellPhone phone = OpenCategory("btnXCBK");
+                phone.Tap("下载");
+
+                Material m = Assert.Single(App.materialList);
+                Assert.Equal("100200", m.ID);
+                Assert.Equal("灰边", m.ConfigText);
+                using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
+                    Assert.True(iso.FileExists(m.JPG));
+            }
+            finally { System.IO.Directory.Delete(item, true); }
+        }
+
+        [Fact]
+        public void ADownloadFromThePreviewThatFailsCanBeTriedAgain()
+        {
+            ShellPhone phone = OpenCategory("btnZYPT");
+            phone.TapAt("listBox1", "40,40");
+            Assert.True(((System.Windows.Controls.Primitives.Popup)phone.Find("previewPopup")).IsOpen);
+            System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+            // the server cannot be reached
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9/");
+            try { phone.Tap("btnload"); }
+            finally { System.Net.WebRequest.DefaultWebProxy = proxy; }
+
+            Assert.Empty(App.materialList);
+            var row = ApplicationHelper.GetChild<Button>(((ListBox)phone.Find("listBox1")).ItemContainerGenerator.ContainerFromIndex(0));
+            Assert.Equal("下载", row.Content);
+            Assert.True(row.IsEnabled);
+        }
     }
 }

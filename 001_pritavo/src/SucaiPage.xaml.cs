@@ -22,7 +22,7 @@ namespace pritavo
     {
         private ApplicationBarIconButton m_Page2BackButton = new ApplicationBarIconButton(new Uri("/icons/ico_back.png", UriKind.Relative)); // 返回
         private ApplicationBarIconButton m_Page2ManageButton = new ApplicationBarIconButton(new Uri("/icons/ico_next.png", UriKind.Relative));//素材管理
-        private ApplicationBarIconButton m_Page3BackButton = new ApplicationBarIconButton(new Uri("/icons/ico_back.pngg", UriKind.Relative));//返回
+        private ApplicationBarIconButton m_Page3BackButton = new ApplicationBarIconButton(new Uri("/icons/ico_back.png", UriKind.Relative));//返回
         private ApplicationBarIconButton m_Page3DeleteButton = new ApplicationBarIconButton(new Uri("/icons/item_apply.png", UriKind.Relative));//删除
 
         private string id;
@@ -481,7 +481,9 @@ namespace pritavo
                             // 1001 and 1002; other categories skip them.
                             if (id == "1001" || id == "1002")
                             {
-                                StreamReader reader = new StreamReader(stream);
+                                // The reader leaves the zip stream open, so disposing it keeps the
+                                // following entries readable.
+                                StreamReader reader = new StreamReader(stream, System.Text.Encoding.UTF8, true, 1024, true);
                                 try
                                 {
                                     string configs = reader.ReadToEnd();
@@ -644,11 +646,14 @@ namespace pritavo
             };
             client.OpenReadCompleted += (a, b) =>
             {
-                // UnZip restores the row itself. The lines after it then force the downloaded
-                // state and bring back the app bar that the popup hid.
+                // UnZip restores the row itself. The lines after it then set the downloaded
+                // state when the download worked, and bring back the app bar that the popup hid.
                 UnZip(button, client, categoryItem, b);
-                button.IsEnabled = false;
-                button.Content = "已下载";
+                if (b.Error == null && !b.Cancelled)
+                {
+                    button.IsEnabled = false;
+                    button.Content = "已下载";
+                }
                 button.Visibility = Visibility.Visible;
                 progressbar.Visibility = Visibility.Collapsed;
                 ApplicationBar.IsVisible = true;
