@@ -219,5 +219,58 @@ namespace PritavoTests
             }
             finally { Server.TokenLifetime = lifetime; }
         }
+
+        void SignInToSinaFromTheSharePage()
+        {
+            phone.Tap("btnShareSina");
+            phone.Type("UserIDTextBox", Server.UserName);
+            phone.Type("UserPasswordTextBox", Server.Password);
+            phone.Tap("LoginCheck");
+            WaitFor(() => phone.Page is pritavo.Zone.SinaWeibo.SinaShare);
+        }
+
+        [Fact]
+        public void ASinaSignInWhileAScreenNameIsKnownKeepsTheNewTokenAndItsOwnName()
+        {
+            // another account's name is still in memory, its stored token gone
+            phone.Run(() => { Sina.Accesstoken._ScreenName = "旧帐号"; Sina.Accesstoken._UserId = "7"; });
+            OpenSaveSharePage();
+            SignInToSinaFromTheSharePage();
+            Assert.Equal(Server.ScreenName, ((TextBlock)phone.Find("PageTitle")).Text);
+            Assert.True(Sina.Validate());
+
+            // the same account signs in again while its name is known
+            phone.Run(() => WeiboSdk.TokenIso.Current.Clear());
+            phone.Back();
+            WaitFor(() => phone.Page is SaveSharePage);
+            SignInToSinaFromTheSharePage();
+            Assert.True(Sina.Validate());
+        }
+
+        /// <summary>The shell's proxy, except that one address cannot be reached.</summary>
+        class Unreachable : System.Net.IWebProxy
+        {
+            public System.Net.IWebProxy Rest;
+            public string Path;
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri uri) { return uri.AbsolutePath == Path ? new Uri("http://127.0.0.1:9/") : Rest.GetProxy(uri); }
+            public bool IsBypassed(Uri uri) { return false; }
+        }
+
+        [Fact]
+        public void ATencentSignInWhoseTokenRequestFailsSaysSo()
+        {
+            System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+            System.Net.WebRequest.DefaultWebProxy = new Unreachable { Rest = proxy, Path = "/cgi-bin/oauth2/access_token" };
+            try
+            {
+                OpenSaveSharePage();
+                phone.Tap("btnShareQQ_Weibo");
+                SignInThrough("TencentWebBrowser");
+                WaitFor(() => Said("登录失败"));
+            }
+            finally { System.Net.WebRequest.DefaultWebProxy = proxy; }
+            Assert.IsType<pritavo.Zone.Tencent.TencentLogin>(phone.Page);
+        }
     }
 }

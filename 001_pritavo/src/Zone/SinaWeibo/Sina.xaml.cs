@@ -277,6 +277,13 @@ namespace pritavo
                         }
                     });
                 }
+                else
+                {
+                    // Any other failure, such as a network error, is shown and also goes back
+                    // rather than to the share page.
+                    _isLogin = "YES";
+                    Dispatcher.BeginInvoke(() => MessageBox.Show("登录失败"));
+                }
 
 
             }
@@ -341,13 +348,18 @@ namespace pritavo
 
         /// <summary>
         /// On success the user-show lookup runs unless this is a fresh login with a known screen
-        /// name; in that case it goes straight to the share page. The lookup's callback decides
-        /// where to navigate.
+        /// name of the same account; in that case the token is saved and it goes straight to the
+        /// share page. The lookup's callback decides where to navigate.
         /// </summary>
         void AccessCompleted(bool isSucess, SdkAuthError err,SdkAuth2Res response)
         {
             if (isSucess)
             {
+                // A screen name kept from another account is dropped, so the lookup fetches this one's.
+                if (_AccessToken._UserId != response.userId)
+                {
+                    _AccessToken._ScreenName = "";
+                }
                 _AccessToken._AcessToken = response.accesssToken;
                 _AccessToken._UserId = response.userId;
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -363,6 +375,7 @@ namespace pritavo
                             try
                             {
                                 progressBar.Hide();
+                                TokenIso.Current.SaveData(_AccessToken);
                             }
                             catch (Exception e1)
                             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
+using System.Windows;
 using pritavo.Zone.Tencent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -119,10 +120,12 @@ namespace pritavo.Zone.Tencent
         {
             if (e.Error != null)
             {
+                MessageBox.Show("登录失败");
                 return;
             }
             if (string.IsNullOrEmpty(e.Result))
             {
+                MessageBox.Show("登录失败");
                 return;
             }
             GetUserInfo(e.Result);
@@ -302,20 +305,30 @@ namespace pritavo.Zone.Tencent
 
                 byte[] lineString = System.Text.Encoding.UTF8.GetBytes(string.Format("\r\n--{0}--\r\n", boundary));
 
-                var myRequestStream = httpWebRequest2.EndGetRequestStream(ir);
-                myRequestStream.Write(paramsString, 0, paramsString.Length);
-                byte[] binaryResult = new byte[picStream.Length];
-                picStream.Seek(0, SeekOrigin.Begin);
-                picStream.Read(binaryResult, 0, binaryResult.Length);
-                myRequestStream.Write(binaryResult, 0, binaryResult.Length);
-                picStream.Dispose();
+                try
+                {
+                    var myRequestStream = httpWebRequest2.EndGetRequestStream(ir);
+                    myRequestStream.Write(paramsString, 0, paramsString.Length);
+                    byte[] binaryResult = new byte[picStream.Length];
+                    picStream.Seek(0, SeekOrigin.Begin);
+                    picStream.Read(binaryResult, 0, binaryResult.Length);
+                    myRequestStream.Write(binaryResult, 0, binaryResult.Length);
+                    picStream.Dispose();
 
-                myRequestStream.Write(lineString, 0, lineString.Length);
-                myRequestStream.Dispose();
+                    myRequestStream.Write(lineString, 0, lineString.Length);
+                    myRequestStream.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    picStream.Dispose();
+                    SendPicCallBack(false, "网络异常");
+                    return;
+                }
                 //请求响应
                 httpWebRequest2.BeginGetResponse(irResult =>
                 {
                     HttpWebRequest httpWebRequest = irResult.AsyncState as HttpWebRequest;
+                    TencentWeiboSharePhoto timelineResult;
                     try
                     {
                         using (var responseStream = httpWebRequest.EndGetResponse(irResult).GetResponseStream())
@@ -326,29 +339,32 @@ namespace pritavo.Zone.Tencent
                                 string responseContent = reader.ReadToEnd();
                                 JObject jobj = JObject.Parse(responseContent);
 
-                                TencentWeiboSharePhoto timelineResult = jobj.ToObject<TencentWeiboSharePhoto>();
-                                //如果回调为空，则不做任何回调
-                                if (SendPicCallBack == null)
-                                    return;
-
-                                if (timelineResult != null && string.Equals(timelineResult.Errcode, "0"))
-                                {
-                                    SendPicCallBack(true, timelineResult.Msg);
-                                }
-                                else
-                                {
-                                    SendPicCallBack(false, timelineResult.Msg);
-                                }
+                                timelineResult = jobj.ToObject<TencentWeiboSharePhoto>();
                             }
                         }
                     }
                     catch (WebException ex)
                     {
                         SendPicCallBack(false, "网络异常");
+                        return;
                     }
                     catch (Exception ex)
                     {
                         SendPicCallBack(false, "网络异常");
+                        return;
+                    }
+                    //如果回调为空，则不做任何回调
+                    if (SendPicCallBack == null)
+                        return;
+
+                    //回调放在try之外，回调里的异常不会再以失败回调一次
+                    if (timelineResult != null && string.Equals(timelineResult.Errcode, "0"))
+                    {
+                        SendPicCallBack(true, timelineResult.Msg);
+                    }
+                    else
+                    {
+                        SendPicCallBack(false, timelineResult.Msg);
                     }
 
                 }, httpWebRequest2);
