@@ -328,7 +328,6 @@ namespace pritavo.Zone.Tencent
                 httpWebRequest2.BeginGetResponse(irResult =>
                 {
                     HttpWebRequest httpWebRequest = irResult.AsyncState as HttpWebRequest;
-                    TencentWeiboSharePhoto timelineResult;
                     try
                     {
                         using (var responseStream = httpWebRequest.EndGetResponse(irResult).GetResponseStream())
@@ -339,32 +338,29 @@ namespace pritavo.Zone.Tencent
                                 string responseContent = reader.ReadToEnd();
                                 JObject jobj = JObject.Parse(responseContent);
 
-                                timelineResult = jobj.ToObject<TencentWeiboSharePhoto>();
+                                TencentWeiboSharePhoto timelineResult = jobj.ToObject<TencentWeiboSharePhoto>();
+                                //如果回调为空，则不做任何回调
+                                if (SendPicCallBack == null)
+                                    return;
+
+                                if (timelineResult != null && string.Equals(timelineResult.Errcode, "0"))
+                                {
+                                    SendPicCallBack(true, timelineResult.Msg);
+                                }
+                                else
+                                {
+                                    SendPicCallBack(false, timelineResult.Msg);
+                                }
                             }
                         }
                     }
                     catch (WebException ex)
                     {
                         SendPicCallBack(false, "网络异常");
-                        return;
                     }
                     catch (Exception ex)
                     {
                         SendPicCallBack(false, "网络异常");
-                        return;
-                    }
-                    //如果回调为空，则不做任何回调
-                    if (SendPicCallBack == null)
-                        return;
-
-                    //回调放在try之外，回调里的异常不会再以失败回调一次
-                    if (timelineResult != null && string.Equals(timelineResult.Errcode, "0"))
-                    {
-                        SendPicCallBack(true, timelineResult.Msg);
-                    }
-                    else
-                    {
-                        SendPicCallBack(false, timelineResult.Msg);
                     }
 
                 }, httpWebRequest2);
