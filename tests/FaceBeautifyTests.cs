@@ -114,5 +114,18 @@ namespace PritavoTests
             Assert.True(warmth(cold, true) < warmth(src.Pixels, true) - 30);
             Assert.Equal(src.Pixels.Where((c, i) => i % 200 > 110), warm.Where((c, i) => i % 200 > 110));
         }
+
+        [Fact]
+        public void APhotoOfOtherProportionsOpenedOverTheLastIsFittedNotStretched()
+        {
+            ShellPhone phone = AppStartTests.StartApp();
+            string file = Path.Combine(Path.GetTempPath(), "face-open.jpg");
+            using (var fs = File.Create(file)) MakeFace(400, 300).SaveJpeg(fs, 400, 300, 0, 95);
+            phone.Tap("BtnBeautifyFace");
+            phone.Pick(file);                                          // shown at 480x360 in the 480x658 area
+            phone.Run(() => App.faceMainManager.SetMainBitmap(MakeFace(300, 400), true));
+            WriteableBitmap show = App.faceMainManager.ShowBitmap;
+            Assert.Equal(new[] { 480, 640 }, new[] { show.PixelWidth, show.PixelHeight });
+        }
     }
 }

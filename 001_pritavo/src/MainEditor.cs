@@ -170,6 +170,7 @@ namespace pritavo
             else
             {
                 _currUndo++;
+                return false;
             }
 
             Add_Settings("gCurrUndo", _currUndo);
@@ -212,6 +213,7 @@ namespace pritavo
             else
             {
                 _currUndo--;
+                return false;
             }
 
             Add_Settings("gCurrUndo", _currUndo);
@@ -327,8 +329,8 @@ namespace pritavo
                 _currUndo = 0;
             }
             AddUndo();//最开始打开图片会把原图存进撤销
-            // On open, a display copy that already exists keeps its pixel size, and OnAutoSize
-            // only re-samples the new image into it.
+            // On open, a display copy that already exists keeps its pixel size when the new image
+            // has its proportions, and OnAutoSize only re-samples the new image into it.
             OnAutoSize(IsOpen);//是否打开图片  
             return true;
         }
@@ -504,8 +506,8 @@ namespace pritavo
                 int y = PritavoDefine.CurrentResolutionHeight;
 
                 // The display size is recomputed unless a photo is being opened and a display copy
-                // already exists.
-                if (_showBitmap == null || (!IsOpen))
+                // of the same proportions already exists.
+                if (_showBitmap == null || (!IsOpen) || _showBitmap.PixelWidth * _mainBitmap.PixelHeight != _showBitmap.PixelHeight * _mainBitmap.PixelWidth)
                 {
                     // Fit-inside scale: the smaller of the two ratios. Example with a 480x800 area
                     // and a 1000x1000 image: min(0.48, 0.8) gives 480x480.

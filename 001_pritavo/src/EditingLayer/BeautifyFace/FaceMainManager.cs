@@ -90,8 +90,9 @@ namespace pritavo.EditingLayer.BeautifyFace
             else
             {
                 // If the file cannot be read, the index goes back and the current image is kept,
-                // yet the method still returns true.
+                // and nothing is reported as undone.
                 _currUndo++;
+                return false;
             }
             Add_Settings("gFaceCurrUndo", _currUndo);
             OnAutoSize();
@@ -131,6 +132,7 @@ namespace pritavo.EditingLayer.BeautifyFace
             else
             {
                 _currUndo--;
+                return false;
             }
 
             Add_Settings("gFaceCurrUndo", _currUndo);
@@ -174,9 +176,9 @@ namespace pritavo.EditingLayer.BeautifyFace
 
                 int changeUserControlW = PritavoDefine.CurrentResolutionWidth;     //ImageControl的宽
                 int changeUserControlH = PritavoDefine.CurrentResolutionHeight;    //ImageControl的高
-                // With autoSize true and a display copy present, the existing display size is
-                // reused; otherwise the image is fitted to the client area.
-                if (_showBitmap == null || autoSize == false)
+                // With autoSize true and a display copy of the same proportions present, the
+                // existing display size is reused; otherwise the image is fitted to the client area.
+                if (_showBitmap == null || autoSize == false || _showBitmap.PixelWidth * _mainBitmap.PixelHeight != _showBitmap.PixelHeight * _mainBitmap.PixelWidth)
                 {
                     double wScale = _clientSize.Width / (double)_mainBitmap.PixelWidth;
                     double hScale = _clientSize.Height / (double)_mainBitmap.PixelHeight;
@@ -289,8 +291,8 @@ namespace pritavo.EditingLayer.BeautifyFace
                 _currUndo = 0;
             }
             AddUndo();
-            // On open, IsOpen true keeps the existing display size when a display copy already
-            // exists.
+            // On open, IsOpen true keeps the existing display size when a display copy of the
+            // same proportions already exists.
             OnAutoSize(IsOpen);
 
             return true;
