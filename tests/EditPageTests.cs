@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using pritavo;
+using pritavo.EditingLayer;
 using ShellPhone = PhoneShell.Phone;
 using Xunit;
 
@@ -112,6 +113,26 @@ namespace PritavoTests
             Assert.True(G(px, 13, 0) > G(src, 13, 0));
             Assert.True(G(px, 12, 0) - G(px, 10, 0) > G(src, 12, 0) - G(src, 10, 0));
             Assert.Equal(128, (px[4 * w + 13] >> 24) & 0xff);          // alpha kept
+        }
+
+        [Fact]
+        public void ATurnPushedIntoThePhotoRefitsThePreviewToTheEditArea()
+        {
+            ShellPhone phone = OpenEditPage();
+            phone.Run(() => BasicEdit.Instance.ShowBitmapApplyRotate(90, true, 1, 1));
+            WriteableBitmap show = App.mainEditor.ShowBitmap;              // 600x800 in the 480x600 edit area
+            Assert.Equal(new[] { 450, 600 }, new[] { show.PixelWidth, show.PixelHeight });
+            Assert.Equal(15, BasicEdit.Instance.ShowBitmapLeft);
+        }
+
+        [Fact]
+        public void APhotoOfOtherProportionsOpenedOverTheLastIsFittedNotStretched()
+        {
+            ShellPhone phone = OpenEditPage();
+            phone.Back();                                              // the hub shows the 800x600 photo at 480x360
+            phone.Run(() => App.mainEditor.SetMainBitmap(new WriteableBitmap(600, 800), true));
+            WriteableBitmap show = App.mainEditor.ShowBitmap;
+            Assert.Equal(new[] { 472, 630 }, new[] { show.PixelWidth, show.PixelHeight });
         }
     }
 }

@@ -171,7 +171,8 @@ namespace pritavo.EditingLayer
             }
         }
         /// <summary>
-        /// Fits ShowBitmap inside ClientSize at the smaller ratio, keeping its aspect. Example:
+        /// Fits MainBitmap inside ClientSize at the smaller ratio, keeping its aspect, and shows the
+        /// result as ShowBitmap, so a later size never resamples a shrunk preview. Example:
         /// client 480x800 and bitmap 960x1280 give ratios 0.5 and 0.625, so the result is 480x640.
         /// Any exception returns false.
         /// </summary>
@@ -179,7 +180,7 @@ namespace pritavo.EditingLayer
         {
             try
             {
-                WriteableBitmap wb = App.mainEditor.ShowBitmap;
+                WriteableBitmap wb = App.mainEditor.MainBitmap;
                 if (wb == null || _clientSize.Width <= 0 || _clientSize.Height <= 0)
                     return false;
                 int width = PritavoDefine.CurrentResolutionWidth;

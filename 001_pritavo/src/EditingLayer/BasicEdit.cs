@@ -32,9 +32,9 @@ namespace pritavo.EditingLayer
                 // and returns null while either side is zero or less.
                 _clientSize = value;
                 // Fits from MainBitmap rather than the current ShowBitmap, so repeated size
-                // changes never compound resampling loss; a null result still replaces ShowBitmap.
+                // changes never compound resampling loss; a null result keeps ShowBitmap.
                 WriteableBitmap bitmap = OnAutoSize(App.mainEditor.MainBitmap);
-                if (bitmap != App.mainEditor.ShowBitmap)
+                if (bitmap != null && bitmap != App.mainEditor.ShowBitmap)
                     App.mainEditor.ShowBitmap = bitmap;
             }
         }
@@ -293,7 +293,7 @@ namespace pritavo.EditingLayer
             {
                 // The preview is refitted to the new dimensions, since a rotation can swap width
                 // and height.
-                OnAutoSize(App.mainEditor.MainBitmap);
+                App.mainEditor.ShowBitmap = OnAutoSize(App.mainEditor.MainBitmap) ?? App.mainEditor.ShowBitmap;
                 return true;
             }
             else

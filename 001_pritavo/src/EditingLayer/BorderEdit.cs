@@ -28,10 +28,10 @@ namespace pritavo.EditingLayer
             set
             {
                 _clientSize = value;
-                // Unlike BasicEdit, this fits the current ShowBitmap, so each size change
-                // resamples the preview again.
-                WriteableBitmap bitmap = OnAutoSize(App.mainEditor.ShowBitmap);
-                if (bitmap != App.mainEditor.ShowBitmap)
+                // Like BasicEdit, this fits from MainBitmap, so each size change resamples the
+                // original and not the preview; a null result keeps ShowBitmap.
+                WriteableBitmap bitmap = OnAutoSize(App.mainEditor.MainBitmap);
+                if (bitmap != null && bitmap != App.mainEditor.ShowBitmap)
                     App.mainEditor.ShowBitmap = bitmap;
             }
         }

@@ -43,9 +43,9 @@ namespace pritavo.EditingLayer {
             set {
                 _clientSize = value;
                 // Changing the view size immediately rescales the current on-screen image to fit
-                // it.
+                // it; a null result keeps the image.
                 WriteableBitmap tempBmp = OnAutoSize(App.mainEditor.ShowBitmap);
-                if (tempBmp != App.mainEditor.ShowBitmap) {
+                if (tempBmp != null && tempBmp != App.mainEditor.ShowBitmap) {
                     App.mainEditor.ShowBitmap = tempBmp;
                 }
             }
@@ -229,8 +229,7 @@ namespace pritavo.EditingLayer {
                 }
 
                 // With no view size yet, this returns null rather than the input, and the
-                // ClientSize setter then assigns null to ShowBitmap because null differs from the
-                // current bitmap.
+                // ClientSize setter then leaves ShowBitmap as it is.
                 if (_clientSize.Width <= 0 || _clientSize.Height <= 0) {
                     return null;
                 }

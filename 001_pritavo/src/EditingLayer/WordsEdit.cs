@@ -23,10 +23,11 @@ namespace pritavo.EditingLayer
             set
             {
                 _clientSize = value;
-                // Fits the editor's current display copy to this layer's area and replaces it only
-                // when a new bitmap comes back; null gives null, and a null result is also stored.
-                var tmpShowBitmap = OnAutoSize(App.mainEditor.ShowBitmap);
-                if (tmpShowBitmap != App.mainEditor.ShowBitmap)
+                // Fits the editor's main image to this layer's area, so a later size never
+                // resamples a shrunk display copy, and replaces the display copy only when a new
+                // bitmap comes back; a null result keeps it.
+                var tmpShowBitmap = OnAutoSize(App.mainEditor.MainBitmap);
+                if (tmpShowBitmap != null && tmpShowBitmap != App.mainEditor.ShowBitmap)
                     App.mainEditor.ShowBitmap = tmpShowBitmap;
             }
         }
@@ -46,8 +47,7 @@ namespace pritavo.EditingLayer
                 int y = PritavoDefine.CurrentResolutionHeight;
 
 
-                // Same fit-inside scale as MainEditor, but applied to the display copy instead of
-                // the full-size main image.
+                // Same fit-inside scale as MainEditor.
                 double fWidth = _clientSize.Width / ShowBitmap.PixelWidth;
                 double fHeight = _clientSize.Height / ShowBitmap.PixelHeight;
                 double fSet = 1;
@@ -71,8 +71,7 @@ namespace pritavo.EditingLayer
                 }
 
                 var result = ShowBitmap.ResizeEx(x, y);
-                // This clears only the local parameter; the caller's bitmap stays referenced until
-                // ClientSize swaps it out.
+                // This clears only the local parameter; the caller's bitmap stays referenced.
                 ShowBitmap = null;
                 GC.Collect();
                 return result;
