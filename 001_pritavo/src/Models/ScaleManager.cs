@@ -311,8 +311,15 @@ namespace pritavo.Models
             s.Children.Add(y);
             s.Children.Add(scaleX);
             s.Children.Add(scaleY);
-            // The storyboard holds the animated values after it ends. Values set later in code may
-            // not show until it is stopped.
+            // The storyboard holds the animated values after it ends, so it is stopped then and
+            // the end values are set in code, where later zooms and pans can change them.
+            s.Completed += (sender, e) =>
+            {
+                s.Stop();
+                _compositeTransform.TranslateX = toX;
+                _compositeTransform.TranslateY = toY;
+                _compositeTransform.ScaleX = _compositeTransform.ScaleY = targetScale;
+            };
             s.Begin();
             #endregion
         }
