@@ -640,6 +640,18 @@ namespace pritavo
             boardTrans.Children.Add(doubleAnimationTransY);
             boardTrans.Children.Add(doubleAnimationscaleH);
             boardTrans.Children.Add(doubleAnimationscaleW);
+            // The storyboard would hold the animated values after it ends and override later
+            // drags, pinches and double taps, so it is stopped then and the end values are set.
+            boardTrans.Completed += (a, e) =>
+            {
+                boardTrans.Stop();
+                Canvas.SetLeft(border, imagerect.X * rate);
+                Canvas.SetTop(border, imagerect.Y * rate);
+                border.Height = imagerect.Height * rate;
+                border.Width = imagerect.Width * rate;
+            };
+            // The new arrangement's rotation replaces the old one and any pinch rotation.
+            ((CompositeTransform)border.RenderTransform).Rotation = FreeTemplate.GetImageRotationWithIndex(i);
             boardTrans.Begin();
         }
 
