@@ -295,10 +295,15 @@ namespace pritavo
                     spliceSetRec(i, UiList[i]);//设置拼图区域
                 }
                 // Every check mark is hidden first, then only the selected item's mark is shown.
-                // ContainerFromItem returns null for items that have no container yet.
+                // ContainerFromItem returns null for items that have no container yet; they show no
+                // mark and are skipped.
                 foreach (var item in splicebackplistbox.Items)
                 {
                     ListBoxItem ltbItem = (ListBoxItem)(splicebackplistbox.ItemContainerGenerator.ContainerFromItem(item));
+                    if (ltbItem == null)
+                    {
+                        continue;
+                    }
                     Image spliceimg = this.FindFirstVisualChild<Image>(ltbItem, "spliceselectimage");
                     spliceimg.Visibility = Visibility.Collapsed;
                 }
