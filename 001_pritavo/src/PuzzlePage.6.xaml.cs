@@ -408,7 +408,11 @@ namespace pritavo
                 {
                     ((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Remove(changeimage);
                 }
-                ns.isEndDeal = false;
+                // A started swap or slide-back clears the flag when it completes.
+                if (!needResumeImage)
+                {
+                    ns.isEndDeal = false;
+                }
                 this.modelPuzzleGrid.Opacity = 1;
                 // Sets the image fully opaque again, whether or not a swap or slide-back was
                 // started.
