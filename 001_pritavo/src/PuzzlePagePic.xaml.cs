@@ -45,11 +45,11 @@ namespace pritavo
                     }
                     writebmpReplacePic = new WriteableBitmap(bmp);//得到最新的图片数据
                     // A rejected photo leaves the cell, the thumbnail list and the save list
-                    // untouched; only the list selection is cleared.
+                    // untouched; only the progress bar is hidden.
                     if (!IsPhotoAvailable(writebmpReplacePic.PixelWidth, writebmpReplacePic.PixelHeight))//判断图片是否符合要求
                     {
                         MessageBox.Show("该图片长宽比不符合拼图要求，无法替换！");
-                        ((ListBox)sender).SelectedItem = null;
+                        progressBar.Hide();
                         return;
                     }
                     // Resizing comes after the ratio check so rejected photos are never scaled.
@@ -81,6 +81,7 @@ namespace pritavo
                     // holds a BitmapImage rather than the editable WriteableBitmap.
                     MemoryStream ms = new MemoryStream();
                     writebmpReplacePic.SaveJpeg(ms, writebmpReplacePic.PixelWidth, writebmpReplacePic.PixelHeight, 0, 100);
+                    ms.Seek(0, SeekOrigin.Begin);
                     BitmapImage bmpnew = new BitmapImage();
                     bmpnew.SetSource(ms);
                     ms.Close();
@@ -121,6 +122,7 @@ namespace pritavo
                 catch (Exception)
                 {
                     progressBar.Hide();
+                    MessageBox.Show("图片读取失败，无法替换！");
                     return;
                 }
             });
