@@ -551,7 +551,10 @@ namespace pritavo
                     progressShown = true;
                 }
                 BitmapImage thumb = new BitmapImage();
-                thumb.SetSource(pic.GetThumbnail());
+                using (Stream s = pic.GetThumbnail())
+                {
+                    thumb.SetSource(s);
+                }
                 // The photo keeps the whole library list and its index in it, not a copy of the
                 // picture, so later size checks read the original picture's width and height.
                 Photo photo = new Photo(thumb, 0, m_AllPictureList, i);
