@@ -247,6 +247,20 @@ namespace pritavo
                                 newmovestoryboard.Begin();
                                 newmovestoryboard.Completed += (object sen, EventArgs ev) =>
                                 {
+                                    // The storyboard would hold the animated values over the ones
+                                    // set here and by later drags, turns and replaces, so it is
+                                    // stopped and its end values are set.
+                                    newmovestoryboard.Stop();
+                                    Canvas.SetLeft(this.modelPuzzleGrid, dac1.To.Value);
+                                    Canvas.SetTop(this.modelPuzzleGrid, dac2.To.Value);
+                                    Canvas.SetLeft(pergrid, dac3.To.Value);
+                                    Canvas.SetTop(pergrid, dac4.To.Value);
+                                    this.modelPuzzleGrid.Height = wac1.To.Value;
+                                    this.modelPuzzleGrid.Width = wac2.To.Value;
+                                    pergrid.Height = wac3.To.Value;
+                                    pergrid.Width = wac4.To.Value;
+                                    this.pictureimage.SetValue(double.IsNaN(this.pictureimage.Width) ? FrameworkElement.HeightProperty : FrameworkElement.WidthProperty, pic1.To.Value);
+                                    pictureimage2.SetValue(double.IsNaN(pictureimage2.Width) ? FrameworkElement.HeightProperty : FrameworkElement.WidthProperty, pic2.To.Value);
                                     // After the animation, one dimension of each image is still
                                     // NaN. It is set back to an explicit value from the bitmap's
                                     // pixel ratio, because the clamping below compares Width and
@@ -379,6 +393,9 @@ namespace pritavo
                         newmovestoryboard.Begin();
                         newmovestoryboard.Completed += (sen, ev) =>
                         {
+                            newmovestoryboard.Stop();
+                            Canvas.SetLeft(this.modelPuzzleGrid, dac1.To.Value);
+                            Canvas.SetTop(this.modelPuzzleGrid, dac2.To.Value);
                             Canvas.SetZIndex(this.modelPuzzleGrid, 0);
                             ns.isEndDeal = false;
                             ns.modelcanvas.IsHitTestVisible = true;
