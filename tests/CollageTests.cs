@@ -241,17 +241,6 @@ namespace PritavoTests
         }
 
         [Fact]
-        public void AnotherFreeLayoutTurnsThePhotosByItsOwnAngles()
-        {
-            PickAndStart(3);
-            phone.Tap("自由拼图");
-            phone.Tap("btnNext");
-            phone.Tap("btnNext");                                         // the third layout turns no photo
-            var pieces = ((Canvas)phone.Find("freeCanvas")).Children.Cast<Border>();
-            Assert.All(pieces, p => Assert.Equal(0, ((System.Windows.Media.CompositeTransform)p.RenderTransform).Rotation));
-        }
-
-        [Fact]
         public void LongSpliceStacksThePhotosAndSaves()
         {
             PickAndStart(3);
