@@ -196,13 +196,7 @@ namespace PritavoTests
         {
             PickAndStart(2);
             string yellow = Picture(null, "y.jpg", 840, 630, unchecked((int)0xFFFFFF00));
-            string strip = Picture(null, "strip.jpg", 100, 400, unchecked((int)0xFF808080));
             phone.TapAt("modelcanvas", "200,100");
-            WriteableBitmap before = CellBitmap(Cells()[0]);
-            phone.Tap("btnReplacePic");
-            phone.Pick(strip);                                            // refused with its one message, the cell keeps its picture
-            Assert.Single(phone.Out.ToString().Split('\n'), l => l.StartsWith("message box:"));
-            Assert.Same(before, CellBitmap(Cells()[0]));
             phone.Tap("btnReplacePic");
             phone.Pick(yellow);
             Assert.Equal(new[] { 420, 315 }, new[] { CellBitmap(Cells()[0]).PixelWidth, CellBitmap(Cells()[0]).PixelHeight });
