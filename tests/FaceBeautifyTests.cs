@@ -41,6 +41,17 @@ namespace PritavoTests
             return Math.Sqrt(px.Where((c, i) => i % w < w / 2 == left && i % w % (w / 2) > 10 && i % w % (w / 2) < w / 2 - 10).Average(c => Math.Pow(((c >> 8) & 0xFF) - m, 2)));
         }
 
+        /// <summary>Home → face hub, with a 400×300 face picked from the chooser.</summary>
+        static ShellPhone OpenFaceHub()
+        {
+            ShellPhone phone = AppStartTests.StartApp();
+            string file = Path.Combine(Path.GetTempPath(), "face-hub.jpg");
+            using (var fs = File.Create(file)) MakeFace(400, 300).SaveJpeg(fs, 400, 300, 0, 95);
+            phone.Tap("BtnBeautifyFace");
+            phone.Pick(file);
+            return phone;
+        }
+
         static int[] Process(ShellPhone phone, WriteableBitmap src, int dermabrasion, int whitening, int skinColor)
         {
             int[] result = null;
@@ -56,11 +67,7 @@ namespace PritavoTests
         [Fact]
         public void AFacePhotoIsShownAndSkinWhiteningComesBackAsOneUndoStep()
         {
-            ShellPhone phone = AppStartTests.StartApp();
-            string file = Path.Combine(Path.GetTempPath(), "face-hub.jpg");
-            using (var fs = File.Create(file)) MakeFace(400, 300).SaveJpeg(fs, 400, 300, 0, 95);
-            phone.Tap("BtnBeautifyFace");
-            phone.Pick(file);
+            ShellPhone phone = OpenFaceHub();
             Assert.IsType<FaceMainPage>(phone.Page);
             Assert.Same(App.faceMainManager.ShowBitmap, ((Image)phone.Find("ImgMidWnd")).Source);
             Assert.False(((Button)phone.Find("BtnFacePageUndo")).IsEnabled);
@@ -118,11 +125,7 @@ namespace PritavoTests
         [Fact]
         public void APhotoOfOtherProportionsOpenedOverTheLastIsFittedNotStretched()
         {
-            ShellPhone phone = AppStartTests.StartApp();
-            string file = Path.Combine(Path.GetTempPath(), "face-open.jpg");
-            using (var fs = File.Create(file)) MakeFace(400, 300).SaveJpeg(fs, 400, 300, 0, 95);
-            phone.Tap("BtnBeautifyFace");
-            phone.Pick(file);                                          // shown at 480x360 in the 480x658 area
+            ShellPhone phone = OpenFaceHub();                          // shown at 480x360 in the 480x658 area
             phone.Run(() => App.faceMainManager.SetMainBitmap(MakeFace(300, 400), true));
             WriteableBitmap show = App.faceMainManager.ShowBitmap;
             Assert.Equal(new[] { 480, 640 }, new[] { show.PixelWidth, show.PixelHeight });
