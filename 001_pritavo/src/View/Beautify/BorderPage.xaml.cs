@@ -154,10 +154,7 @@ namespace pritavo
                 {
                     // With no back stack, the app navigates to the frame page with Param1=OK, the
                     // same as GoBackBeautyPage.
-                    string curOperate = "OK";
-
-                    curOperate = string.Format("/PritavoFramePage.xaml?Param1={0}", curOperate);
-                    this.NavigationService.Navigate(new Uri(curOperate, UriKind.Relative));
+                    this.NavigationService.Navigate(new Uri(string.Format("/PritavoFramePage.xaml?Param1={0}", "OK"), UriKind.Relative));
                 }
             });
         }
@@ -446,9 +443,7 @@ namespace pritavo
                 this.NavigationService.GoBack();
             else
             {
-                string curOperate = "OK";
-                curOperate = string.Format("/PritavoFramePage.xaml?Param1={0}", curOperate);
-                this.NavigationService.Navigate(new Uri(curOperate, UriKind.Relative));
+                this.NavigationService.Navigate(new Uri(string.Format("/PritavoFramePage.xaml?Param1={0}", "OK"), UriKind.Relative));
             }
         }
 
