@@ -185,9 +185,7 @@ namespace pritavo
             // simpleframe_3.png.
             for (int index = 0; index < 14; index++)
             {
-                string imageEffectPath = string.Empty;
-                imageEffectPath = string.Format("/Assets/Static/Border/simpleframe_{0}.png", index);
-                SIMPLEBORDERLST_IMAGEURIS[index] = imageEffectPath;
+                SIMPLEBORDERLST_IMAGEURIS[index] = string.Format("/Assets/Static/Border/simpleframe_{0}.png", index);
             }
 
         }
@@ -205,10 +203,8 @@ namespace pritavo
             //ColorBord资源初始化
             for (int index = 0; index < 6; index++)
             {
-                string imageEffectPath = string.Empty;
                 // For example, i=2 gives /Assets/Static/Border/colorframe_2.png.
-                imageEffectPath = string.Format("/Assets/Static/Border/colorframe_{0}.png", index);
-                COLORBORDERLST_IMAGEURIS[index] = imageEffectPath;
+                COLORBORDERLST_IMAGEURIS[index] = string.Format("/Assets/Static/Border/colorframe_{0}.png", index);
             }
 
             // The order here must match the colorframe_N thumbnails and the ColorBorder files 00
