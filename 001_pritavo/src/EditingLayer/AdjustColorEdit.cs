@@ -186,8 +186,8 @@ namespace pritavo.EditingLayer
                 int width = PritavoDefine.CurrentResolutionWidth;
                 int height = PritavoDefine.CurrentResolutionHeight;
 
-                double wRatio = (double)_clientSize.Width / wb.PixelWidth;
-                double hRatio = (double)_clientSize.Height / wb.PixelHeight;
+                double wRatio = _clientSize.Width / wb.PixelWidth;
+                double hRatio = _clientSize.Height / wb.PixelHeight;
                 double ratio = 1;
                 ratio = hRatio;
                 if (wRatio < hRatio)
