@@ -113,10 +113,10 @@ namespace pritavo.EditingLayer
         {
             // The filters write into MainBitmap's own pixels at full size, so sharpening gets no
             // preview scale here.
-            var tmbp = App.mainEditor.MainBitmap;
+            var bitmap = App.mainEditor.MainBitmap;
             // With no image, or with every value neutral, nothing is filtered and OffSetMainBitmap
             // is called instead of SetMainBitmap.
-            if (tmbp == null || (_saturateValue == 0 && _brightnessValue == 0 && _contrastValue == 0 && _sharpValue == 0 && _intelligenceValue == 15))
+            if (bitmap == null || (_saturateValue == 0 && _brightnessValue == 0 && _contrastValue == 0 && _sharpValue == 0 && _intelligenceValue == 15))
             {
 
                 CusmSharpAdjust.Destroy();
@@ -130,28 +130,28 @@ namespace pritavo.EditingLayer
                 float scale = (float)_sharpValue;
                 if (scale > 0)
                     scale *= 4;
-                CusmSharpAdjust.UsmSharp(tmbp.Pixels, tmbp.PixelWidth, tmbp.PixelHeight, 1.1f, scale * 0.01f);
+                CusmSharpAdjust.UsmSharp(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, 1.1f, scale * 0.01f);
             }
             CusmSharpAdjust.Destroy();
             CSaturateconst.Destroy();
             if (_saturateValue != 0)
             {
-                CSaturateconst.Saturateconst(tmbp.Pixels, tmbp.PixelWidth, tmbp.PixelHeight, _saturateValue, 1);
+                CSaturateconst.Saturateconst(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, _saturateValue, 1);
             }
             CSaturateconst.Destroy();
             if (_brightnessValue != 0)
             {
-                CDSP.Light(tmbp.Pixels, tmbp.PixelWidth, tmbp.PixelHeight, _brightnessValue, 3);
+                CDSP.Light(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, _brightnessValue, 3);
             }
             if (_contrastValue != 0)
             {
-                CDSP.Contrast(tmbp.Pixels, tmbp.PixelWidth, tmbp.PixelHeight, _contrastValue);
+                CDSP.Contrast(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, _contrastValue);
             }
             if (_intelligenceValue != 15)
             {
-                CDSP.ExposureFilter(tmbp.Pixels, tmbp.PixelWidth, tmbp.PixelHeight, _intelligenceValue);
+                CDSP.ExposureFilter(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, _intelligenceValue);
             }
-            return App.mainEditor.SetMainBitmap(tmbp, false);
+            return App.mainEditor.SetMainBitmap(bitmap, false);
         }
         public bool CancelEffect()
         {
