@@ -154,10 +154,7 @@ namespace pritavo
                 {
                     // With no back stack, the app navigates to the frame page with Param1=OK, the
                     // same as GoBackBeautyPage.
-                    string curOperate = "OK";
-
-                    curOperate = string.Format("/PritavoFramePage.xaml?Param1={0}", curOperate);
-                    this.NavigationService.Navigate(new Uri(curOperate, UriKind.Relative));
+                    this.NavigationService.Navigate(new Uri(string.Format("/PritavoFramePage.xaml?Param1={0}", "OK"), UriKind.Relative));
                 }
             });
         }
@@ -188,9 +185,7 @@ namespace pritavo
             // simpleframe_3.png.
             for (int index = 0; index < 14; index++)
             {
-                string imageEffectPath = string.Empty;
-                imageEffectPath = string.Format("/Assets/Static/Border/simpleframe_{0}.png", index);
-                SIMPLEBORDERLST_IMAGEURIS[index] = imageEffectPath;
+                SIMPLEBORDERLST_IMAGEURIS[index] = string.Format("/Assets/Static/Border/simpleframe_{0}.png", index);
             }
 
         }
@@ -208,10 +203,8 @@ namespace pritavo
             //ColorBord资源初始化
             for (int index = 0; index < 6; index++)
             {
-                string imageEffectPath = string.Empty;
                 // For example, i=2 gives /Assets/Static/Border/colorframe_2.png.
-                imageEffectPath = string.Format("/Assets/Static/Border/colorframe_{0}.png", index);
-                COLORBORDERLST_IMAGEURIS[index] = imageEffectPath;
+                COLORBORDERLST_IMAGEURIS[index] = string.Format("/Assets/Static/Border/colorframe_{0}.png", index);
             }
 
             // The order here must match the colorframe_N thumbnails and the ColorBorder files 00
@@ -446,9 +439,7 @@ namespace pritavo
                 this.NavigationService.GoBack();
             else
             {
-                string curOperate = "OK";
-                curOperate = string.Format("/PritavoFramePage.xaml?Param1={0}", curOperate);
-                this.NavigationService.Navigate(new Uri(curOperate, UriKind.Relative));
+                this.NavigationService.Navigate(new Uri(string.Format("/PritavoFramePage.xaml?Param1={0}", "OK"), UriKind.Relative));
             }
         }
 
