@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using Microsoft.Xna.Framework.Media;
 using System.Windows.Media.Imaging;
 
 namespace pritavo
@@ -35,10 +34,10 @@ namespace pritavo
                 this.OnPropertyChanged("Img");
             }
         }
-        public Photo(BitmapImage tmp, int id, List<Picture> picCollection, int index)
+        public Photo(BitmapImage image, int id, List<Picture> picCollection, int index)
         {
             // Goes through the setter, but no handler can be attached yet, so this raises nothing.
-            Img = tmp;
+            Img = image;
             ID = id;
             m_PictureCollection = picCollection;
             Index = index;
