@@ -33,22 +33,22 @@ namespace pritavo
 {
     public partial class PuzzlePage : PhoneApplicationPage
     {
-        private sealed partial class bd
+        private sealed partial class ModelGridDrop
         {
-            //拖动的状态记在页面上（按住格子时记下），这里按原来的名字取用
-            public PuzzlePage ns;
-            bool move { get { return ns.move; } set { ns.move = value; } }
-            bool needResumeImage { get { return ns.needResumeImage; } }
-            Grid modelPuzzleGrid { get { return ns.modelPuzzleGrid; } }
-            Image pictureimage { get { return ns.pictureimage; } set { ns.pictureimage = value; } }
-            ScrollViewer perModelScrollViewer { get { return ns.perModelScrollViewer; } }
-            UIElement changeimage { get { return ns.changeimage; } }
-            double changeoriginleft { get { return ns.changeoriginleft; } }
-            double changeorigintop { get { return ns.changeorigintop; } }
-            double changeoriginHorizontal { get { return ns.changeoriginHorizontal; } }
-            double changeoriginVertical { get { return ns.changeoriginVertical; } }
-            double rat1 { set { ns.rat1 = value; } }
-            double rat2 { set { ns.rat2 = value; } }
+            //拖动的状态记在页面上（按住格子时记下），这里用同名属性取用
+            public PuzzlePage page;
+            bool move { get { return page.move; } set { page.move = value; } }
+            bool needResumeImage { get { return page.needResumeImage; } }
+            Grid modelPuzzleGrid { get { return page.modelPuzzleGrid; } }
+            Image pictureimage { get { return page.pictureimage; } set { page.pictureimage = value; } }
+            ScrollViewer perModelScrollViewer { get { return page.perModelScrollViewer; } }
+            UIElement changeimage { get { return page.changeimage; } }
+            double changeoriginleft { get { return page.changeoriginleft; } }
+            double changeorigintop { get { return page.changeorigintop; } }
+            double changeoriginHorizontal { get { return page.changeoriginHorizontal; } }
+            double changeoriginVertical { get { return page.changeoriginVertical; } }
+            double rat1 { set { page.rat1 = value; } }
+            double rat2 { set { page.rat2 = value; } }
 
             /// <summary>
             /// Runs when a tap ends a drag. If no drag is in progress (move is false), it returns
@@ -62,12 +62,12 @@ namespace pritavo
                 }
                 // Marks the drop as being processed. The swap and slide-back storyboards clear
                 // this flag again in their Completed handlers.
-                ns.isEndDeal = true;
+                page.isEndDeal = true;
                 if (needResumeImage)
                 {
-                    var pos = e.GetPosition(ns.modelcanvas);
-                    bool bb = false;
-                    foreach (var child in ((PresentationFrameworkCollection<UIElement>)ns.modelcanvas.Children))
+                    var pos = e.GetPosition(page.modelcanvas);
+                    bool isfound = false;
+                    foreach (var child in ((PresentationFrameworkCollection<UIElement>)page.modelcanvas.Children))
                     {
                         Grid pergrid = (Grid)child;
                         double l = Canvas.GetLeft(pergrid);
@@ -78,7 +78,7 @@ namespace pritavo
                         if (pos.X > l && pos.X < l + pergrid.Width && pos.Y > t && pos.Y < t + pergrid.Height)
                         {
                             // A drop onto the dragged cell itself does not count as a target. In
-                            // that case bb stays false and the cell slides back to where it
+                            // that case isfound stays false and the cell slides back to where it
                             // started.
                             if (pergrid != modelPuzzleGrid)
                             {
@@ -87,7 +87,7 @@ namespace pritavo
                                 // completes.
                                 Canvas.SetZIndex(pergrid, 1);
                                 Canvas.SetZIndex(this.modelPuzzleGrid, 2);
-                                bb = true;
+                                isfound = true;
                                 Storyboard newmovestoryboard = new Storyboard();
                                 var dac1 = new DoubleAnimation()
                                 {
@@ -298,9 +298,9 @@ namespace pritavo
                                     // Snaps each cell exactly onto the template rectangle it
                                     // landed within 5 px of. This removes any leftover offset from
                                     // the animation and restores the template's exact size.
-                                    for (int i = 0; i < ns.imagelist.Count; i++)
+                                    for (int i = 0; i < page.imagelist.Count; i++)
                                     {
-                                        var rect = ns.modelimgTemplate.GetTemplatePuzzleRectWithIndex(i);
+                                        var rect = page.modelimgTemplate.GetTemplatePuzzleRectWithIndex(i);
                                         if (Math.Abs(Canvas.GetLeft(modelPuzzleGrid) - rect.X) < 5 && Math.Abs(Canvas.GetTop(modelPuzzleGrid) - rect.Y) < 5)
                                         {
                                             Canvas.SetLeft(modelPuzzleGrid, rect.X);
@@ -318,13 +318,13 @@ namespace pritavo
                                             {
                                                 pictureimage.Height = modelPuzzleGrid.Height;
                                             }
-                                            if (pictureimage.Width > ns.modelmaxwh)
+                                            if (pictureimage.Width > page.modelmaxwh)
                                             {
-                                                pictureimage.Width = ns.modelmaxwh;
+                                                pictureimage.Width = page.modelmaxwh;
                                             }
-                                            if (pictureimage.Height > ns.modelmaxwh)
+                                            if (pictureimage.Height > page.modelmaxwh)
                                             {
-                                                pictureimage.Height = ns.modelmaxwh;
+                                                pictureimage.Height = page.modelmaxwh;
                                             }
                                         }
                                         else if (Math.Abs(Canvas.GetLeft(pergrid) - rect.X) < 5 && Math.Abs(Canvas.GetTop(pergrid) - rect.Y) < 5)
@@ -341,18 +341,18 @@ namespace pritavo
                                             {
                                                 ((Image)pictureimage2).Height = pergrid.Height;
                                             }
-                                            if (((Image)pictureimage2).Width > ns.modelmaxwh)
+                                            if (((Image)pictureimage2).Width > page.modelmaxwh)
                                             {
-                                                ((Image)pictureimage2).Width = ns.modelmaxwh;
+                                                ((Image)pictureimage2).Width = page.modelmaxwh;
                                             }
-                                            if (((Image)pictureimage2).Height > ns.modelmaxwh)
+                                            if (((Image)pictureimage2).Height > page.modelmaxwh)
                                             {
-                                                ((Image)pictureimage2).Height = ns.modelmaxwh;
+                                                ((Image)pictureimage2).Height = page.modelmaxwh;
                                             }
                                         }
                                     }
-                                    ns.isEndDeal = false;
-                                    ns.modelcanvas.IsHitTestVisible = true;
+                                    page.isEndDeal = false;
+                                    page.modelcanvas.IsHitTestVisible = true;
                                 };
                                 // Marks the collage as changed and unsaved. This happens as soon
                                 // as the swap starts, not when it finishes.
@@ -365,7 +365,7 @@ namespace pritavo
                     }
                     // No other cell was hit. Only the position animates back to the drag-start
                     // position, and the size stays unchanged.
-                    if (!bb)
+                    if (!isfound)
                     {
                         Storyboard newmovestoryboard = new Storyboard();
                         var dac1 = new DoubleAnimation()
@@ -397,8 +397,8 @@ namespace pritavo
                             Canvas.SetLeft(this.modelPuzzleGrid, dac1.To.Value);
                             Canvas.SetTop(this.modelPuzzleGrid, dac2.To.Value);
                             Canvas.SetZIndex(this.modelPuzzleGrid, 0);
-                            ns.isEndDeal = false;
-                            ns.modelcanvas.IsHitTestVisible = true;
+                            page.isEndDeal = false;
+                            page.modelcanvas.IsHitTestVisible = true;
                         };
                     }
                     move = false;
@@ -428,7 +428,7 @@ namespace pritavo
                 // A started swap or slide-back clears the flag when it completes.
                 if (!needResumeImage)
                 {
-                    ns.isEndDeal = false;
+                    page.isEndDeal = false;
                 }
                 this.modelPuzzleGrid.Opacity = 1;
                 // Sets the image fully opaque again, whether or not a swap or slide-back was

@@ -463,12 +463,12 @@ namespace pritavo
                 sv.ScrollToHorizontalOffset(sv.HorizontalOffset - e.HorizontalChange);
                 sv.ScrollToVerticalOffset(sv.VerticalOffset - e.VerticalChange);
             };
-            //抬起的格子落下时用完整的交换（bd），否则格子里的图片惯性滚动
+            //抬起的格子落下时用完整的交换（ModelGridDrop），否则格子里的图片惯性滚动
             listener.DragCompleted += (a, e) =>
             {
                 if (move)
                 {
-                    new bd() { ns = this }.ModelPuzzleGrid_Tap(a, e);
+                    new ModelGridDrop() { page = this }.ModelPuzzleGrid_Tap(a, e);
                     return;
                 }
                 OnDragCompleted(a, e);
