@@ -67,7 +67,7 @@ namespace pritavo
                 {
                     var pos = e.GetPosition(page.modelcanvas);
                     bool isfound = false;
-                    foreach (var child in ((PresentationFrameworkCollection<UIElement>)page.modelcanvas.Children))
+                    foreach (var child in page.modelcanvas.Children)
                     {
                         Grid pergrid = (Grid)child;
                         double l = Canvas.GetLeft(pergrid);
@@ -182,7 +182,7 @@ namespace pritavo
                                 // Every cell must have a ScrollViewer as its first child, with an
                                 // Image as that ScrollViewer's content. Otherwise these casts
                                 // throw.
-                                var scrollviewer = (ScrollViewer)((PresentationFrameworkCollection<UIElement>)pergrid.Children)[0];
+                                var scrollviewer = (ScrollViewer)pergrid.Children[0];
                                 var pictureimage2 = (Image)scrollviewer.Content;
                                 this.pictureimage = (Image)this.perModelScrollViewer.Content;
 
@@ -269,7 +269,7 @@ namespace pritavo
                                     // zero-pixel bitmap from causing a division by zero.
                                     WriteableBitmap wb1 = (WriteableBitmap)this.pictureimage.Source;
                                     rat1 = (double)wb1.PixelHeight / (double)Math.Max(1, wb1.PixelWidth);
-                                    rat2 = (double)modelPuzzleGrid.Height / (double)Math.Max(1, modelPuzzleGrid.Width);
+                                    rat2 = modelPuzzleGrid.Height / Math.Max(1, modelPuzzleGrid.Width);
                                     if (!(pictureimage.Width > 0))
                                     {
                                         pictureimage.Width = pictureimage.Height * (wb1.PixelWidth / (double)Math.Max(1, wb1.PixelHeight));
@@ -279,13 +279,13 @@ namespace pritavo
                                         pictureimage.Height = pictureimage.Width * (wb1.PixelHeight / (double)Math.Max(1, wb1.PixelWidth));
                                     }
                                     WriteableBitmap wb2 = (WriteableBitmap)pictureimage2.Source;
-                                    if (!(((Image)pictureimage2).Width > 0))
+                                    if (!(pictureimage2.Width > 0))
                                     {
-                                        ((Image)pictureimage2).Width = ((Image)pictureimage2).Height * (wb2.PixelWidth / (double)Math.Max(1, wb2.PixelHeight));
+                                        pictureimage2.Width = pictureimage2.Height * (wb2.PixelWidth / (double)Math.Max(1, wb2.PixelHeight));
                                     }
-                                    else if (!(((Image)pictureimage2).Height > 0))
+                                    else if (!(pictureimage2.Height > 0))
                                     {
-                                        ((Image)pictureimage2).Height = ((Image)pictureimage2).Width * (wb2.PixelHeight / (double)Math.Max(1, wb2.PixelWidth));
+                                        pictureimage2.Height = pictureimage2.Width * (wb2.PixelHeight / (double)Math.Max(1, wb2.PixelWidth));
                                     }
                                     Canvas.SetZIndex(this.modelPuzzleGrid, 0);
                                     Canvas.SetZIndex(pergrid, 0);
@@ -333,21 +333,21 @@ namespace pritavo
                                             Canvas.SetTop(pergrid, rect.Y);
                                             pergrid.Width = rect.Width;
                                             pergrid.Height = rect.Height;
-                                            if (((Image)pictureimage2).Width < pergrid.Width)
+                                            if (pictureimage2.Width < pergrid.Width)
                                             {
-                                                ((Image)pictureimage2).Width = pergrid.Width;
+                                                pictureimage2.Width = pergrid.Width;
                                             }
-                                            if (((Image)pictureimage2).Height < pergrid.Height)
+                                            if (pictureimage2.Height < pergrid.Height)
                                             {
-                                                ((Image)pictureimage2).Height = pergrid.Height;
+                                                pictureimage2.Height = pergrid.Height;
                                             }
-                                            if (((Image)pictureimage2).Width > page.modelmaxwh)
+                                            if (pictureimage2.Width > page.modelmaxwh)
                                             {
-                                                ((Image)pictureimage2).Width = page.modelmaxwh;
+                                                pictureimage2.Width = page.modelmaxwh;
                                             }
-                                            if (((Image)pictureimage2).Height > page.modelmaxwh)
+                                            if (pictureimage2.Height > page.modelmaxwh)
                                             {
-                                                ((Image)pictureimage2).Height = page.modelmaxwh;
+                                                pictureimage2.Height = page.modelmaxwh;
                                             }
                                         }
                                     }
@@ -409,7 +409,7 @@ namespace pritavo
                     perModelScrollViewer.Opacity = 1;
                     perModelScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
                     perModelScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-                    ((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Remove(changeimage);
+                    modelPuzzleGrid.Children.Remove(changeimage);
                     this.modelPuzzleGrid.Opacity = 1;
                 }
                 // This reset runs on every path past the first check, including when
@@ -421,9 +421,9 @@ namespace pritavo
                 perModelScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
                 // Checks Contains first because the block above may already have removed
                 // changeimage.
-                if (((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Contains(changeimage))
+                if (modelPuzzleGrid.Children.Contains(changeimage))
                 {
-                    ((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Remove(changeimage);
+                    modelPuzzleGrid.Children.Remove(changeimage);
                 }
                 // A started swap or slide-back clears the flag when it completes.
                 if (!needResumeImage)

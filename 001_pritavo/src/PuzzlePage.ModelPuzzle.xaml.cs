@@ -187,7 +187,7 @@ namespace pritavo
                         // Math.Max(1, ...) keeps a zero-sized bitmap or grid from dividing by
                         // zero. Example: an 800x600 bitmap gives rat1 = 0.75.
                         rat1 = wb.PixelHeight / (double)Math.Max(1, wb.PixelWidth);
-                        rat2 = (double)modelPuzzleGrid.Height / Math.Max(1, modelPuzzleGrid.Width);
+                        rat2 = modelPuzzleGrid.Height / Math.Max(1, modelPuzzleGrid.Width);
 
                         // !(x > 0) is true for NaN as well as 0, so this catches the dimension
                         // cleared before the animation. It rebuilds the explicit size from the
@@ -247,11 +247,11 @@ namespace pritavo
                                 {
                                     pictureimage.Height = modelPuzzleGrid.Height;
                                 }
-                                if (pictureimage.Width > (double)modelmaxwh)
+                                if (pictureimage.Width > modelmaxwh)
                                 {
                                     pictureimage.Width = modelmaxwh;
                                 }
-                                if (pictureimage.Height > (double)modelmaxwh)
+                                if (pictureimage.Height > modelmaxwh)
                                 {
                                     pictureimage.Height = modelmaxwh;
                                 }
@@ -271,11 +271,11 @@ namespace pritavo
                                 {
                                     pictureimage2.Height = perGrid.Height;
                                 }
-                                if (pictureimage2.Width > (double)modelmaxwh)
+                                if (pictureimage2.Width > modelmaxwh)
                                 {
                                     pictureimage2.Width = modelmaxwh;
                                 }
-                                if (pictureimage2.Height > (double)modelmaxwh)
+                                if (pictureimage2.Height > modelmaxwh)
                                 {
                                     pictureimage2.Height = modelmaxwh;
                                 }

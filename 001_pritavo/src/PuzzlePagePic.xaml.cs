@@ -372,7 +372,7 @@ namespace pritavo
             }
             foreach (WriteableBitmap writepic in this.imagelist)//添加图片素材的尺寸数据
             {
-                this.imgSplice.AddSpliceImage(new Size((double)writepic.PixelWidth, (double)writepic.PixelHeight));
+                this.imgSplice.AddSpliceImage(new Size(writepic.PixelWidth, writepic.PixelHeight));
             }
             this.imgSplice.ResetAllSimpleFrame();
             // Each strip comes back 420 wide, and the canvas height is the sum of the strip
