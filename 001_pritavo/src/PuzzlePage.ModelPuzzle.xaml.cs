@@ -386,14 +386,14 @@ namespace pritavo
                 {
                     if (verticalVelocityPerScrollTime <= 0) { verticalScrollViewerInertiaTimer.Stop(); return; }
                     perModelScrollViewer.ScrollToVerticalOffset(perModelScrollViewer.VerticalOffset + (isScrollUp ? -verticalVelocityPerScrollTime : verticalVelocityPerScrollTime));
-                    verticalVelocityPerScrollTime -= 5;
+                    verticalVelocityPerScrollTime -= INERTIADECREASEPERTIME;
                 };
                 horizontalScrollViewerInertiaTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(INERTIATIMERINTERVAL) };
                 horizontalScrollViewerInertiaTimer.Tick += (a, b) =>
                 {
                     if (horizontalVelocityPerScrollTime <= 0) { horizontalScrollViewerInertiaTimer.Stop(); return; }
                     perModelScrollViewer.ScrollToHorizontalOffset(perModelScrollViewer.HorizontalOffset + (isScrollLeft ? -horizontalVelocityPerScrollTime : horizontalVelocityPerScrollTime));
-                    horizontalVelocityPerScrollTime -= 5;
+                    horizontalVelocityPerScrollTime -= INERTIADECREASEPERTIME;
                 };
             }
             for (int i = 0; i < imagelist.Count; i++)

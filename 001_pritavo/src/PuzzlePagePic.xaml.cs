@@ -269,7 +269,7 @@ namespace pritavo
                     {
                         double tempOffset = _isScrollUp ? (sc1.VerticalOffset - _velocityPerScrollTime) : (sc1.VerticalOffset + _velocityPerScrollTime);
                         sc1.ScrollToVerticalOffset(tempOffset);
-                        _velocityPerScrollTime -= 5;
+                        _velocityPerScrollTime -= INERTIADECREASEPERTIME;
                     }
                 };
             }
