@@ -165,9 +165,9 @@ namespace pritavo
             if (this.PuzzleLsbEffect.Items.Count < 2)
             {
                 MsgBox.MsgBtn.Current().Margin = new Thickness(135, 700, 0, 0);
-                MsgBox.Text obj = new MsgBox.Text("拼图需要至少2张图片");
+                MsgBox.Text text = new MsgBox.Text("拼图需要至少2张图片");
                 MsgBox.MsgBtn.Current().Width = 300;
-                MsgBox.MsgBtn.Current().DataContext = obj;
+                MsgBox.MsgBtn.Current().DataContext = text;
                 MsgBox.MsgBtn.Current().Show();
                 return;
             }

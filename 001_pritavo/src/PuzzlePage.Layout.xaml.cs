@@ -183,7 +183,7 @@ namespace pritavo
             }
             // This is attached after Begin, but Completed is only raised later, so the handler is
             // still in place when the animation ends.
-            sb.Completed += (xx, xxx) => { once = true; };
+            sb.Completed += (s, ev) => { once = true; };
         }
 
         #region 拼图模式
@@ -258,8 +258,8 @@ namespace pritavo
                 UiList.Sort((x, y) => ((Image)x).Tag.ToString().CompareTo(((Image)y).Tag.ToString()));
                 foreach (UIElement ui in UiList)
                 {
-                    WriteableBitmap tmp = (WriteableBitmap)((Image)ui).Source;
-                    imgSplice.AddSpliceImage(new Size(tmp.PixelWidth, tmp.PixelHeight));
+                    WriteableBitmap bmp = (WriteableBitmap)((Image)ui).Source;
+                    imgSplice.AddSpliceImage(new Size(bmp.PixelWidth, bmp.PixelHeight));
                 }
                 imgSplice.ResetAllSimpleFrame();
                 

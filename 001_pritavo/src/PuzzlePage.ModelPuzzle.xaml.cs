@@ -218,10 +218,10 @@ namespace pritavo
                         Canvas.SetZIndex(perGrid, 0);
                         // Tags carry the slot index, so they follow the swapped positions. Both
                         // Tags must hold an int or the cast throws.
-                        int tmp1 = (int)modelPuzzleGrid.Tag;
-                        int tmp2 = (int)perGrid.Tag;
-                        modelPuzzleGrid.Tag = tmp2;
-                        perGrid.Tag = tmp1;
+                        int movedTag = (int)modelPuzzleGrid.Tag;
+                        int targetTag = (int)perGrid.Tag;
+                        modelPuzzleGrid.Tag = targetTag;
+                        perGrid.Tag = movedTag;
 
                         for (int i = 0; i < imagelist.Count; i++)
                         {

@@ -237,18 +237,18 @@ namespace pritavo
                 Storyboard _sb = new Storyboard();
                 // The drop animation moves the overlay to the resting slot in screen coordinates,
                 // mtop minus the current scroll offset.
-                DoubleAnimation _l = new DoubleAnimation() { To = mtop - sc1.VerticalOffset };
-                _l.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                _l.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
-                Storyboard.SetTarget(_l, moveimage);
-                Storyboard.SetTargetProperty(_l, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
-                DoubleAnimation _t = new DoubleAnimation() { To = Canvas.GetLeft(pictureimage) };
-                _t.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                _t.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
-                Storyboard.SetTarget(_t, moveimage);
-                Storyboard.SetTargetProperty(_t, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
-                _sb.Children.Add(_t);
-                _sb.Children.Add(_l);
+                DoubleAnimation _top = new DoubleAnimation() { To = mtop - sc1.VerticalOffset };
+                _top.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+                _top.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
+                Storyboard.SetTarget(_top, moveimage);
+                Storyboard.SetTargetProperty(_top, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
+                DoubleAnimation _left = new DoubleAnimation() { To = Canvas.GetLeft(pictureimage) };
+                _left.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+                _left.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
+                Storyboard.SetTarget(_left, moveimage);
+                Storyboard.SetTargetProperty(_left, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
+                _sb.Children.Add(_left);
+                _sb.Children.Add(_top);
                 _sb.Begin();
                 _sb.Completed += (sender, e) =>
                 {
@@ -289,18 +289,18 @@ namespace pritavo
 
                 moveimage.RenderTransform = spliceCompositeTransform;
                 Storyboard _sb = new Storyboard();
-                DoubleAnimation _l = new DoubleAnimation() { To = mtop - sc1.VerticalOffset };
-                _l.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                _l.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
-                Storyboard.SetTarget(_l, moveimage);
-                Storyboard.SetTargetProperty(_l, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
-                DoubleAnimation _t = new DoubleAnimation() { To = Canvas.GetLeft(pictureimage) };
-                _t.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                _t.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
-                Storyboard.SetTarget(_t, moveimage);
-                Storyboard.SetTargetProperty(_t, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
-                _sb.Children.Add(_t);
-                _sb.Children.Add(_l);
+                DoubleAnimation _top = new DoubleAnimation() { To = mtop - sc1.VerticalOffset };
+                _top.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+                _top.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
+                Storyboard.SetTarget(_top, moveimage);
+                Storyboard.SetTargetProperty(_top, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
+                DoubleAnimation _left = new DoubleAnimation() { To = Canvas.GetLeft(pictureimage) };
+                _left.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+                _left.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut };
+                Storyboard.SetTarget(_left, moveimage);
+                Storyboard.SetTargetProperty(_left, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
+                _sb.Children.Add(_left);
+                _sb.Children.Add(_top);
                 _sb.Begin();
                 _sb.Completed += (sender, e) =>
                 {

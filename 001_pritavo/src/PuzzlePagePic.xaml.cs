@@ -311,22 +311,22 @@ namespace pritavo
                     //图片动画回到初始位置
                     this.moveimage.RenderTransform = this.spliceCompositeTransform;
                     Storyboard storyboard = new Storyboard();
-                    DoubleAnimation imageHeightAnimation = new DoubleAnimation();
+                    DoubleAnimation imageTopAnimation = new DoubleAnimation();
                     // The target is the dragged photo's slot, with the scroll offset taken away
                     // because the overlay sits outside the scrolled content.
-                    imageHeightAnimation.To = this.mtop - this.sc1.VerticalOffset;
-                    imageHeightAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                    imageHeightAnimation.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseInOut };
-                    Storyboard.SetTarget(imageHeightAnimation, moveimage);
-                    Storyboard.SetTargetProperty(imageHeightAnimation, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
-                    DoubleAnimation imageWidthAnimation = new DoubleAnimation();
-                    imageWidthAnimation.To = Canvas.GetLeft(sourceImg);
-                    imageWidthAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-                    imageWidthAnimation.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseInOut };
-                    Storyboard.SetTarget(imageWidthAnimation, moveimage);
-                    Storyboard.SetTargetProperty(imageWidthAnimation, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
-                    storyboard.Children.Add(imageWidthAnimation);
-                    storyboard.Children.Add(imageHeightAnimation);
+                    imageTopAnimation.To = this.mtop - this.sc1.VerticalOffset;
+                    imageTopAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+                    imageTopAnimation.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseInOut };
+                    Storyboard.SetTarget(imageTopAnimation, moveimage);
+                    Storyboard.SetTargetProperty(imageTopAnimation, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateY)"));
+                    DoubleAnimation imageLeftAnimation = new DoubleAnimation();
+                    imageLeftAnimation.To = Canvas.GetLeft(sourceImg);
+                    imageLeftAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+                    imageLeftAnimation.EasingFunction = new CubicEase { EasingMode = EasingMode.EaseInOut };
+                    Storyboard.SetTarget(imageLeftAnimation, moveimage);
+                    Storyboard.SetTargetProperty(imageLeftAnimation, new PropertyPath("(UIElement.RenderTransform).(CompositeTransform.TranslateX)"));
+                    storyboard.Children.Add(imageLeftAnimation);
+                    storyboard.Children.Add(imageTopAnimation);
                     storyboard.Begin();
                     // Completed is hooked after Begin; this works only because the animation
                     // cannot finish within the same call.
