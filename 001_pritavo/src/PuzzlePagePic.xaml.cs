@@ -267,8 +267,7 @@ namespace pritavo
                     }
                     else
                     {
-                        double tempOffset = _isScrollUp ? (sc1.VerticalOffset - _velocityPerScrollTime) : (sc1.VerticalOffset + _velocityPerScrollTime);
-                        sc1.ScrollToVerticalOffset(tempOffset);
+                        sc1.ScrollToVerticalOffset(_isScrollUp ? (sc1.VerticalOffset - _velocityPerScrollTime) : (sc1.VerticalOffset + _velocityPerScrollTime));
                         _velocityPerScrollTime -= INERTIADECREASEPERTIME;
                     }
                 };
