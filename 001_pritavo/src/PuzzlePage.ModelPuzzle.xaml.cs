@@ -187,7 +187,7 @@ namespace pritavo
                         // Math.Max(1, ...) keeps a zero-sized bitmap or grid from dividing by
                         // zero. Example: an 800x600 bitmap gives rat1 = 0.75.
                         rat1 = wb.PixelHeight / (double)Math.Max(1, wb.PixelWidth);
-                        rat2 = (double)modelPuzzleGrid.Height / Math.Max(1, modelPuzzleGrid.Width);
+                        rat2 = modelPuzzleGrid.Height / Math.Max(1, modelPuzzleGrid.Width);
 
                         // !(x > 0) is true for NaN as well as 0, so this catches the dimension
                         // cleared before the animation. It rebuilds the explicit size from the
@@ -218,10 +218,10 @@ namespace pritavo
                         Canvas.SetZIndex(perGrid, 0);
                         // Tags carry the slot index, so they follow the swapped positions. Both
                         // Tags must hold an int or the cast throws.
-                        int tmp1 = (int)modelPuzzleGrid.Tag;
-                        int tmp2 = (int)perGrid.Tag;
-                        modelPuzzleGrid.Tag = tmp2;
-                        perGrid.Tag = tmp1;
+                        int movedTag = (int)modelPuzzleGrid.Tag;
+                        int targetTag = (int)perGrid.Tag;
+                        modelPuzzleGrid.Tag = targetTag;
+                        perGrid.Tag = movedTag;
 
                         for (int i = 0; i < imagelist.Count; i++)
                         {
@@ -247,11 +247,11 @@ namespace pritavo
                                 {
                                     pictureimage.Height = modelPuzzleGrid.Height;
                                 }
-                                if (pictureimage.Width > (double)modelmaxwh)
+                                if (pictureimage.Width > modelmaxwh)
                                 {
                                     pictureimage.Width = modelmaxwh;
                                 }
-                                if (pictureimage.Height > (double)modelmaxwh)
+                                if (pictureimage.Height > modelmaxwh)
                                 {
                                     pictureimage.Height = modelmaxwh;
                                 }
@@ -271,11 +271,11 @@ namespace pritavo
                                 {
                                     pictureimage2.Height = perGrid.Height;
                                 }
-                                if (pictureimage2.Width > (double)modelmaxwh)
+                                if (pictureimage2.Width > modelmaxwh)
                                 {
                                     pictureimage2.Width = modelmaxwh;
                                 }
-                                if (pictureimage2.Height > (double)modelmaxwh)
+                                if (pictureimage2.Height > modelmaxwh)
                                 {
                                     pictureimage2.Height = modelmaxwh;
                                 }
@@ -386,14 +386,14 @@ namespace pritavo
                 {
                     if (verticalVelocityPerScrollTime <= 0) { verticalScrollViewerInertiaTimer.Stop(); return; }
                     perModelScrollViewer.ScrollToVerticalOffset(perModelScrollViewer.VerticalOffset + (isScrollUp ? -verticalVelocityPerScrollTime : verticalVelocityPerScrollTime));
-                    verticalVelocityPerScrollTime -= 5;
+                    verticalVelocityPerScrollTime -= INERTIADECREASEPERTIME;
                 };
                 horizontalScrollViewerInertiaTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(INERTIATIMERINTERVAL) };
                 horizontalScrollViewerInertiaTimer.Tick += (a, b) =>
                 {
                     if (horizontalVelocityPerScrollTime <= 0) { horizontalScrollViewerInertiaTimer.Stop(); return; }
                     perModelScrollViewer.ScrollToHorizontalOffset(perModelScrollViewer.HorizontalOffset + (isScrollLeft ? -horizontalVelocityPerScrollTime : horizontalVelocityPerScrollTime));
-                    horizontalVelocityPerScrollTime -= 5;
+                    horizontalVelocityPerScrollTime -= INERTIADECREASEPERTIME;
                 };
             }
             for (int i = 0; i < imagelist.Count; i++)
@@ -463,12 +463,12 @@ namespace pritavo
                 sv.ScrollToHorizontalOffset(sv.HorizontalOffset - e.HorizontalChange);
                 sv.ScrollToVerticalOffset(sv.VerticalOffset - e.VerticalChange);
             };
-            //抬起的格子落下时用完整的交换（bd），否则格子里的图片惯性滚动
+            //抬起的格子落下时用完整的交换（ModelGridDrop），否则格子里的图片惯性滚动
             listener.DragCompleted += (a, e) =>
             {
                 if (move)
                 {
-                    new bd() { ns = this }.ModelPuzzleGrid_Tap(a, e);
+                    new ModelGridDrop() { page = this }.ModelPuzzleGrid_Tap(a, e);
                     return;
                 }
                 OnDragCompleted(a, e);

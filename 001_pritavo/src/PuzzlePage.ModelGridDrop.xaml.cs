@@ -33,22 +33,22 @@ namespace pritavo
 {
     public partial class PuzzlePage : PhoneApplicationPage
     {
-        private sealed partial class bd
+        private sealed partial class ModelGridDrop
         {
-            //拖动的状态记在页面上（按住格子时记下），这里按原来的名字取用
-            public PuzzlePage ns;
-            bool move { get { return ns.move; } set { ns.move = value; } }
-            bool needResumeImage { get { return ns.needResumeImage; } }
-            Grid modelPuzzleGrid { get { return ns.modelPuzzleGrid; } }
-            Image pictureimage { get { return ns.pictureimage; } set { ns.pictureimage = value; } }
-            ScrollViewer perModelScrollViewer { get { return ns.perModelScrollViewer; } }
-            UIElement changeimage { get { return ns.changeimage; } }
-            double changeoriginleft { get { return ns.changeoriginleft; } }
-            double changeorigintop { get { return ns.changeorigintop; } }
-            double changeoriginHorizontal { get { return ns.changeoriginHorizontal; } }
-            double changeoriginVertical { get { return ns.changeoriginVertical; } }
-            double rat1 { set { ns.rat1 = value; } }
-            double rat2 { set { ns.rat2 = value; } }
+            //拖动的状态记在页面上（按住格子时记下），这里用同名属性取用
+            public PuzzlePage page;
+            bool move { get { return page.move; } set { page.move = value; } }
+            bool needResumeImage { get { return page.needResumeImage; } }
+            Grid modelPuzzleGrid { get { return page.modelPuzzleGrid; } }
+            Image pictureimage { get { return page.pictureimage; } set { page.pictureimage = value; } }
+            ScrollViewer perModelScrollViewer { get { return page.perModelScrollViewer; } }
+            UIElement changeimage { get { return page.changeimage; } }
+            double changeoriginleft { get { return page.changeoriginleft; } }
+            double changeorigintop { get { return page.changeorigintop; } }
+            double changeoriginHorizontal { get { return page.changeoriginHorizontal; } }
+            double changeoriginVertical { get { return page.changeoriginVertical; } }
+            double rat1 { set { page.rat1 = value; } }
+            double rat2 { set { page.rat2 = value; } }
 
             /// <summary>
             /// Runs when a tap ends a drag. If no drag is in progress (move is false), it returns
@@ -62,12 +62,12 @@ namespace pritavo
                 }
                 // Marks the drop as being processed. The swap and slide-back storyboards clear
                 // this flag again in their Completed handlers.
-                ns.isEndDeal = true;
+                page.isEndDeal = true;
                 if (needResumeImage)
                 {
-                    var pos = e.GetPosition(ns.modelcanvas);
-                    bool bb = false;
-                    foreach (var child in ((PresentationFrameworkCollection<UIElement>)ns.modelcanvas.Children))
+                    var pos = e.GetPosition(page.modelcanvas);
+                    bool isfound = false;
+                    foreach (var child in page.modelcanvas.Children)
                     {
                         Grid pergrid = (Grid)child;
                         double l = Canvas.GetLeft(pergrid);
@@ -78,7 +78,7 @@ namespace pritavo
                         if (pos.X > l && pos.X < l + pergrid.Width && pos.Y > t && pos.Y < t + pergrid.Height)
                         {
                             // A drop onto the dragged cell itself does not count as a target. In
-                            // that case bb stays false and the cell slides back to where it
+                            // that case isfound stays false and the cell slides back to where it
                             // started.
                             if (pergrid != modelPuzzleGrid)
                             {
@@ -87,7 +87,7 @@ namespace pritavo
                                 // completes.
                                 Canvas.SetZIndex(pergrid, 1);
                                 Canvas.SetZIndex(this.modelPuzzleGrid, 2);
-                                bb = true;
+                                isfound = true;
                                 Storyboard newmovestoryboard = new Storyboard();
                                 var dac1 = new DoubleAnimation()
                                 {
@@ -182,7 +182,7 @@ namespace pritavo
                                 // Every cell must have a ScrollViewer as its first child, with an
                                 // Image as that ScrollViewer's content. Otherwise these casts
                                 // throw.
-                                var scrollviewer = (ScrollViewer)((PresentationFrameworkCollection<UIElement>)pergrid.Children)[0];
+                                var scrollviewer = (ScrollViewer)pergrid.Children[0];
                                 var pictureimage2 = (Image)scrollviewer.Content;
                                 this.pictureimage = (Image)this.perModelScrollViewer.Content;
 
@@ -269,7 +269,7 @@ namespace pritavo
                                     // zero-pixel bitmap from causing a division by zero.
                                     WriteableBitmap wb1 = (WriteableBitmap)this.pictureimage.Source;
                                     rat1 = (double)wb1.PixelHeight / (double)Math.Max(1, wb1.PixelWidth);
-                                    rat2 = (double)modelPuzzleGrid.Height / (double)Math.Max(1, modelPuzzleGrid.Width);
+                                    rat2 = modelPuzzleGrid.Height / Math.Max(1, modelPuzzleGrid.Width);
                                     if (!(pictureimage.Width > 0))
                                     {
                                         pictureimage.Width = pictureimage.Height * (wb1.PixelWidth / (double)Math.Max(1, wb1.PixelHeight));
@@ -279,13 +279,13 @@ namespace pritavo
                                         pictureimage.Height = pictureimage.Width * (wb1.PixelHeight / (double)Math.Max(1, wb1.PixelWidth));
                                     }
                                     WriteableBitmap wb2 = (WriteableBitmap)pictureimage2.Source;
-                                    if (!(((Image)pictureimage2).Width > 0))
+                                    if (!(pictureimage2.Width > 0))
                                     {
-                                        ((Image)pictureimage2).Width = ((Image)pictureimage2).Height * (wb2.PixelWidth / (double)Math.Max(1, wb2.PixelHeight));
+                                        pictureimage2.Width = pictureimage2.Height * (wb2.PixelWidth / (double)Math.Max(1, wb2.PixelHeight));
                                     }
-                                    else if (!(((Image)pictureimage2).Height > 0))
+                                    else if (!(pictureimage2.Height > 0))
                                     {
-                                        ((Image)pictureimage2).Height = ((Image)pictureimage2).Width * (wb2.PixelHeight / (double)Math.Max(1, wb2.PixelWidth));
+                                        pictureimage2.Height = pictureimage2.Width * (wb2.PixelHeight / (double)Math.Max(1, wb2.PixelWidth));
                                     }
                                     Canvas.SetZIndex(this.modelPuzzleGrid, 0);
                                     Canvas.SetZIndex(pergrid, 0);
@@ -298,9 +298,9 @@ namespace pritavo
                                     // Snaps each cell exactly onto the template rectangle it
                                     // landed within 5 px of. This removes any leftover offset from
                                     // the animation and restores the template's exact size.
-                                    for (int i = 0; i < ns.imagelist.Count; i++)
+                                    for (int i = 0; i < page.imagelist.Count; i++)
                                     {
-                                        var rect = ns.modelimgTemplate.GetTemplatePuzzleRectWithIndex(i);
+                                        var rect = page.modelimgTemplate.GetTemplatePuzzleRectWithIndex(i);
                                         if (Math.Abs(Canvas.GetLeft(modelPuzzleGrid) - rect.X) < 5 && Math.Abs(Canvas.GetTop(modelPuzzleGrid) - rect.Y) < 5)
                                         {
                                             Canvas.SetLeft(modelPuzzleGrid, rect.X);
@@ -318,13 +318,13 @@ namespace pritavo
                                             {
                                                 pictureimage.Height = modelPuzzleGrid.Height;
                                             }
-                                            if (pictureimage.Width > ns.modelmaxwh)
+                                            if (pictureimage.Width > page.modelmaxwh)
                                             {
-                                                pictureimage.Width = ns.modelmaxwh;
+                                                pictureimage.Width = page.modelmaxwh;
                                             }
-                                            if (pictureimage.Height > ns.modelmaxwh)
+                                            if (pictureimage.Height > page.modelmaxwh)
                                             {
-                                                pictureimage.Height = ns.modelmaxwh;
+                                                pictureimage.Height = page.modelmaxwh;
                                             }
                                         }
                                         else if (Math.Abs(Canvas.GetLeft(pergrid) - rect.X) < 5 && Math.Abs(Canvas.GetTop(pergrid) - rect.Y) < 5)
@@ -333,26 +333,26 @@ namespace pritavo
                                             Canvas.SetTop(pergrid, rect.Y);
                                             pergrid.Width = rect.Width;
                                             pergrid.Height = rect.Height;
-                                            if (((Image)pictureimage2).Width < pergrid.Width)
+                                            if (pictureimage2.Width < pergrid.Width)
                                             {
-                                                ((Image)pictureimage2).Width = pergrid.Width;
+                                                pictureimage2.Width = pergrid.Width;
                                             }
-                                            if (((Image)pictureimage2).Height < pergrid.Height)
+                                            if (pictureimage2.Height < pergrid.Height)
                                             {
-                                                ((Image)pictureimage2).Height = pergrid.Height;
+                                                pictureimage2.Height = pergrid.Height;
                                             }
-                                            if (((Image)pictureimage2).Width > ns.modelmaxwh)
+                                            if (pictureimage2.Width > page.modelmaxwh)
                                             {
-                                                ((Image)pictureimage2).Width = ns.modelmaxwh;
+                                                pictureimage2.Width = page.modelmaxwh;
                                             }
-                                            if (((Image)pictureimage2).Height > ns.modelmaxwh)
+                                            if (pictureimage2.Height > page.modelmaxwh)
                                             {
-                                                ((Image)pictureimage2).Height = ns.modelmaxwh;
+                                                pictureimage2.Height = page.modelmaxwh;
                                             }
                                         }
                                     }
-                                    ns.isEndDeal = false;
-                                    ns.modelcanvas.IsHitTestVisible = true;
+                                    page.isEndDeal = false;
+                                    page.modelcanvas.IsHitTestVisible = true;
                                 };
                                 // Marks the collage as changed and unsaved. This happens as soon
                                 // as the swap starts, not when it finishes.
@@ -365,7 +365,7 @@ namespace pritavo
                     }
                     // No other cell was hit. Only the position animates back to the drag-start
                     // position, and the size stays unchanged.
-                    if (!bb)
+                    if (!isfound)
                     {
                         Storyboard newmovestoryboard = new Storyboard();
                         var dac1 = new DoubleAnimation()
@@ -397,8 +397,8 @@ namespace pritavo
                             Canvas.SetLeft(this.modelPuzzleGrid, dac1.To.Value);
                             Canvas.SetTop(this.modelPuzzleGrid, dac2.To.Value);
                             Canvas.SetZIndex(this.modelPuzzleGrid, 0);
-                            ns.isEndDeal = false;
-                            ns.modelcanvas.IsHitTestVisible = true;
+                            page.isEndDeal = false;
+                            page.modelcanvas.IsHitTestVisible = true;
                         };
                     }
                     move = false;
@@ -409,7 +409,7 @@ namespace pritavo
                     perModelScrollViewer.Opacity = 1;
                     perModelScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
                     perModelScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-                    ((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Remove(changeimage);
+                    modelPuzzleGrid.Children.Remove(changeimage);
                     this.modelPuzzleGrid.Opacity = 1;
                 }
                 // This reset runs on every path past the first check, including when
@@ -421,14 +421,14 @@ namespace pritavo
                 perModelScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
                 // Checks Contains first because the block above may already have removed
                 // changeimage.
-                if (((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Contains(changeimage))
+                if (modelPuzzleGrid.Children.Contains(changeimage))
                 {
-                    ((PresentationFrameworkCollection<UIElement>)modelPuzzleGrid.Children).Remove(changeimage);
+                    modelPuzzleGrid.Children.Remove(changeimage);
                 }
                 // A started swap or slide-back clears the flag when it completes.
                 if (!needResumeImage)
                 {
-                    ns.isEndDeal = false;
+                    page.isEndDeal = false;
                 }
                 this.modelPuzzleGrid.Opacity = 1;
                 // Sets the image fully opaque again, whether or not a swap or slide-back was
