@@ -68,7 +68,7 @@ namespace pritavo
         {
             // Scale from display to image pixels, e.g. a 2000-pixel-wide image shown 400 wide
             // gives 5, so a 40-pixel brush becomes a 200-pixel stroke.
-            float ratio = (float)MainWidth / (float)ImageControlData.Width;
+            float ratio = MainWidth / (float)ImageControlData.Width;
             Canvas canvas = new Canvas();
             canvas.Width = MainWidth;
             canvas.Height = MainHeight;

@@ -180,8 +180,8 @@ namespace pritavo.EditingLayer.BeautifyFace
                 // existing display size is reused; otherwise the image is fitted to the client area.
                 if (_showBitmap == null || autoSize == false || _showBitmap.PixelWidth * _mainBitmap.PixelHeight != _showBitmap.PixelHeight * _mainBitmap.PixelWidth)
                 {
-                    double wScale = _clientSize.Width / (double)_mainBitmap.PixelWidth;
-                    double hScale = _clientSize.Height / (double)_mainBitmap.PixelHeight;
+                    double wScale = _clientSize.Width / _mainBitmap.PixelWidth;
+                    double hScale = _clientSize.Height / _mainBitmap.PixelHeight;
                     double scale = 1;
                     // The smaller of the two ratios fits the whole image, e.g. a 480x600 client
                     // area and a 960x960 image give 0.5 and 0.625, so 0.5 and 480x480.
@@ -191,8 +191,8 @@ namespace pritavo.EditingLayer.BeautifyFace
                         scale = wScale;
                     }
 
-                    changeUserControlW = (int)((double)_mainBitmap.PixelWidth * scale);
-                    changeUserControlH = (int)((double)_mainBitmap.PixelHeight * scale);
+                    changeUserControlW = (int)(_mainBitmap.PixelWidth * scale);
+                    changeUserControlH = (int)(_mainBitmap.PixelHeight * scale);
                     // Clamping guards against rounding pushing past the client area.
                     if (changeUserControlW > _clientSize.Width)
                     {
@@ -268,13 +268,13 @@ namespace pritavo.EditingLayer.BeautifyFace
             {
                 if (width > height)
                 {
-                    double scale = (double)PritavoDefine.ImageSize / (double)width;
+                    double scale = (double)PritavoDefine.ImageSize / width;
                     width = PritavoDefine.ImageSize;
                     height = (int)(height * scale);
                 }
                 else
                 {
-                    double scale = (double)PritavoDefine.ImageSize / (double)height;
+                    double scale = (double)PritavoDefine.ImageSize / height;
                     height = PritavoDefine.ImageSize;
                     width = (int)(width * scale);
                 }

@@ -150,7 +150,7 @@ namespace pritavo.Views
 				while (TouchPanel.IsGestureAvailable)
 				{
 					GestureSample gestureSample = TouchPanel.ReadGesture();
-					Point tranChange = new Point((double)gestureSample.Delta.X, (double)gestureSample.Delta.Y);
+					Point tranChange = new Point(gestureSample.Delta.X, gestureSample.Delta.Y);
 					this._eyeAmplifyManager.TranslationChange(tranChange, e.PinchManipulation.Current.Center, 0.0, 0.0, 0.0, 0.0);
 				}
 				this._isScale = true;

@@ -140,7 +140,7 @@ namespace pritavo
 				while (TouchPanel.IsGestureAvailable)
 				{
 					GestureSample gestureSample = TouchPanel.ReadGesture();
-					Point tranChange = new Point((float)gestureSample.Delta.X, (float)gestureSample.Delta.Y);
+					Point tranChange = new Point(gestureSample.Delta.X, gestureSample.Delta.Y);
 					_eyeLightenManager.TranslationChange(tranChange, e.PinchManipulation.Current.Center, 0.0, 0.0, 0.0, 0.0);
 				}
 				_isScale = true;

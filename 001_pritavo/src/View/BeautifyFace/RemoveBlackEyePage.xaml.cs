@@ -107,7 +107,7 @@ namespace pritavo.Views
                 while (TouchPanel.IsGestureAvailable == true)
                 {
                     var g = TouchPanel.ReadGesture();
-                    Point Delta = new Point((double)g.Delta.X, (double)g.Delta.Y);
+                    Point Delta = new Point(g.Delta.X, g.Delta.Y);
                     _removeBlackEyeManager.TranslationChange(Delta, e.PinchManipulation.Current.Center);
                 }
                 // _isScale blocks painting for the rest of this manipulation, and clearing

@@ -112,13 +112,13 @@ namespace pritavo
                         {
                             Width = System.Windows.Application.Current.Host.Content.ActualWidth,
                             Height = System.Windows.Application.Current.Host.Content.ActualHeight - 72,
-                            Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)5, (byte)0, (byte)0, (byte)0)),
+                            Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(5, 0, 0, 0)),
                             HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
                             VerticalAlignment = System.Windows.VerticalAlignment.Center
                         };
                         Border border = new Border
                         {
-                            Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)155, (byte)75, (byte)75, (byte)75)),
+                            Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(155, 75, 75, 75)),
                             Width = 250,
                             Height = 65,
                             CornerRadius = new CornerRadius(6),
@@ -342,7 +342,7 @@ namespace pritavo
                 while (TouchPanel.IsGestureAvailable == true)
                 {
                     var g = TouchPanel.ReadGesture();
-                    Point Delta = new Point((double)g.Delta.X, (double)g.Delta.Y);
+                    Point Delta = new Point(g.Delta.X, g.Delta.Y);
                     _skinWhiteningManager.TranslationChange(Delta, e.PinchManipulation.Current.Center);
                 }
                 return;
