@@ -198,8 +198,7 @@ namespace pritavo.Views
 			}
 			else if (this._isDrawing)
 			{
-				Point position = e.ManipulationOrigin;
-				position = this._eyeAmplifyManager.ShowInArea(position);
+				Point position = this._eyeAmplifyManager.ShowInArea(e.ManipulationOrigin);
 				this._eyeAmplifyManager.SetPosition(position);
 				// Touches on the image are blocked until ProcessImage ends, so a second tap cannot
 				// start a new pass while one runs. On both the success path and the error path,

@@ -157,8 +157,7 @@ namespace pritavo
 			{
 				// Only the origin is used, with no added translation. Each delta adds that point
 				// to the stroke.
-				Point point = e.ManipulationOrigin;
-				point = _eyeLightenManager.ShowInArea(point);
+				Point point = _eyeLightenManager.ShowInArea(e.ManipulationOrigin);
 				_eyeLightenManager.SetThumbPosition(point);
 				_eyeLightenManager.SetThumbMargin(point);
 				_eyeLightenManager.SetPosition(point);

@@ -383,7 +383,7 @@ namespace pritavo
                 // Queued gesture samples are discarded so they do not apply to a later pinch.
                 while (Microsoft.Xna.Framework.Input.Touch.TouchPanel.IsGestureAvailable)
                 {
-                    Microsoft.Xna.Framework.Input.Touch.GestureSample gs = Microsoft.Xna.Framework.Input.Touch.TouchPanel.ReadGesture();
+                    Microsoft.Xna.Framework.Input.Touch.TouchPanel.ReadGesture();
                 }
             }
         }

@@ -122,8 +122,7 @@ namespace pritavo.Views
             //点画模式
             if (!_isScale)
             {
-                Point Origin = e.ManipulationOrigin;
-                Origin = _removeBlackEyeManager.ShowInArea(Origin);
+                Point Origin = _removeBlackEyeManager.ShowInArea(e.ManipulationOrigin);
                 // The same clamped point drives the magnifier content, the magnifier placement and
                 // the brush path.
                 _removeBlackEyeManager.SetThumbPosition(Origin);
