@@ -89,12 +89,12 @@ namespace pritavo.Views
 
 		private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
 		{
-			// The key is the same text as FIRSTACCESSQUERYSTRING. Once it is stored, the help
-			// overlay no longer opens by itself, and later visits show a short hint instead.
-			if (!IsolatedStorageSettings.ApplicationSettings.Contains("EyeAmplifyFirstAccessFlag"))
+			// Once the key is stored, the help overlay no longer opens by itself, and later visits
+			// show a short hint instead.
+			if (!IsolatedStorageSettings.ApplicationSettings.Contains(FIRSTACCESSQUERYSTRING))
 			{
 				this.ShowHelpPanel();
-				IsolatedStorageSettings.ApplicationSettings.Add("EyeAmplifyFirstAccessFlag", true);
+				IsolatedStorageSettings.ApplicationSettings.Add(FIRSTACCESSQUERYSTRING, true);
 			}
 			else
 			{

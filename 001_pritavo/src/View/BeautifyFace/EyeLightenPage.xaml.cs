@@ -94,12 +94,11 @@ namespace pritavo
 
 		private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
 		{
-			// The key matches FIRSTACCESSQUERYSTRING, so the help overlay opens by itself only on
-			// the first visit.
-			if (!IsolatedStorageSettings.ApplicationSettings.Contains("EyeLightenFirstAccessFlag"))
+			// The help overlay opens by itself only on the first visit.
+			if (!IsolatedStorageSettings.ApplicationSettings.Contains(FIRSTACCESSQUERYSTRING))
 			{
 				ShowHelpPanel();
-				IsolatedStorageSettings.ApplicationSettings.Add("EyeLightenFirstAccessFlag", true);
+				IsolatedStorageSettings.ApplicationSettings.Add(FIRSTACCESSQUERYSTRING, true);
 			}
 			else
 			{
