@@ -320,11 +320,11 @@ namespace pritavo.EditingLayer.BeautifyFace
             }
 
             _currUndo++;
-            string ret = string.Format("UndoList/FaceMainUndo/Pritavo_face_{0}.jpg", _currUndo);
+            string undoPath = string.Format("UndoList/FaceMainUndo/Pritavo_face_{0}.jpg", _currUndo);
 
             // Quality 100 limits loss from repeated JPEG round-trips; if the save fails the
             // counters roll back, and the sum is also cut to that point.
-            if (_mainBitmap.SaveJpegToIsolated(ret, 100) == true)
+            if (_mainBitmap.SaveJpegToIsolated(undoPath, 100) == true)
             {
                 _sumUndo = _currUndo;
             }
@@ -360,7 +360,7 @@ namespace pritavo.EditingLayer.BeautifyFace
             // into that corner.
             helpPanel.RenderTransformOrigin = new Point(1, 1);
             // Any touch entering the overlay starts the closing animation.
-            helpPanel.MouseEnter += (param0, param1) =>
+            helpPanel.MouseEnter += (sender, e) =>
             {
                 OnHelpAnimation(helpPanel, popop, false);
             };
@@ -446,7 +446,7 @@ namespace pritavo.EditingLayer.BeautifyFace
             }
             else
             {
-                storyboard.Completed += (param0, param1) =>
+                storyboard.Completed += (sender, e) =>
                 {
                     popup.IsOpen = false;
                 };
