@@ -128,9 +128,9 @@ namespace pritavo
                 return;
             // Keeps the previous pinch state, so the first pinch delta only arms zooming and the
             // next ones apply scale.
-            bool tmp = this._isPinch;
+            bool prePinch = this._isPinch;
             this._isPinch = e.PinchManipulation != null;
-            if (tmp && this._isPinch)
+            if (prePinch && this._isPinch)
             {
                 this._quDouQuBanManager.QuDouQuBanData.Visibility = Visibility.Collapsed;
                 this.ThumbnailGrid.Visibility = Visibility.Collapsed;

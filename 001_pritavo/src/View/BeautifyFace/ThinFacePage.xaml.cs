@@ -89,13 +89,13 @@ namespace pritavo.Views
                 return;
             }
 
-            var firstPinch = _isPinch;
+            var prePinch = _isPinch;
             _isPinch = e.PinchManipulation != null;
 
             // Only the second and later consecutive pinch deltas scale and pan; the first delta
             // that turns into a pinch just records _isPinch, so a one-finger drag that becomes a
             // pinch does not jump.
-            if (firstPinch == true && _isPinch == true)
+            if (prePinch == true && _isPinch == true)
             {
                 _thinFaceManager.ThinFaceData.Visibility = Visibility.Collapsed;
                 this.ThumbnailGrid.Visibility = Visibility.Collapsed;
