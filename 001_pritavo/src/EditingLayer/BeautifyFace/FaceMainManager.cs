@@ -180,8 +180,8 @@ namespace pritavo.EditingLayer.BeautifyFace
                 // existing display size is reused; otherwise the image is fitted to the client area.
                 if (_showBitmap == null || autoSize == false || _showBitmap.PixelWidth * _mainBitmap.PixelHeight != _showBitmap.PixelHeight * _mainBitmap.PixelWidth)
                 {
-                    double wScale = _clientSize.Width / (double)_mainBitmap.PixelWidth;
-                    double hScale = _clientSize.Height / (double)_mainBitmap.PixelHeight;
+                    double wScale = _clientSize.Width / _mainBitmap.PixelWidth;
+                    double hScale = _clientSize.Height / _mainBitmap.PixelHeight;
                     double scale = 1;
                     // The smaller of the two ratios fits the whole image, e.g. a 480x600 client
                     // area and a 960x960 image give 0.5 and 0.625, so 0.5 and 480x480.
@@ -191,8 +191,8 @@ namespace pritavo.EditingLayer.BeautifyFace
                         scale = wScale;
                     }
 
-                    changeUserControlW = (int)((double)_mainBitmap.PixelWidth * scale);
-                    changeUserControlH = (int)((double)_mainBitmap.PixelHeight * scale);
+                    changeUserControlW = (int)(_mainBitmap.PixelWidth * scale);
+                    changeUserControlH = (int)(_mainBitmap.PixelHeight * scale);
                     // Clamping guards against rounding pushing past the client area.
                     if (changeUserControlW > _clientSize.Width)
                     {
@@ -268,13 +268,13 @@ namespace pritavo.EditingLayer.BeautifyFace
             {
                 if (width > height)
                 {
-                    double scale = (double)PritavoDefine.ImageSize / (double)width;
+                    double scale = (double)PritavoDefine.ImageSize / width;
                     width = PritavoDefine.ImageSize;
                     height = (int)(height * scale);
                 }
                 else
                 {
-                    double scale = (double)PritavoDefine.ImageSize / (double)height;
+                    double scale = (double)PritavoDefine.ImageSize / height;
                     height = PritavoDefine.ImageSize;
                     width = (int)(width * scale);
                 }
@@ -320,11 +320,11 @@ namespace pritavo.EditingLayer.BeautifyFace
             }
 
             _currUndo++;
-            string ret = string.Format("UndoList/FaceMainUndo/Pritavo_face_{0}.jpg", _currUndo);
+            string undoPath = string.Format("UndoList/FaceMainUndo/Pritavo_face_{0}.jpg", _currUndo);
 
             // Quality 100 limits loss from repeated JPEG round-trips; if the save fails the
             // counters roll back, and the sum is also cut to that point.
-            if (_mainBitmap.SaveJpegToIsolated(ret, 100) == true)
+            if (_mainBitmap.SaveJpegToIsolated(undoPath, 100) == true)
             {
                 _sumUndo = _currUndo;
             }
@@ -360,7 +360,7 @@ namespace pritavo.EditingLayer.BeautifyFace
             // into that corner.
             helpPanel.RenderTransformOrigin = new Point(1, 1);
             // Any touch entering the overlay starts the closing animation.
-            helpPanel.MouseEnter += (param0, param1) =>
+            helpPanel.MouseEnter += (sender, e) =>
             {
                 OnHelpAnimation(helpPanel, popop, false);
             };
@@ -446,7 +446,7 @@ namespace pritavo.EditingLayer.BeautifyFace
             }
             else
             {
-                storyboard.Completed += (param0, param1) =>
+                storyboard.Completed += (sender, e) =>
                 {
                     popup.IsOpen = false;
                 };

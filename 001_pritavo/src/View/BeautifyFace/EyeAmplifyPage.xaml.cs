@@ -89,12 +89,12 @@ namespace pritavo.Views
 
 		private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
 		{
-			// The key is the same text as FIRSTACCESSQUERYSTRING. Once it is stored, the help
-			// overlay no longer opens by itself, and later visits show a short hint instead.
-			if (!IsolatedStorageSettings.ApplicationSettings.Contains("EyeAmplifyFirstAccessFlag"))
+			// Once the key is stored, the help overlay no longer opens by itself, and later visits
+			// show a short hint instead.
+			if (!IsolatedStorageSettings.ApplicationSettings.Contains(FIRSTACCESSQUERYSTRING))
 			{
 				this.ShowHelpPanel();
-				IsolatedStorageSettings.ApplicationSettings.Add("EyeAmplifyFirstAccessFlag", true);
+				IsolatedStorageSettings.ApplicationSettings.Add(FIRSTACCESSQUERYSTRING, true);
 			}
 			else
 			{
@@ -150,7 +150,7 @@ namespace pritavo.Views
 				while (TouchPanel.IsGestureAvailable)
 				{
 					GestureSample gestureSample = TouchPanel.ReadGesture();
-					Point tranChange = new Point((double)gestureSample.Delta.X, (double)gestureSample.Delta.Y);
+					Point tranChange = new Point(gestureSample.Delta.X, gestureSample.Delta.Y);
 					this._eyeAmplifyManager.TranslationChange(tranChange, e.PinchManipulation.Current.Center, 0.0, 0.0, 0.0, 0.0);
 				}
 				this._isScale = true;
@@ -198,8 +198,7 @@ namespace pritavo.Views
 			}
 			else if (this._isDrawing)
 			{
-				Point position = e.ManipulationOrigin;
-				position = this._eyeAmplifyManager.ShowInArea(position);
+				Point position = this._eyeAmplifyManager.ShowInArea(e.ManipulationOrigin);
 				this._eyeAmplifyManager.SetPosition(position);
 				// Touches on the image are blocked until ProcessImage ends, so a second tap cannot
 				// start a new pass while one runs. On both the success path and the error path,

@@ -94,12 +94,11 @@ namespace pritavo
 
 		private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
 		{
-			// The key matches FIRSTACCESSQUERYSTRING, so the help overlay opens by itself only on
-			// the first visit.
-			if (!IsolatedStorageSettings.ApplicationSettings.Contains("EyeLightenFirstAccessFlag"))
+			// The help overlay opens by itself only on the first visit.
+			if (!IsolatedStorageSettings.ApplicationSettings.Contains(FIRSTACCESSQUERYSTRING))
 			{
 				ShowHelpPanel();
-				IsolatedStorageSettings.ApplicationSettings.Add("EyeLightenFirstAccessFlag", true);
+				IsolatedStorageSettings.ApplicationSettings.Add(FIRSTACCESSQUERYSTRING, true);
 			}
 			else
 			{
@@ -140,7 +139,7 @@ namespace pritavo
 				while (TouchPanel.IsGestureAvailable)
 				{
 					GestureSample gestureSample = TouchPanel.ReadGesture();
-					Point tranChange = new Point((float)gestureSample.Delta.X, (float)gestureSample.Delta.Y);
+					Point tranChange = new Point(gestureSample.Delta.X, gestureSample.Delta.Y);
 					_eyeLightenManager.TranslationChange(tranChange, e.PinchManipulation.Current.Center, 0.0, 0.0, 0.0, 0.0);
 				}
 				_isScale = true;
@@ -157,8 +156,7 @@ namespace pritavo
 			{
 				// Only the origin is used, with no added translation. Each delta adds that point
 				// to the stroke.
-				Point point = e.ManipulationOrigin;
-				point = _eyeLightenManager.ShowInArea(point);
+				Point point = _eyeLightenManager.ShowInArea(e.ManipulationOrigin);
 				_eyeLightenManager.SetThumbPosition(point);
 				_eyeLightenManager.SetThumbMargin(point);
 				_eyeLightenManager.SetPosition(point);

@@ -107,7 +107,7 @@ namespace pritavo.Views
                 while (TouchPanel.IsGestureAvailable == true)
                 {
                     var g = TouchPanel.ReadGesture();
-                    Point Delta = new Point((double)g.Delta.X, (double)g.Delta.Y);
+                    Point Delta = new Point(g.Delta.X, g.Delta.Y);
                     _removeBlackEyeManager.TranslationChange(Delta, e.PinchManipulation.Current.Center);
                 }
                 // _isScale blocks painting for the rest of this manipulation, and clearing
@@ -122,8 +122,7 @@ namespace pritavo.Views
             //点画模式
             if (!_isScale)
             {
-                Point Origin = e.ManipulationOrigin;
-                Origin = _removeBlackEyeManager.ShowInArea(Origin);
+                Point Origin = _removeBlackEyeManager.ShowInArea(e.ManipulationOrigin);
                 // The same clamped point drives the magnifier content, the magnifier placement and
                 // the brush path.
                 _removeBlackEyeManager.SetThumbPosition(Origin);
