@@ -717,7 +717,7 @@ namespace pritavo
                         {
                             try
                             {
-                                lImgIndex = System.Convert.ToInt64(objSaveIndex); ;
+                                lImgIndex = System.Convert.ToInt64(objSaveIndex);
                                 lImgIndex++;
                             }
                             catch (InvalidCastException)
@@ -791,8 +791,7 @@ namespace pritavo
 
             // The isostore scheme makes the tile load the image from local storage, which is why
             // the file sits under Shared/ShellContent.
-            Uri uri2 = new Uri("isostore:/" + filePath, UriKind.Absolute);
-             List<Uri> images = new List<Uri>() { uri2 };
+            List<Uri> images = new List<Uri>() { new Uri("isostore:/" + filePath, UriKind.Absolute) };
             // A fixed packaged image goes after the saved photo in the cycle list.
             images.Add(new Uri("backgroundlarge.png",UriKind.Relative));
             CycleTileData CycleTileData = new CycleTileData()

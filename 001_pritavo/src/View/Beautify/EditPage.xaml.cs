@@ -165,8 +165,7 @@ namespace pritavo
             }
             else
             {
-                string uri = "OK";
-                uri = string.Format("/PritavoFramePage.xaml?Param1={0}", uri);
+                string uri = string.Format("/PritavoFramePage.xaml?Param1={0}", "OK");
                 NavigationService.Navigate(new Uri(uri, UriKind.Relative));
             }
         }
@@ -236,20 +235,17 @@ namespace pritavo
             this.InitialRotationFrame.Value = initialAngle;
             this.FinalRotationFrame.Value = initialAngle;
             this.Rotate.Begin();
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
             this.InitialXFrame.Value = this.flipModeX;
             this.FinalXFrame.Value = this.flipModeX;
             this.ImageFlipHorizontal.Begin();
-            Point origin1 = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin1;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
             this.InitialYFrame.Value = this.flipModeY;
             this.FinalYFrame.Value = this.flipModeY;
             this.ImageFlipVertical.Begin();
-            Point origin2 = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin2;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
         }
 
@@ -307,8 +303,7 @@ namespace pritavo
             initialAngle -= 90;
             this.Rotate.Begin();
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
 
             // isRotated is true after an odd number of quarter turns, when the image lies
@@ -355,8 +350,7 @@ namespace pritavo
             initialAngle += 90;
             this.Rotate.Begin();
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
             isRotated = !isRotated;
             rotatedAngle = (int)(initialAngle % 360);
@@ -405,8 +399,7 @@ namespace pritavo
             this.ImageFlipHorizontal.Begin();
             flipModeX = -flipModeX;
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
         }
 
         private void FlipVertical()
@@ -416,8 +409,7 @@ namespace pritavo
             this.ImageFlipVertical.Begin();
             flipModeY = -flipModeY;
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
         }
         #endregion
 
@@ -438,8 +430,7 @@ namespace pritavo
                 }
                 else
                 {
-                    string uri = "OK";
-                    uri = string.Format("/PritavoFramePage.xaml?Param1={0}", uri);
+                    string uri = string.Format("/PritavoFramePage.xaml?Param1={0}", "OK");
                     this.NavigationService.Navigate(new Uri(uri, UriKind.Relative));
                 }
             }
@@ -653,8 +644,7 @@ namespace pritavo
         //开始拖动初始化
         private void ImageClip_DragStarted(object sender, DragStartedGestureEventArgs e)
         {
-            Rect slectrect = new Rect();
-            slectrect = m_RectSlect.Rect;
+            Rect slectrect = m_RectSlect.Rect;
             Point p = e.GetPosition(GridMidCut);
 
             //定义拖动的操作类型

@@ -87,13 +87,11 @@ namespace pritavo
         //气泡数据
         void InitHuiHuaQiPaoData()
         {
-            string tempUri = string.Empty;
             // Eleven built-in templates, qipao0 to qipao10; the loop bound must match the array
             // size of QIPAOTLST_IMAGE_URIS.
             for (int i = 0; i < 11; i++)
             {
-                tempUri = string.Format("/SuCai/Words/qipao{0}", i);
-                QIPAOTLST_IMAGE_URIS[i] = tempUri;
+                QIPAOTLST_IMAGE_URIS[i] = string.Format("/SuCai/Words/qipao{0}", i);
             }
         }
 
@@ -215,8 +213,7 @@ namespace pritavo
             }
             else
             {
-                string uriStr = "OK";
-                uriStr = string.Format("/PritavoFramePage.xaml?Param1={0}", uriStr);
+                string uriStr = string.Format("/PritavoFramePage.xaml?Param1={0}", "OK");
                 this.NavigationService.Navigate(new Uri(uriStr, UriKind.Relative));
             }
         }
@@ -1269,8 +1266,7 @@ namespace pritavo
                 }
                 else
                 {
-                    string uriStr = "OK";
-                    uriStr = string.Format("/PritavoFramePage.xaml?Param1={0}", uriStr);
+                    string uriStr = string.Format("/PritavoFramePage.xaml?Param1={0}", "OK");
                     this.NavigationService.Navigate(new Uri(uriStr, UriKind.Relative));
                 }
             }
