@@ -118,7 +118,7 @@ namespace pritavo
                 BasicEdit.Instance.RectList.Clear();
                 this.ImgEditWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
                 this.ImgEditWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-                this.ImgEditWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+                this.ImgEditWnd.Source = App.mainEditor.ShowBitmap;
                 this.ImgEditWnd.Margin = new Thickness(BasicEdit.Instance.ShowBitmapLeft, BasicEdit.Instance.ShowBitmapTop, 0, 0);
                 m_imgLeft = BasicEdit.Instance.ShowBitmapLeft;
                 m_imgTop = BasicEdit.Instance.ShowBitmapTop;
@@ -127,7 +127,7 @@ namespace pritavo
 
                 this.ImgRotateWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
                 this.ImgRotateWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-                this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+                this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap;
                 this.ImgRotateWnd.RenderTransformOrigin = new Point(0.5, 0.5);
 
                 this.MidRotateTransformation.TranslateX = BasicEdit.Instance.ShowBitmapLeft;
@@ -1054,7 +1054,7 @@ namespace pritavo
         {
             this.ImgEditWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
             this.ImgEditWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap;
             this.ImgEditWnd.Margin = new Thickness(BasicEdit.Instance.ShowBitmapLeft, BasicEdit.Instance.ShowBitmapTop, 0, 0);
             m_imgLeft = BasicEdit.Instance.ShowBitmapLeft;
             m_imgTop = BasicEdit.Instance.ShowBitmapTop;
@@ -1164,7 +1164,7 @@ namespace pritavo
             // A rotation or flip is pushed into the shared bitmap before the crop view reloads it.
             // RotateStoryInit then resets the preview transform so the change is not shown twice.
             // Four left turns give -360 % 360 = 0, which counts as no turn.
-            if (((int)Math.Abs(rotatedAngle)) % 360 != 0 || flipModeX == -1 || flipModeY == -1)
+            if (Math.Abs(rotatedAngle) % 360 != 0 || flipModeX == -1 || flipModeY == -1)
             {
                 BasicEdit.Instance.ShowBitmapApplyRotate(rotatedAngle, isRotated, flipModeX, flipModeY);
                 RotateStoryInit();
@@ -1187,7 +1187,7 @@ namespace pritavo
             BasicEdit.Instance.ClientSize = new Size(this.GridMidCut.ActualWidth, this.GridMidCut.ActualHeight);
             this.ImgEditWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
             this.ImgEditWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap;
             this.ImgEditWnd.Margin = new Thickness(BasicEdit.Instance.ShowBitmapLeft, BasicEdit.Instance.ShowBitmapTop, 0, 0);
             m_imgLeft = BasicEdit.Instance.ShowBitmapLeft;
             m_imgTop = BasicEdit.Instance.ShowBitmapTop;
@@ -1236,7 +1236,7 @@ namespace pritavo
             BasicEdit.Instance.ClientSize = new Size(this.GrdImage.ActualWidth, this.GrdImage.ActualHeight);
             this.ImgRotateWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
             this.ImgRotateWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-            this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+            this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap;
             this.MidRotateTransformation.TranslateX = BasicEdit.Instance.ShowBitmapLeft;
             this.MidRotateTransformation.TranslateY = BasicEdit.Instance.ShowBitmapTop;
         }
