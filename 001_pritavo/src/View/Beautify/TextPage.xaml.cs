@@ -767,8 +767,8 @@ namespace pritavo
             this.ShowWordsBlock.Visibility = System.Windows.Visibility.Visible;
 
             //拉伸范围限制
-            double scaleM = 650.0 / Math.Max(1, this.ShowWordsBlock.ActualWidth);
-            double scaleH = 650.0 / Math.Max(1, this.ShowWordsBlock.ActualHeight);
+            double scaleM = MAXSCALECONTROLWIDTH / Math.Max(1, this.ShowWordsBlock.ActualWidth);
+            double scaleH = MAXSCALECONTROLHEIGHT / Math.Max(1, this.ShowWordsBlock.ActualHeight);
             this.MaxScale = scaleM;
             if (MaxScale > scaleH)
             {
