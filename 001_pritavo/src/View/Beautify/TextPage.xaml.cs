@@ -367,151 +367,127 @@ namespace pritavo
             this.BubbleCompositeTransform.ScaleX = 1;
             this.BubbleCompositeTransform.ScaleY = 1;
            
+            // Size of the template's text area on screen. A WordsRect 200 wide at scale 0.6 gives
+            // 120.
+            double width = _csBubble.WordsRect.Width * scale;
+            double height = _csBubble.WordsRect.Height * scale;
+            if (beenNew)
             {
+                // Layout starts at font size 22, and the untouched input text is used, not the
+                // hard-wrapped _Words, because it is wrapped again here to the bubble's width.
+                this.ShowWordsBlock.FontSize = 22;
+                this.ShowWordsBlock.Text = tempSaveInputText;
+                this.ShowWordsBlock.TextAlignment = TextAlignment.Center;
+
+                int chars = this.ShowWordsBlock.Text.Length;
+                int aw = (int)this.ShowWordsBlock.ActualWidth;
+                double fs = 1;
+                CSBubble.Recycle(width, height, aw, 1, chars, this.ShowWordsBlock.ActualHeight, ref fs);
+                TextBlock temp = new TextBlock();
+                temp.FontFamily = this.ShowWordsBlock.FontFamily;
+                temp.Text = "";
+                temp.FontSize = this.ShowWordsBlock.FontSize;
+                // Measures the text one character at a time and inserts a newline once the running
+                // line is wider than the bubble's text area. chars grows because the inserted break
+                // lengthens the string.
+                for (int i = 0; i < chars; i++)
                 {
+                    temp.Text += this.ShowWordsBlock.Text[i];
+                    if (temp.ActualWidth > width)
                     {
-                        {
-                            {
-                                {
-                                    {
-
-
-                                        // Size of the template's text area on screen. A WordsRect
-                                        // 200 wide at scale 0.6 gives 120.
-                                        double width = _csBubble.WordsRect.Width * scale;
-                                        double height = _csBubble.WordsRect.Height * scale;
-                                        if (beenNew)
-                                        {
-                                            // Layout starts at font size 22, and the untouched
-                                            // input text is used, not the hard-wrapped _Words,
-                                            // because it is wrapped again here to the bubble's
-                                            // width.
-                                            this.ShowWordsBlock.FontSize = 22;
-                                            this.ShowWordsBlock.Text = tempSaveInputText;
-                                            this.ShowWordsBlock.TextAlignment = TextAlignment.Center;
-
-                                            int chars = this.ShowWordsBlock.Text.Length;
-                                            int aw = (int)this.ShowWordsBlock.ActualWidth;
-                                            double fs = 1;
-                                            CSBubble.Recycle(width, height, aw, 1, chars, this.ShowWordsBlock.ActualHeight, ref fs);
-                                            TextBlock temp = new TextBlock();
-                                            temp.FontFamily = this.ShowWordsBlock.FontFamily;
-                                            temp.Text = "";
-                                            temp.FontSize = this.ShowWordsBlock.FontSize;
-                                            // Measures the text one character at a time and
-                                            // inserts a newline once the running line is wider
-                                            // than the bubble's text area. chars grows because the
-                                            // inserted break lengthens the string.
-                                            for (int i = 0; i < chars; i++)
-                                            {
-                                                temp.Text += this.ShowWordsBlock.Text[i];
-                                                if (temp.ActualWidth > width)
-                                                {
-                                                    this.ShowWordsBlock.Text = this.ShowWordsBlock.Text.Insert(i, "\n");
-                                                    chars++;
-                                                    temp.Text = "";
-                                                }
-                                            }
-                                        }
-
-                                        // Picks the smaller of the two fits so the text fills the
-                                        // area on one axis without overflowing the other. A 120x80
-                                        // area with 240x40 text gives min(0.5, 2) = 0.5.
-                                        double scaleX = width / Math.Max(1, this.ShowWordsBlock.ActualWidth);
-                                        double scaleY = height / Math.Max(1, this.ShowWordsBlock.ActualHeight);
-                                        if (scaleX > scaleY) scaleX = scaleY;
-                                        this.ShowWordsBlock.FontSize = Math.Max(1, this.ShowWordsBlock.FontSize * scaleX);
-                                        // Centres the text block inside WordsRect. WordsRect.X 50
-                                        // at scale 0.6, an area 120 wide and text 100 wide give 30
-                                        // + 10 = 40.
-                                        double offsetX = _csBubble.WordsRect.X * scale + (width - this.ShowWordsBlock.ActualWidth) * 0.5;
-                                        double offsetY = _csBubble.WordsRect.Y * scale + (height - this.ShowWordsBlock.ActualHeight) * 0.5;
-
-
-                                        this.BubbleCompositeTransform.CenterX = this.BubbleImage.Width / 2.0;
-                                        this.BubbleCompositeTransform.CenterY = this.BubbleImage.Height / 2.0;
-                                        // The bubble is centred on wordsMidPoint, which plain text
-                                        // and bubble both share as their centre.
-                                        this.BubbleCompositeTransform.TranslateX = wordsMidPoint.X - this.BubbleCompositeTransform.CenterX;
-                                        this.BubbleCompositeTransform.TranslateY = wordsMidPoint.Y - this.BubbleCompositeTransform.CenterY;
-                                        this.BubbleCompositeTransform.Rotation = this.WordsCompositeTranform.Rotation;
-                                        // The resize handle sits on the bubble's bottom-right
-                                        // corner, turned with the bubble about its centre; rotate
-                                        // keeps that corner's base angle so drags on the handle
-                                        // measure rotation relative to it.
-                                        Point offsetBubbleWordsPt = new Point(wordsMidPoint.X + this.BubbleCompositeTransform.CenterX, wordsMidPoint.Y + this.BubbleCompositeTransform.CenterY);
-                                        rotate = MathUtils.MouseRotate(wordsMidPoint, offsetBubbleWordsPt);
-                                        CDSP.PtChangeByRotate(ref offsetBubbleWordsPt, wordsMidPoint.X, wordsMidPoint.Y, this.BubbleCompositeTransform.Rotation);
-                                        this.WordTipCompositeTransform.TranslateX = offsetBubbleWordsPt.X;
-                                        this.WordTipCompositeTransform.TranslateY = offsetBubbleWordsPt.Y;
-                                        this.WordTipCompositeTransform.CenterX = this.TipShowFlag.ActualWidth / 2;
-                                        this.WordTipCompositeTransform.CenterY = this.TipShowFlag.ActualHeight / 2;
-                                        this.BubbleCompositeTransform.Rotation = this.WordsCompositeTranform.Rotation;
-                                        // draggedBubble not being null marks bubble mode; the
-                                        // colour, bold and apply paths all check it.
-                                        this.draggedBubble = this.BubbleImage.RenderTransform as CompositeTransform;
-                                        Image bubbleBackImage = new Image()
-                                        {
-                                            Width = this.BubbleImage.Width,
-                                            Height = this.BubbleImage.Height,
-                                            Source = _csBubble.BubbleImage
-                                        };
-                                        Canvas gridTemp = new Canvas()
-                                        {
-                                            Width = this.BubbleImage.Width,
-                                            Height = this.BubbleImage.Height,
-                                        };
-                                        gridTemp.Children.Add(bubbleBackImage);
-                                        TextBlock tempText = new TextBlock();
-                                        tempText.Text = this.ShowWordsBlock.Text;
-                                        tempText.FontSize = this.ShowWordsBlock.FontSize;
-                                        tempText.FontFamily = this.ShowWordsBlock.FontFamily;
-                                        tempText.TextAlignment = TextAlignment.Center;
-                                        tempText.Foreground = this.ShowWordsBlock.Foreground;
-                                        tempText.FontWeight = this.ShowWordsBlock.FontWeight;
-                                        this.ColorShowBorder.Background = ShowWordsBlock.Foreground;
-                                        Canvas.SetLeft(tempText, offsetX);
-                                        Canvas.SetTop(tempText, offsetY);
-                                        if (shadowFlag)
-                                        {
-                                            TextBlock shadowText = WordsShadow(tempText);
-                                            Canvas.SetLeft(shadowText, offsetX + 2);
-                                            Canvas.SetTop(shadowText, offsetY + 2);
-                                            gridTemp.Children.Add(shadowText);
-                                        }
-                                        gridTemp.Children.Add(tempText);
-                                        // The background and text are rendered into one bitmap, so
-                                        // any later change to the text, colour or weight needs
-                                        // this method run again.
-                                        BubbleImage.Source = new WriteableBitmap(gridTemp, null);
-                                        //save memory;
-                                        bubbleBackImage.Source = null;
-                                        bubbleBackImage = null;
-                                        tempText = null;
-                                        gridTemp = null;
-                                        GC.Collect();
-                                        this.draggedControlWords = null;
-                                        // In bubble mode the loose text block is hidden and
-                                        // draggedControlWords is cleared, so only the bubble
-                                        // answers gestures.
-                                        this.ShowWordsBlock.Visibility = System.Windows.Visibility.Collapsed;
-                                        this.BubbleImage.Visibility = System.Windows.Visibility.Visible;
-                                        UpdateWordsShadow();
-                                        // A bubble may not be scaled past the 480x800 page size. A
-                                        // 240x180 bubble gives min(2, 4.44) = 2.
-                                        double scaleM = 480.0 / Math.Max(1, this.BubbleImage.Width);
-                                        double scaleH = 800.0 / Math.Max(1, this.BubbleImage.Height);
-                                        this.MaxScale = scaleM;
-                                        if (MaxScale > scaleH)
-                                        {
-                                            MaxScale = scaleH;
-                                        }
-                                    }
-                                }
-                            }
-                        }
+                        this.ShowWordsBlock.Text = this.ShowWordsBlock.Text.Insert(i, "\n");
+                        chars++;
+                        temp.Text = "";
                     }
                 }
+            }
+
+            // Picks the smaller of the two fits so the text fills the area on one axis without
+            // overflowing the other. A 120x80 area with 240x40 text gives min(0.5, 2) = 0.5.
+            double scaleX = width / Math.Max(1, this.ShowWordsBlock.ActualWidth);
+            double scaleY = height / Math.Max(1, this.ShowWordsBlock.ActualHeight);
+            if (scaleX > scaleY) scaleX = scaleY;
+            this.ShowWordsBlock.FontSize = Math.Max(1, this.ShowWordsBlock.FontSize * scaleX);
+            // Centres the text block inside WordsRect. WordsRect.X 50 at scale 0.6, an area 120
+            // wide and text 100 wide give 30 + 10 = 40.
+            double offsetX = _csBubble.WordsRect.X * scale + (width - this.ShowWordsBlock.ActualWidth) * 0.5;
+            double offsetY = _csBubble.WordsRect.Y * scale + (height - this.ShowWordsBlock.ActualHeight) * 0.5;
+
+
+            this.BubbleCompositeTransform.CenterX = this.BubbleImage.Width / 2.0;
+            this.BubbleCompositeTransform.CenterY = this.BubbleImage.Height / 2.0;
+            // The bubble is centred on wordsMidPoint, which plain text and bubble both share as
+            // their centre.
+            this.BubbleCompositeTransform.TranslateX = wordsMidPoint.X - this.BubbleCompositeTransform.CenterX;
+            this.BubbleCompositeTransform.TranslateY = wordsMidPoint.Y - this.BubbleCompositeTransform.CenterY;
+            this.BubbleCompositeTransform.Rotation = this.WordsCompositeTranform.Rotation;
+            // The resize handle sits on the bubble's bottom-right corner, turned with the bubble
+            // about its centre; rotate keeps that corner's base angle so drags on the handle
+            // measure rotation relative to it.
+            Point offsetBubbleWordsPt = new Point(wordsMidPoint.X + this.BubbleCompositeTransform.CenterX, wordsMidPoint.Y + this.BubbleCompositeTransform.CenterY);
+            rotate = MathUtils.MouseRotate(wordsMidPoint, offsetBubbleWordsPt);
+            CDSP.PtChangeByRotate(ref offsetBubbleWordsPt, wordsMidPoint.X, wordsMidPoint.Y, this.BubbleCompositeTransform.Rotation);
+            this.WordTipCompositeTransform.TranslateX = offsetBubbleWordsPt.X;
+            this.WordTipCompositeTransform.TranslateY = offsetBubbleWordsPt.Y;
+            this.WordTipCompositeTransform.CenterX = this.TipShowFlag.ActualWidth / 2;
+            this.WordTipCompositeTransform.CenterY = this.TipShowFlag.ActualHeight / 2;
+            this.BubbleCompositeTransform.Rotation = this.WordsCompositeTranform.Rotation;
+            // draggedBubble not being null marks bubble mode; the colour, bold and apply paths all
+            // check it.
+            this.draggedBubble = this.BubbleImage.RenderTransform as CompositeTransform;
+            Image bubbleBackImage = new Image()
+            {
+                Width = this.BubbleImage.Width,
+                Height = this.BubbleImage.Height,
+                Source = _csBubble.BubbleImage
+            };
+            Canvas gridTemp = new Canvas()
+            {
+                Width = this.BubbleImage.Width,
+                Height = this.BubbleImage.Height,
+            };
+            gridTemp.Children.Add(bubbleBackImage);
+            TextBlock tempText = new TextBlock();
+            tempText.Text = this.ShowWordsBlock.Text;
+            tempText.FontSize = this.ShowWordsBlock.FontSize;
+            tempText.FontFamily = this.ShowWordsBlock.FontFamily;
+            tempText.TextAlignment = TextAlignment.Center;
+            tempText.Foreground = this.ShowWordsBlock.Foreground;
+            tempText.FontWeight = this.ShowWordsBlock.FontWeight;
+            this.ColorShowBorder.Background = ShowWordsBlock.Foreground;
+            Canvas.SetLeft(tempText, offsetX);
+            Canvas.SetTop(tempText, offsetY);
+            if (shadowFlag)
+            {
+                TextBlock shadowText = WordsShadow(tempText);
+                Canvas.SetLeft(shadowText, offsetX + 2);
+                Canvas.SetTop(shadowText, offsetY + 2);
+                gridTemp.Children.Add(shadowText);
+            }
+            gridTemp.Children.Add(tempText);
+            // The background and text are rendered into one bitmap, so any later change to the
+            // text, colour or weight needs this method run again.
+            BubbleImage.Source = new WriteableBitmap(gridTemp, null);
+            //save memory;
+            bubbleBackImage.Source = null;
+            bubbleBackImage = null;
+            tempText = null;
+            gridTemp = null;
+            GC.Collect();
+            this.draggedControlWords = null;
+            // In bubble mode the loose text block is hidden and draggedControlWords is cleared, so
+            // only the bubble answers gestures.
+            this.ShowWordsBlock.Visibility = System.Windows.Visibility.Collapsed;
+            this.BubbleImage.Visibility = System.Windows.Visibility.Visible;
+            UpdateWordsShadow();
+            // A bubble may not be scaled past the 480x800 page size. A 240x180 bubble gives min(2,
+            // 4.44) = 2.
+            double scaleM = 480.0 / Math.Max(1, this.BubbleImage.Width);
+            double scaleH = 800.0 / Math.Max(1, this.BubbleImage.Height);
+            this.MaxScale = scaleM;
+            if (MaxScale > scaleH)
+            {
+                MaxScale = scaleH;
             }
         }
         /// <summary>
@@ -621,87 +597,62 @@ namespace pritavo
             else
             {
 
+                // Plain text is only burned in when a text block is active; with no text nothing is
+                // drawn.
+                if (this.draggedControlWords != null)
                 {
+                    //可见区域与实际分辨率的缩放值
+                    double scale = App.mainEditor.MainBitmap.PixelWidth / this.ImgWordWnd.Width;
+                    //将文字储存在一个TextBlock中
+                    TextBlock tempText = new TextBlock();
+                    tempText.Text = this.ShowWordsBlock.Text;
+                    tempText.FontSize = this.ShowWordsBlock.FontSize;
+                    tempText.FontFamily = this.ShowWordsBlock.FontFamily;
+                    tempText.TextAlignment = this.ShowWordsBlock.TextAlignment;
+                    tempText.Foreground = this.ShowWordsBlock.Foreground;
+                    tempText.FontWeight = this.ShowWordsBlock.FontWeight;
+                    CompositeTransform transf = new CompositeTransform();
+
+                    // The new transform still has scale 1 here, and the text block is not in the
+                    // tree, so both values are taken before the real scale is set.
+                    double width = tempText.ActualWidth * transf.ScaleX;
+                    double height = tempText.ActualHeight * transf.ScaleY;
+                    tempText.RenderTransform = transf;
+                    //计算
+                    Point wordTemp = this.ImgWordWnd.TransformToVisual(GridMidImage).Transform(new Point(0, 0));//偏移
+                    transf.CenterX = width / 2;
+                    transf.CenterY = height / 2;
+                    transf.ScaleX = this.WordsCompositeTranform.ScaleX * scale;
+                    transf.ScaleY = this.WordsCompositeTranform.ScaleY * scale;
+                    // The on-screen transform turns about the block's centre, so the scale's growth
+                    // around it, (ScaleX - 1) * width / 2, is taken off, the rest is multiplied by
+                    // scale, and the growth at the new total scale is added back.
+                    transf.TranslateX = (this.WordsCompositeTranform.TranslateX - wordTemp.X - (this.WordsCompositeTranform.ScaleX - 1) * this.ShowWordsBlock.ActualWidth * 0.5) * scale + (scale * this.WordsCompositeTranform.ScaleX - 1) * ShowWordsBlock.ActualWidth * 0.5;
+                    transf.TranslateY = (this.WordsCompositeTranform.TranslateY - wordTemp.Y - (this.WordsCompositeTranform.ScaleY - 1) * this.ShowWordsBlock.ActualHeight * 0.5) * scale + (scale * this.WordsCompositeTranform.ScaleY - 1) * ShowWordsBlock.ActualHeight * 0.5;
+                    transf.Rotation = this.WordsCompositeTranform.Rotation;
+                    // The text is drawn straight onto MainBitmap, and Invalidate is needed before
+                    // its new pixels show.
+                    WriteableBitmap textBitmap = App.mainEditor.MainBitmap;
+                    if (shadowFlag)
                     {
+                        CompositeTransform shadowTransf = new CompositeTransform()
                         {
-                            {
-                                {
-                                    {
-                                        {
-                                            {
-                                                {
-                                                    {
-                                                        {
-                                                            // Plain text is only burned in when a text block is
-                                                            // active; with no text nothing is drawn.
-                                                            if (this.draggedControlWords != null)
-                                                            {
-                                                                //可见区域与实际分辨率的缩放值
-                                                                double scale = App.mainEditor.MainBitmap.PixelWidth / this.ImgWordWnd.Width;
-                                                                //将文字储存在一个TextBlock中
-                                                                TextBlock tempText = new TextBlock();
-                                                                tempText.Text = this.ShowWordsBlock.Text;
-                                                                tempText.FontSize = this.ShowWordsBlock.FontSize;
-                                                                tempText.FontFamily = this.ShowWordsBlock.FontFamily;
-                                                                tempText.TextAlignment = this.ShowWordsBlock.TextAlignment;
-                                                                tempText.Foreground = this.ShowWordsBlock.Foreground;
-                                                                tempText.FontWeight = this.ShowWordsBlock.FontWeight;
-                                                                CompositeTransform transf = new CompositeTransform();
-
-                                                                // The new transform still has scale 1 here, and the
-                                                                // text block is not in the tree, so both values are
-                                                                // taken before the real scale is set.
-                                                                double width = tempText.ActualWidth * transf.ScaleX;
-                                                                double height = tempText.ActualHeight * transf.ScaleY;
-                                                                tempText.RenderTransform = transf;
-                                                                //计算
-                                                                Point wordTemp = this.ImgWordWnd.TransformToVisual(GridMidImage).Transform(new Point(0, 0));//偏移
-                                                                transf.CenterX = width / 2;
-                                                                transf.CenterY = height / 2;
-                                                                transf.ScaleX = this.WordsCompositeTranform.ScaleX * scale;
-                                                                transf.ScaleY = this.WordsCompositeTranform.ScaleY * scale;
-                                                                // The on-screen transform turns about the block's
-                                                                // centre, so the scale's growth around it, (ScaleX -
-                                                                // 1) * width / 2, is taken off, the rest is
-                                                                // multiplied by scale, and the growth at the new
-                                                                // total scale is added back.
-                                                                transf.TranslateX = (this.WordsCompositeTranform.TranslateX - wordTemp.X - (this.WordsCompositeTranform.ScaleX - 1) * this.ShowWordsBlock.ActualWidth * 0.5) * scale + (scale * this.WordsCompositeTranform.ScaleX - 1) * ShowWordsBlock.ActualWidth * 0.5;
-                                                                transf.TranslateY = (this.WordsCompositeTranform.TranslateY - wordTemp.Y - (this.WordsCompositeTranform.ScaleY - 1) * this.ShowWordsBlock.ActualHeight * 0.5) * scale + (scale * this.WordsCompositeTranform.ScaleY - 1) * ShowWordsBlock.ActualHeight * 0.5;
-                                                                transf.Rotation = this.WordsCompositeTranform.Rotation;
-                                                                // The text is drawn straight onto MainBitmap, and
-                                                                // Invalidate is needed before its new pixels show.
-                                                                WriteableBitmap textBitmap = App.mainEditor.MainBitmap;
-                                                                if (shadowFlag)
-                                                                {
-                                                                    CompositeTransform shadowTransf = new CompositeTransform()
-                                                                    {
-                                                                        CenterX = transf.CenterX,
-                                                                        CenterY = transf.CenterY,
-                                                                        ScaleX = transf.ScaleX,
-                                                                        ScaleY = transf.ScaleY,
-                                                                        Rotation = transf.Rotation,
-                                                                        TranslateX = transf.TranslateX + 2 * scale,
-                                                                        TranslateY = transf.TranslateY + 2 * scale
-                                                                    };
-                                                                    textBitmap.Render(WordsShadow(tempText), shadowTransf);
-                                                                }
-                                                                textBitmap.Render(tempText, transf);
-                                                                textBitmap.Invalidate();
-
-                                                                App.mainEditor.SetMainBitmap(textBitmap, false);
-                                                                PritavoDefine.IsRecentlyChanged = true;
-                                                                PritavoDefine.IsSaved = false;
-                                                            }
-                                                        }
-                                                    }
-                                                }
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                        }
+                            CenterX = transf.CenterX,
+                            CenterY = transf.CenterY,
+                            ScaleX = transf.ScaleX,
+                            ScaleY = transf.ScaleY,
+                            Rotation = transf.Rotation,
+                            TranslateX = transf.TranslateX + 2 * scale,
+                            TranslateY = transf.TranslateY + 2 * scale
+                        };
+                        textBitmap.Render(WordsShadow(tempText), shadowTransf);
                     }
+                    textBitmap.Render(tempText, transf);
+                    textBitmap.Invalidate();
+
+                    App.mainEditor.SetMainBitmap(textBitmap, false);
+                    PritavoDefine.IsRecentlyChanged = true;
+                    PritavoDefine.IsSaved = false;
                 }
             }
         }
