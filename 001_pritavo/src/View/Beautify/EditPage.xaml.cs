@@ -263,29 +263,29 @@ namespace pritavo
             // image lies sideways. With width 480 and height 600 it is 0.8. From upright the scale
             // goes 1 → 0.8, and the next quarter turn divides it back, 0.8 → 1. When the factor is
             // 1 or more the image fits either way, so the scale is kept.
-            double cc = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
-            if (cc < 1 && Math.Abs(this.initialAngle) % 180 == 0)
+            double fitScale = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
+            if (fitScale < 1 && Math.Abs(this.initialAngle) % 180 == 0)
             {
                 // In the XAML, the rotateX* frames drive ScaleY and the rotateY* frames drive
                 // ScaleX. Both get the same positive factor, so the swap has no effect and any
                 // flip sign held in FinalXFrame or FinalYFrame survives.
                 this.rotateXBegin.Value = this.FinalXFrame.Value;
-                this.rotateXEnd.Value = this.FinalXFrame.Value * cc;
-                this.FinalXFrame.Value *= cc;
+                this.rotateXEnd.Value = this.FinalXFrame.Value * fitScale;
+                this.FinalXFrame.Value *= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value * cc;
-                this.FinalYFrame.Value *= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value * fitScale;
+                this.FinalYFrame.Value *= fitScale;
             }
-            else if (cc < 1)
+            else if (fitScale < 1)
             {
                 this.rotateXBegin.Value = this.FinalXFrame.Value;
-                this.rotateXEnd.Value = this.FinalXFrame.Value / cc;
-                this.FinalXFrame.Value /= cc;
+                this.rotateXEnd.Value = this.FinalXFrame.Value / fitScale;
+                this.FinalXFrame.Value /= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value / cc;
-                this.FinalYFrame.Value /= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value / fitScale;
+                this.FinalYFrame.Value /= fitScale;
             }
             else
             {
@@ -315,26 +315,26 @@ namespace pritavo
 
         private void BtnRotateRight_Click(object sender, RoutedEventArgs e)
         {
-            double cc = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
-            if (cc < 1 && Math.Abs(this.initialAngle) % 180 == 0)
+            double fitScale = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
+            if (fitScale < 1 && Math.Abs(this.initialAngle) % 180 == 0)
             {
                 rotateXBegin.Value = this.FinalXFrame.Value;
-                rotateXEnd.Value = this.FinalXFrame.Value * cc;
-                this.FinalXFrame.Value *= cc;
+                rotateXEnd.Value = this.FinalXFrame.Value * fitScale;
+                this.FinalXFrame.Value *= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value * cc;
-                this.FinalYFrame.Value *= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value * fitScale;
+                this.FinalYFrame.Value *= fitScale;
             }
-            else if (cc < 1)
+            else if (fitScale < 1)
             {
                 this.rotateXBegin.Value = this.FinalXFrame.Value;
-                this.rotateXEnd.Value = this.FinalXFrame.Value / cc;
-                this.FinalXFrame.Value /= cc;
+                this.rotateXEnd.Value = this.FinalXFrame.Value / fitScale;
+                this.FinalXFrame.Value /= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value / cc;
-                this.FinalYFrame.Value /= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value / fitScale;
+                this.FinalYFrame.Value /= fitScale;
             }
             else
             {

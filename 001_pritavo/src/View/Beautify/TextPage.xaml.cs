@@ -848,11 +848,11 @@ namespace pritavo
                     // Scale is the handle's distance from the centre over the half diagonal. A
                     // 240x180 bubble has half diagonal 150, so a handle 300 away gives 2. Halves
                     // are kept at least 1 to avoid dividing by zero.
-                    double newBh = Math.Sqrt((x * x + y * y) / (bh * bh + bw * bw));
-                    if (newBh > this.MaxScale)
-                        newBh = this.MaxScale;
-                    this.BubbleCompositeTransform.ScaleX = newBh;
-                    this.BubbleCompositeTransform.ScaleY = newBh;
+                    double newScale = Math.Sqrt((x * x + y * y) / (bh * bh + bw * bw));
+                    if (newScale > this.MaxScale)
+                        newScale = this.MaxScale;
+                    this.BubbleCompositeTransform.ScaleX = newScale;
+                    this.BubbleCompositeTransform.ScaleY = newScale;
                     this.BubbleCompositeTransform.Rotation = pRotate;
                     this.WordsCompositeTranform.Rotation = pRotate;
                     return;
