@@ -118,7 +118,7 @@ namespace pritavo
                 BasicEdit.Instance.RectList.Clear();
                 this.ImgEditWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
                 this.ImgEditWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-                this.ImgEditWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+                this.ImgEditWnd.Source = App.mainEditor.ShowBitmap;
                 this.ImgEditWnd.Margin = new Thickness(BasicEdit.Instance.ShowBitmapLeft, BasicEdit.Instance.ShowBitmapTop, 0, 0);
                 m_imgLeft = BasicEdit.Instance.ShowBitmapLeft;
                 m_imgTop = BasicEdit.Instance.ShowBitmapTop;
@@ -127,7 +127,7 @@ namespace pritavo
 
                 this.ImgRotateWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
                 this.ImgRotateWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-                this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+                this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap;
                 this.ImgRotateWnd.RenderTransformOrigin = new Point(0.5, 0.5);
 
                 this.MidRotateTransformation.TranslateX = BasicEdit.Instance.ShowBitmapLeft;
@@ -165,8 +165,7 @@ namespace pritavo
             }
             else
             {
-                string uri = "OK";
-                uri = string.Format("/PritavoFramePage.xaml?Param1={0}", uri);
+                string uri = string.Format("/PritavoFramePage.xaml?Param1={0}", "OK");
                 NavigationService.Navigate(new Uri(uri, UriKind.Relative));
             }
         }
@@ -236,20 +235,17 @@ namespace pritavo
             this.InitialRotationFrame.Value = initialAngle;
             this.FinalRotationFrame.Value = initialAngle;
             this.Rotate.Begin();
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
             this.InitialXFrame.Value = this.flipModeX;
             this.FinalXFrame.Value = this.flipModeX;
             this.ImageFlipHorizontal.Begin();
-            Point origin1 = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin1;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
             this.InitialYFrame.Value = this.flipModeY;
             this.FinalYFrame.Value = this.flipModeY;
             this.ImageFlipVertical.Begin();
-            Point origin2 = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin2;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
         }
 
@@ -267,29 +263,29 @@ namespace pritavo
             // image lies sideways. With width 480 and height 600 it is 0.8. From upright the scale
             // goes 1 → 0.8, and the next quarter turn divides it back, 0.8 → 1. When the factor is
             // 1 or more the image fits either way, so the scale is kept.
-            double cc = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
-            if (cc < 1 && Math.Abs(this.initialAngle) % 180 == 0)
+            double fitScale = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
+            if (fitScale < 1 && Math.Abs(this.initialAngle) % 180 == 0)
             {
                 // In the XAML, the rotateX* frames drive ScaleY and the rotateY* frames drive
                 // ScaleX. Both get the same positive factor, so the swap has no effect and any
                 // flip sign held in FinalXFrame or FinalYFrame survives.
                 this.rotateXBegin.Value = this.FinalXFrame.Value;
-                this.rotateXEnd.Value = this.FinalXFrame.Value * cc;
-                this.FinalXFrame.Value *= cc;
+                this.rotateXEnd.Value = this.FinalXFrame.Value * fitScale;
+                this.FinalXFrame.Value *= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value * cc;
-                this.FinalYFrame.Value *= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value * fitScale;
+                this.FinalYFrame.Value *= fitScale;
             }
-            else if (cc < 1)
+            else if (fitScale < 1)
             {
                 this.rotateXBegin.Value = this.FinalXFrame.Value;
-                this.rotateXEnd.Value = this.FinalXFrame.Value / cc;
-                this.FinalXFrame.Value /= cc;
+                this.rotateXEnd.Value = this.FinalXFrame.Value / fitScale;
+                this.FinalXFrame.Value /= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value / cc;
-                this.FinalYFrame.Value /= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value / fitScale;
+                this.FinalYFrame.Value /= fitScale;
             }
             else
             {
@@ -307,8 +303,7 @@ namespace pritavo
             initialAngle -= 90;
             this.Rotate.Begin();
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
 
             // isRotated is true after an odd number of quarter turns, when the image lies
@@ -320,26 +315,26 @@ namespace pritavo
 
         private void BtnRotateRight_Click(object sender, RoutedEventArgs e)
         {
-            double cc = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
-            if (cc < 1 && Math.Abs(this.initialAngle) % 180 == 0)
+            double fitScale = BasicEdit.Instance.ClientSize.Width / App.mainEditor.ShowBitmap.PixelHeight;
+            if (fitScale < 1 && Math.Abs(this.initialAngle) % 180 == 0)
             {
                 rotateXBegin.Value = this.FinalXFrame.Value;
-                rotateXEnd.Value = this.FinalXFrame.Value * cc;
-                this.FinalXFrame.Value *= cc;
+                rotateXEnd.Value = this.FinalXFrame.Value * fitScale;
+                this.FinalXFrame.Value *= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value * cc;
-                this.FinalYFrame.Value *= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value * fitScale;
+                this.FinalYFrame.Value *= fitScale;
             }
-            else if (cc < 1)
+            else if (fitScale < 1)
             {
                 this.rotateXBegin.Value = this.FinalXFrame.Value;
-                this.rotateXEnd.Value = this.FinalXFrame.Value / cc;
-                this.FinalXFrame.Value /= cc;
+                this.rotateXEnd.Value = this.FinalXFrame.Value / fitScale;
+                this.FinalXFrame.Value /= fitScale;
 
                 this.rotateYBegin.Value = this.FinalYFrame.Value;
-                this.rotateYEnd.Value = this.FinalYFrame.Value / cc;
-                this.FinalYFrame.Value /= cc;
+                this.rotateYEnd.Value = this.FinalYFrame.Value / fitScale;
+                this.FinalYFrame.Value /= fitScale;
             }
             else
             {
@@ -355,8 +350,7 @@ namespace pritavo
             initialAngle += 90;
             this.Rotate.Begin();
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
 
             isRotated = !isRotated;
             rotatedAngle = (int)(initialAngle % 360);
@@ -405,8 +399,7 @@ namespace pritavo
             this.ImageFlipHorizontal.Begin();
             flipModeX = -flipModeX;
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
         }
 
         private void FlipVertical()
@@ -416,8 +409,7 @@ namespace pritavo
             this.ImageFlipVertical.Begin();
             flipModeY = -flipModeY;
 
-            Point origin = new Point(-1, -1);
-            GrdMidRotate.RenderTransformOrigin = origin;
+            GrdMidRotate.RenderTransformOrigin = new Point(-1, -1);
         }
         #endregion
 
@@ -438,8 +430,7 @@ namespace pritavo
                 }
                 else
                 {
-                    string uri = "OK";
-                    uri = string.Format("/PritavoFramePage.xaml?Param1={0}", uri);
+                    string uri = string.Format("/PritavoFramePage.xaml?Param1={0}", "OK");
                     this.NavigationService.Navigate(new Uri(uri, UriKind.Relative));
                 }
             }
@@ -653,8 +644,7 @@ namespace pritavo
         //开始拖动初始化
         private void ImageClip_DragStarted(object sender, DragStartedGestureEventArgs e)
         {
-            Rect slectrect = new Rect();
-            slectrect = m_RectSlect.Rect;
+            Rect slectrect = m_RectSlect.Rect;
             Point p = e.GetPosition(GridMidCut);
 
             //定义拖动的操作类型
@@ -1064,7 +1054,7 @@ namespace pritavo
         {
             this.ImgEditWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
             this.ImgEditWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap;
             this.ImgEditWnd.Margin = new Thickness(BasicEdit.Instance.ShowBitmapLeft, BasicEdit.Instance.ShowBitmapTop, 0, 0);
             m_imgLeft = BasicEdit.Instance.ShowBitmapLeft;
             m_imgTop = BasicEdit.Instance.ShowBitmapTop;
@@ -1174,7 +1164,7 @@ namespace pritavo
             // A rotation or flip is pushed into the shared bitmap before the crop view reloads it.
             // RotateStoryInit then resets the preview transform so the change is not shown twice.
             // Four left turns give -360 % 360 = 0, which counts as no turn.
-            if (((int)Math.Abs(rotatedAngle)) % 360 != 0 || flipModeX == -1 || flipModeY == -1)
+            if (Math.Abs(rotatedAngle) % 360 != 0 || flipModeX == -1 || flipModeY == -1)
             {
                 BasicEdit.Instance.ShowBitmapApplyRotate(rotatedAngle, isRotated, flipModeX, flipModeY);
                 RotateStoryInit();
@@ -1197,7 +1187,7 @@ namespace pritavo
             BasicEdit.Instance.ClientSize = new Size(this.GridMidCut.ActualWidth, this.GridMidCut.ActualHeight);
             this.ImgEditWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
             this.ImgEditWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+            this.ImgEditWnd.Source = App.mainEditor.ShowBitmap;
             this.ImgEditWnd.Margin = new Thickness(BasicEdit.Instance.ShowBitmapLeft, BasicEdit.Instance.ShowBitmapTop, 0, 0);
             m_imgLeft = BasicEdit.Instance.ShowBitmapLeft;
             m_imgTop = BasicEdit.Instance.ShowBitmapTop;
@@ -1246,7 +1236,7 @@ namespace pritavo
             BasicEdit.Instance.ClientSize = new Size(this.GrdImage.ActualWidth, this.GrdImage.ActualHeight);
             this.ImgRotateWnd.Width = App.mainEditor.ShowBitmap.PixelWidth;
             this.ImgRotateWnd.Height = App.mainEditor.ShowBitmap.PixelHeight;
-            this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap as WriteableBitmap;
+            this.ImgRotateWnd.Source = App.mainEditor.ShowBitmap;
             this.MidRotateTransformation.TranslateX = BasicEdit.Instance.ShowBitmapLeft;
             this.MidRotateTransformation.TranslateY = BasicEdit.Instance.ShowBitmapTop;
         }
