@@ -184,9 +184,9 @@ namespace pritavo
                 // DeepLink.
                 if (e.NavigationMode == NavigationMode.New)
                 {
-                    if (((Uri)e.Uri).ToString().Contains("DeepLink=true"))
+                    if (e.Uri.ToString().Contains("DeepLink=true"))
                         _sessionType = SessionType.DeepLink;
-                    else if (((Uri)e.Uri).ToString().Contains("/MainPage.xaml"))
+                    else if (e.Uri.ToString().Contains("/MainPage.xaml"))
                         _sessionType = SessionType.Home;
                 }
             }
@@ -207,14 +207,14 @@ namespace pritavo
                 // The relaunch mark is consumed by the first New navigation.
                 _isRelaunched = false;
 
-                if (((Uri)e.Uri).ToString().Contains("EffectCameraPage"))
+                if (e.Uri.ToString().Contains("EffectCameraPage"))
                     _sessionType = SessionType.DeepLink;
 
-                else if (((Uri)e.Uri).ToString().Contains("/MainPage.xaml"))
+                else if (e.Uri.ToString().Contains("/MainPage.xaml"))
                     if (_sessionType == SessionType.DeepLink)
                         _sessionType = SessionType.Home;
 
-                string strUri = ((Uri)e.Uri).ToString();
+                string strUri = e.Uri.ToString();
                 PhoneApplicationPage currPage = this.RootFrame.Content as PhoneApplicationPage;
                 // On relaunch to the main page without these markers, a page already shown (other
                 // than lock screen settings) is kept by cancelling.
@@ -229,7 +229,7 @@ namespace pritavo
                 else if (currPage != null)
                 {
                     //拍摄页面下点击返回直接总结束应用
-                    if (currPage is View.Camera.EffectCamera.EffectCameraPage && ((Uri)e.Uri).ToString().Contains("EffectCameraPage.xaml"))
+                    if (currPage is View.Camera.EffectCamera.EffectCameraPage && e.Uri.ToString().Contains("EffectCameraPage.xaml"))
                     {
                         // On relaunch to the camera page while it is already shown, the navigation
                         // is cancelled and the session counts as Home.
