@@ -415,7 +415,7 @@ namespace pritavo.UserControls
             {
                 var child = VisualTreeHelper.GetChild(parent, i);
                 var maybeChild = child as T;
-                if ((object)maybeChild != null)
+                if (maybeChild != null)
                 {
                     results.Add(maybeChild);
                 }
