@@ -117,44 +117,44 @@ namespace pritavo.UserControls
             double Slope = (this.StartPoint.Y - this.EndPoint.Y) / (this.StartPoint.X - this.EndPoint.X);
             if (double.IsInfinity(Slope))// 无穷/负无穷
             {
-                Point point_4, point_5;
+                Point startWingTip, endWingTip;
                 // Y grows downward, so a line pointing down puts the wings above EndPoint.
                 if (this.StartPoint.Y < this.EndPoint.Y)
                 {
-                    point_4 = new Point(-1D * this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y - this.ArrowSize.Height);
-                    point_5 = new Point(this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y - this.ArrowSize.Height);
+                    startWingTip = new Point(-1D * this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y - this.ArrowSize.Height);
+                    endWingTip = new Point(this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y - this.ArrowSize.Height);
                 }
                 else
                 {
-                    point_4 = new Point(-1D * this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y + this.ArrowSize.Height);
-                    point_5 = new Point(this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y + this.ArrowSize.Height);
+                    startWingTip = new Point(-1D * this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y + this.ArrowSize.Height);
+                    endWingTip = new Point(this.ArrowSize.Width + this.EndPoint.X, this.EndPoint.Y + this.ArrowSize.Height);
                 }
-                arrowStartElement.StartPoint = point_4;
+                arrowStartElement.StartPoint = startWingTip;
                 arrowElement.Points.Clear();
                 arrowElement.Points.Add(this.EndPoint);
-                arrowElement.Points.Add(point_5);
+                arrowElement.Points.Add(endWingTip);
                 return;
             }
             // Slopes that round to zero at four decimals are treated as horizontal. This also
             // keeps the perpendicular slope -1/Slope used below finite.
             if (Math.Round(Slope, 4) == 0)
             {
-                Point point_4, point_5;
+                Point startWingTip, endWingTip;
                 // The line points right, so the wings sit to the left of EndPoint.
                 if (this.StartPoint.X < this.EndPoint.X)
                 {
-                    point_4 = new Point(this.EndPoint.X - this.ArrowSize.Height, -1D * this.ArrowSize.Width + this.EndPoint.Y);
-                    point_5 = new Point(this.EndPoint.X - this.ArrowSize.Height, this.ArrowSize.Width + this.EndPoint.Y);
+                    startWingTip = new Point(this.EndPoint.X - this.ArrowSize.Height, -1D * this.ArrowSize.Width + this.EndPoint.Y);
+                    endWingTip = new Point(this.EndPoint.X - this.ArrowSize.Height, this.ArrowSize.Width + this.EndPoint.Y);
                 }
                 else
                 {
-                    point_4 = new Point(this.EndPoint.X + this.ArrowSize.Height, -1D * this.ArrowSize.Width + this.EndPoint.Y);
-                    point_5 = new Point(this.EndPoint.X + this.ArrowSize.Height, this.ArrowSize.Width + this.EndPoint.Y);
+                    startWingTip = new Point(this.EndPoint.X + this.ArrowSize.Height, -1D * this.ArrowSize.Width + this.EndPoint.Y);
+                    endWingTip = new Point(this.EndPoint.X + this.ArrowSize.Height, this.ArrowSize.Width + this.EndPoint.Y);
                 }
-                arrowStartElement.StartPoint = point_4;
+                arrowStartElement.StartPoint = startWingTip;
                 arrowElement.Points.Clear();
                 arrowElement.Points.Add(this.EndPoint);
-                arrowElement.Points.Add(point_5);
+                arrowElement.Points.Add(endWingTip);
                 return;
             }
             // This is the X offset that moves ArrowSize.Height along the shaft: Height / sqrt(1 +
