@@ -58,7 +58,7 @@ namespace pritavo.UserControls
         {
             // This assumes the default template's part names; if a restyled template lacks
             // "HorizontalTemplate", the Children.Add below throws a NullReferenceException.
-            Grid HorizontalThumb = this.GetTemplateChild("HorizontalTemplate") as Grid;
+            Grid horizontalTemplate = this.GetTemplateChild("HorizontalTemplate") as Grid;
             TextBlock txt = new TextBlock()
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
@@ -77,7 +77,7 @@ namespace pritavo.UserControls
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(-10, -70, 0, 0),            
             };
-            HorizontalThumb.Children.Add(txtContainer);
+            horizontalTemplate.Children.Add(txtContainer);
             txtContainer.Child = txt;
 
             Binding textBlockBinding = new Binding("Value")
