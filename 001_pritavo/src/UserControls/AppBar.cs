@@ -248,12 +248,12 @@ namespace pritavo.UserControls
 
                 foreach (var item in textBlocks)
                 {
-                    var temp = item;
+                    var textBlock = item;
                     // Press feedback: the text nudges 2 right and 5 up until the finger leaves.
                     item.MouseLeftButtonDown += new MouseButtonEventHandler(
                         (s, e) =>
                         {
-                            temp.RenderTransform = new TranslateTransform()
+                            textBlock.RenderTransform = new TranslateTransform()
                             {
                                 X = 2,
                                 Y = -5
@@ -263,7 +263,7 @@ namespace pritavo.UserControls
                     item.MouseLeave += new MouseEventHandler(
                         (s, e) =>
                         {
-                            temp.RenderTransform = new TranslateTransform();
+                            textBlock.RenderTransform = new TranslateTransform();
                         }
                         );
                     item.Tap += new EventHandler<GestureEventArgs>(
