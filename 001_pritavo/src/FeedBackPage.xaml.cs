@@ -76,9 +76,7 @@ namespace pritavo
                     }
                     else
                     {
-                        string tmpOK = "OK";
-                        tmpOK = String.Format("/PritavoFramePage.xaml?Param1={0}", tmpOK);
-                        this.NavigationService.Navigate(new Uri(tmpOK, UriKind.Relative));
+                        this.NavigationService.Navigate(new Uri(String.Format("/PritavoFramePage.xaml?Param1={0}", "OK"), UriKind.Relative));
                     }
                 }
             }

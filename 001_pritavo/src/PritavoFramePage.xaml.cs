@@ -279,8 +279,7 @@ namespace pritavo
                 {
                     if (!PritavoDefine.IsSaved)
                     {
-                        string autoResetMessageBoxCaption = "确定放弃该图片？";
-                        var result = MessageBox.Show(autoResetMessageBoxCaption, "", MessageBoxButton.OKCancel);
+                        var result = MessageBox.Show("确定放弃该图片？", "", MessageBoxButton.OKCancel);
                         if (result == MessageBoxResult.OK)
                         {
                             if (NavigationService.CanGoBack)
