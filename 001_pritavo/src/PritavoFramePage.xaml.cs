@@ -366,7 +366,7 @@ namespace pritavo
             NavigationService.Navigate(new System.Uri("/View/SaveSharePage.xaml", System.UriKind.Relative));
             // With no undo step available (status 0 or redo-only), the picture being saved matches
             // the original image, and the flag records that.
-            if (App.mainEditor.UndoEnable == 0 || App.mainEditor.UndoEnable == eUndoStatus.UB_REDO)
+            if (App.mainEditor.UndoEnable == eUndoStatus.UB_NULL || App.mainEditor.UndoEnable == eUndoStatus.UB_REDO)
             {
                 PritavoDefine.IsOriginalImageSaved = true;
             }

@@ -420,7 +420,7 @@ namespace pritavo
                             if (fileName != string.Empty && fileName.Contains(".png"))
                             {
                                 material.ThumbnailPath = Path.Combine(dataDirectory, fileName);
-                                material.Status = 2;
+                                material.Status = (int)DownloadStatus.Finished;
                                 using (IsolatedStorageFileStream output = new IsolatedStorageFileStream(material.ThumbnailPath, FileMode.Create, isoFile))
                                 {
                                     while (true)
@@ -598,7 +598,7 @@ namespace pritavo
                             // button. Items not in the list show it.
                             if (m != null)
                             {
-                                if (m.Status == 2)
+                                if (m.Status == (int)DownloadStatus.Finished)
                                 {
                                     btnload.Visibility = Visibility.Collapsed;
                                 }
