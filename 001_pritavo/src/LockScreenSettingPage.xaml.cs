@@ -138,7 +138,7 @@ namespace pritavo
                     }
                     // Maps the saved-images folder path to the "LockScreen" folder path, so the
                     // URI points at the file ReplaceLockScreenFile works with.
-                    LockScreen.SetImageUri(new Uri("ms-appdata:///Local/" + selectedImg.FilePath.Replace("Shared/ShellContent/SavedImages", "LockScreen")));
+                    LockScreen.SetImageUri(new Uri("ms-appdata:///Local/" + selectedImg.FilePath.Replace(IsoManager.IMAGESAVEDDIR, IsoManager.LOCKSCREENDIR)));
                 }
                 // The app terminates whether or not an image was selected, so confirming with
                 // nothing picked also closes the app.

@@ -350,7 +350,7 @@ namespace pritavo
                 }
                 else
                 {
-                    NavigationService.Navigate(new Uri(String.Format("/Zone/Tencent/TencentLogin.xaml?{0}={1}", "DestinationPage", "SharePage"), UriKind.Relative));
+                    NavigationService.Navigate(new Uri(String.Format("/Zone/Tencent/TencentLogin.xaml?{0}={1}", Zone.Tencent.TencentBlogCore.DESTINATIONQUERYSTRING, Zone.Tencent.TencentBlogCore.DESTINATIONVALUE), UriKind.Relative));
                 }
 
             }

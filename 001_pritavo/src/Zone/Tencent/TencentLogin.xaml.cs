@@ -31,9 +31,9 @@ namespace pritavo.Zone.Tencent
             if (e.NavigationMode == NavigationMode.New)
             {
                 string destinationPage;
-                if (NavigationContext.QueryString.TryGetValue("DestinationPage", out destinationPage))
+                if (NavigationContext.QueryString.TryGetValue(TencentBlogCore.DESTINATIONQUERYSTRING, out destinationPage))
                 {
-                    if (string.Equals(destinationPage, "SharePage"))
+                    if (string.Equals(destinationPage, TencentBlogCore.DESTINATIONVALUE))
                     {
                         _isDestinationSharePage = true;
                     }
@@ -80,7 +80,7 @@ namespace pritavo.Zone.Tencent
             string uriString = e.Uri.ToString();
             // The login step runs only once the browser reaches the redirect address, whose URL
             // carries the authorization result.
-            if (uriString.StartsWith("http://callback.example/redirect.html"))
+            if (uriString.StartsWith(TencentBlogCore.RedirectUrl))
             {
                 TencentBlogCore.Instance.Login(uriString);
             }
