@@ -115,11 +115,11 @@ namespace pritavo
 
                     GetImageMaterial();
 
-                    string categoryTime;
-                    string dicPath;
+                    string categoryName;
+                    string searchPattern;
                     string dataDirectory;
-                    ImageIsoPathManager.GetImageStoragePath(id, out categoryTime, out dicPath, out dataDirectory);
-                    txtCategory.Text = categoryTime;
+                    ImageIsoPathManager.GetImageStoragePath(id, out categoryName, out searchPattern, out dataDirectory);
+                    txtCategory.Text = categoryName;
                     btnEdit.Content = "编辑";
                     ApplicationBar.IsVisible = false;
                     // Cleared after GetImageMaterial has built fresh panels, so no stale selection
@@ -254,11 +254,11 @@ namespace pritavo
 
             ApplicationBar.IsVisible = true;
 
-            string categoryTime;
-            string dicPath;
+            string categoryName;
+            string searchPattern;
             string dataDirectory;
-            ImageIsoPathManager.GetImageStoragePath(id, out categoryTime, out dicPath, out dataDirectory);
-            TopicText.Text = categoryTime;
+            ImageIsoPathManager.GetImageStoragePath(id, out categoryName, out searchPattern, out dataDirectory);
+            TopicText.Text = categoryName;
 
             if (id.Length > 0)
             {
@@ -304,7 +304,7 @@ namespace pritavo
             }
         }
 
-        private void GetMaterialCategory(string uriAddress, Action<MaterialCategory> onGetMaterialCountsCompleted = null, Action<Exception> onError = null, Action onFinally = null)
+        private void GetMaterialCategory(string uriAddress, Action<MaterialCategory> onGetMaterialCategoryCompleted = null, Action<Exception> onError = null, Action onFinally = null)
         {
             WebClient proxy = new WebClient();
             progressBar1.IsIndeterminate = true;
@@ -324,9 +324,9 @@ namespace pritavo
                     DataContractJsonSerializer dcjs = new DataContractJsonSerializer(typeof(MaterialCategory));
                     MaterialCategory materialCategory = dcjs.ReadObject(stream) as MaterialCategory;
 
-                    if (onGetMaterialCountsCompleted != null)
+                    if (onGetMaterialCategoryCompleted != null)
                     {
-                        onGetMaterialCountsCompleted(materialCategory);
+                        onGetMaterialCategoryCompleted(materialCategory);
                     }
                 }
                 finally
@@ -669,11 +669,11 @@ namespace pritavo
             // Hidden until edit mode is entered, since the delete button only acts on selected
             // items.
             ApplicationBar.IsVisible = false;
-            string categoryTime;
-            string dicPath;
+            string categoryName;
+            string searchPattern;
             string dataDirectory;
-            ImageIsoPathManager.GetImageStoragePath(id, out categoryTime, out dicPath, out dataDirectory);
-            txtCategory.Text = categoryTime;
+            ImageIsoPathManager.GetImageStoragePath(id, out categoryName, out searchPattern, out dataDirectory);
+            txtCategory.Text = categoryName;
             btnEdit.Content = "编辑";
             btnEdit.Focus();
 
@@ -695,13 +695,13 @@ namespace pritavo
                 List<Material> imgsMatrial = new List<Material>();
 
 
-                string categoryTime;
-                string dicPath;
+                string categoryName;
+                string searchPattern;
                 string dataDirectory;
                 IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
-                ImageIsoPathManager.GetImageStoragePath(id, out categoryTime, out dicPath, out dataDirectory);
-                txtCategory.Text = categoryTime;
-                string[] files = iso.GetFileNames(dicPath);
+                ImageIsoPathManager.GetImageStoragePath(id, out categoryName, out searchPattern, out dataDirectory);
+                txtCategory.Text = categoryName;
+                string[] files = iso.GetFileNames(searchPattern);
                 for (int i = 0; i < files.Length; i++)
                 {
                     Material mtt = new Material();
@@ -818,12 +818,12 @@ namespace pritavo
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
-            string categoryTime;
-            string dicPath;
+            string categoryName;
+            string searchPattern;
             string dataDirectory;
             if ((btnEdit.Content).ToString() == "编辑")
             {
-                ImageIsoPathManager.GetImageStoragePath(id, out categoryTime, out dicPath, out dataDirectory);
+                ImageIsoPathManager.GetImageStoragePath(id, out categoryName, out searchPattern, out dataDirectory);
                 txtCategory.Text = "请选择素材";
                 ApplicationBar.IsVisible = true;
                 btnEdit.Content = "取消";
@@ -860,8 +860,8 @@ namespace pritavo
                 }
                 ApplicationBar.IsVisible = false;
                 btnEdit.Content = "编辑";
-                ImageIsoPathManager.GetImageStoragePath(id, out categoryTime, out dicPath, out dataDirectory);
-                txtCategory.Text = categoryTime;
+                ImageIsoPathManager.GetImageStoragePath(id, out categoryName, out searchPattern, out dataDirectory);
+                txtCategory.Text = categoryName;
             }
         }
 
