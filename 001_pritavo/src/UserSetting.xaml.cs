@@ -15,14 +15,14 @@ namespace pritavo
     public partial class UserSetting : PhoneApplicationPage
     {
         /// <summary>
-        /// Despite the name, true here means the Sina account is NOT signed in and the button will
-        /// open the sign-in page; false means signed in and the button signs out. The other three
-        /// flags follow the same inverted rule.
+        /// True means the Sina account is not signed in and the button will open the sign-in page;
+        /// false means signed in and the button signs out. The other three flags follow the same
+        /// rule.
         /// </summary>
-        private bool _IsLogin=false;//判断是否登陆新浪账号
-        private bool _IsRenRenLogin = false;
-        private bool _IsQqZoneLogin = false;
-        private bool _IsQqblogLogin=false;
+        private bool _NeedLogin=false;//判断是否登陆新浪账号
+        private bool _NeedRenRenLogin = false;
+        private bool _NeedQqZoneLogin = false;
+        private bool _NeedQqblogLogin=false;
 
         private TencentBlogCore _tencentCore = TencentBlogCore.Instance;
 
@@ -72,7 +72,7 @@ namespace pritavo
         /// </summary>
         private void CheckTencentAccessTokenCallBack(bool isAccessTokenRevoked)
         {
-            if (_IsQqblogLogin)
+            if (_NeedQqblogLogin)
             {
                 return;
             }
@@ -98,12 +98,12 @@ namespace pritavo
                     ScreenName_QQ.Text = nick_1 + "..." + nick_2;
                 }
 
-                _IsQqblogLogin = false;
+                _NeedQqblogLogin = false;
                 btnLogin_QQ.Content = "注销";
             }
             else
             {
-                _IsQqblogLogin = true;
+                _NeedQqblogLogin = true;
                 btnLogin_QQ.Content = "登录";
             }
         }
@@ -112,7 +112,7 @@ namespace pritavo
         {
             // The network is only required for signing in; signing out works offline because it
             // only clears local state.
-            if (_IsQqblogLogin == true)
+            if (_NeedQqblogLogin == true)
             {
                 if (NetworkInterface.GetIsNetworkAvailable() == false)
                 {
@@ -134,7 +134,7 @@ namespace pritavo
                     TencentBlogCore.Instance.Logout();
                     btnLogin_QQ.Content = "登录";
                     ScreenName_QQ.Text = "...";
-                    _IsQqblogLogin = true;
+                    _NeedQqblogLogin = true;
                 }
                 catch (Exception)
                 {
@@ -147,7 +147,7 @@ namespace pritavo
         #region 新浪微博
         private void btnLogin_Click(object sender, RoutedEventArgs e)
         {
-            if (_IsLogin == true)
+            if (_NeedLogin == true)
             {
                 if (NetworkInterface.GetIsNetworkAvailable() == false)
                 {
@@ -172,7 +172,7 @@ namespace pritavo
                     Sina.ClearAcessToken();
                     btnLogin.Content = "登录";
                     this.ScreenName.Text = "...";
-                    _IsLogin = true;
+                    _NeedLogin = true;
                 }
                 catch (Exception)
                 {
@@ -192,7 +192,7 @@ namespace pritavo
             {
                 if (Sina.Validate() == true)
                 {
-                    _IsLogin = false;
+                    _NeedLogin = false;
                     btnLogin.Content = "注销";
                     string screenname = Sina.GetScreenName();
                     this.ScreenName.Text = screenname;
@@ -206,18 +206,18 @@ namespace pritavo
                 }
                 else
                 {
-                    _IsLogin = true;
+                    _NeedLogin = true;
                 }
             }
             catch (Exception)
             {
                 
-                _IsLogin = true;
+                _NeedLogin = true;
             }
 
             if (renrenaccount.isLogin() == true)
             {
-                _IsRenRenLogin = false;
+                _NeedRenRenLogin = false;
                 btnLogin_RenRen.Content = "注销";
                 string screenname = renrenaccount.GetUserName();
                 this.ScreenName_RenRen.Text = screenname;
@@ -231,13 +231,13 @@ namespace pritavo
             }
             else
             {
-                _IsRenRenLogin = true;
+                _NeedRenRenLogin = true;
                 btnLogin_RenRen.Content = "登录";
             }
 
             if (qqaccount.isLogin() == true)
             {
-                _IsQqZoneLogin = false;
+                _NeedQqZoneLogin = false;
                 btnLogin_Zone.Content = "注销";
                 string screenname = qqaccount.GetUserName();
                 string screenname_1 = "";
@@ -251,14 +251,14 @@ namespace pritavo
             }
             else
             {
-                _IsQqZoneLogin = true;
+                _NeedQqZoneLogin = true;
                 btnLogin_Zone.Content = "登录";
             }
         }
 
         private void btnLogin_Zone_Click(object sender, RoutedEventArgs e)
         {
-            if (_IsQqZoneLogin == true)
+            if (_NeedQqZoneLogin == true)
             {
                 if (NetworkInterface.GetIsNetworkAvailable() == false)
                 {
@@ -284,7 +284,7 @@ namespace pritavo
                     qqaccount.Logout();
                     btnLogin_Zone.Content = "登录";
                     this.ScreenName_Zone.Text = "...";
-                    _IsQqZoneLogin = true;
+                    _NeedQqZoneLogin = true;
                 }
                 catch (Exception)
                 {
@@ -294,7 +294,7 @@ namespace pritavo
 
         private void btnLogin_RenRen_Click(object sender, RoutedEventArgs e)
         {
-            if (_IsRenRenLogin == true)
+            if (_NeedRenRenLogin == true)
             {
                 if (NetworkInterface.GetIsNetworkAvailable() == false)
                 {
@@ -320,7 +320,7 @@ namespace pritavo
                     renrenaccount.Logout();
                     btnLogin_RenRen.Content = "登录";
                     this.ScreenName_RenRen.Text = "...";
-                    _IsRenRenLogin = true;
+                    _NeedRenRenLogin = true;
                 }
                 catch (Exception)
                 {
