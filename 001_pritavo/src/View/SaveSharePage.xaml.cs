@@ -184,15 +184,15 @@ namespace pritavo
                     Dispatcher.BeginInvoke(delegate { BtnSaveToAlum(true); });
                 }
 
-                string s;
+                string isFrom;
 
-                if (NavigationContext.QueryString.TryGetValue("isFrom", out s))
+                if (NavigationContext.QueryString.TryGetValue("isFrom", out isFrom))
                 {
-                    if (string.Equals(s, "BeautifyFacePage"))
+                    if (string.Equals(isFrom, "BeautifyFacePage"))
                     {
                         this.BtnNavigateToBeautifyPage.Visibility = Visibility.Visible;
                     }
-                    else if (string.Equals(s, "EffectCameraPage"))
+                    else if (string.Equals(isFrom, "EffectCameraPage"))
                     {
                         // This branch rearranges buttons by position, so it depends on the child
                         // order declared in the XAML. Index 1 of TopButtonContainer is
@@ -275,16 +275,16 @@ namespace pritavo
         {
             this.btnShareQQ_Weibo.Content = _tencentCore.CurrentUserInfo.Nick;
 
-            string s1, s2;
+            string head, tail;
 
-            s1 = ""; s2 = "";
+            head = ""; tail = "";
 
             // CutWord is limited to 200. A non-empty second part means the name was split, and it
             // is shown as both halves joined by "...". Otherwise the whole name stays.
-            PritavoDefine.CutWord(_tencentCore.CurrentUserInfo.Nick, out s1, out s2, 200);
-            if (s2.Length > 0)
+            PritavoDefine.CutWord(_tencentCore.CurrentUserInfo.Nick, out head, out tail, 200);
+            if (tail.Length > 0)
             {
-                this.btnShareQQ_Weibo.Content = s1 + "..." + s2;
+                this.btnShareQQ_Weibo.Content = head + "..." + tail;
             }
         }
 
@@ -300,38 +300,38 @@ namespace pritavo
 
                 this.btnShareSina.Content = screen_name;
 
-                string s1, s2;
+                string head, tail;
 
-                s1 = ""; s2 = "";
+                head = ""; tail = "";
 
-                PritavoDefine.CutWord(screen_name, out s1, out s2, 200);
-                if (s2.Length > 0)
+                PritavoDefine.CutWord(screen_name, out head, out tail, 200);
+                if (tail.Length > 0)
                 {
-                    this.btnShareSina.Content = s1 + "..." + s2;
+                    this.btnShareSina.Content = head + "..." + tail;
                 }
 
 
                 var rrname = sharer.renrenaccount.GetUserName();
 
-                s1 = ""; s2 = "";
+                head = ""; tail = "";
                 this.btnShareSina_RenRen.Content = rrname;
 
-                PritavoDefine.CutWord(rrname, out s1, out s2, 200);
-                if (s2.Length > 0)
+                PritavoDefine.CutWord(rrname, out head, out tail, 200);
+                if (tail.Length > 0)
                 {
-                    this.btnShareSina_RenRen.Content = s1 + "..." + s2;
+                    this.btnShareSina_RenRen.Content = head + "..." + tail;
                 }
 
 
                 var qqname = sharer.qqaccount.GetUserName();
 
-                s1 = ""; s2 = "";
+                head = ""; tail = "";
                 this.btnShareSina_QQ_Zone.Content = qqname;
 
-                PritavoDefine.CutWord(qqname, out s1, out s2, 200);
-                if (s2.Length > 0)
+                PritavoDefine.CutWord(qqname, out head, out tail, 200);
+                if (tail.Length > 0)
                 {
-                    this.btnShareSina_QQ_Zone.Content = s1 + "..." + s2;
+                    this.btnShareSina_QQ_Zone.Content = head + "..." + tail;
                 }
             }
             catch (Exception)
