@@ -66,14 +66,14 @@ namespace pritavo
 
             if (e.NavigationMode == NavigationMode.New)
             {
-                String selectedIndex = "";
+                String param1 = "";
                 if (base.NavigationContext.QueryString.ContainsKey("Param1"))
                 {
-                    selectedIndex = base.NavigationContext.QueryString["Param1"];
+                    param1 = base.NavigationContext.QueryString["Param1"];
                 }
                 // A Param1 value of "OK" means a sub-page finished, so the edited bitmap is shown
                 // again. On a new page _scaleManager does not exist yet, and Loaded shows it.
-                if (selectedIndex == "OK" && App.mainEditor.ShowBitmap != null && this._scaleManager != null)
+                if (param1 == "OK" && App.mainEditor.ShowBitmap != null && this._scaleManager != null)
                 {
                     this._scaleManager.SetShowImage(App.mainEditor.ShowBitmap);
                 }
