@@ -96,10 +96,10 @@ namespace pritavo
                 });
             }
 
-            var item1 = this.RecentlySavedList.SelectedItem as LockScreenImage;
-            if (item1 != null)
+            var selectedItem = this.RecentlySavedList.SelectedItem as LockScreenImage;
+            if (selectedItem != null)
             {
-                item1.IsSelectedFlagVisible = System.Windows.Visibility.Visible;
+                selectedItem.IsSelectedFlagVisible = System.Windows.Visibility.Visible;
             }
             // Picking a list item clears the check on the current lock-screen preview; the
             // preview's tap handler does the reverse.
