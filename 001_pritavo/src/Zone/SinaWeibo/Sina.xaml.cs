@@ -230,10 +230,10 @@ namespace pritavo
                 if (response != null && response.errCode == SdkErrCode.SUCCESS)
                 {
                     JObject myName = JObject.Parse(response.content);
-                    JToken a = myName["screen_name"];
-                    if (a != null)
+                    JToken screenName = myName["screen_name"];
+                    if (screenName != null)
                     {
-                        _AccessToken._ScreenName = a.ToString();
+                        _AccessToken._ScreenName = screenName.ToString();
                     }
                     
 
@@ -262,14 +262,14 @@ namespace pritavo
                     Dispatcher.BeginInvoke(() =>
                     {
                         
-                        string ss = string.Format("认证失败！原因如下：{0}", err);
+                        string message = string.Format("认证失败！原因如下：{0}", err);
 
                         // Forces the final navigation below to go back instead of to the share
                         // page after an auth failure.
                         _isLogin = "YES";
                         try
                         {
-                            MessageBox.Show(ss);
+                            MessageBox.Show(message);
                         }
                         catch (Exception innerExc)
                         {                        
