@@ -162,8 +162,8 @@ namespace pritavo.CommonCs
 
                     // This deletes count minus limit files. Example: 8 files with a limit of 5
                     // removes the first 3 after sorting.
-                    var df = files.Count() - maxExistingFileConut;
-                    for (int i = 0; i < df; i++)//delete the exculude files
+                    var deleteCount = files.Count() - maxExistingFileConut;
+                    for (int i = 0; i < deleteCount; i++)//delete the exculude files
                     {
                         string spath = dir +"/"+ files[i];
                         if (isoFile.FileExists(spath))
