@@ -96,10 +96,10 @@ namespace pritavo
                 });
             }
 
-            var item1 = this.RecentlySavedList.SelectedItem as LockScreenImage;
-            if (item1 != null)
+            var selectedItem = this.RecentlySavedList.SelectedItem as LockScreenImage;
+            if (selectedItem != null)
             {
-                item1.IsSelectedFlagVisible = System.Windows.Visibility.Visible;
+                selectedItem.IsSelectedFlagVisible = System.Windows.Visibility.Visible;
             }
             // Picking a list item clears the check on the current lock-screen preview; the
             // preview's tap handler does the reverse.
@@ -138,7 +138,7 @@ namespace pritavo
                     }
                     // Maps the saved-images folder path to the "LockScreen" folder path, so the
                     // URI points at the file ReplaceLockScreenFile works with.
-                    LockScreen.SetImageUri(new Uri("ms-appdata:///Local/" + selectedImg.FilePath.Replace("Shared/ShellContent/SavedImages", "LockScreen")));
+                    LockScreen.SetImageUri(new Uri("ms-appdata:///Local/" + selectedImg.FilePath.Replace(IsoManager.IMAGESAVEDDIR, IsoManager.LOCKSCREENDIR)));
                 }
                 // The app terminates whether or not an image was selected, so confirming with
                 // nothing picked also closes the app.

@@ -66,14 +66,14 @@ namespace pritavo
 
             if (e.NavigationMode == NavigationMode.New)
             {
-                String selectedIndex = "";
+                String param1 = "";
                 if (base.NavigationContext.QueryString.ContainsKey("Param1"))
                 {
-                    selectedIndex = base.NavigationContext.QueryString["Param1"];
+                    param1 = base.NavigationContext.QueryString["Param1"];
                 }
                 // A Param1 value of "OK" means a sub-page finished, so the edited bitmap is shown
                 // again. On a new page _scaleManager does not exist yet, and Loaded shows it.
-                if (selectedIndex == "OK" && App.mainEditor.ShowBitmap != null && this._scaleManager != null)
+                if (param1 == "OK" && App.mainEditor.ShowBitmap != null && this._scaleManager != null)
                 {
                     this._scaleManager.SetShowImage(App.mainEditor.ShowBitmap);
                 }
@@ -279,8 +279,7 @@ namespace pritavo
                 {
                     if (!PritavoDefine.IsSaved)
                     {
-                        string autoResetMessageBoxCaption = "确定放弃该图片？";
-                        var result = MessageBox.Show(autoResetMessageBoxCaption, "", MessageBoxButton.OKCancel);
+                        var result = MessageBox.Show("确定放弃该图片？", "", MessageBoxButton.OKCancel);
                         if (result == MessageBoxResult.OK)
                         {
                             if (NavigationService.CanGoBack)
@@ -367,7 +366,7 @@ namespace pritavo
             NavigationService.Navigate(new System.Uri("/View/SaveSharePage.xaml", System.UriKind.Relative));
             // With no undo step available (status 0 or redo-only), the picture being saved matches
             // the original image, and the flag records that.
-            if (App.mainEditor.UndoEnable == 0 || App.mainEditor.UndoEnable == eUndoStatus.UB_REDO)
+            if (App.mainEditor.UndoEnable == eUndoStatus.UB_NULL || App.mainEditor.UndoEnable == eUndoStatus.UB_REDO)
             {
                 PritavoDefine.IsOriginalImageSaved = true;
             }
