@@ -1,5 +1,5 @@
 // Stand-ins for outside libraries the code names only in `using` lines (ImageTools, MyToolkit, SinaBase,
-// ApplicationBarControl, AlgorithmLabClassLibrary, PostClient, WindowsPhoneClient, SharpZLib checksums):
+// ApplicationBarControl, AlgorithmLabClassLibrary, PostClient, WindowsPhoneClient):
 // nothing of theirs is called, so each namespace holds one internal marker type so that the using compiles.
 namespace ImageTools { internal static class ImageToolsNamespace { } }
 namespace ImageTools.Controls { internal static class ImageToolsControlsNamespace { } }
@@ -8,7 +8,6 @@ namespace ImageTools.IO { internal static class ImageToolsIONamespace { } }
 namespace ImageTools.IO.Png { internal static class ImageToolsPngNamespace { } }
 namespace ImageTools.IO.Bmp { internal static class ImageToolsBmpNamespace { } }
 namespace ImageTools.IO.Jpeg { internal static class ImageToolsJpegNamespace { } }
-namespace ICSharpCode.SharpZLib.Checksums { internal static class SharpZLibChecksumsNamespace { } }
 namespace MyToolkit { internal static class MyToolkitNamespace { } }
 namespace MyToolkit.Multimedia { internal static class MyToolkitMultimediaNamespace { } }
 namespace SinaBase.SinaAPI { internal static class SinaApiNamespace { } }
