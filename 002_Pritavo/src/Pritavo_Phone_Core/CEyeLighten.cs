@@ -1,4 +1,3 @@
-// Pritavo_Phone_Core was a native component of the project; its routines are written here in C#.
 using System;
 
 namespace Pritavo_Phone_Core
