@@ -24,26 +24,26 @@ namespace Pritavo.Phone.WpDsp
             }
             // Slice count rounds up: height 1000 with maxSliceHeight 400 gives slices of 400, 400
             // and 200 rows. Zero height gives 0 slices and returns null.
-            int num = (int)Math.Ceiling(desSize.Height / maxSliceHeight);
-            if (num <= 0)
+            int sliceCount = (int)Math.Ceiling(desSize.Height / maxSliceHeight);
+            if (sliceCount <= 0)
                 return null;
-            int[][] datas = new int[num][];
-            List<WriteableBitmap> resultList = new List<WriteableBitmap>(num);
+            int[][] datas = new int[sliceCount][];
+            List<WriteableBitmap> resultList = new List<WriteableBitmap>(sliceCount);
             WriteableBitmap srcWb = new WriteableBitmap(imageSource);
             int heightCounter = 0;
             // Counts output rows across all slices, so the watermark's vertical repeat runs on
             // from one slice into the next.
             int srcRowOffset = 0;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < sliceCount; i++)
             {
                 // This holds the slice height; the last slice takes only the rows left over.
-                int width = maxSliceHeight;
-                if (heightCounter + width > desSize.Height)
+                int sliceHeight = maxSliceHeight;
+                if (heightCounter + sliceHeight > desSize.Height)
                 {
-                    width = (int)desSize.Height - heightCounter;
+                    sliceHeight = (int)desSize.Height - heightCounter;
                 }
-                heightCounter += width;
-                WriteableBitmap wb = new WriteableBitmap((int)desSize.Width, width);
+                heightCounter += sliceHeight;
+                WriteableBitmap wb = new WriteableBitmap((int)desSize.Width, sliceHeight);
                 for (int j = 0; j < wb.PixelHeight; j++)
                 {
                     int widthCounter = 0;
@@ -123,21 +123,21 @@ namespace Pritavo.Phone.WpDsp
         public static List<WriteableBitmap> CreateSolidBgImages(Size size, byte r, byte g, byte b, int maxSliceHeight, out ArrayUnion<int> dataUnion)
         {
             dataUnion = null;
-            int num = (int)Math.Ceiling(size.Height / maxSliceHeight);
-            if (num <= 0)
+            int sliceCount = (int)Math.Ceiling(size.Height / maxSliceHeight);
+            if (sliceCount <= 0)
                 return null;
-            int[][] datas = new int[num][];
-            List<WriteableBitmap> resultList = new List<WriteableBitmap>(num);
+            int[][] datas = new int[sliceCount][];
+            List<WriteableBitmap> resultList = new List<WriteableBitmap>(sliceCount);
             int heightCounter = 0;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < sliceCount; i++)
             {
-                int width = maxSliceHeight;
-                if (heightCounter + width > size.Height)
+                int sliceHeight = maxSliceHeight;
+                if (heightCounter + sliceHeight > size.Height)
                 {
-                    width = (int)size.Height - heightCounter;
+                    sliceHeight = (int)size.Height - heightCounter;
                 }
-                heightCounter += width;
-                WriteableBitmap wb = new WriteableBitmap((int)size.Width, width);
+                heightCounter += sliceHeight;
+                WriteableBitmap wb = new WriteableBitmap((int)size.Width, sliceHeight);
                 for (int j = 0; j < wb.Pixels.Length; j++)
                 {
                     wb.Pixels[j] = wb.Pixels[j] | 255 << 24;
