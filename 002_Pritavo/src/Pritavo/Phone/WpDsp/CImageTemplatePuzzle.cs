@@ -72,21 +72,21 @@ namespace Pritavo.Phone.WpDsp
             }
 
             //创建显示空间
-            Canvas temp = new Canvas();
-            temp.Width = nWidth;
-            temp.Height = nHeight;
+            Canvas canvas = new Canvas();
+            canvas.Width = nWidth;
+            canvas.Height = nHeight;
             // Arrange lays out the off-screen canvas so the WriteableBitmap constructor can render
             // it without it being shown.
-            temp.Arrange(new Rect(0, 0, nWidth, nHeight));
+            canvas.Arrange(new Rect(0, 0, nWidth, nHeight));
 
             //如果有底纹，先把底纹铺上
             if (_pTextureImage != null)
             {
-                CDSP.Tiled(temp, _pTextureImage);
+                CDSP.Tiled(canvas, _pTextureImage);
             }
             else
             {
-                temp.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
+                canvas.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
             }
 
             for( int i = 0; i < _nPuzzleCount; i++ )
@@ -98,13 +98,13 @@ namespace Pritavo.Phone.WpDsp
                 rtPanel.Height = tTemplatePuzzle.nHeight/_dRat;
                 rtPanel.Margin = new Thickness((tTemplatePuzzle.nBeginX+_nPuzzleAddWidth*0.5)/_dRat,(tTemplatePuzzle.nBeginY+_nPuzzleAddHeight*0.5)/_dRat,0,0);
                 rtPanel.Fill = new SolidColorBrush(Color.FromArgb(255, 128,128,128)); // 128 grey
-                temp.Children.Add(rtPanel);
+                canvas.Children.Add(rtPanel);
             }
 
-            WriteableBitmap temp2 = new WriteableBitmap(temp, null);
-            FrameEffect(temp2, _dRat);
+            WriteableBitmap resultImage = new WriteableBitmap(canvas, null);
+            FrameEffect(resultImage, _dRat);
 
-            return temp2;
+            return resultImage;
         }
 
         //获取结果拼图
@@ -119,19 +119,19 @@ namespace Pritavo.Phone.WpDsp
             UInt32 nHeight = (UInt32)(_nPuzzleHeight + _nPuzzleAddHeight);
 
             //创建显示空间
-            Canvas temp = new Canvas();
-            temp.Width = nWidth;
-            temp.Height = nHeight;
-            temp.Arrange(new Rect(0, 0, nWidth, nHeight));
+            Canvas canvas = new Canvas();
+            canvas.Width = nWidth;
+            canvas.Height = nHeight;
+            canvas.Arrange(new Rect(0, 0, nWidth, nHeight));
 
             //如果有底纹，先把底纹铺上
             if (_pTextureImage != null)
             {
-                CDSP.Tiled(temp, _pTextureImage);
+                CDSP.Tiled(canvas, _pTextureImage);
             }
             else
             {
-                temp.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
+                canvas.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
             }
 
 
@@ -156,13 +156,13 @@ namespace Pritavo.Phone.WpDsp
                 brushImage.Stretch = Stretch.UniformToFill;
                 brushImage.ImageSource = writeImage;
                 rtImage.Fill = brushImage;
-                temp.Children.Add(rtImage);
+                canvas.Children.Add(rtImage);
             }
 
-            WriteableBitmap temp2 = new WriteableBitmap(temp, null);
-            FrameEffect(temp2, 1.0f);
+            WriteableBitmap resultImage = new WriteableBitmap(canvas, null);
+            FrameEffect(resultImage, 1.0f);
 
-            return temp2;
+            return resultImage;
         }
 
         //获取指定索引的模板框架
@@ -466,13 +466,13 @@ namespace Pritavo.Phone.WpDsp
         //得到frame图片数据
         byte[] FrameImage2Byte( ref int index, ref int nWidth, ref int nHeight, ref float dRat )
         {
-            byte[] _temp = null;
+            byte[] result = null;
 
             if (dRat == 1)
             {
                 int bytelens = _pFrameWidth[index] * _pFrameHeight[index] * 4;
-                _temp = new byte[bytelens];
-                Buffer.BlockCopy(_arrayFrameImage[index], 0, _temp, 0, bytelens);
+                result = new byte[bytelens];
+                Buffer.BlockCopy(_arrayFrameImage[index], 0, result, 0, bytelens);
             }
             else
             {
@@ -483,10 +483,10 @@ namespace Pritavo.Phone.WpDsp
 
                 Info = Info.ResizeEx((int)nWidth, (int)nHeight);
                 int bytelens = (int)(Info.PixelWidth * Info.PixelHeight * 4);
-                _temp = new byte[bytelens];
-                Buffer.BlockCopy(Info.Pixels, 0, _temp, 0, bytelens);
+                result = new byte[bytelens];
+                Buffer.BlockCopy(Info.Pixels, 0, result, 0, bytelens);
             }
-            return _temp;
+            return result;
         }
         
         //合成相框LR
