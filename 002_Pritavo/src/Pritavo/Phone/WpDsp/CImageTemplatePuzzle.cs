@@ -238,8 +238,8 @@ namespace Pritavo.Phone.WpDsp
             _nAddy = 0;
 
             //拼缝宽度计算
-            _nPuzzleAddWidth = (int)_pFrameWidth[0] * 2 - _nFrameAddX * 2;
-            _nPuzzleAddHeight = (int)_pFrameHeight[0] * 2 - _nFrameAddY * 2;
+            _nPuzzleAddWidth = _pFrameWidth[0] * 2 - _nFrameAddX * 2;
+            _nPuzzleAddHeight = _pFrameHeight[0] * 2 - _nFrameAddY * 2;
 
             // Example: width 640, _nFrameAddX 10 and tile width 50 leave 620 % 50 = 20, so 30 is
             // added and the inner length becomes 650.
@@ -481,8 +481,8 @@ namespace Pritavo.Phone.WpDsp
                 // holds one pixel.
                 Buffer.BlockCopy(_arrayFrameImage[index], 0, Info.Pixels, 0, _pFrameWidth[index] * _pFrameHeight[index] * 4);
 
-                Info = Info.ResizeEx((int)nWidth, (int)nHeight);
-                int bytelens = (int)(Info.PixelWidth * Info.PixelHeight * 4);
+                Info = Info.ResizeEx(nWidth, nHeight);
+                int bytelens = Info.PixelWidth * Info.PixelHeight * 4;
                 result = new byte[bytelens];
                 Buffer.BlockCopy(Info.Pixels, 0, result, 0, bytelens);
             }
@@ -523,10 +523,10 @@ namespace Pritavo.Phone.WpDsp
             int iRow = offsety * nWidth;
             int leftoffset = iRow + (nWidth - offsetx);
             int temp = 0;
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             // fi is 7 by this point, so the step uses piece 7's height while the tile was sized
             // from piece 6. The two must stay equal for the left and right tiles to line up.
-            float _tempy = _pFrameHeight[fi] / (float)dRat;
+            float _tempy = _pFrameHeight[fi] / dRat;
             int _tempheight = _nHeightsCount;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -606,14 +606,14 @@ namespace Pritavo.Phone.WpDsp
 
             byte[] down = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
 
-            float _tempx = _pFrameWidth[4] / (float)dRat;
+            float _tempx = _pFrameWidth[4] / dRat;
             int _tempwidth = _nWidthsCount;
             int iRow = offsetx;
             int UpdownOffset = iRow + ((nHeight - offsety) * nWidth);
 
             int temp = 0;
 
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
             for (int y = 0; y < nFrameH; y++)
@@ -681,7 +681,7 @@ namespace Pritavo.Phone.WpDsp
             int fi = 0;
 
             byte[] luImage = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int iRow = 0;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -726,7 +726,7 @@ namespace Pritavo.Phone.WpDsp
 
             int iRow = 0;
             int temp = 0;
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int fi = 1;
 
             byte[] ldImage = FrameImage2Byte(ref fi,ref nFrameW,ref nFrameH,ref dRat);
@@ -778,7 +778,7 @@ namespace Pritavo.Phone.WpDsp
             int fi = 2;
             byte[] ruImage = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
 
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int iRow = nWidth - nFrameW;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -826,7 +826,7 @@ namespace Pritavo.Phone.WpDsp
 
             byte[] rdImage = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
 
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int iRow = nWidth - nFrameW + (nHeight - nFrameH) * nWidth;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -865,8 +865,8 @@ namespace Pritavo.Phone.WpDsp
                 return true;
             }
 
-            int nWidth = (int)aImage.PixelWidth;
-            int nHeight = (int)aImage.PixelHeight;
+            int nWidth = aImage.PixelWidth;
+            int nHeight = aImage.PixelHeight;
             
             ComPositeLR(aImage.Pixels, ref nWidth, ref nHeight, ref dRat);
             ComPositeUD(aImage.Pixels ,ref nWidth, ref nHeight, ref dRat);
