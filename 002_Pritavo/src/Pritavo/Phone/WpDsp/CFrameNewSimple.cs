@@ -45,8 +45,8 @@ namespace Pritavo.Phone.WpDsp
         /// </summary>
         private int[] _arrCutWidth = new int[4];
         private int[] _arrCutHeight = new int[4];
-        private bool[] _arrIsHaveImage = new bool[8];
-        private Image[] _arrImage = new Image[8];
+        private bool[] _arrIsHaveImage = new bool[BODERPART_COUNT];
+        private Image[] _arrImage = new Image[BODERPART_COUNT];
         #endregion
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Pritavo.Phone.WpDsp
             }
             stream.Seek(4, SeekOrigin.Current);
 
-            for (i = 0; i < 8; i++)
+            for (i = 0; i < BODERPART_COUNT; i++)
             {
                 stream.Read(data, 0, 4);
                 // Each part record is a 4-byte flag; if set, 4 skipped bytes, a 4-byte length,
