@@ -179,17 +179,17 @@ namespace Pritavo.Phone.WpDsp
             if (nHeightScreen <= 0)
                 nHeightScreen = 1;
 
-            int xX = (int)_arrImage[LEFTUP].Width - _arrCutWidth[LEFTUP];
-            int yX = (int)_arrImage[LEFTUP].Height - _arrCutHeight[LEFTUP];
+            int xPhoto = (int)_arrImage[LEFTUP].Width - _arrCutWidth[LEFTUP];
+            int yPhoto = (int)_arrImage[LEFTUP].Height - _arrCutHeight[LEFTUP];
 
             // The trim is split evenly so the crop stays centred, with an odd pixel going to the
             // right or bottom.
             var rect = new Rect(iCutWidth / 2, iCutHeight / 2, imgWidth - iCutWidth, imgHeight - iCutHeight);
             pImage = pImage.Crop(rect);
-            Image img11 = new Image();
-            img11.Width = pImage.PixelWidth;
-            img11.Height = pImage.PixelHeight;
-            img11.Source = pImage;
+            Image imgPhoto = new Image();
+            imgPhoto.Width = pImage.PixelWidth;
+            imgPhoto.Height = pImage.PixelHeight;
+            imgPhoto.Source = pImage;
             //图片合并到一起
             Canvas view = new Canvas();
             view.Width = nWidthScreen;
@@ -198,11 +198,11 @@ namespace Pritavo.Phone.WpDsp
             view.Background = new SolidColorBrush(Color.FromArgb(255, 246, 246, 246));
 
             //给边缘铺上白幕
-            img11.Margin = new Thickness(xX, yX, 0, 0);
+            imgPhoto.Margin = new Thickness(xPhoto, yPhoto, 0, 0);
             // The photo is drawn 2 px larger to hide seams under the frame parts.
-            img11.Width = rect.Width + 2;
-            img11.Height = rect.Height + 2;
-            view.Children.Add(img11);
+            imgPhoto.Width = rect.Width + 2;
+            imgPhoto.Height = rect.Height + 2;
+            view.Children.Add(imgPhoto);
 
             // Corners are added after the photo so they are drawn on top of it.
             _arrImage[LEFTUP].Margin = new Thickness(0, 0, 0, 0);
