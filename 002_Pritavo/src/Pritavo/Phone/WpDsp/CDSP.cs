@@ -28,8 +28,7 @@ namespace Pritavo.Phone.WpDsp
             // IgnoreImageCache makes the file be read again even if the same URI was loaded
             // before.
             imgSource.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-            WriteableBitmap writImage = new WriteableBitmap(imgSource);
-            return writImage;
+            return new WriteableBitmap(imgSource);
         }
 
         /// <param name="fileName">文件绝对路径</param>

@@ -476,8 +476,7 @@ namespace Pritavo.Phone.WpDsp
             rectBorder.Margin = new Thickness(MT_FREE_PUZZLE_BORDER_WIDTH * dRat + nShadowWidth, MT_FREE_PUZZLE_BORDER_WIDTH * dRat + nShadowWidth, 0, 0);
             cvsOutput.Children.Add(rectBorder);
 
-            WriteableBitmap ResultImage = new WriteableBitmap(cvsOutput, null);
-            return ResultImage;
+            return new WriteableBitmap(cvsOutput, null);
         }
         /// <summary>
         /// Frames the photo at its own pixel size. The output is 34 pixels larger each way, so
@@ -614,8 +613,7 @@ namespace Pritavo.Phone.WpDsp
             rectBorder.Margin = new Thickness(16, 16, 0, 0);
             cvsOutput.Children.Add(rectBorder);
 
-            WriteableBitmap ResultImage = new WriteableBitmap(cvsOutput, null);
-            return ResultImage;
+            return new WriteableBitmap(cvsOutput, null);
         }
         #endregion
 

@@ -211,8 +211,7 @@ namespace Pritavo.Phone.WpDsp
             stream.Seek(0xdc, SeekOrigin.Begin);
             byte[] textcolor = new byte[4];
             stream.Read(textcolor, 0, 4);
-            Color color = Color.FromArgb(0xFF, textcolor[0], textcolor[1], textcolor[2]);
-            return color;
+            return Color.FromArgb(0xFF, textcolor[0], textcolor[1], textcolor[2]);
         }
 
         /// <summary>

@@ -114,8 +114,7 @@ namespace Pritavo.Phone.WpDsp
                     {
                         // The returned stream outlives the disposed store object. The caller owns
                         // it and must close it, as ReadBubbleFile does.
-                        IsolatedStorageFileStream isoFileStream = isoFile.OpenFile(path, mode, access);
-                        return isoFileStream;
+                        return isoFile.OpenFile(path, mode, access);
                     }
                     else
                         return null;
