@@ -67,9 +67,8 @@ namespace Pritavo.Phone.WpDsp
             if (stream == null)
                 return false;
 
-            long nFileLength = stream.Length;
             // The fixed header alone is 84 bytes from offset 32, so shorter files are rejected.
-            if (nFileLength <= 80)
+            if (stream.Length <= 80)
             {
                 stream.Close();
                 return false;

@@ -41,11 +41,10 @@ namespace Pritavo.Phone.WpDsp
             {
                 return false;
             }
-            long dwLen=fs.Length;
             // The fixed header ends at byte 56: 12 + 5 signature + 15 skipped + type, count, width
             // and height (4 bytes each) + 8 skipped. A shorter file cannot hold even an empty
             // layout.
-            if (dwLen<=56 )
+            if (fs.Length<=56 )
             {
                 fs.Close();
                 return false;
@@ -138,10 +137,9 @@ namespace Pritavo.Phone.WpDsp
                 double dRatMin = BitConverter.ToSingle(nLenBuffer,0);
                 fs.Read(nLenBuffer, 0, 4);
                 double dRatMax = BitConverter.ToSingle(nLenBuffer, 0);
-                double dr = rndom.NextDouble();
                 // The scale is a uniform pick between the two floats. For example, min 0.8, max
                 // 1.2 and a draw of 0.5 give 1.0.
-                dRatMax = dRatMin + (dRatMax - dRatMin) * dr;
+                dRatMax = dRatMin + (dRatMax - dRatMin) * rndom.NextDouble();
                 FreeStruct.dRat = dRatMax;
                 double dWidth = FreeStruct.rectDraw.Width * dRatMax;
                 double dHeight = FreeStruct.rectDraw.Height * dRatMax;

@@ -63,10 +63,9 @@ namespace Pritavo.Phone.WpDsp
             {
                 return false;
             }
-            long nFileSize = pr.Length;
             // A file of 68 bytes or less cannot hold the whole header, so it is rejected before
             // any seek or read.
-            if (nFileSize <= 68)
+            if (pr.Length <= 68)
             {
                 return false;
             }

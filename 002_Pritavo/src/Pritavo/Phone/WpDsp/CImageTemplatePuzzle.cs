@@ -322,9 +322,8 @@ namespace Pritavo.Phone.WpDsp
                 return false;
             }
 
-            long len = m_pFile.Length;
             //小于最小的数据长度，就返回
-            if (len <= 68)
+            if (m_pFile.Length <= 68)
             {
                 m_pFile.Close();
                 return false;
@@ -412,9 +411,8 @@ namespace Pritavo.Phone.WpDsp
                 return false;
             }
 
-            long len = m_pFile.Length;
             //小于最小的数据长度，就返回
-            if (len <= 40)
+            if (m_pFile.Length <= 40)
             {
                 m_pFile.Close();
                 return false;

@@ -87,10 +87,9 @@ namespace Pritavo.Phone.WpDsp
 
             if (null == stream)
                 return false;
-            long length = stream.Length;
             // The picture data starts at offset 0x17F. A length of more than 0x180 means at least
             // one byte remains after that offset for the image decoder.
-            if (length <= 0x180)
+            if (stream.Length <= 0x180)
             {
                 stream.Close();
                 return false;                                                       //文件至少要超出气泡图数据的起始位置
@@ -224,8 +223,7 @@ namespace Pritavo.Phone.WpDsp
             // Everything from offset 0x17F to the end of the file is taken as one encoded image
             // and decoded from an in-memory copy.
             stream.Seek(0x17F, SeekOrigin.Begin);                               //读取气泡全图
-            long endpos = stream.Length;
-            byte[] imagebuffer = new byte[endpos - 0x17F];
+            byte[] imagebuffer = new byte[stream.Length - 0x17F];
             stream.Read(imagebuffer, 0, imagebuffer.Length);
             MemoryStream memStream = new MemoryStream(imagebuffer, 0, imagebuffer.Length);
             BitmapImage bubbleImage = new BitmapImage();
