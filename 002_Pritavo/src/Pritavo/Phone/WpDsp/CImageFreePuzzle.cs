@@ -229,8 +229,8 @@ namespace Pritavo.Phone.WpDsp
             // The slot is looked up through the sequence array, while rotation and zoom below
             // index the records directly. The two only agree while the sequence is the identity.
             rect = _vecFree[_pArrSeq[nIndex]].rectDraw;
-            double dwRatW = (double)Width / (double)rect.Width;
-            double dwRatH = (double)Height / (double)rect.Height;
+            double dwRatW = (double)Width / rect.Width;
+            double dwRatH = (double)Height / rect.Height;
             double dw;
             if (dwRatW > dwRatH)
             {
