@@ -1,4 +1,4 @@
-// Image utilities of Wp8CameraFilterCore (a native component in the original), written in C#.
+// Image utilities of Wp8CameraFilterCore.
 using System;
 
 namespace Wp8CameraFilterCore

@@ -1,4 +1,4 @@
-// The camera effects of Wp8CameraFilterCore (a native component in the original), written in C#.
+// The camera effects of Wp8CameraFilterCore.
 // Each works in place on packed ARGB pixels (row-major, alpha kept). Textures, as Effect.cs passes them:
 //  - layers: pictures scaled to the photo (CDSPUtils.Resize), blended pixel for pixel, a layer
 //    pixel's alpha being its strength;
