@@ -647,11 +647,10 @@ namespace Wp8CameraEffectCore
             string path1 = path + "effect034.eb";
 
             Stream stream = TitleContainer.OpenStream(path1);
-            long length = stream.Length;
             // The data file must hold three 65536-byte tables plus 10 header bytes (4 before the
             // first table, then 3 before each of the others): 4 + 65536 + 3 + 65536 + 3 + 65536 =
             // 196614 bytes. A shorter file makes the filter fail instead of reading short tables.
-            if (length < 3 * 65536 + 10)
+            if (stream.Length < 3 * 65536 + 10)
             {
                 stream.Close();
                 return false;
