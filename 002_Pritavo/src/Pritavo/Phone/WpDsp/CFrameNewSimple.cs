@@ -45,8 +45,8 @@ namespace Pritavo.Phone.WpDsp
         /// </summary>
         private int[] _arrCutWidth = new int[4];
         private int[] _arrCutHeight = new int[4];
-        private bool[] _arrIsHaveImage = new bool[8];
-        private Image[] _arrImage = new Image[8];
+        private bool[] _arrIsHaveImage = new bool[BODERPART_COUNT];
+        private Image[] _arrImage = new Image[BODERPART_COUNT];
         #endregion
 
         /// <summary>
@@ -67,9 +67,8 @@ namespace Pritavo.Phone.WpDsp
             if (stream == null)
                 return false;
 
-            long nFileLength = stream.Length;
             // The fixed header alone is 84 bytes from offset 32, so shorter files are rejected.
-            if (nFileLength <= 80)
+            if (stream.Length <= 80)
             {
                 stream.Close();
                 return false;
@@ -97,7 +96,7 @@ namespace Pritavo.Phone.WpDsp
             }
             stream.Seek(4, SeekOrigin.Current);
 
-            for (i = 0; i < 8; i++)
+            for (i = 0; i < BODERPART_COUNT; i++)
             {
                 stream.Read(data, 0, 4);
                 // Each part record is a 4-byte flag; if set, 4 skipped bytes, a 4-byte length,
@@ -179,17 +178,17 @@ namespace Pritavo.Phone.WpDsp
             if (nHeightScreen <= 0)
                 nHeightScreen = 1;
 
-            int xX = (int)_arrImage[LEFTUP].Width - _arrCutWidth[LEFTUP];
-            int yX = (int)_arrImage[LEFTUP].Height - _arrCutHeight[LEFTUP];
+            int xPhoto = (int)_arrImage[LEFTUP].Width - _arrCutWidth[LEFTUP];
+            int yPhoto = (int)_arrImage[LEFTUP].Height - _arrCutHeight[LEFTUP];
 
             // The trim is split evenly so the crop stays centred, with an odd pixel going to the
             // right or bottom.
             var rect = new Rect(iCutWidth / 2, iCutHeight / 2, imgWidth - iCutWidth, imgHeight - iCutHeight);
             pImage = pImage.Crop(rect);
-            Image img11 = new Image();
-            img11.Width = pImage.PixelWidth;
-            img11.Height = pImage.PixelHeight;
-            img11.Source = pImage;
+            Image imgPhoto = new Image();
+            imgPhoto.Width = pImage.PixelWidth;
+            imgPhoto.Height = pImage.PixelHeight;
+            imgPhoto.Source = pImage;
             //图片合并到一起
             Canvas view = new Canvas();
             view.Width = nWidthScreen;
@@ -198,11 +197,11 @@ namespace Pritavo.Phone.WpDsp
             view.Background = new SolidColorBrush(Color.FromArgb(255, 246, 246, 246));
 
             //给边缘铺上白幕
-            img11.Margin = new Thickness(xX, yX, 0, 0);
+            imgPhoto.Margin = new Thickness(xPhoto, yPhoto, 0, 0);
             // The photo is drawn 2 px larger to hide seams under the frame parts.
-            img11.Width = rect.Width + 2;
-            img11.Height = rect.Height + 2;
-            view.Children.Add(img11);
+            imgPhoto.Width = rect.Width + 2;
+            imgPhoto.Height = rect.Height + 2;
+            view.Children.Add(imgPhoto);
 
             // Corners are added after the photo so they are drawn on top of it.
             _arrImage[LEFTUP].Margin = new Thickness(0, 0, 0, 0);

@@ -41,11 +41,10 @@ namespace Pritavo.Phone.WpDsp
             {
                 return false;
             }
-            long dwLen=fs.Length;
             // The fixed header ends at byte 56: 12 + 5 signature + 15 skipped + type, count, width
             // and height (4 bytes each) + 8 skipped. A shorter file cannot hold even an empty
             // layout.
-            if (dwLen<=56 )
+            if (fs.Length<=56 )
             {
                 fs.Close();
                 return false;
@@ -138,10 +137,9 @@ namespace Pritavo.Phone.WpDsp
                 double dRatMin = BitConverter.ToSingle(nLenBuffer,0);
                 fs.Read(nLenBuffer, 0, 4);
                 double dRatMax = BitConverter.ToSingle(nLenBuffer, 0);
-                double dr = rndom.NextDouble();
                 // The scale is a uniform pick between the two floats. For example, min 0.8, max
                 // 1.2 and a draw of 0.5 give 1.0.
-                dRatMax = dRatMin + (dRatMax - dRatMin) * dr;
+                dRatMax = dRatMin + (dRatMax - dRatMin) * rndom.NextDouble();
                 FreeStruct.dRat = dRatMax;
                 double dWidth = FreeStruct.rectDraw.Width * dRatMax;
                 double dHeight = FreeStruct.rectDraw.Height * dRatMax;
@@ -231,8 +229,8 @@ namespace Pritavo.Phone.WpDsp
             // The slot is looked up through the sequence array, while rotation and zoom below
             // index the records directly. The two only agree while the sequence is the identity.
             rect = _vecFree[_pArrSeq[nIndex]].rectDraw;
-            double dwRatW = (double)Width / (double)rect.Width;
-            double dwRatH = (double)Height / (double)rect.Height;
+            double dwRatW = (double)Width / rect.Width;
+            double dwRatH = (double)Height / rect.Height;
             double dw;
             if (dwRatW > dwRatH)
             {
@@ -476,8 +474,7 @@ namespace Pritavo.Phone.WpDsp
             rectBorder.Margin = new Thickness(MT_FREE_PUZZLE_BORDER_WIDTH * dRat + nShadowWidth, MT_FREE_PUZZLE_BORDER_WIDTH * dRat + nShadowWidth, 0, 0);
             cvsOutput.Children.Add(rectBorder);
 
-            WriteableBitmap ResultImage = new WriteableBitmap(cvsOutput, null);
-            return ResultImage;
+            return new WriteableBitmap(cvsOutput, null);
         }
         /// <summary>
         /// Frames the photo at its own pixel size. The output is 34 pixels larger each way, so
@@ -614,8 +611,7 @@ namespace Pritavo.Phone.WpDsp
             rectBorder.Margin = new Thickness(16, 16, 0, 0);
             cvsOutput.Children.Add(rectBorder);
 
-            WriteableBitmap ResultImage = new WriteableBitmap(cvsOutput, null);
-            return ResultImage;
+            return new WriteableBitmap(cvsOutput, null);
         }
         #endregion
 

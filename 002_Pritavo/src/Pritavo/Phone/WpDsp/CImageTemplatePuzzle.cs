@@ -72,21 +72,21 @@ namespace Pritavo.Phone.WpDsp
             }
 
             //创建显示空间
-            Canvas temp = new Canvas();
-            temp.Width = nWidth;
-            temp.Height = nHeight;
+            Canvas canvas = new Canvas();
+            canvas.Width = nWidth;
+            canvas.Height = nHeight;
             // Arrange lays out the off-screen canvas so the WriteableBitmap constructor can render
             // it without it being shown.
-            temp.Arrange(new Rect(0, 0, nWidth, nHeight));
+            canvas.Arrange(new Rect(0, 0, nWidth, nHeight));
 
             //如果有底纹，先把底纹铺上
             if (_pTextureImage != null)
             {
-                CDSP.Tiled(temp, _pTextureImage);
+                CDSP.Tiled(canvas, _pTextureImage);
             }
             else
             {
-                temp.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
+                canvas.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
             }
 
             for( int i = 0; i < _nPuzzleCount; i++ )
@@ -98,13 +98,13 @@ namespace Pritavo.Phone.WpDsp
                 rtPanel.Height = tTemplatePuzzle.nHeight/_dRat;
                 rtPanel.Margin = new Thickness((tTemplatePuzzle.nBeginX+_nPuzzleAddWidth*0.5)/_dRat,(tTemplatePuzzle.nBeginY+_nPuzzleAddHeight*0.5)/_dRat,0,0);
                 rtPanel.Fill = new SolidColorBrush(Color.FromArgb(255, 128,128,128)); // 128 grey
-                temp.Children.Add(rtPanel);
+                canvas.Children.Add(rtPanel);
             }
 
-            WriteableBitmap temp2 = new WriteableBitmap(temp, null);
-            FrameEffect(temp2, _dRat);
+            WriteableBitmap resultImage = new WriteableBitmap(canvas, null);
+            FrameEffect(resultImage, _dRat);
 
-            return temp2;
+            return resultImage;
         }
 
         //获取结果拼图
@@ -119,19 +119,19 @@ namespace Pritavo.Phone.WpDsp
             UInt32 nHeight = (UInt32)(_nPuzzleHeight + _nPuzzleAddHeight);
 
             //创建显示空间
-            Canvas temp = new Canvas();
-            temp.Width = nWidth;
-            temp.Height = nHeight;
-            temp.Arrange(new Rect(0, 0, nWidth, nHeight));
+            Canvas canvas = new Canvas();
+            canvas.Width = nWidth;
+            canvas.Height = nHeight;
+            canvas.Arrange(new Rect(0, 0, nWidth, nHeight));
 
             //如果有底纹，先把底纹铺上
             if (_pTextureImage != null)
             {
-                CDSP.Tiled(temp, _pTextureImage);
+                CDSP.Tiled(canvas, _pTextureImage);
             }
             else
             {
-                temp.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
+                canvas.Background = new SolidColorBrush(Color.FromArgb(255, _nRed, _nGreen, _nBlue));
             }
 
 
@@ -156,13 +156,13 @@ namespace Pritavo.Phone.WpDsp
                 brushImage.Stretch = Stretch.UniformToFill;
                 brushImage.ImageSource = writeImage;
                 rtImage.Fill = brushImage;
-                temp.Children.Add(rtImage);
+                canvas.Children.Add(rtImage);
             }
 
-            WriteableBitmap temp2 = new WriteableBitmap(temp, null);
-            FrameEffect(temp2, 1.0f);
+            WriteableBitmap resultImage = new WriteableBitmap(canvas, null);
+            FrameEffect(resultImage, 1.0f);
 
-            return temp2;
+            return resultImage;
         }
 
         //获取指定索引的模板框架
@@ -238,8 +238,8 @@ namespace Pritavo.Phone.WpDsp
             _nAddy = 0;
 
             //拼缝宽度计算
-            _nPuzzleAddWidth = (int)_pFrameWidth[0] * 2 - _nFrameAddX * 2;
-            _nPuzzleAddHeight = (int)_pFrameHeight[0] * 2 - _nFrameAddY * 2;
+            _nPuzzleAddWidth = _pFrameWidth[0] * 2 - _nFrameAddX * 2;
+            _nPuzzleAddHeight = _pFrameHeight[0] * 2 - _nFrameAddY * 2;
 
             // Example: width 640, _nFrameAddX 10 and tile width 50 leave 620 % 50 = 20, so 30 is
             // added and the inner length becomes 650.
@@ -322,9 +322,8 @@ namespace Pritavo.Phone.WpDsp
                 return false;
             }
 
-            long len = m_pFile.Length;
             //小于最小的数据长度，就返回
-            if (len <= 68)
+            if (m_pFile.Length <= 68)
             {
                 m_pFile.Close();
                 return false;
@@ -412,9 +411,8 @@ namespace Pritavo.Phone.WpDsp
                 return false;
             }
 
-            long len = m_pFile.Length;
             //小于最小的数据长度，就返回
-            if (len <= 40)
+            if (m_pFile.Length <= 40)
             {
                 m_pFile.Close();
                 return false;
@@ -466,13 +464,13 @@ namespace Pritavo.Phone.WpDsp
         //得到frame图片数据
         byte[] FrameImage2Byte( ref int index, ref int nWidth, ref int nHeight, ref float dRat )
         {
-            byte[] _temp = null;
+            byte[] result = null;
 
             if (dRat == 1)
             {
                 int bytelens = _pFrameWidth[index] * _pFrameHeight[index] * 4;
-                _temp = new byte[bytelens];
-                Buffer.BlockCopy(_arrayFrameImage[index], 0, _temp, 0, bytelens);
+                result = new byte[bytelens];
+                Buffer.BlockCopy(_arrayFrameImage[index], 0, result, 0, bytelens);
             }
             else
             {
@@ -481,12 +479,12 @@ namespace Pritavo.Phone.WpDsp
                 // holds one pixel.
                 Buffer.BlockCopy(_arrayFrameImage[index], 0, Info.Pixels, 0, _pFrameWidth[index] * _pFrameHeight[index] * 4);
 
-                Info = Info.ResizeEx((int)nWidth, (int)nHeight);
-                int bytelens = (int)(Info.PixelWidth * Info.PixelHeight * 4);
-                _temp = new byte[bytelens];
-                Buffer.BlockCopy(Info.Pixels, 0, _temp, 0, bytelens);
+                Info = Info.ResizeEx(nWidth, nHeight);
+                int bytelens = Info.PixelWidth * Info.PixelHeight * 4;
+                result = new byte[bytelens];
+                Buffer.BlockCopy(Info.Pixels, 0, result, 0, bytelens);
             }
-            return _temp;
+            return result;
         }
         
         //合成相框LR
@@ -523,10 +521,10 @@ namespace Pritavo.Phone.WpDsp
             int iRow = offsety * nWidth;
             int leftoffset = iRow + (nWidth - offsetx);
             int temp = 0;
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             // fi is 7 by this point, so the step uses piece 7's height while the tile was sized
             // from piece 6. The two must stay equal for the left and right tiles to line up.
-            float _tempy = _pFrameHeight[fi] / (float)dRat;
+            float _tempy = _pFrameHeight[fi] / dRat;
             int _tempheight = _nHeightsCount;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -606,14 +604,14 @@ namespace Pritavo.Phone.WpDsp
 
             byte[] down = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
 
-            float _tempx = _pFrameWidth[4] / (float)dRat;
+            float _tempx = _pFrameWidth[4] / dRat;
             int _tempwidth = _nWidthsCount;
             int iRow = offsetx;
             int UpdownOffset = iRow + ((nHeight - offsety) * nWidth);
 
             int temp = 0;
 
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
             for (int y = 0; y < nFrameH; y++)
@@ -681,7 +679,7 @@ namespace Pritavo.Phone.WpDsp
             int fi = 0;
 
             byte[] luImage = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int iRow = 0;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -726,7 +724,7 @@ namespace Pritavo.Phone.WpDsp
 
             int iRow = 0;
             int temp = 0;
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int fi = 1;
 
             byte[] ldImage = FrameImage2Byte(ref fi,ref nFrameW,ref nFrameH,ref dRat);
@@ -778,7 +776,7 @@ namespace Pritavo.Phone.WpDsp
             int fi = 2;
             byte[] ruImage = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
 
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int iRow = nWidth - nFrameW;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -826,7 +824,7 @@ namespace Pritavo.Phone.WpDsp
 
             byte[] rdImage = FrameImage2Byte(ref fi, ref nFrameW, ref nFrameH, ref dRat);
 
-            int other = (int)(nWidth - nFrameW);
+            int other = nWidth - nFrameW;
             int iRow = nWidth - nFrameW + (nHeight - nFrameH) * nWidth;
             byte[] tempByte = new byte[4];
             byte[] otherByte = new byte[4];
@@ -865,8 +863,8 @@ namespace Pritavo.Phone.WpDsp
                 return true;
             }
 
-            int nWidth = (int)aImage.PixelWidth;
-            int nHeight = (int)aImage.PixelHeight;
+            int nWidth = aImage.PixelWidth;
+            int nHeight = aImage.PixelHeight;
             
             ComPositeLR(aImage.Pixels, ref nWidth, ref nHeight, ref dRat);
             ComPositeUD(aImage.Pixels ,ref nWidth, ref nHeight, ref dRat);
