@@ -1,6 +1,7 @@
-// The preview renderer of Wp8CameraFilterComp. It keeps what the camera gives it: the preview frame
-// (turned, mirrored and zoomed as asked), the effect with its material folder, the effect strength and
-// whether it is rendering; the DrawingSurface shows the frame.
+// Stand-in for the native Direct3D preview renderer of Wp8CameraFilterComp (a renderer: no GPU here).
+// It keeps what the camera gives it: the preview frame (turned, mirrored and zoomed as asked), the
+// effect with its material folder, the effect strength and whether it is rendering; the stand-in
+// DrawingSurface shows the frame.
 using System.Windows.Media.Imaging;
 using Windows.Foundation;
 using Windows.Phone.Graphics.Interop;
